@@ -1,0 +1,31 @@
+using System;
+using System.Runtime.InteropServices;
+using XXSharpZalvabexMath;
+
+namespace XXSharpBrimeTix
+{
+
+	internal partial class GeomCluster : IDisposable
+	{
+		public unsafe brimeTix.geomInfo* mesh;
+
+		public int submesIndex;
+
+		/// <summary>
+		/// Native release happens only on explicit Dispose; the finalizer path frees nothing.
+		/// </summary>
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			if (disposing)
+			{
+				__Dispose();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(disposing: true);
+			GC.SuppressFinalize(this);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace XXSharpZalvabexBase
+{
+#pragma warning disable CS0169
+	/// <summary>
+	/// Job.InvokeFromNative sends exceptions caught from Run through ManagedCrash.report.
+	/// </summary>
+	public class ManagedCrash {
+	}
+#pragma warning restore
+}

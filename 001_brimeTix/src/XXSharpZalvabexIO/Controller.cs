@@ -1,0 +1,20 @@
+using ModelExporter;
+using System;
+using static XXSharpZalvabexIO.IO;
+
+namespace XXSharpZalvabexIO
+{
+	class Controller
+	{
+		unsafe public zalvabexIO.Controller *obj = null;
+
+		unsafe public Controller()
+		{
+			obj = null;
+
+			// The native controller is created at construction; this class never frees it.
+			obj = OnBeGCollectedEvent.CreateIOController();
+			GC.KeepAlive(this);
+		}
+	}
+}

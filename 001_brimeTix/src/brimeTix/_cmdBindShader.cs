@@ -1,0 +1,17 @@
+namespace brimeTix
+{
+	using System.CodeDom.Compiler;
+	using System.Runtime.CompilerServices;
+	using System.Runtime.InteropServices;
+	using System.Security;
+
+	/// <summary>
+	/// Size 24 mirrors the native shader-binding command.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Size = 24)]
+	[NativeCppClass]
+	internal struct _cmdBindShader
+	{
+		private long _data;
+	}
+}

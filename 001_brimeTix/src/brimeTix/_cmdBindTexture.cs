@@ -1,0 +1,17 @@
+namespace brimeTix
+{
+	using System.CodeDom.Compiler;
+	using System.Runtime.CompilerServices;
+	using System.Runtime.InteropServices;
+	using System.Security;
+
+	/// <summary>
+	/// Size 32 mirrors the native texture-binding command.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential, Size = 32)]
+	[NativeCppClass]
+	internal struct _cmdBindTexture
+	{
+		private long _data;
+	}
+}

@@ -1,0 +1,6 @@
+namespace Mellero.Engine
+{
+    public partial class DataConverter
+    {
+    }
+}
