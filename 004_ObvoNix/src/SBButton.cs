@@ -53,13 +53,14 @@ namespace ObvoNix {
                 return base.Image;
             }
             set {
+                Image oldImage = base.Image;
                 base.Image = value;
 
                 if (ThemeImage != null && value != null) {
                     if (themeImageCache.ContainsKey(value)) {
                         ThemeImage = themeImageCache[value];
                     } else {
-                        themeImageCache.Add(value, ThemeImage);
+                        if (oldImage != null && !themeImageCache.ContainsKey(oldImage)) themeImageCache.Add(oldImage, ThemeImage);
                         ThemeImage = null;
                     }
                 }

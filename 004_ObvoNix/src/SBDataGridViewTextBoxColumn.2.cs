@@ -2,8 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows.Forms;
 using static ObvoNix.Util.ControlUtils;
-using static ObvoNix.Util.DataGridViewUtils;
-using static ObvoNix.Debug.DebugSupport;
 
 namespace ObvoNix
 {

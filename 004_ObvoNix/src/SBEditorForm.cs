@@ -634,7 +634,7 @@ namespace ObvoNix
 
     /// <summary>
     /// Rewinds both streams, then reports -1 when the lengths differ; otherwise it returns the
-    /// position of the first differing byte, and 0 when the streams are identical.
+    /// 1-based position of the first differing byte, and 0 when the streams are identical.
     /// </summary>
     public static int CompareBinary(Stream a, Stream b)
     {
@@ -643,7 +643,7 @@ namespace ObvoNix
       if (a.Length != b.Length) return -1;
       for (int i = 0; i < a.Length; i++)
         if (a.ReadByte() != b.ReadByte())
-          return i;
+          return i + 1;
       return 0;
     }
 

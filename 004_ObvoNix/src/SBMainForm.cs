@@ -304,6 +304,7 @@ namespace ObvoNix {
                 Dwmapi.DwmGetColorizationColor(out _, out _);
             }
             catch (EntryPointNotFoundException) { }
+            catch (DllNotFoundException) { }
             return SystemColors.ActiveCaption;
         }
 
@@ -533,7 +534,10 @@ namespace ObvoNix {
                 return;
             }
             // Paints the form and all its children synchronously instead of waiting for WM_PAINT.
-            RedrawWindow(Handle, IntPtr.Zero, IntPtr.Zero, RDW_UPDATENOW | RDW_ALLCHILDREN);
+            try {
+                RedrawWindow(Handle, IntPtr.Zero, IntPtr.Zero, RDW_UPDATENOW | RDW_ALLCHILDREN);
+            }
+            catch (EntryPointNotFoundException) { }
         }
 
         private void CreateBlind() {

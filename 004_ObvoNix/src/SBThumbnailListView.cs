@@ -11,10 +11,6 @@ using ObvoNixLibrary;
 
 namespace ObvoNix
 {
-    public delegate void SBDrawThumbnailListViewItemEventHandler(object sender, SBDrawThumbnailListViewItemEventArgs e);
-    public delegate void SBDropThumbnailListViewItemEventHandler(object sender, SBThumbnailListViewItemEventArgs e);
-    public delegate void SBThumbnailListViewGetThumbnailImageEventHandler(object sender, SBThumbnailListViewGetThumbnailEventArgs e);
-
     public class SBThumbnailListView : SBUserControl, ISupportInitialize
     {
         #region Event
@@ -103,7 +99,7 @@ namespace ObvoNix
             BeginSelectedUpdate();
 
             SelectedIndices.Clear();
-            foreach(var item in SelectedItems)
+            foreach(SBThumbnailListViewItem item in SelectedItems)
             {
                 SelectedIndices.Add(Items.IndexOf(item));
             }
@@ -122,7 +118,7 @@ namespace ObvoNix
             BeginSelectedUpdate();
 
             SelectedItems.Clear();
-            foreach(var index in SelectedIndices)
+            foreach(int index in SelectedIndices)
             {
                 SelectedItems.Add(Items[index]);
             }
@@ -1889,7 +1885,7 @@ namespace ObvoNix
                 foreach (T item in inItems)
                 {
                     if (!Items.Contains(item))
-                        Items.Add(item);
+                        Add(item);
                 }
             }
 
@@ -1988,7 +1984,7 @@ namespace ObvoNix
             /// The item takes the owner's current font and colours when added. Only the new last
             /// item is laid out.
             /// </summary>
-            public SBThumbnailListViewItem Add(SBThumbnailListViewItem inItem)
+            public override void Add(SBThumbnailListViewItem inItem)
             {
                 base.Add(inItem);
 
@@ -1998,8 +1994,6 @@ namespace ObvoNix
                 inItem.ForeColor = Owner.ForeColor;
 
                 Owner.CalcItemBound(Items.Count - 1);
-
-                return inItem;
             }
 
             public SBThumbnailListViewItem Add(string inKey, string inText, int inImageIndex)

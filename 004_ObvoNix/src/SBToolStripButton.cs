@@ -34,13 +34,14 @@ namespace ObvoNix {
         }
         /// <summary>
         /// When a theme image was already set, switching Image reuses its cached theme image, or
-        /// stores the current one for the new key and clears it.
+        /// stores the current one under the old image and clears it.
         /// </summary>
         public override System.Drawing.Image Image {
             get {
                 return base.Image;
             }
             set {
+                Image oldImage = base.Image;
                 base.Image = value;
                 refreshWidth();
 
@@ -48,7 +49,7 @@ namespace ObvoNix {
                     if (themeImageCache.ContainsKey(value)) {
                         ThemeImage = themeImageCache[value];
                     } else {
-                        themeImageCache.Add(value, ThemeImage);
+                        if (oldImage != null && !themeImageCache.ContainsKey(oldImage)) themeImageCache.Add(oldImage, ThemeImage);
                         ThemeImage = null;
                     }
                 }

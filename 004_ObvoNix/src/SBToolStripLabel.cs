@@ -53,10 +53,11 @@ namespace ObvoNix
             }
             set
             {
+                Image oldImage = base.Image;
                 base.Image = value;
                 refreshWidth();
                 // A new Image after a theme image was set: reuse the theme image cached for it, or
-                // else cache the current theme image under the new image and clear it until
+                // else cache the current theme image under the old image and clear it until
                 // SetThemeImage is called again.
                 if (ThemeImage != null && value != null)
                 {
@@ -67,7 +68,7 @@ namespace ObvoNix
                     }
                     else
                     {
-                        themeImageCache.Add(value, ThemeImage);
+                        if (oldImage != null && !themeImageCache.ContainsKey(oldImage)) themeImageCache.Add(oldImage, ThemeImage);
                         ThemeImage = null;
                     }
                 }

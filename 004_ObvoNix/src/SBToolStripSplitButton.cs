@@ -56,10 +56,11 @@ namespace ObvoNix
             }
             set
             {
+                Image oldImage = base.Image;
                 base.Image = value;
                 refreshWidth();
                 // A new Image after a theme image was set: reuse the theme image cached for it, or
-                // else cache the current one under the new image and clear it until SetThemeImage
+                // else cache the current one under the old image and clear it until SetThemeImage
                 // is called again.
                 if (ThemeImage != null && value != null)
                 {
@@ -70,7 +71,7 @@ namespace ObvoNix
                     }
                     else
                     {
-                        themeImageCache.Add(value, ThemeImage);
+                        if (oldImage != null && !themeImageCache.ContainsKey(oldImage)) themeImageCache.Add(oldImage, ThemeImage);
                         ThemeImage = null;
                     }
                 }

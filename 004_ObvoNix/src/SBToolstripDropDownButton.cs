@@ -40,6 +40,7 @@ namespace ObvoNix {
                 return base.Image;
             }
             set {
+                Image oldImage = base.Image;
                 base.Image = value;
                 refreshWidth();
 
@@ -47,7 +48,7 @@ namespace ObvoNix {
                     if (themeImageCache.ContainsKey(value)) {
                         ThemeImage = themeImageCache[value];
                     } else {
-                        themeImageCache.Add(value, ThemeImage);
+                        if (oldImage != null && !themeImageCache.ContainsKey(oldImage)) themeImageCache.Add(oldImage, ThemeImage);
                         ThemeImage = null;
                     }
                 }

@@ -1,4 +1,4 @@
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
 	internal struct BlendInfo
 	{

@@ -1,7 +1,7 @@
 using System;
-using static XXSharpBrimeTix.CameraGizmo;
+using static SharpBrimeTix.CameraGizmo;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
     unsafe partial class CameraGizmo : IDisposable
     {

@@ -1,6 +1,6 @@
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
-    internal class Drawable
+    public class Drawable
     {
         public System.Runtime.InteropServices.GCHandle handle;
         /// <summary>

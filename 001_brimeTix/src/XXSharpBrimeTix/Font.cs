@@ -1,9 +1,9 @@
 using System;
-using XXSharpZalvabexMath;
+using SharpZalvabexMath;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
-	internal class Font
+	public class Font
 	{
 		public unsafe brimeTix.Font* obj;
 

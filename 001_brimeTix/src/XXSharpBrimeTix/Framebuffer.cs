@@ -1,11 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
-using XXSharpZalvabexMath;
+using SharpZalvabexMath;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
 
-	internal class Framebuffer : IDisposable
+	public partial class Framebuffer : IDisposable
 	{
 		public unsafe brimeTix.Framebuffer* _obj;
 

@@ -1,11 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
-using XXSharpZalvabexMath;
+using SharpZalvabexMath;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
 
-	internal partial class GeomCluster : IDisposable
+	public partial class GeomCluster : IDisposable
 	{
 		public unsafe brimeTix.geomInfo* mesh;
 

@@ -1,14 +1,14 @@
 using System;
-using XXSharpBrimeTix;
-using XXSharpZalvabexMath;
-using XXSharpZalvabexPhysics;
+using SharpBrimeTix;
+using SharpZalvabexMath;
+using SharpZalvabexPhysics;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
     /// <summary>
     /// Wraps a native geometry instance built from a cluster's mesh and a material instance.
     /// </summary>
-    class GeometryInstance : IDisposable
+    public class GeometryInstance : IDisposable
     {
         public unsafe brimeTix.GeometryInstance* obj;
         bool ownptr;

@@ -1,8 +1,8 @@
 using System;
 using System.Runtime.InteropServices;
-using XXSharpZalvabexMath;
+using SharpZalvabexMath;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
 
 	internal partial class LineCube : Primitive, IDisposable

@@ -1,11 +1,11 @@
 using System;
 using System.Runtime.InteropServices;
-using XXSharpZalvabexMath;
+using SharpZalvabexMath;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
 
-	internal partial class LocalLight : IDisposable
+	public partial class LocalLight : IDisposable
 	{
 		public unsafe brimeTix.LocalLight* obj;
 

@@ -1,15 +1,15 @@
 using System;
-using XXSharpBrimeTix;
-using XXSharpZalvabexMath;
-using XXSharpZalvabexPhysics;
+using SharpBrimeTix;
+using SharpZalvabexMath;
+using SharpZalvabexPhysics;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
     /// <summary>
     /// Wraps a native material. Each accessor tolerates a null obj: setters do nothing, and getters
     /// return a fixed fallback without calling into native code.
     /// </summary>
-    class Material : IDisposable
+    public class Material : IDisposable
     {
         public  unsafe brimeTix.Material* obj;
 

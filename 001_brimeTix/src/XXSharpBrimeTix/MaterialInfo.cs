@@ -1,8 +1,8 @@
-using static XXSharpBrimeTix.MaterialInstance;
-using static XXSharpBrimeTix.Material;
-using static XXSharpZalvabexMath.Vector3;
+using static SharpBrimeTix.MaterialInstance;
+using static SharpBrimeTix.Material;
+using static SharpZalvabexMath.Vector3;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
     class MaterialInfo
     {

@@ -1,11 +1,11 @@
 using System;
-using static XXSharpBrimeTix.MaterialInstance;
-using static XXSharpBrimeTix.Material;
-using static XXSharpZalvabexMath.Vector3;
+using static SharpBrimeTix.MaterialInstance;
+using static SharpBrimeTix.Material;
+using static SharpZalvabexMath.Vector3;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
-    partial class MaterialInstance : IDisposable
+    public partial class MaterialInstance : IDisposable
     {
         public bool ownptr = false;
         unsafe public brimeTix.MaterialInstance* obj = null;

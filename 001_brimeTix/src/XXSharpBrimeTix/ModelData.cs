@@ -1,13 +1,13 @@
 using ModelExporter;
 using System;
-using static XXSharpBrimeTix.MaterialInstance;
-using static XXSharpBrimeTix.Material;
-using static XXSharpZalvabexMath.Vector3;
-using static XXSharpBrimeTix.ModelData;
+using static SharpBrimeTix.MaterialInstance;
+using static SharpBrimeTix.Material;
+using static SharpZalvabexMath.Vector3;
+using static SharpBrimeTix.ModelData;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
-    partial class ModelData : IDisposable
+    public partial class ModelData : IDisposable
     {
         unsafe public brimeTix.ModelData* obj = null;
         public bool ownsNative = false;

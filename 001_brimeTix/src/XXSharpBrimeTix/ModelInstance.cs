@@ -1,11 +1,11 @@
 using System;
-using XXSharpBrimeTix;
-using XXSharpZalvabexMath;
-using XXSharpZalvabexPhysics;
+using SharpBrimeTix;
+using SharpZalvabexMath;
+using SharpZalvabexPhysics;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
-    partial class ModelInstance : IDisposable
+    public partial class ModelInstance : IDisposable
     {
         /// <summary>
         /// Raw native pointer, returned unchanged by getNativeModelInstance.

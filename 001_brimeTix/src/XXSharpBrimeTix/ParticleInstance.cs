@@ -1,11 +1,11 @@
 using System;
-using XXSharpBrimeTix;
-using XXSharpZalvabexMath;
-using XXSharpZalvabexPhysics;
+using SharpBrimeTix;
+using SharpZalvabexMath;
+using SharpZalvabexPhysics;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
-    partial class ParticleInstance : IDisposable
+    public partial class ParticleInstance : IDisposable
     {
         public unsafe brimeTix.ParticleInstance* obj;
         public bool useEfkTransform;

@@ -1,8 +1,8 @@
-using XXSharpBrimeTix;
-using XXSharpZalvabexMath;
-using XXSharpZalvabexPhysics;
+using SharpBrimeTix;
+using SharpZalvabexMath;
+using SharpZalvabexPhysics;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
     /// <summary>
     /// Holds no state, and constructing it does nothing.

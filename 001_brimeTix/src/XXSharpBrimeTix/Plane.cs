@@ -1,11 +1,11 @@
 using System;
-using static XXSharpZalvabexMath.Vector3;
-using static XXSharpBrimeTix.Plane;
-using static XXSharpBrimeTix.Primitive;
+using static SharpZalvabexMath.Vector3;
+using static SharpBrimeTix.Plane;
+using static SharpBrimeTix.Primitive;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
-    partial class Plane : Primitive, IDisposable
+    public partial class Plane : Primitive, IDisposable
     {
         /// <summary>
         /// Only explicit disposal frees the native side; with no finalizer here, an undisposed

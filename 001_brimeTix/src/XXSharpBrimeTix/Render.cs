@@ -1,14 +1,14 @@
-using XXSharpBrimeTix;
-using XXSharpZalvabexMath;
-using XXSharpZalvabexPhysics;
+using SharpBrimeTix;
+using SharpZalvabexMath;
+using SharpZalvabexPhysics;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
     /// <summary>
     /// Only the view and projection matrices are kept. The other members do nothing or return fixed
     /// values.
     /// </summary>
-    class Render
+    public class Render
     {
         public bool owned;
         public Matrix4 proj, view;

@@ -1,10 +1,10 @@
-using XXSharpBrimeTix;
-using XXSharpZalvabexMath;
-using XXSharpZalvabexPhysics;
+using SharpBrimeTix;
+using SharpZalvabexMath;
+using SharpZalvabexPhysics;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
-    class Shader
+    public class Shader
     {
         public unsafe brimeTix.Shader* obj;
         /// <summary>

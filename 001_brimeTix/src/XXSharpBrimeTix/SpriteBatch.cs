@@ -1,11 +1,11 @@
 using System;
-using XXSharpBrimeTix;
-using XXSharpZalvabexMath;
-using XXSharpZalvabexPhysics;
+using SharpBrimeTix;
+using SharpZalvabexMath;
+using SharpZalvabexPhysics;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
-    class SpriteBatch
+    public class SpriteBatch
     {
         public unsafe brimeTix.SpriteBatch* obj;
         public unsafe void Release()

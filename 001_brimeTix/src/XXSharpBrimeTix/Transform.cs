@@ -1,7 +1,7 @@
-using XXSharpZalvabexMath;
-using static XXSharpZalvabexMath.Vector3;
+using SharpZalvabexMath;
+using static SharpZalvabexMath.Vector3;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
     /// <summary>
     /// Fields are Vector3 values, so copyFrom duplicates them rather than sharing references.

@@ -1,6 +1,6 @@
-using XXSharpZalvabexMath;
+using SharpZalvabexMath;
 
-namespace XXSharpBrimeTix
+namespace SharpBrimeTix
 {
 	/// <summary>
 	/// Position plus colour per vertex; field order defines the memory layout.

@@ -1,6 +1,6 @@
 using System;
 
-namespace XXSharpZalvabexBase
+namespace SharpZalvabexBase
 {
     internal partial class Job : IDisposable
     {
@@ -37,9 +37,9 @@ namespace XXSharpZalvabexBase
 		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
         {
-            if (!disposing)
+            if (disposing)
             {
-                ftx();
+                fty();
             }
         }
 

@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace XXSharpZalvabexBase
+namespace SharpZalvabexBase
 {
     internal class Locale
     {

@@ -1,9 +1,9 @@
 using System.Runtime.InteropServices;
 
-namespace XXSharpZalvabexBase
+namespace SharpZalvabexBase
 {
 #pragma warning disable CS0169
-	internal class Logger {
+	public class Logger {
 		/// <summary>
 		/// Override output to receive messages; the base implementation discards them.
 		/// </summary>

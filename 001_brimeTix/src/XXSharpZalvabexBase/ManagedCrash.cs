@@ -1,10 +1,10 @@
-namespace XXSharpZalvabexBase
+namespace SharpZalvabexBase
 {
 #pragma warning disable CS0169
 	/// <summary>
 	/// Job.InvokeFromNative sends exceptions caught from Run through ManagedCrash.report.
 	/// </summary>
-	public class ManagedCrash {
+	public partial class ManagedCrash {
 	}
 #pragma warning restore
 }

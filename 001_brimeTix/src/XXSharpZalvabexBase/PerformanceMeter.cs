@@ -2,9 +2,9 @@ using System;
 using System.Runtime.InteropServices;
 using zalvabexBase;
 
-namespace XXSharpZalvabexBase
+namespace SharpZalvabexBase
 {
-    internal partial class PerformanceMeter
+    public partial class PerformanceMeter
     {
         /// <summary>
         /// Hands the pointer returned by begin back to native code to close the period.

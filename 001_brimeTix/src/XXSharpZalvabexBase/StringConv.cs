@@ -1,4 +1,4 @@
-namespace XXSharpZalvabexBase
+namespace SharpZalvabexBase
 {
 #pragma warning disable CS0169
     /// <summary>

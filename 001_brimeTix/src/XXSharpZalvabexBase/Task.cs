@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Runtime.InteropServices;
 
-namespace XXSharpZalvabexBase
+namespace SharpZalvabexBase
 {
 #pragma warning disable CS0169
     internal partial class Task  //管理外の参照に基づく管理オブジェクト

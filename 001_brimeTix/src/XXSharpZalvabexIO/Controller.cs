@@ -1,10 +1,10 @@
 using ModelExporter;
 using System;
-using static XXSharpZalvabexIO.IO;
+using static SharpZalvabexIO.IO;
 
-namespace XXSharpZalvabexIO
+namespace SharpZalvabexIO
 {
-	class Controller
+	public class Controller
 	{
 		unsafe public zalvabexIO.Controller *obj = null;
 

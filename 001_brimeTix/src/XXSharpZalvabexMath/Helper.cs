@@ -1,4 +1,4 @@
-namespace XXSharpZalvabexMath
+namespace SharpZalvabexMath
 {
 #pragma warning disable RS0003
 	internal class Helper

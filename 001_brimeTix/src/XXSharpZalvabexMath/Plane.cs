@@ -1,4 +1,4 @@
-namespace XXSharpZalvabexMath
+namespace SharpZalvabexMath
 {
     unsafe class Plane
     {

@@ -1,6 +1,6 @@
-namespace XXSharpZalvabexMath
+namespace SharpZalvabexMath
 {
-    struct Rectangle
+    public struct Rectangle
     {
         public float x;
         public float y;

@@ -1,13 +1,13 @@
-using XXSharpZalvabexMath;
-using XXSharpZalvabexPhysics;
+using SharpZalvabexMath;
+using SharpZalvabexPhysics;
 
-namespace XXSharpZalvabexPhysics
+namespace SharpZalvabexPhysics
 {
     /// <summary>
     /// Plain holder for one raycast hit. Every field is public and keeps its default until a caller
     /// fills it in.
     /// </summary>
-    class RayCastHit
+    public class RayCastHit
     {
         public PhysicsNode node;
         public Vector3 position;

@@ -744,14 +744,16 @@ namespace ObvoNix.Util
             FILL_BY_IMAGE,
             ROUNDED_LEFT,
             ROUNDED_RIGHT,
-            NSTYLED
+            NSTYLED,
+            NONE
         }
         /// <summary>UseThemeColor用Enum
         /// </summary>
         public enum UseThemeColorTag
         {
             Use,
-            UnUse
+            UnUse,
+            DEFAULT
         }
 
         public enum State

@@ -1,0 +1,8 @@
+using System.Windows.Forms;
+
+namespace ObvoNix
+{
+    public class SBCaptionBar : Control
+    {
+    }
+}

@@ -1,0 +1,131 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using ObvoNix;
+using ObvoNix.Util;
+using Xunit;
+
+namespace Mellero.Tests
+{
+    public class HsvColorTests
+    {
+        [Fact]
+        public void ConvertsToHsvAndBack()
+        {
+            var hsv = new HsvColor(Color.FromArgb(255, 128, 0));
+            Assert.Equal(30.1f, hsv.H, 1);
+            Assert.Equal(1f, hsv.S);
+            Assert.Equal(Color.FromArgb(255, 128, 0), hsv.ToColor());
+        }
+
+        [Fact]
+        public void ChangeColorKeepsAlpha()
+        {
+            var src = new Bitmap(1, 1);
+            src.SetPixel(0, 0, Color.FromArgb(100, 10, 20, 30));
+            using (var result = HsvColor.ChangeColor(src, Color.Red))
+                Assert.Equal(Color.FromArgb(100, 255, 0, 0), result.GetPixel(0, 0));
+        }
+    }
+
+    public class FolderStatusManagerTests
+    {
+        [Fact]
+        public void SavedExpandStateLoadsBack()
+        {
+            Guid tree = Guid.NewGuid(), open = Guid.NewGuid(), closed = Guid.NewGuid();
+            var path = Path.GetTempFileName();
+            var fsm = new FolderStatusManager();
+            fsm.SetExpand(tree, open, true);
+            fsm.SetExpand(tree, closed, false);
+            fsm.Save(path);
+
+            var loaded = new FolderStatusManager();
+            Assert.True(loaded.Load(path));
+            File.Delete(path);
+            Assert.True(loaded.GetExpand(tree, open));
+            Assert.True(loaded.IsExistValue(tree, closed));
+            Assert.False(loaded.GetExpand(tree, closed));
+        }
+    }
+
+    public class ControlUtilsTests
+    {
+        [Fact]
+        public void IsDarkColorWeighsGreenAboveBlue()
+        {
+            Assert.True(ControlUtils.IsDarkColor(Color.Blue));
+            Assert.False(ControlUtils.IsDarkColor(Color.Lime));
+        }
+    }
+
+    public class SBKeyCodeLabelTests
+    {
+        [Fact]
+        public void ModifiersComeFirstAndNextReadsPageDown()
+        {
+            Assert.Equal("Shift + Ctrl + Alt + PageDown", SBKeyCodeLabel.FormattedString(Keys.Alt | Keys.Control | Keys.Shift | Keys.Next));
+        }
+    }
+
+    public class SBDataGridViewTextBoxCellTests
+    {
+        [Fact]
+        public void EditingDropsCharactersOutsideThePossibleWords()
+        {
+            using (var form = new Form())
+            {
+                var grid = new DataGridView();
+                grid.Columns.Add(new SBDataGridViewTextBoxColumn { EntryForcePossibleWords = "0123456789" });
+                grid.Rows.Add();
+                form.Controls.Add(grid);
+                form.Show();
+                grid.CurrentCell = grid.Rows[0].Cells[0];
+                grid.BeginEdit(false);
+
+                grid.EditingControl.Text = "a1b2";
+
+                Assert.Equal("12", grid.EditingControl.Text);
+            }
+        }
+    }
+
+    public class SBButtonTests
+    {
+        [Fact]
+        public void ThemeImageFollowsImageBackAndForth()
+        {
+            Image a = new Bitmap(1, 1), b = new Bitmap(1, 1), themeA = new Bitmap(1, 1), themeB = new Bitmap(1, 1);
+            var button = new SBButton { Image = a };
+            button.SetThemeImage(themeA);
+            button.Image = b;
+            button.SetThemeImage(themeB);
+            button.Image = a;
+            button.Image = b;
+            Assert.Same(themeB, button.GetThemeImage());
+        }
+    }
+
+    public class SBThumbnailListViewTests
+    {
+        [Fact]
+        public void AddRangeLaysOutItems()
+        {
+            var list = new SBThumbnailListView { Width = 400 };
+            var items = new[] { new SBThumbnailListViewItem("one"), new SBThumbnailListViewItem("two") };
+            list.Items.AddRange(items);
+            Assert.Same(list, items[1].ListView);
+            Assert.True(items[1].Bounds.X > items[0].Bounds.X);
+        }
+    }
+
+    public class SBEditorFormTests
+    {
+        [Fact]
+        public void CompareBinaryTellsADifferenceAtTheFirstByte()
+        {
+            Assert.NotEqual(0, SBEditorForm.CompareBinary(new MemoryStream(new byte[] { 1, 2 }), new MemoryStream(new byte[] { 0, 2 })));
+        }
+    }
+}
