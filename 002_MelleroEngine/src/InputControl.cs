@@ -1,12 +1,9 @@
 using System;
-using SharpDX.XInput;
-using SharpDX.DirectInput;
 
 using Mellero.Common.Rom;
 using Mellero.Common.GameData;
 using static Mellero.Common.Rom.DebugSettings;
 using Mellero.Common.Resource;
-using Mellero.Devices;
 using Microsoft.Xna.Framework;
 
 namespace Mellero.Engine

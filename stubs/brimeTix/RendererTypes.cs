@@ -1,4 +1,4 @@
-// Renderer stand-in: the SharpBrimeTix types no first-commit file holds, with only what 001 uses.
+// Renderer stand-in: the SharpBrimeTix types no first-commit file holds, with only what is called.
 namespace SharpBrimeTix
 {
     public struct Color
@@ -10,10 +10,34 @@ namespace SharpBrimeTix
     {
         public unsafe brimeTix.Texture* obj;
 
+        int width, height, refCount;
+
         public unsafe Texture(brimeTix.Texture* tex)
         {
             obj = tex;
         }
+
+        public Texture()
+        {
+        }
+
+        // Keeps the size only: there are no pixels.
+        public void create(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+        }
+
+        public int getWidth() => width;
+        public int getHeight() => height;
+
+        public void addRef()
+        {
+            refCount++;
+        }
+
+        // Returns the references left.
+        public int removeRef() => --refCount;
     }
 
     public class Primitive

@@ -35,4 +35,13 @@ namespace SharpZalvabexBase
             return IntPtr.Zero;
         }
     }
+
+    partial class Logger
+    {
+        // The native side holds the logger through handle; releasing it unhooks the output.
+        public void Release()
+        {
+            if (handle.IsAllocated) handle.Free();
+        }
+    }
 }

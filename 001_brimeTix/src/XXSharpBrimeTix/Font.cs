@@ -3,7 +3,7 @@ using SharpZalvabexMath;
 
 namespace SharpBrimeTix
 {
-	public class Font
+	public partial class Font
 	{
 		public unsafe brimeTix.Font* obj;
 

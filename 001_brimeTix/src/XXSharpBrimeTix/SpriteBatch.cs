@@ -5,7 +5,7 @@ using SharpZalvabexPhysics;
 
 namespace SharpBrimeTix
 {
-    public class SpriteBatch
+    public partial class SpriteBatch
     {
         public unsafe brimeTix.SpriteBatch* obj;
         public unsafe void Release()

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace SharpZalvabexBase
 {
 #pragma warning disable CS0169
-	public class Logger {
+	public partial class Logger {
 		/// <summary>
 		/// Override output to receive messages; the base implementation discards them.
 		/// </summary>

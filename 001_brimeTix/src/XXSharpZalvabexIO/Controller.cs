@@ -4,7 +4,7 @@ using static SharpZalvabexIO.IO;
 
 namespace SharpZalvabexIO
 {
-	public class Controller
+	public partial class Controller
 	{
 		unsafe public zalvabexIO.Controller *obj = null;
 

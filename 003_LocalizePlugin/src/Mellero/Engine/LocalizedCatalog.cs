@@ -6,9 +6,9 @@ using System.Reflection;
 using System;
 using Mellero.Common;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.GameSettings;
-using Mellero.Common.Rom.LayoutProperties;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.GameSettings;
+using static Mellero.Common.Rom.LayoutProperties;
+using static Mellero.Common.Rom.MenuSettings;
 using Mellero.Common.Resource;
 using static LocalizePlugin.LocalizeData;
 
@@ -211,7 +211,7 @@ namespace Mellero.Engine
                                 var replacingMotion = ((NSpriteSet)locRomItem).motions.FirstOrDefault(x => x.name == motion.name);
                                 if (replacingMotion == null) continue;
 
-                                var spriteGuid = motion.sprite.guid;
+                                var spriteGuid = motion.sprite.getGuid();
                                 motion.sprite.getResource().copyFrom(replacingMotion.sprite.getResource());
                                 motion.sprite.setGuid(spriteGuid);
                                 motion.sprite.getResource().guId = spriteGuid;

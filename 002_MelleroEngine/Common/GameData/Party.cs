@@ -1,0 +1,298 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json;
+using Mellero.Common.Resource;
+using Mellero.Common.Rom;
+
+namespace Mellero.Common.GameData
+{
+    /// <summary>
+    /// The player's side: the heroes in the party and in reserve, the bag, the money, and what the
+    /// party has found and seen.
+    /// </summary>
+    public class Party
+    {
+        public class ItemStack
+        {
+            public NItem item;
+            public int num;
+        }
+
+        // What the party has seen of a map: the explored chips and the events it touched.
+        public class MapProperty
+        {
+            public HashSet<int> visibleChips = new HashSet<int>();
+            public HashSet<Guid> hittedEvents = new HashSet<Guid>();
+        }
+
+        public List<Hero> members = new List<Hero>();
+        public List<Hero> reserves = new List<Hero>();
+        public Hero Trainer;
+        public List<ItemStack> Items = new List<ItemStack>();
+        // Every item the party has had, with the most it has held at once.
+        public Dictionary<Guid, int> ItemDict = new Dictionary<Guid, int>();
+        // Items the player has not looked at yet are false.
+        public Dictionary<Guid, bool> SelectedItems = new Dictionary<Guid, bool>();
+        public List<Guid> FoundSkills = new List<Guid>();
+        public List<Guid> FoundCasts = new List<Guid>();
+        public Dictionary<Guid, MapProperty> MapProperties = new Dictionary<Guid, MapProperty>();
+        public int money;
+        public float stepDistance;
+        public float Scale = 1;
+        public int maxDisplayMemberCount = 4;
+        [JsonIgnore]
+        public LayoutProperties.LayoutNode.PartyTypes PartyType = LayoutProperties.LayoutNode.PartyTypes.PLAYERS_DONT_SELECT;
+
+        [JsonConstructor]
+        Party() { }
+
+        // The party a new game starts with: the start heroes, items and money of the game settings.
+        public Party(Catalog catalog)
+        {
+            var gs = catalog.getGameSettings();
+            foreach (var cast in gs.party.Select(x => catalog.getItemFromGuid<Cast>(x)).Where(x => x != null))
+                AddMember(createHeroFromRom(catalog, this, cast));
+            foreach (var stack in gs.items)
+                AddItem(stack.item, stack.num, false);
+            money = gs.money;
+        }
+
+        public List<Hero> Members => members;
+        public List<Hero> Players => members;
+        public List<Hero> Reserves => reserves;
+        public List<Hero> ReservesRaw => reserves;
+        // The heroes a menu lists: the whole party on PARTY screens, else the players.
+        public List<Hero> PlayersInMenu => PartyType == LayoutProperties.LayoutNode.PartyTypes.PARTY ? members.Concat(reserves).ToList() : members;
+        public int Steps => (int)stepDistance;
+        public int MemberCount => members.Count;
+        public int PlayerCount => members.Count;
+        public int ReserveCount => reserves.Count;
+        public int PlayerCountInMenu => PlayersInMenu.Count;
+
+        void AddMember(Hero hero)
+        {
+            members.Add(hero);
+            if (!FoundCasts.Contains(hero.rom.guId))
+                FoundCasts.Add(hero.rom.guId);
+        }
+
+        public Hero GetMember(int index)
+        {
+            return Misc.IsValidIndex(members, index) ? members[index] : null;
+        }
+
+        public Hero GetMember(Guid castGuid)
+        {
+            return members.FirstOrDefault(x => x.rom.guId == castGuid);
+        }
+
+        public Hero GetPlayer(int index)
+        {
+            return Misc.IsValidIndex(Players, index) ? Players[index] : null;
+        }
+
+        public Hero GetPlayerInMenu(int index = 0)
+        {
+            var list = PlayersInMenu;
+            return Misc.IsValidIndex(list, index) ? list[index] : null;
+        }
+
+        public void RestorePartyType()
+        {
+            PartyType = LayoutProperties.LayoutNode.PartyTypes.PLAYERS_DONT_SELECT;
+        }
+
+        public bool ExistMember(Guid castGuid)
+        {
+            return members.Any(x => x.rom.guId == castGuid);
+        }
+
+        public bool ExistInReserve(Guid castGuid)
+        {
+            return reserves.Any(x => x.rom.guId == castGuid);
+        }
+
+        // All heroes on the field are down.
+        public bool isGameOver()
+        {
+            return members.All(x => x.IsDeadCondition());
+        }
+
+        public string getHeroName(Guid castGuid)
+        {
+            return members.Concat(reserves).FirstOrDefault(x => x.rom.guId == castGuid)?.rom.name
+                ?? Catalog.sInstance?.getItemFromGuid(castGuid)?.name ?? "";
+        }
+
+        public Guid getHeroGraphic(Hero hero)
+        {
+            return hero?.rom.graphic ?? Guid.Empty;
+        }
+
+        public Icon.Ref getHeroIcon(Hero hero)
+        {
+            return hero?.rom.icon;
+        }
+
+        public Guid getMemberGraphic(int index)
+        {
+            return getHeroGraphic(GetMember(index));
+        }
+
+        public Guid getPlayerGraphic(int index)
+        {
+            return getHeroGraphic(GetPlayer(index));
+        }
+
+        public Guid getOtherGraphic(int index)
+        {
+            return getHeroGraphic(Misc.IsValidIndex(reserves, index) ? reserves[index] : null);
+        }
+
+        public Icon.Ref getMemberIcon(int index)
+        {
+            return getHeroIcon(GetMember(index));
+        }
+
+        public Icon.Ref getOtherIcon(int index)
+        {
+            return getHeroIcon(Misc.IsValidIndex(reserves, index) ? reserves[index] : null);
+        }
+
+        public Texture getMemberFaceResource(int index)
+        {
+            return GetMember(index)?.rom.getFaceResource(Catalog.sInstance);
+        }
+
+        // Money
+
+        public int GetMoney()
+        {
+            return money;
+        }
+
+        public void AddMoney(int value)
+        {
+            money = Math.Max(0, money + value);
+        }
+
+        public void SubtractMoney(int value)
+        {
+            AddMoney(-value);
+        }
+
+        // Items
+
+        // How many the bag holds; firstStackOnly counts the stack new ones would join, includeEquipped
+        // also counts what the heroes wear.
+        public int GetItemNum(Guid item, bool firstStackOnly = false, bool includeEquipped = false)
+        {
+            var stacks = Items.Where(x => x.item.guId == item);
+            int num = firstStackOnly ? stacks.FirstOrDefault()?.num ?? 0 : stacks.Sum(x => x.num);
+            if (includeEquipped)
+                num += members.Concat(reserves).Sum(x => x.equipments.Count(e => e?.guId == item));
+            return num;
+        }
+
+        // Adds num (or takes away when negative) of an item; stacks that reach 0 leave the bag.
+        public void AddItem(Guid item, int num, bool markNew = true, bool markFound = true)
+        {
+            var rom = Catalog.sInstance?.getItemFromGuid<NItem>(item);
+            if (rom != null)
+                SetItemNum(item, GetItemNum(item) + num, markNew, markFound);
+        }
+
+        public void SetItemNum(Guid item, int num, bool markNew = true, bool markFound = true)
+        {
+            var stack = Items.FirstOrDefault(x => x.item.guId == item);
+            if (num <= 0)
+            {
+                Items.RemoveAll(x => x.item.guId == item);
+                return;
+            }
+            if (stack == null)
+            {
+                var rom = Catalog.sInstance.getItemFromGuid<NItem>(item);
+                stack = new ItemStack { item = rom };
+                Items.Add(stack);
+                if (markNew)
+                    SelectedItems[item] = false;
+            }
+            stack.num = num;
+            if (markFound)
+                ItemDict[item] = Math.Max(num, ItemDict.TryGetValue(item, out var most) ? most : 0);
+        }
+
+        public void RemoveItem(ItemStack stack)
+        {
+            Items.Remove(stack);
+        }
+
+        public bool isOKToConsumptionItem(Guid item, int amount)
+        {
+            return item == Guid.Empty || GetItemNum(item) >= amount;
+        }
+
+        // Map exploration
+
+        static int chipKey(int x, int y)
+        {
+            return (y << 16) | (x & 0xFFFF);
+        }
+
+        MapProperty getMapProperty(Map map)
+        {
+            if (!MapProperties.TryGetValue(map.guId, out var property))
+                MapProperties[map.guId] = property = new MapProperty();
+            return property;
+        }
+
+        public bool IsMapChipVisible(Map map, int x, int y)
+        {
+            return MapProperties.TryGetValue(map.guId, out var property) && property.visibleChips.Contains(chipKey(x, y));
+        }
+
+        public void SaveMapChipVisibles(Map map, int x, int y)
+        {
+            getMapProperty(map).visibleChips.Add(chipKey(x, y));
+        }
+
+        public bool HittedEvent(Map map, Guid eventGuid)
+        {
+            return MapProperties.TryGetValue(map.guId, out var property) && property.hittedEvents.Contains(eventGuid);
+        }
+
+        public void SaveHittedEventGuids(Map map, Guid eventGuid)
+        {
+            getMapProperty(map).hittedEvents.Add(eventGuid);
+        }
+
+        public void AddSteps(float distance)
+        {
+            stepDistance += distance;
+        }
+
+        // Experience
+
+        // Total experience to reach level index + 2 at a growth rate.
+        public static int GetExp(int growthRate, int index)
+        {
+            int level = index + 2;
+            return growthRate * (level - 1) * level / 2;
+        }
+
+        public static void InitializeLevelUpExpList(int growthRate, List<int> list)
+        {
+            list.Clear();
+            int maxLevel = Catalog.sInstance?.getGameSettings()?.MaxLevel ?? 99;
+            for (int i = 0; i < maxLevel - 1; i++)
+                list.Add(GetExp(growthRate, i));
+        }
+
+        public static Hero createHeroFromRom(Catalog catalog, Party party, Cast cast)
+        {
+            return new Hero(catalog, cast, cast.level);
+        }
+    }
+}

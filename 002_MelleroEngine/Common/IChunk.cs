@@ -1,0 +1,10 @@
+using System.IO;
+
+namespace Mellero.Common
+{
+    public interface IChunk
+    {
+        void save(BinaryWriter writer);
+        void load(BinaryReader reader);
+    }
+}

@@ -1,0 +1,78 @@
+using System;
+using System.Collections.Generic;
+
+namespace Mellero.Common.Resource
+{
+    /// <summary>
+    /// A 2D sprite animation: a timeline of key frames, each placing its nodes (image cells).
+    /// </summary>
+    public class NSprite : ResourceItem
+    {
+        // Unnamed 0 is no interpolation.
+        public enum InterpolateType { Linear = 1 }
+        public enum OrigPos { Character }
+
+        public class PosDef
+        {
+            public int x, y, z;
+        }
+
+        public class ScaleDef
+        {
+            public int x = 100, y = 100;
+        }
+
+        public class RotateDef
+        {
+            public float angle;
+        }
+
+        public class ColorDef
+        {
+            public byte r = 255, g = 255, b = 255, a = 255;
+
+            public Microsoft.Xna.Framework.Color GetColor()
+            {
+                return new Microsoft.Xna.Framework.Color(r, g, b, a);
+            }
+        }
+
+        public class CellDef
+        {
+            public int graphicIndex;
+            public int srcX, srcY;
+        }
+
+        public class NodeDef
+        {
+            public int index;
+            public CellDef cell;
+            public PosDef pos;
+            public ScaleDef scale;
+            public RotateDef rotate;
+            public ColorDef color;
+        }
+
+        public class KeyFrame
+        {
+            public int timing;
+            public List<NodeDef> nodes = new List<NodeDef>();
+        }
+
+        public Guid srcGuid;
+        public string ShaderName = "";
+        public OrigPos origPos;
+        public List<KeyFrame> timeline = new List<KeyFrame>();
+    }
+
+    public class NSpriteSet : ResourceItem
+    {
+        public class Motion
+        {
+            public string name = "";
+            public ResourceRef<NSprite> sprite = new ResourceRef<NSprite>();
+        }
+
+        public List<Motion> motions = new List<Motion>();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Mellero.Common.Rom
+{
+    public class BasePreset
+    {
+        public class BasePresetSettings
+        {
+        }
+    }
+}

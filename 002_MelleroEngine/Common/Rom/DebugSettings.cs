@@ -1,0 +1,6 @@
+namespace Mellero.Common.Rom
+{
+    public class DebugSettings
+    {
+    }
+}

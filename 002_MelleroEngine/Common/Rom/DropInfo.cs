@@ -1,0 +1,9 @@
+using System;
+
+namespace Mellero.Common.Rom
+{
+    public class DropInfo
+    {
+        public Guid item;
+    }
+}

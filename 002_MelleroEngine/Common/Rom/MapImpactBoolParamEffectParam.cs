@@ -1,0 +1,7 @@
+namespace Mellero.Common.Rom
+{
+    public class MapImpactBoolParamEffectParam : MapImpactEffectParamBase
+    {
+        public bool Enabled;
+    }
+}

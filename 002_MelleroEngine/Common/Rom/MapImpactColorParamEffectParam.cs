@@ -1,0 +1,7 @@
+namespace Mellero.Common.Rom
+{
+    public class MapImpactColorParamEffectParam : MapImpactExtendEffectParamBase
+    {
+        public bool Enabled;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Mellero.Common.Rom
+{
+    public class MapImpactExtendEffectParamBase : MapImpactEffectParamBase
+    {
+        public const int StampColorId = 3;
+    }
+}

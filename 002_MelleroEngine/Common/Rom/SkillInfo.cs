@@ -1,0 +1,9 @@
+using System;
+
+namespace Mellero.Common.Rom
+{
+    public class SkillInfo
+    {
+        public Guid skill;
+    }
+}
