@@ -105,6 +105,12 @@ namespace Mellero.Common
             return getFilteredItemList(typeof(T), true);
         }
 
+        // Each item of type T with its place in the catalog.
+        public List<Tuple<T, int>> getIndexedItemList<T>() where T : RomItem
+        {
+            return itemList.Select((x, i) => Tuple.Create(x as T, i)).Where(x => x.Item1 != null).ToList();
+        }
+
         public List<T> getFiltered<T>() where T : RomItem
         {
             return itemList.OfType<T>().ToList();

@@ -89,5 +89,10 @@ namespace Mellero
         {
             return Common.Misc.IsValidIndex(list, index);
         }
+
+        public static T Clamp<T>(this T value, T min, T max) where T : System.IComparable<T>
+        {
+            return Common.Util.Clamp(value, min, max);
+        }
     }
 }

@@ -150,6 +150,15 @@ namespace Mellero.Common
             return buffer;
         }
 
+        /// <summary>
+        /// The script an event page's auto walk runs, in parallel, within area (max X, min X,
+        /// min Z, max Z). The runner has no walking command, so the character stays where it is.
+        /// </summary>
+        public static Script createMoveScript(Event.MoveType moveType, int moveTiming, int[] area, string motion)
+        {
+            return new Script { trigger = Script.Trigger.COMMON_AUTO };
+        }
+
         public static SharpZalvabexMath.Vector3 ToZalvabexVector(Microsoft.Xna.Framework.Vector3 v)
         {
             return new SharpZalvabexMath.Vector3(v.X, v.Y, v.Z);

@@ -4,9 +4,9 @@ using System.Linq;
 using Mellero.Common.GameData;
 using Mellero.Common.Resource;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
 using static Mellero.Common.Rom.MenuSettings.MenuItem;
-using Mellero.Common.Rom.Script.Command;
+using static Mellero.Common.Rom.Script.Command;
 using SharpZalvabexMath;
 namespace Mellero.Engine
 {
@@ -79,7 +79,7 @@ namespace Mellero.Engine
         {
             for (int i = 0; i < this.LayoutDrawer.RenderObjectsCount; ++i)
             {
-                if (this.LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.Selectable, i))
+                if (this.LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.MenuContainer, i))
                 {
                     SystemData systemData = GameMain.data.system;
 
@@ -172,7 +172,7 @@ namespace Mellero.Engine
         {
             for (int i = 0; i < this.LayoutDrawer.RenderObjectsCount; ++i)
             {
-                if (this.LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.Selectable, i))
+                if (this.LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.MenuContainer, i))
                 {
                     int maximumSelectIndex = this.LayoutDrawer.GetMaximumSelectIndex(0);
                     for (int s = 0; s < maximumSelectIndex; s++)
@@ -680,9 +680,9 @@ namespace Mellero.Engine
         {
             for (int i = 0; i < this.LayoutDrawer.RenderObjectsCount; ++i)
             {
-                if (!this.LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.Selectable, i))
+                if (!this.LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.MenuContainer, i))
                 {
-                    if (this.LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.Party, i) && this.LayoutDrawer.ContainSpecialTextType(SpecialTextRenderer.SpecialTexts.SaveParty, i))
+                    if (this.LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.RenderContainer, i) && this.LayoutDrawer.ContainSpecialTextType(SpecialTextRenderer.SpecialTexts.SaveParty, i))
                     {
                         var property = GameContent.GetGameDataCache(GameMain.catalog, SelectProperty.SelectSaveIndex);
                         if (property != null)
@@ -768,7 +768,7 @@ namespace Mellero.Engine
                             if (!this.RenderStatus.indices.Contains(index))
                                 this.RenderStatus.indices.Add(index);
                         }
-                        parent.ChangeSubMenuContainerRenderStatus(this.RenderStatus);
+                        parent.ChangeSubMenuContainerRenderStatus(this.RenderStatus, false);
                     }
                 }
             }
@@ -795,7 +795,7 @@ namespace Mellero.Engine
         /// </summary>
         protected bool OpenSelectLayout()
         {
-            if (layoutManager.OpenSelectLayout())
+            if (layoutManager.OpenSelectLayout(false))
             {
                 Audio.PlaySound(this.GameMain.se.decide, 0.0f, 1.0f, 1.0f, Audio.SoundType.Normal);
 

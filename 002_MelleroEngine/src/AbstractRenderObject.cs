@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using SharpZalvabexTween;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -113,6 +112,10 @@ namespace Mellero.Engine
             SpinPanel,
             TextPanel,
             ImagePanel,
+            PicturePanel,
+            PatternAnimationPanel,
+            MoviePanel,
+            TabContainer,
 
             Amount,
         }
@@ -465,6 +468,8 @@ namespace Mellero.Engine
         public bool IsVisibleBySwitchWithParents => ForEachParents(obj => obj.IsVisibleBySwitch);
 
         public bool IsVisibleAndUsableWithParents => CanUseWithParents && IsVisibleBySwitchWithParents;
+
+        public bool IsDrawableWithParents() => ForEachParents(obj => obj.drawable);
 
         public MenuSettings.MenuItem MenuItem { get; set; }
         public bool SkipDrawMySelf { get; set; }

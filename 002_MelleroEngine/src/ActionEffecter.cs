@@ -1,11 +1,11 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using Mellero.Common;
 using Mellero.Common.GameData;
+using static Mellero.Common.GameData.Hero;
 using Mellero.Common.Rom;
 
 namespace Mellero.Engine
@@ -560,13 +560,13 @@ namespace Mellero.Engine
 
             bool keepLayout = false;
             Guid commonEventGuid;
-            if (skill._friendEffect.EffectParamSettings.UseOldEffectParam)
+            if (skill.friendEffect.EffectParamSettings.UseOldEffectParam)
             {
                 commonEventGuid = skill.option.commonExec;
             }
             else
             {
-                var refIdParam = skill._friendEffect.EffectParamSettings.GetReferenceIdEffectParam(1792);
+                var refIdParam = skill.friendEffect.EffectParamSettings.GetReferenceIdEffectParam(1792);
                 commonEventGuid = (refIdParam == null) ? Guid.Empty : refIdParam.RefId;
                 keepLayout = (refIdParam != null && refIdParam.KeepLayout);
             }
@@ -974,13 +974,13 @@ namespace Mellero.Engine
         internal static bool IsInstantSkill(Catalog catalog, NSkill skill)
         {
             Guid commonEventGuid;
-            if (skill._friendEffect.EffectParamSettings.UseOldEffectParam)
+            if (skill.friendEffect.EffectParamSettings.UseOldEffectParam)
             {
                 commonEventGuid = skill.option.commonExec;
             }
             else
             {
-                var refIdParam = skill._friendEffect.EffectParamSettings.GetReferenceIdEffectParam(1792);
+                var refIdParam = skill.friendEffect.EffectParamSettings.GetReferenceIdEffectParam(1792);
                 commonEventGuid = (refIdParam == null) ? Guid.Empty : refIdParam.RefId;
             }
             // A skill counts as instant only if it targets an event and the reference resolves to

@@ -1,7 +1,7 @@
 using System;
 using Mellero.Common;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.LayoutProperties;
+using static Mellero.Common.Rom.LayoutProperties;
 
 namespace Mellero.Engine
 {

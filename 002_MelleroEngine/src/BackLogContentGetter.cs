@@ -7,8 +7,6 @@ using Mellero.Common.GameData;
 using Mellero.Common.Rom;
 using Mellero.Common;
 using Mellero.Common.Resource;
-using Mellero.Engine.GameMap;
-using SharpZalvabexInput;
 using static Mellero.Common.Rom.GameContentParser.CachedResult;
 using static Mellero.Common.Rom.GameContentParser;
 

@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using SharpDX.DirectWrite;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,7 +1,5 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using SharpBrimeTix;
-using SharpBrimeTix.Effects;
 using SharpZalvabexMath;
 using System;
 using System.Xml.Serialization;
@@ -9,10 +7,8 @@ using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Resource;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.LayoutProperties;
-using Mellero.Common.Rom.Map;
-using Mellero.Common.Rom.SceneScript;
-using static Mellero.Engine.AttackControl;
+using static Mellero.Common.Rom.LayoutProperties;
+using static Mellero.Common.Rom.Map;
 using static Mellero.Engine.BattleEnum;
 using static Mellero.Engine.MapScene;
 

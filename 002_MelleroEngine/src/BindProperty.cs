@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+
 namespace Mellero.Engine
 {
     /// <summary>
@@ -48,10 +51,21 @@ namespace Mellero.Engine
             Action = action;
             GameState = gameState;
         }
+
+        public static string InputIdToName(InputIds id)
+        {
+            return id == InputIds.NONE ? "" : id.ToString();
+        }
     }
 
     public class BindPropertyGenerator
     {
+        // A pad binding is stored by its InputIds name; anything else is NONE.
+        public static BindProperty.InputIds ConvertString2PadCode(string name)
+        {
+            return System.Enum.TryParse(name, out BindProperty.InputIds id) ? id : BindProperty.InputIds.NONE;
+        }
+
         /// <summary>
         /// Keyboard keys by their virtual-key code; the device sees key code + 0x0067 as its INPUTID.
         /// </summary>
@@ -156,6 +170,10 @@ namespace Mellero.Engine
         }
     }
 
+    /// <summary>
+    /// The player's bindings: for each category, device and action (a button), the input names in
+    /// slots 0, 1, ...; the keys are "category/device/action/slot".
+    /// </summary>
     public class InputBindings
     {
         public enum Category
@@ -171,6 +189,64 @@ namespace Mellero.Engine
             Key,
             Pad,
             PAD_HOLD,
+        }
+
+        public Dictionary<string, string> names = new Dictionary<string, string>();
+
+        static string key(Category category, Device device, int action, int slot)
+        {
+            return $"{category}/{device}/{action}/{slot}";
+        }
+
+        public InputBindings Clone()
+        {
+            return new InputBindings() { names = new Dictionary<string, string>(names) };
+        }
+
+        public void Clear()
+        {
+            names.Clear();
+        }
+
+        // Null when nothing is bound there.
+        public string GetInputName(Category category, Device device, int action, int slot)
+        {
+            return names.TryGetValue(key(category, device, action, slot), out var name) ? name : null;
+        }
+
+        // A null name removes the binding.
+        public void SetInputName(Category category, Device device, int action, int slot, string name)
+        {
+            if (name == null)
+                names.Remove(key(category, device, action, slot));
+            else
+                names[key(category, device, action, slot)] = name;
+        }
+
+        // Where the name is already bound in the same category and device, that place gets this
+        // place's old input, so one input never presses two actions.
+        public void SetInputNameWithSwap(Category category, Device device, int action, int slot, string name)
+        {
+            var prefix = $"{category}/{device}/";
+            var other = names.FirstOrDefault(x => x.Key.StartsWith(prefix) && x.Value == name).Key;
+            if (other != null)
+            {
+                var old = GetInputName(category, device, action, slot);
+                if (old == null)
+                    names.Remove(other);
+                else
+                    names[other] = old;
+            }
+            SetInputName(category, device, action, slot, name);
+        }
+
+        // Binds the name in the action's first free slot.
+        public void AddInputName(Category category, Device device, int action, string name)
+        {
+            int slot = 0;
+            while (GetInputName(category, device, action, slot) != null)
+                slot++;
+            SetInputName(category, device, action, slot, name);
         }
     }
 }

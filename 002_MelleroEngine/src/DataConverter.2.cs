@@ -152,7 +152,7 @@ namespace Mellero.Engine
 				(0f, 1f)
 			};
 
-			foreach (var map in catalog.getFilteredItemList<Map>())
+			foreach (Map map in catalog.getFilteredItemList<Map>())
 			{
 				var mapEvents = new List<(EventRef mapEvent, Event evt)>();
 				foreach (var mapEvent in map.getEvents())
@@ -317,7 +317,7 @@ namespace Mellero.Engine
 						sgbCatalog.loadSgr(stream, Catalog.OVERWRITE_RULES.INORDER, true);
 					}
 
-					foreach (var map in sgbCatalog.getFilteredItemList<Map>())
+					foreach (Map map in sgbCatalog.getFilteredItemList<Map>())
 					{
 						// Maps already in the catalog are left untouched, so running the
 						// conversion again neither duplicates nor re-levels them.

@@ -535,8 +535,8 @@ namespace Mellero.Engine
                                             // signature must resolve to a GfxResourceBase.
                                             resourceGfx = Catalog.createItem(Catalog.getTypeFromSignature((short)4392)) as Mellero.Common.Resource.GfxResourceBase;
 
-                                            resourceGfx.Name = newName;
-                                            resourceGfx.category = saset.getCategory(null);
+                                            resourceGfx.name = newName;
+                                            resourceGfx.category = saset.category;
                                             resourceGfx.gfxResourceId.setResource(saset);
                                             items.Add(resourceGfx);
                                             catalog.addItem(resourceGfx, Catalog.OVERWRITE_RULES.OVERWRITE);

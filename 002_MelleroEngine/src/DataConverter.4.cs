@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Mellero.Common.GameStory;
 using Mellero.Common.Resource;
 using Mellero.Common.Rom;
 

@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Mellero.Common.Rom;
 
 namespace Mellero.Engine {
 

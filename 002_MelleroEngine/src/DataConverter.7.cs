@@ -5,7 +5,6 @@ namespace Mellero.Engine
     using System.Linq;
     using Microsoft.Xna.Framework;
     using Mellero.Common;
-    using Mellero.Common.EventCommand;
     using Mellero.Common.GameData;
     using Mellero.Common.Resource;
     using Mellero.Common.Rom;

@@ -358,14 +358,14 @@ namespace Mellero.Engine {
 		/// number either way. For example, maps numbered 3, 7 and 3 give keys 3 (two maps) and 7
 		/// (one map), and maxMapNumber 7.
 		/// </summary>
-		private static Dictionary<int, List<Map>> GetMapsByNumber(out int maxMapNumber, ref ch context) {
+		private static Dictionary<int, List<Map>> createMapDictionary(out int maxMapNumber, Common.Catalog catalog) {
 			// The out value must be assigned before any return, and -1 stays below every number a
 			// map can carry, so the first map always raises it.
 			maxMapNumber = -1;
 
 			var mapsByNumber = new Dictionary<int, List<Map>>();
 
-			foreach (var map in context.catalog.getFilteredItemList<Map>()) {
+			foreach (Map map in catalog.getFilteredItemList<Map>()) {
 				// The maximum is tracked in the same pass as the grouping so the catalog is walked
 				// only once. Numbers that are never used leave gaps that do not show up as keys.
 				if (maxMapNumber < map.MapNumber) {

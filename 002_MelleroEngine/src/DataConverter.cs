@@ -1,8 +1,6 @@
-using Microsoft.CodeAnalysis.Diagnostics;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Device.Location;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
@@ -10,31 +8,8 @@ using System.Numerics;
 using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.BasePreset;
-using Mellero.Common.Rom.Font;
-using Mellero.Common.Rom.LayoutProperties;
-using Mellero.Common.Rom.Tag;
-using Mellero.Common.Rom.TextOption;
-using Mellero.Common.Rom.TextPanel;
-using Mellero.Common.Rom.TextPanel.Decoration;
-using Mellero.Common.Rom.TextPanel.Effect;
-using Mellero.Common.Rom.TextPanel.Effect.Fade;
-using Mellero.Common.Rom.TextPanel.Effect.Glitch;
-using Mellero.Common.Rom.TextPanel.Effect.Horror;
-using Mellero.Common.Rom.TextPanel.Effect.Neon;
-using Mellero.Common.Rom.TextPanel.Effect.RGB;
-using Mellero.Common.Rom.TextPanel.Effect.Rub;
-using Mellero.Common.Rom.TextPanel.Effect.Shift;
-using Mellero.Common.Rom.TextPanel.Effect.Shine;
-using Mellero.Common.Rom.TextPanel.Effect.Sway;
-using Mellero.Common.Rom.TextPanel.Effect.Typing;
-using Mellero.Common.Rom.TextPanel.Effect.Wave;
-using Mellero.Common.Rom.TextPanel.Effect.Zaza;
-using Mellero.Common.Rom.TextPanel.Fill;
-using Mellero.Common.Rom.TextPanel.Outline;
-using Mellero.Common.Rom.TextPanel.Shadow;
-using Mellero.Common.Rom.TextPanel.TextLimit;
-using Mellero.Common.ThirdPersonView;
+using static Mellero.Common.Rom.BasePreset;
+using static Mellero.Common.Rom.LayoutProperties;
 using static Mellero.Common.Rom.BasePreset.BasePresetSettings;
 using static Mellero.Common.Rom.Condition;
 using static Mellero.Common.Rom.Job;
@@ -43,6 +18,7 @@ using static Mellero.Common.Rom.NItem;
 using static Mellero.Common.Rom.NSkill;
 using static Mellero.Common.Rom.NSkill.SuccessfulEffectSettings.ECallTypeFlags;
 using LNode = Mellero.Common.Rom.LayoutProperties.LayoutNode;
+using Resource = Mellero.Common.Resource;
 
 namespace Mellero.Engine
 {
@@ -98,7 +74,7 @@ namespace Mellero.Engine
 			foreach (Resource.Character character in catalog.getFilteredItemList(typeof(Resource.Character), true))
 			{
 				MessagePump.Pump();
-				if (character.getDisplayType() == Resource.Character2DAnimSet.DisplayType._2D)
+				if (Catalog.sLoadRomVersion < 52 && character.getDisplayType() == Resource.Character2DAnimSet.DisplayType._2D)
 				{
 					// Rewrites the rows of a 2D character sheet in place and overwrites the image
 					// file on disk. Source row "count" is drawn into destination row order[count].
@@ -120,7 +96,7 @@ namespace Mellero.Engine
 						using (Bitmap originalBitmap = new Bitmap(anim.path))
 						{
 							bmp = new Bitmap(originalBitmap.Width, originalBitmap.Height);
-							using (Graphics g = Graphics.FromImage(bmp))
+							using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bmp))
 							{
 								var commonOrder = new int[] { 2, 0, 1, 3 };
 								var directionOrder = new int[] { 4, 5, 6, 7, 0, 1, 2, 3 };
@@ -638,7 +614,7 @@ namespace Mellero.Engine
 								if (script != null)
 								{
 									// リアクションは未設定時トリガーなしにする
-									script.trigger = Script.Trigger.None;
+									script.trigger = Script.Trigger.NOTHING;
 								}
 							}
 						}
@@ -652,7 +628,7 @@ namespace Mellero.Engine
 				convertContorlAndEventProperty(catalog);
 				if (Util.isLowerEditorVersion(lastEditorVersion, new Util.EditorVersion(1, 2, 4, 0)))
 				{
-					gameSettings.UseLevelDependenceOfBattleRewards = false;
+					gameSettings.useLevelDependenceOfBattleRewards = false;
 				}
 
 				convertPositionWithPositionTag(catalog);

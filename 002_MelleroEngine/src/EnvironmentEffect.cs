@@ -2,6 +2,7 @@ using SharpBrimeTix;
 using SharpZalvabexMath;
 using Mellero.Common;
 using Mellero.Common.Resource;
+using Mellero.Common.Rom;
 
 using Vector3 = SharpZalvabexMath.Vector3;
 using Vector4 = SharpZalvabexMath.Vector4;

@@ -1,4 +1,3 @@
-using Billboard;
 using Microsoft.Xna.Framework;
 using SharpZalvabexPhysics;
 using System;

@@ -1,10 +1,6 @@
 using SharpZalvabexMath;
-using SharpZalvabexInput;
 using SharpBrimeTix;
-using SharpZalvabexImage;
-using SharpZalvabexFramework;
 
-using Key = SharpZalvabexInput.Key;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 using Texture = Mellero.Common.Resource.Texture;
 using Attribute = Mellero.Common.Rom.Attribute;
@@ -17,7 +13,6 @@ using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
 using Mellero.Common.Resource;
-using Mellero.Engine.common;
 using static Mellero.Common.Rom.GameContentParser;
 
 namespace Mellero.Engine
@@ -685,7 +680,7 @@ namespace Mellero.Engine
         public string SetConditionName(Dictionary<Guid, Hero.ConditionInfo> conditionInfoDic, int getIndex = -1)
         {
             if (conditionInfoDic.Count > 0) {
-                var condition = GameContentCreatorSub.GameContentGetter.GetRomList<Condition>();
+                var condition = GameContentCreatorSub.GameContentGetter.GetRomList<Condition>().ToList();
                 int conditionIndex = 0;
                 for (int num = 0; num < condition.Count; num++) {
                     if (conditionInfoDic.ContainsKey(condition[num].guId)) {
@@ -712,7 +707,7 @@ namespace Mellero.Engine
         public bool SetConditionIconThumbnail(RenderContent inResult, Dictionary<Guid, Hero.ConditionInfo> conditionInfoDic, int getIndex = -1)
         {
             if (conditionInfoDic.Count > 0) {
-                var condition = GameContentCreatorSub.GameContentGetter.GetRomList<Condition>();
+                var condition = GameContentCreatorSub.GameContentGetter.GetRomList<Condition>().ToList();
                 int conditionIndex = 0;
                 for (int num = 0; num < condition.Count; num++) {
                     if (conditionInfoDic.ContainsKey(condition[num].guId)) {
@@ -1327,8 +1322,8 @@ namespace Mellero.Engine
                     hero.power + statusEffect.attack,
                     hero.elementAttack,
                     hero.vitality + statusEffect.defense,
-                    hero.evasionBase,
-                    hero.dexterityBase,
+                    Math.Min(100, hero.dexterityBase),
+                    Math.Min(100, hero.evasionBase),
                     hero.critical,
                     cast.money * displayLevel,
                     hero.maxLevel,

@@ -29,7 +29,7 @@ namespace Mellero.Engine
 
             // The panel's origin is forced to TOP_LEFT, which overwrites the setting in the shared
             // MenuItem.
-            menuItem.origin = MenuSettings.MenuItem.Origin.TOP_LEFT;
+            menuItem.origin = MenuSettings.MenuItem.Origin.TopLeft;
             imageRenderObject = new ImageRenderer(gameMain,
                                                   catalog,
                                                   menuItem.guid,

@@ -74,7 +74,7 @@ namespace Mellero.Engine
             }
         }
 
-        static List<BindProperty> DefaultBindings()
+        internal static List<BindProperty> DefaultBindings()
         {
             var result = new List<BindProperty>();
             // key, buttons while walking, buttons in menus
@@ -107,6 +107,24 @@ namespace Mellero.Engine
                     result.Add(new BindProperty(key, menu, GameState.MENU));
             }
             return result;
+        }
+
+        // Rebinds the keys: to the system data's bindings, or to the defaults.
+        public static void Initialize(GameMain gameMain, bool useDefaults)
+        {
+            var bindings = useDefaults ? DefaultBindings() : InputCore.GetBindProperties(gameMain.data.system.inputBindings);
+            property = new InputProperty(bindings, DEFAULT_DEADZONE, DEFAULT_DEADZONE, DEFAULT_DEADZONE, DEFAULT_DEADZONE, DEFAULT_DEADZONE, DEFAULT_DEADZONE);
+            foreach (var key in bindings.Select(x => x.Key).Distinct())
+            {
+                try
+                {
+                    controller.addInput(key.ToString(), 0, (SharpZalvabexIO.INPUTID)(0x0067 + key), 1.0f);
+                }
+                catch (ArgumentException)
+                {
+                    // already read by the controller
+                }
+            }
         }
 
         public static void Update()
@@ -169,7 +187,8 @@ namespace Mellero.Engine
                 if (bp.GameState == gameState && (bp.Action & key) != KeyStates.NONE)
                     axis = Math.Max(axis, controller.getValue(bp.Key.ToString()));
             }
-            return axis;
+            // As a stick's axes: left and down are the negative halves.
+            return (key & (KeyStates.LEFT | KeyStates.DOWN)) != KeyStates.NONE ? -axis : axis;
         }
 
         // Movement axes are the left stick's.

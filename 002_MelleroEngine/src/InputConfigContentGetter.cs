@@ -6,8 +6,6 @@ using Mellero.Common.GameData;
 using Mellero.Common.Rom;
 using Mellero.Common;
 using Mellero.Common.Resource;
-using Mellero.Engine.GameMap;
-using SharpZalvabexInput;
 using static Mellero.Common.Rom.GameContentParser.CachedResult;
 using static Mellero.Common.Rom.GameContentParser;
 
@@ -35,7 +33,7 @@ namespace Mellero.Engine
                 {
                     // Only gamepad names are stored as raw codes; keyboard names are returned as
                     // they are.
-                    if (device == InputBindings.Device.PAD || device == InputBindings.Device.PAD_HOLD)
+                    if (device == InputBindings.Device.Pad || device == InputBindings.Device.PAD_HOLD)
                     {
                         BindProperty.InputIds id = BindPropertyGenerator.ConvertString2PadCode(bindName);
                         // When the code is unknown or has no display name, the raw bound string is
@@ -82,13 +80,13 @@ namespace Mellero.Engine
                 switch (content.type)
                 {
                     case ContentType.KeyBindName:       // キー操作情報変数
-                        return GetVal(content, InputBindings.Category.BUTTON, InputBindings.Device.KEYBOARD);
+                        return GetVal(content, InputBindings.Category.BUTTON, InputBindings.Device.Key);
                     case ContentType.PadBindName:       // パッド操作情報変数
-                        return GetVal(content, InputBindings.Category.BUTTON, InputBindings.Device.PAD);
+                        return GetVal(content, InputBindings.Category.BUTTON, InputBindings.Device.Pad);
                     case ContentType.DirectionKeyBindName:      // 方向キー操作情報変数
-                        return GetVal(content, InputBindings.Category.DIRECTION, InputBindings.Device.KEYBOARD);
+                        return GetVal(content, InputBindings.Category.DIRECTION, InputBindings.Device.Key);
                     case ContentType.DirectionPadBindName:      // 方向パッド操作情報変数
-                        return GetVal(content, InputBindings.Category.DIRECTION, InputBindings.Device.PAD);
+                        return GetVal(content, InputBindings.Category.DIRECTION, InputBindings.Device.Pad);
                     default:
                         return "";
                 }

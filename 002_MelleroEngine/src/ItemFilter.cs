@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SharpDX;
 using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.Script;
-using Mellero.Engine.TweenAnimation;
+using static Mellero.Common.Rom.Script;
+using static Mellero.Common.Rom.MenuSettings.MenuItem;
 
 namespace Mellero.Engine
 {

@@ -973,7 +973,7 @@ namespace Mellero.Engine
             return false;
         }
 
-        public void ConfigureContentProperty(int maximumContent)
+        public void ConfigureContentProperty(int maximumContent = -1)
         {
             foreach (var renderObject in renderObjects)
             {
@@ -1181,7 +1181,7 @@ namespace Mellero.Engine
             return menuContainers[menuContainerIndex].MovedPage();
         }
 
-        public int GetMaximumSelectIndex(int menuContainerIndex)
+        public int GetMaximumSelectIndex(int menuContainerIndex = 0)
         {
             if (menuContainerIndex >= menuContainers.Count) return 0;
             var menuContainer = menuContainers[menuContainerIndex];
@@ -1577,7 +1577,7 @@ namespace Mellero.Engine
                 double spinVal = 0;
                 // A missing variable, or one that does not parse, leaves res false, and the
                 // variable is then seeded from the spin panel below.
-                var res = spinVar?.tryParseDouble(ref spinVal) ?? false;
+                var res = spinVar?.tryParseDouble(out spinVal) ?? false;
                 if(res) {
                     // The variable wins when it parses. The cast truncates toward zero, so 3.7
                     // shows as 3 and -2.5 as -2.
@@ -1848,7 +1848,7 @@ namespace Mellero.Engine
             foreach (var renderObject in renderObjects)
             {
                 var tag = renderObject.GetTagTelop();
-                if (tag == AbstractRenderObject.TagTelop.Background && useBacground == false)
+                if (tag == AbstractRenderObject.TagTelop.TelopBackgroung && useBacground == false)
                 {
                     skipDrawIndices.Add(index);
                 }

@@ -102,12 +102,13 @@ namespace Mellero.Engine {
         }
 
         /// <summary>
-        /// Leaves FilteredItemStacks, FilteredItems and the cached encyclopedia lists untouched.
+        /// Leaves the cached encyclopedia lists untouched.
         /// </summary>
         internal void ClearList() {
             this.FilteredCasts = null;
             this.FilteredHeros = null;
-            this.FilteredCasts = null;
+            this.FilteredItemStacks = null;
+            this.FilteredItems = null;
             this.FilteredSkills = null;
         }
 

@@ -441,7 +441,7 @@ namespace Mellero.Engine
         /// <summary>
         /// In the branch that hides here, the parent's container is shown again and this layout
         /// plus all its children are hidden, with no further search. Otherwise the search moves on
-        /// down the chain, and immediate is not passed on to the child.
+        /// down the chain.
         /// </summary>
         public void HideFreeLayout(Guid layoutGuid, bool hideAll, bool immediate = false)
         {
@@ -464,7 +464,7 @@ namespace Mellero.Engine
                 }
             }
             if (NextlayoutManager != null) {
-                NextlayoutManager.HideFreeLayout(layoutGuid, hideAll);
+                NextlayoutManager.HideFreeLayout(layoutGuid, hideAll, immediate);
             }
         }
 
@@ -581,7 +581,7 @@ namespace Mellero.Engine
             LayoutNode node = this.catalog.getLayoutProperties().AllLayoutNodes.FirstOrDefault(x => x.MenuSettings.guId == selectOpenMenuGuid);
             // The child shares this manager's GameContent and SelectProp instances, so selections
             // made in the child can be seen by the parent.
-            NextlayoutManager = new LayoutManager(this.GameMain, catalog, selectOpenMenuGuid, actionType, this.GameContent, this.SelectProp, initializeLayoutState);
+            NextlayoutManager = new LayoutManager(this.GameMain, catalog, selectOpenMenuGuid, actionType, this.GameContent, this.SelectProp, initializeLayoutState: initializeLayoutState);
             // A null drawer means the GUID matched no layout node, so the half-built child is
             // thrown away.
             if (NextlayoutManager.LayoutDrawer == null) {
@@ -913,10 +913,10 @@ namespace Mellero.Engine
             // SortType are copied for every usage.
             if (LayoutNode.Usage == LayoutNode.UsageInGame.PARTY_LIST || 
                 LayoutNode.Usage == LayoutNode.UsageInGame.MENU_SORT ||
-                LayoutNode.Usage == LayoutNode.UsageInGame.SHOP_SELL ||
+                LayoutNode.Usage == LayoutNode.UsageInGame.ShopSell ||
                 LayoutNode.Usage == LayoutNode.UsageInGame.SHOP_SELL_KEY_ITEM ||
-                LayoutNode.Usage == LayoutNode.UsageInGame.INN ||
-                LayoutNode.Usage == LayoutNode.UsageInGame.TRASH_ITEM ||
+                LayoutNode.Usage == LayoutNode.UsageInGame.Inn ||
+                LayoutNode.Usage == LayoutNode.UsageInGame.TrashItem ||
                 LayoutNode.Usage == LayoutNode.UsageInGame.ALBUM ||
                 LayoutNode.Usage == LayoutNode.UsageInGame.RECIPE_PRODUCT) {
                 AutoSort = layoutNode.AutoSort;

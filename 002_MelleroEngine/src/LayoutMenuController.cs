@@ -725,7 +725,7 @@ namespace Mellero.Engine
             // of as a plain layout.
             if (node.Usage == LayoutProperties.LayoutNode.UsageInGame.ItemMenu && usage == LayoutProperties.LayoutNode.UsageInGame.LoadSelect)
             {
-                eventLayout = new LayoutManager(GameMain, catalog, node.Guid, MenuSettings.MenuItem.ActionType.LoadSelect, false, false);
+                eventLayout = new LayoutManager(GameMain, catalog, node.Guid, MenuSettings.MenuItem.ActionType.Load, false, false);
             }
             else
             {

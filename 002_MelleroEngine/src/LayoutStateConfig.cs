@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
 using Mellero.Engine;
 
 namespace Mellero.Engine
@@ -78,8 +78,8 @@ internal class LayoutStateConfig : AbstractLayoutState
                 MenuItem.ActionType.MESSAGE_AUTO_FORWARDING,
                 MenuItem.ActionType.SOUND_CONFIG,
                 MenuItem.ActionType.QUALITY_OF_LIFE,
-                MenuItem.ActionType.SAVE,
-                MenuItem.ActionType.LOAD,
+                MenuItem.ActionType.Save,
+                MenuItem.ActionType.Load,
                 MenuItem.ActionType.OPEN_TOAST_NOTICE_TYPE,
                 MenuItem.ActionType.EXIT_TO_TITLE,
             }

@@ -130,6 +130,11 @@ namespace Mellero.Engine
         {
             { Common.Rom.LayoutProperties.LayoutNode.UsageInGame.None, (manager) => { return new LayoutStateMenu(manager); } },
             { Common.Rom.LayoutProperties.LayoutNode.UsageInGame.Menu, (manager) => { return new LayoutStateMenu(manager); } },
+            { Common.Rom.LayoutProperties.LayoutNode.UsageInGame.Root, (manager) => { return new LayoutStateMenu(manager); } },
+            { Common.Rom.LayoutProperties.LayoutNode.UsageInGame.ItemMenu, (manager) => { return new LayoutStateSaveSelect(manager); } },
+            { Common.Rom.LayoutProperties.LayoutNode.UsageInGame.EquipmentItem, (manager) => { return new LayoutStateItemSelect(manager); } },
+            { Common.Rom.LayoutProperties.LayoutNode.UsageInGame.Shop, (manager) => { return new LayoutStateShopSelect(manager); } },
+            { Common.Rom.LayoutProperties.LayoutNode.UsageInGame.ItemTrash, (manager) => { return new LayoutStateItemTrash(manager); } },
             { Common.Rom.LayoutProperties.LayoutNode.UsageInGame.ItemSelectDirect, (manager) => { return new LayoutStateItemSelectDirect(manager); } },
             { Common.Rom.LayoutProperties.LayoutNode.UsageInGame.ItemTarget, (manager) => { return new LayoutStateItemTarget(manager); } },
             { Common.Rom.LayoutProperties.LayoutNode.UsageInGame.SkillSelectUser, (manager) => { return new LayoutStateSkillSelectUser(manager); } },

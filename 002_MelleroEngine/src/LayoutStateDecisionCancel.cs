@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Mellero.Common.Rom;
-using Mellero.Common.Save;
-using Mellero.Engine.Graphics.Layout.LayoutParts;
+using static Mellero.Engine.Graphics.Layout.LayoutParts;
 
 namespace Mellero.Engine {
     /// <summary>

@@ -1,5 +1,5 @@
 using System.Linq;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
 
 namespace Mellero.Engine
 {

@@ -6,7 +6,7 @@ using Mellero.Common.GameData;
 using static Mellero.Common.GameData.Party;
 using Mellero.Common.Resource;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
 using Mellero.Engine;
 
 namespace Mellero.Engine
@@ -256,7 +256,7 @@ internal class LayoutStateEquipmentSelectItem : AbstractLayoutState
     {
         for (int i = 0; i < LayoutDrawer.RenderObjectsCount; i++)
         {
-            if (LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.LIST_CONTAINER, i))
+            if (LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.MenuContainer, i))
             {
                 LayoutDrawer.ConfigureContentProperty(items.Count, i);
             }
@@ -366,7 +366,7 @@ internal class LayoutStateEquipmentSelectItem : AbstractLayoutState
                 break;
 
             // This category takes weapons together with body armor.
-            case ItemType.ALL_ARMOR:
+            case ItemType.ARMOR_ALL:
                 foreach (var item in s.Where(
                                             i =>
                                                 i.item.IsWeapon ||

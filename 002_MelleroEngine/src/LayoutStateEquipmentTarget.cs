@@ -98,7 +98,7 @@ namespace Mellero.Engine
         {
             for (int index = 0; index < LayoutDrawer.RenderObjectsCount; index++)
             {
-                if (LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.List, index))
+                if (LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.MenuContainer, index))
                 {
                     LayoutDrawer.ConfigureContentProperty(items.FilteredHeros.Count, index);
                 }

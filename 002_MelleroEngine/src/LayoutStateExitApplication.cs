@@ -3,7 +3,7 @@ using System.Linq;
 using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
 using Mellero.Engine;
 
 namespace Mellero.Engine
@@ -63,7 +63,7 @@ internal class LayoutStateExitApplication : AbstractLayoutState
             shouldExitApplication = true;
             return true;
         }
-        else if (type == MenuItem.ActionType.CANCEL)
+        else if (type == MenuItem.ActionType.Cancel)
         {
             Audio.PlaySound(GameMain.se.cancel, 0, 1, 1, Audio.SoundType.Normal);
             BackToPrevious();
@@ -117,7 +117,7 @@ internal class LayoutStateExitApplication : AbstractLayoutState
         return GetAvailableLayoutActions(false, true).Concat(
             new List<MenuItem.ActionType>
             {
-                MenuItem.ActionType.EXIT_TO_DESKTOP, MenuItem.ActionType.CANCEL
+                MenuItem.ActionType.EXIT_TO_DESKTOP, MenuItem.ActionType.Cancel
             }
         );
     }

@@ -1,7 +1,7 @@
 using System.Linq;
 using Mellero.Common;
 using Mellero.Common.Resource;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
 using Mellero.Engine;
 
 namespace Mellero.Engine

@@ -1,9 +1,7 @@
 using System;
 using Mellero.Common;
-using Mellero.Common.GameData.Actor;
-using Mellero.Common.GameData.Party;
+using static Mellero.Common.GameData.Party;
 using Mellero.Common.Rom;
-using Mellero.Engine.FileStocker;
 
 namespace Mellero.Engine {
     internal class LayoutStateItemDictionary : AbstractLayoutState {
@@ -64,7 +62,7 @@ namespace Mellero.Engine {
 
         protected override void ConfigureContentPropertyCallBack() {
             for (int i = 0; i < LayoutDrawer.RenderObjectsCount; i++) {
-                if (LayoutDrawer.ContainLayoutType(Common.Rom.MenuSettings.MenuItem.LayoutType.SUB_MENU, i)) {
+                if (LayoutDrawer.ContainLayoutType(Common.Rom.MenuSettings.MenuItem.LayoutType.MenuContainer, i)) {
                     LayoutDrawer.ConfigureContentProperty(items.FilteredItems.Count, i);
                 }
             }

@@ -183,14 +183,14 @@ namespace Mellero.Engine
             // UI上の表記用
             for (int index = 0; index < LayoutDrawer.RenderObjectsCount; index++)
             {
-                if (LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.List, index))
+                if (LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.MenuContainer, index))
                 {
                     LayoutDrawer.ConfigureContentProperty(items.Count, index);
                 }
             }
 
             // SelectPartyとする
-            LayoutDrawer.ConfigureContentProperty(GameMain.data.party.PlayerCount, useMaxSelectCount: true, specifiedText: SpecialTextRenderer.SpecialTexts.Party);
+            LayoutDrawer.ConfigureContentProperty(GameMain.data.party.PlayerCount, true, SpecialTextRenderer.SpecialTexts.Party);
         }
 
         protected override void ChangeRenderStatusCallBack()

@@ -153,7 +153,7 @@ namespace Mellero.Engine
         {
             for (int index = 0; index < LayoutDrawer.RenderObjectsCount; index++)
             {
-                if (LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.List, index))
+                if (LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.MenuContainer, index))
                 {
                     LayoutDrawer.ConfigureContentProperty(items.FilteredHeros.Count, index);
                 }
@@ -170,7 +170,7 @@ namespace Mellero.Engine
             {
                 // UseItem in checker mode only tests whether the item applies; heroes it fails for
                 // are greyed out.
-                if (ActionEffecter.UseItem(GameMain, items.FilteredHeros[i], SelectProperty.SelectItem, checker: true)) continue;
+                if (ActionEffecter.UseItem(GameMain, items.FilteredHeros[i], SelectProperty.SelectItem, isTry: true)) continue;
                 RenderStatus.indices.Add(i);
             }
 

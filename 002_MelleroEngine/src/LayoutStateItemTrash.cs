@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mellero.Common;
-using Mellero.Common.GameData.Party;
+using static Mellero.Common.GameData.Party;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.MenuSettings.MenuItem;
-using Mellero.Engine.FileStocker;
+using static Mellero.Common.Rom.MenuSettings.MenuItem;
 
 namespace Mellero.Engine {
     public class LayoutStateItemTrash : AbstractLayoutState {
@@ -133,7 +132,7 @@ namespace Mellero.Engine {
 
         protected override void ConfigureContentPropertyCallBack() {
             for (int i = 0; i < LayoutDrawer.RenderObjectsCount; i++) {
-                if (LayoutDrawer.ContainLayoutType(Common.Rom.MenuSettings.MenuItem.LayoutType.SUB_MENU, i)) {
+                if (LayoutDrawer.ContainLayoutType(Common.Rom.MenuSettings.MenuItem.LayoutType.MenuContainer, i)) {
                     LayoutDrawer.ConfigureContentProperty(items.Count, i);
                 }
             }

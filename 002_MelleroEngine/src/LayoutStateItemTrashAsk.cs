@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Mellero.Common.Rom.MenuSettings.MenuItem;
+using static Mellero.Common.Rom.MenuSettings.MenuItem;
 
 
 namespace Mellero.Engine {

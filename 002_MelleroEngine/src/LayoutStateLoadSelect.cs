@@ -2,7 +2,8 @@ using System;
 using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
+using static Mellero.Engine.AbstractRenderObject;
 
 namespace Mellero.Engine
 {
@@ -98,7 +99,7 @@ namespace Mellero.Engine
             // Only containers with a LAYOUT_SAVE layout are sized to saveSlotNum entries.
             for (int containerIndex = 0; containerIndex < LayoutDrawer.RenderObjectsCount; ++containerIndex)
             {
-                if (!LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.LAYOUT_SAVE, containerIndex))
+                if (!LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.MenuContainer, containerIndex))
                     continue;
                 LayoutDrawer.ConfigureContentProperty(this.GameMain.catalog.getGameSettings(true).saveSlotNum, containerIndex);
             }

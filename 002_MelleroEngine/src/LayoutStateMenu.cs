@@ -1,5 +1,5 @@
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
 using System.Linq;
 
 namespace Mellero.Engine
@@ -114,7 +114,7 @@ namespace Mellero.Engine
 		{
 			for (int i = 0; i < this.LayoutDrawer.RenderObjectsCount; i++)
 			{
-				if (this.LayoutDrawer.ContainLayoutType(Mellero.Common.Rom.MenuSettings.MenuItem.LayoutType.TextRenderer, i))
+				if (this.LayoutDrawer.ContainLayoutType(Mellero.Common.Rom.MenuSettings.MenuItem.LayoutType.RenderContainer, i))
 				{
 					// menuContent is taken from the last text renderer that has one. Select and
 					// the variable lookups use that value.

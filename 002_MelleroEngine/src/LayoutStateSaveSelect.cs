@@ -89,7 +89,7 @@ namespace Mellero.Engine {
 
         protected override void ConfigureContentPropertyCallBack() {
             for (int i = 0; i < LayoutDrawer.RenderObjectsCount; i++) {
-                if (LayoutDrawer.ContainLayoutType(Common.Rom.MenuSettings.MenuItem.LayoutType.SAVE, i)) {
+                if (LayoutDrawer.ContainLayoutType(Common.Rom.MenuSettings.MenuItem.LayoutType.MenuContainer, i)) {
                     LayoutDrawer.ConfigureContentProperty(GameMain.catalog.getGameSettings().saveSlotNum, i);
                 }
             }
@@ -125,7 +125,7 @@ namespace Mellero.Engine {
                 // Decide.
                 base.RenderStatus.indices.Add(0);
             }
-            this.LayoutDrawer.ChangeSubMenuContainerRenderStatus(base.RenderStatus);
+            this.LayoutDrawer.ChangeSubMenuContainerRenderStatus(base.RenderStatus, false);
         }
 
         public override System.Collections.Generic.IEnumerable<Common.Rom.MenuSettings.MenuItem.ActionType> GetAvailableLayoutActions() {

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using Mellero.Common;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
 
 namespace Mellero.Engine
 {
@@ -136,7 +136,7 @@ namespace Mellero.Engine
         {
             for (int i = 0; i < this.LayoutDrawer.RenderObjectsCount; i++)
             {
-                if (this.LayoutDrawer.ContainLayoutType(MenuSettings.MenuItem.LayoutType.SavedData, i))
+                if (this.LayoutDrawer.ContainLayoutType(MenuSettings.MenuItem.LayoutType.MenuContainer, i))
                 {
                     // 親要素がセーブ画面じゃないとエラーになる
                     this.LayoutDrawer.ConfigureContentProperty(this.GameMain.catalog.getGameSettings().saveSlotNum, i);

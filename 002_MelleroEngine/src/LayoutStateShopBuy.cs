@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mellero.Common.Rom;
-using Mellero.Engine.LayoutDesign;
-using Mellero.Engine.LayoutDesign.LayoutDesignRenders;
+using static Mellero.Common.Rom.MenuSettings;
+using static Mellero.Engine.AbstractRenderObject;
 
 namespace Mellero.Engine
 {
@@ -179,7 +179,7 @@ namespace Mellero.Engine
 
             for (int i = 0; i < LayoutDrawer.RenderObjectsCount; i++)
             {
-                if (LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.List, i))
+                if (LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.MenuContainer, i))
                 {
                     LayoutDrawer.ConfigureContentProperty(items.Count, i);
                     break;
@@ -207,7 +207,7 @@ namespace Mellero.Engine
             // 装備可能かどうか表示する
             for (int i = 0; i < LayoutDrawer.RenderObjectsCount; i++)
             {
-                if (LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.Detail, i))
+                if (LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.RenderContainer, i))
                 {
                     var renderObject = LayoutDrawer.renderObjects[i];
                     foreach (var potentialRenderer in renderObject.ParseNodes())

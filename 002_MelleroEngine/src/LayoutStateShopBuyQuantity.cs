@@ -4,7 +4,7 @@ using System.Linq;
 
 using Mellero.Common;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
 
 namespace Mellero.Engine
 {

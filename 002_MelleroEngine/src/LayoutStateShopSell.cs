@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Mellero.Common;
-using Mellero.Common.GameData.Party;
+using static Mellero.Common.GameData.Party;
 using Mellero.Common.Rom;
-using Mellero.Engine.LayoutDesign;
-using Mellero.Engine.LayoutDesign.LayoutDesignRenders;
+using static Mellero.Common.Rom.MenuSettings;
+using static Mellero.Engine.AbstractRenderObject;
 
 namespace Mellero.Engine
 {
@@ -198,7 +198,7 @@ namespace Mellero.Engine
 
             for (int i = 0; i < LayoutDrawer.RenderObjectsCount; i++)
             {
-                if (LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.List, i))
+                if (LayoutDrawer.ContainLayoutType(MenuItem.LayoutType.MenuContainer, i))
                 {
                     LayoutDrawer.ConfigureContentProperty(items.Count, i);
                     break;

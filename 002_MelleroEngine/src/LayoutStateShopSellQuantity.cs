@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using Mellero.Common.Rom;
-using Mellero.Engine.LayoutDesign;
-using Mellero.Engine.LayoutDesign.LayoutDesignRenders;
+using static Mellero.Common.Rom.MenuSettings;
+using static Mellero.Engine.AbstractRenderObject;
 
 namespace Mellero.Engine
 {

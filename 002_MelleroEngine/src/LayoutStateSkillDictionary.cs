@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Mellero.Common;
-using Mellero.Common.GameData.Actor;
-using Mellero.Common.GameData.Party;
+using static Mellero.Common.GameData.Party;
 using Mellero.Common.Rom;
-using Mellero.Engine.FileStocker;
 
 namespace Mellero.Engine {
     internal class LayoutStateSkillDictionary : AbstractLayoutState {
@@ -63,7 +61,7 @@ namespace Mellero.Engine {
 
         protected override void ConfigureContentPropertyCallBack() {
             for (int i = 0; i < LayoutDrawer.RenderObjectsCount; i++) {
-                if (LayoutDrawer.ContainLayoutType(Common.Rom.MenuSettings.MenuItem.LayoutType.SUB_MENU, i)) {
+                if (LayoutDrawer.ContainLayoutType(Common.Rom.MenuSettings.MenuItem.LayoutType.MenuContainer, i)) {
                     LayoutDrawer.ConfigureContentProperty(items.FilteredSkills.Count, i);
                 }
             }

@@ -3,7 +3,7 @@ using System.Linq;
 using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
 using Mellero.Engine.Layout;
 
 namespace Mellero.Engine
@@ -147,7 +147,7 @@ namespace Mellero.Engine
                 index++;
             }
 
-            this.LayoutDrawer.ChangeSubMenuContainerRenderStatus(this.RenderStatus);
+            this.LayoutDrawer.ChangeSubMenuContainerRenderStatus(this.RenderStatus, false);
         }
 
         public override IEnumerable<MenuItem.ActionType> GetAvailableLayoutActions()

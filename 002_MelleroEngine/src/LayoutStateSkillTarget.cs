@@ -4,7 +4,7 @@ using System.Linq;
 using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
 using Mellero.Engine;
 using Mellero.Engine.Layout;
 
@@ -311,7 +311,7 @@ namespace Mellero.Engine
                 }
             }
 
-            this.LayoutDrawer.ChangeSubMenuContainerRenderStatus(this.RenderStatus);
+            this.LayoutDrawer.ChangeSubMenuContainerRenderStatus(this.RenderStatus, false);
         }
 
 

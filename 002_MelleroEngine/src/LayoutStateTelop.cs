@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
-using Mellero.Engine.LayoutDesign;
-using Mellero.Engine.LayoutDesign.LayoutDesignRenders;
+using static Mellero.Common.Rom.MenuSettings;
+using static Mellero.Engine.AbstractRenderObject;
 
 namespace Mellero.Engine
 {

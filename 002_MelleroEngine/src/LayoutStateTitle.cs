@@ -24,7 +24,7 @@ namespace Mellero.Engine {
             this.LayoutDrawer.SetSelectIndex(0);
             // Stops at the first slot with a non-empty save date; an empty date counts as an empty
             // slot.
-            for (int i = 0; i < GameMain.instance.catalog.getGameSettings(true).SaveSlotNum; i++) {
+            for (int i = 0; i < GameMain.instance.catalog.getGameSettings(true).saveSlotNum; i++) {
                 string saveDate = Util.getSaveDate(i);
                 if (!string.IsNullOrEmpty(saveDate)) {
                     hasSaveData = true;
@@ -96,7 +96,7 @@ namespace Mellero.Engine {
                     base.RenderStatus.indices.Add(i);
                 }
             }
-            this.LayoutDrawer.ChangeSubMenuContainerRenderStatus(base.RenderStatus);
+            this.LayoutDrawer.ChangeSubMenuContainerRenderStatus(base.RenderStatus, false);
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace Mellero.Engine {
             if (!enable && !renderStatus.indices.Contains(index)) {
                 renderStatus.indices.Add(index);
             }
-            this.LayoutDrawer.ChangeSubMenuContainerRenderStatus(renderStatus);
+            this.LayoutDrawer.ChangeSubMenuContainerRenderStatus(renderStatus, false);
         }
 
         private void SetSelectItem(Common.Rom.MenuSettings.MenuItem.ActionType selectItemKind) {

@@ -8,7 +8,6 @@ using Mellero.Common.Rom;
 using Mellero.Common.Resource;
 using Mellero.Common.GameData;
 using Mellero.Common;
-using Mellero.BattleEngine;
 using Vector2 = SharpZalvabexMath.Vector2;
 using Vector3 = SharpZalvabexMath.Vector3;
 
@@ -160,7 +159,7 @@ namespace Mellero.Engine
         /// Nothing is rendered here. It only re-syncs the collider with mL2w, and only when a
         /// texture is held.
         /// </summary>
-        public override void draw(Render scn)
+        public override void Draw(Render scn)
         {
             if (mTex == null) return;
             plane.getPhysicsObject().setLocalMatrix(mL2w);

@@ -8,7 +8,6 @@ using Mellero.Common.Rom;
 using Mellero.Common.Resource;
 using Mellero.Common.GameData;
 using Mellero.Common;
-using Mellero.BattleEngine;
 
 namespace Mellero.Engine
 {

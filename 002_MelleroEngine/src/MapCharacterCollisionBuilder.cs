@@ -6,7 +6,7 @@ using SharpZalvabexPhysics;
 using Mellero.Common;
 using Mellero.Common.Resource;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.Event.Sheet;
+using static Mellero.Common.Rom.Event.Sheet;
 using xna = Microsoft.Xna.Framework;
 
 namespace Mellero.Engine

@@ -7,7 +7,7 @@ using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Resource;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.Script.Command;
+using static Mellero.Common.Rom.Script.Command;
 
 namespace Mellero.Engine
 {
@@ -670,7 +670,7 @@ namespace Mellero.Engine
                 Mellero.Common.Rom.Map.EventRef er = m.map.getEvent(i++);
                 if (er == null) { break; }
                 if (er.Visibility &&
-                    CreateMapCharacter(m, catalog, er, false) == null) { break; }
+                    CreateMapCharacter(m, catalog, er, false) == null) { continue; }
             }
         }
 
@@ -3177,7 +3177,7 @@ namespace Mellero.Engine
             {
                 case BattleEnum.BattleResultState.Win:
                 case BattleEnum.BattleResultState.Lose_Advanced_GameOver:
-                case BattleEnum.BattleResultState.RunAway:
+                case BattleEnum.BattleResultState.Escape:
                     valid = true;
                     break;
             }

@@ -3,8 +3,8 @@ using Mellero.Common;
 using Mellero.Common.Rom;
 using Mellero.Common.Resource;
 using Mellero.Common.GameData;
-using Mellero.Common.Rom.Script.Command;
-using Mellero.Common.Rom.Script.Order;
+using static Mellero.Common.Rom.Script.Command;
+using static Mellero.Common.Rom.Script.Order;
 
 namespace Mellero.Engine
 {

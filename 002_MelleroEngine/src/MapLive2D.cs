@@ -4,6 +4,7 @@ using SharpBrimeTix;
 using SharpZalvabexMath;
 using Mellero.Common;
 using Mellero.Common.Resource;
+using Texture = SharpBrimeTix.Texture;
 
 namespace Mellero.Engine
 {

@@ -23,7 +23,7 @@ namespace Mellero.Engine
 		private bool			_textureApplied = false;
 		private float			_scaleX = 1.0f;
 		private float			_scaleY = 1.0f;
-		private Texture			_appliedNativeTex = null;
+		private SharpBrimeTix.Texture	_appliedNativeTex = null;
 		/// <summary>
 		/// Recorded on the first draw. Once the listener count differs from it, the audio position
 		/// follows the world translation on every draw.

@@ -2,10 +2,10 @@ using Microsoft.Xna.Framework;
 using SharpBrimeTix;
 using System;
 using System.Collections.Generic;
-using Mellero.Common.Input;
 using Mellero.Common.Resource;
 using Mellero.Common.Rom;
 using Texture = Mellero.Common.Resource.Texture;
+using Color = Microsoft.Xna.Framework.Color;
 
 namespace Mellero.Engine
 {

@@ -6,6 +6,7 @@ using SharpZalvabexMath;
 using SharpZalvabexPhysics;
 using Mellero.Common;
 using Mellero.Common.Resource;
+using Texture = Mellero.Common.Resource.Texture;
 using static Mellero.Common.Resource.SliceAnimationSet;
 
 namespace Mellero.Engine
@@ -186,7 +187,7 @@ namespace Mellero.Engine
             }
         }
 
-        public override void draw(Render scn)
+        public override void Draw(Render scn)
         {
             // Uses a fixed step of one 60th of a second.
             draw(scn, 1.0f / 60.0f);
@@ -619,7 +620,7 @@ namespace Mellero.Engine
                 // A looping motion that ended last frame is restarted and reported as a loop.
                 // Otherwise the drawer advances by elapsed * 60 frames, and true is returned only
                 // on the frame it changes to ended.
-                if (isEndPlaying && sprite.AnimationType == Item.AnimationType.loop)
+                if (isEndPlaying && sprite.AnimationType == Item.AnimationType.RepeatLoop)
                 {
                     drawer.initialize();
                     this.update(-1.0f);

@@ -1,5 +1,5 @@
 using Mellero.Common;
-using Mellero.Common.Misc;
+using static Mellero.Common.Misc;
 using Mellero.Common.Rom;
 using Microsoft.Xna.Framework;
 using System;

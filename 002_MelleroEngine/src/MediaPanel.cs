@@ -68,33 +68,33 @@ namespace Mellero.Engine
             switch (MenuItem.origin)
             {
                 default:
-                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.LEFT_TOP:
+                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.TopLeft:
                     break;
-                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.CENTER_TOP:
+                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.TopCenter:
                     ret.X += renderSize.X * 0.5f;
                     break;
-                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.RIGHT_TOP:
+                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.TopRight:
                     ret.X += renderSize.X;
                     break;
-                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.LEFT_CENTER:
+                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.Left:
                     ret.Y += renderSize.Y * 0.5f;
                     break;
-                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.CENTER:
+                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.Center:
                     ret.X += renderSize.X * 0.5f;
                     ret.Y += renderSize.Y * 0.5f;
                     break;
-                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.RIGHT_CENTER:
+                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.Right:
                     ret.X += renderSize.X;
                     ret.Y += renderSize.Y * 0.5f;
                     break;
-                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.LEFT_BOTTOM:
+                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.BottomLeft:
                     ret.Y += renderSize.Y;
                     break;
-                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.CENTER_BOTTOM:
+                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.BottomCenter:
                     ret.X += renderSize.X * 0.5f;
                     ret.Y += renderSize.Y;
                     break;
-                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.RIGHT_BOTTOM:
+                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.BottomRight:
                     ret.X += renderSize.X;
                     ret.Y += renderSize.Y;
                     break;
@@ -395,7 +395,7 @@ namespace Mellero.Engine
                 return;
             }
 
-            switch ((Texture.Slice)pictureTexture.SliceType)
+            switch ((Texture.Slice)pictureTexture.slice)
             {
                 case Texture.Slice.Slice:
                 case Texture.Slice.X2Slice:

@@ -3,9 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Mellero.Common;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
 using static Mellero.Engine.ScrollBarRenderer;
 using RectangleF = System.Drawing.RectangleF;
+using Resource = Mellero.Common.Resource;
 
 namespace Mellero.Engine
 {
@@ -308,7 +309,7 @@ public class MenuContainer : SpriteRenderObject
 			CursorSpriteDrawWhenNotActiveAnimation	= System.Guid.Empty;
 			CursorSpriteAppearAnimation				= System.Guid.Empty;
 			CursorSpriteDisAppearAnimation			= System.Guid.Empty;
-			CursorEasingType						= Resource.NSprite.InterpolateType.LINER; 
+			CursorEasingType						= Resource.NSprite.InterpolateType.Linear; 
 			CursorEasingTime						= 0.2f;
 
 			Size						= Vector2.Zero;
@@ -316,7 +317,7 @@ public class MenuContainer : SpriteRenderObject
 			PanelOffset					= Vector2.Zero;
 			CursorOffset				= Vector2.Zero;
 			LayoutType					= MenuItem.SubItemsLayoutType.Vertical;
-			Origin						= MenuItem.Origin.TOP_LEFT;
+			Origin						= MenuItem.Origin.TopLeft;
 			UseBlinker					= true;
 			SizeOfRowOrColumn			= 1;
 		}
@@ -725,20 +726,20 @@ public class MenuContainer : SpriteRenderObject
 	{
 		if (SelectingSubContainer == null)
 		{
-			return MenuItem.ActionType.NONE;
+			return MenuItem.ActionType.None;
 		}
 
 		if (isFocused == false)
 		{
-			return MenuItem.ActionType.NONE;
+			return MenuItem.ActionType.None;
 		}
 
 		if (menuContiner != this)
 		{
-			return MenuItem.ActionType.NONE;
+			return MenuItem.ActionType.None;
 		}
 
-		return SelectingSubContainer.GetMenuItem()?.actionTypes ?? MenuItem.ActionType.NONE;
+		return SelectingSubContainer.GetMenuItem()?.actionTypes ?? MenuItem.ActionType.None;
 	}
 
 	/// <summary>
@@ -749,17 +750,17 @@ public class MenuContainer : SpriteRenderObject
 	{
 		if( UsePaging == true ) {
 			if( index >= menuSubContainers.Count ) {
-				return MenuItem.ActionType.NONE;
+				return MenuItem.ActionType.None;
 			}
-			return menuSubContainers[ index ].GetMenuItem()?.actionTypes ?? MenuItem.ActionType.NONE;
+			return menuSubContainers[ index ].GetMenuItem()?.actionTypes ?? MenuItem.ActionType.None;
 		}
 
 		MenuSubContainer container = GetSubMenuContainerAt( index );
 		if( container != null ) {
-			return container.GetMenuItem()?.actionTypes ?? MenuItem.ActionType.NONE;
+			return container.GetMenuItem()?.actionTypes ?? MenuItem.ActionType.None;
 		}
         
-        return MenuItem.ActionType.NONE;
+        return MenuItem.ActionType.None;
 	}
 
 	public override bool NeedDrawingOrigin() {
@@ -772,31 +773,31 @@ public class MenuContainer : SpriteRenderObject
 		Vector2 size = GetScaledSize();
 		switch ( MenuItem.origin )
 		{
-			case MenuItem.Origin.TOP:
+			case MenuItem.Origin.TopCenter:
 				pos.X += size.X * 0.5f;
 				break;
-			case MenuItem.Origin.TOP_RIGHT:
+			case MenuItem.Origin.TopRight:
 				pos.X += size.X;
 				break;
-			case MenuItem.Origin.LEFT:
+			case MenuItem.Origin.Left:
 				pos.Y += size.Y * 0.5f;
 				break;
-			case MenuItem.Origin.CENTER:
+			case MenuItem.Origin.Center:
 				pos.X += size.X * 0.5f;
 				pos.Y += size.Y * 0.5f;
 				break;
-			case MenuItem.Origin.RIGHT:
+			case MenuItem.Origin.Right:
 				pos.X += size.X;
 				pos.Y += size.Y * 0.5f;
 				break;
-			case MenuItem.Origin.BOTTOM_LEFT:
+			case MenuItem.Origin.BottomLeft:
 				pos.Y += size.Y;
 				break;
-			case MenuItem.Origin.BOTTOM:
+			case MenuItem.Origin.BottomCenter:
 				pos.X += size.X * 0.5f;
 				pos.Y += size.Y;
 				break;
-			case MenuItem.Origin.BOTTOM_RIGHT:
+			case MenuItem.Origin.BottomRight:
 				pos.X += size.X;
 				pos.Y += size.Y;
 				break;
@@ -837,7 +838,7 @@ public class MenuContainer : SpriteRenderObject
 	}
 
 	public override bool ContainLayoutType(MenuItem.LayoutType menuType) {
-		if( menuType == MenuItem.LayoutType.MENU ) {
+		if( menuType == MenuItem.LayoutType.MenuContainer ) {
 			return true;
 		}
 		return base.ContainLayoutType(menuType);
@@ -2129,13 +2130,13 @@ public class MenuContainer : SpriteRenderObject
 		}
 
 		// Otherwise the precomputed neighbour links decide, and a null link means no move.
-		MenuSubContainer container = SelectingSubContainer.GetNextRenderObject(nextInputType) as MenuSubContainer;
-		if (container == null) {
+		MenuSubContainer nextContainer = SelectingSubContainer.GetNextRenderObject(nextInputType) as MenuSubContainer;
+		if (nextContainer == null) {
 			return MoveResult.NG;
 		}
 
 		UnselectSelectingSubContainer();
-		SelectingSubContainer = container;
+		SelectingSubContainer = nextContainer;
 		return MoveResult.OK;
 	}
 

@@ -181,7 +181,7 @@ namespace Mellero.Engine
                 // built with zero position, size and offset.
                 var renderProperty = new AbstractRenderObject.RenderProperty(false, Vector2.Zero, Vector2.Zero, Vector2.Zero, Vector2.One, menuItem.GetWindowColor(), 1);
 
-                windowRenderObject = new WindowRenderer(gameMain, catalog, null, -1, renderProperty, menuItem.useAddWindowColor, isPreview);
+                windowRenderObject = new WindowRenderer(gameMain, catalog, null, -1, renderProperty, menuItem.useAddWindowColor, isPreview, isThumbnail);
                 // The parent is set first to the original parent and then to this slot, so this
                 // slot ends up as the owner of the renderer.
                 windowRenderObject.Parent = parent;
@@ -189,13 +189,13 @@ namespace Mellero.Engine
                 windowRenderObject.Parent = this;
 
                 {
-                    selectedWindowRenderObject = new WindowRenderer(gameMain, catalog, null, -1, renderProperty, menuItem.useAddWindowColor, isPreview);
+                    selectedWindowRenderObject = new WindowRenderer(gameMain, catalog, null, -1, renderProperty, menuItem.useAddWindowColor, isPreview, isThumbnail);
                     selectedWindowRenderObject.Parent = parent;
 
                     selectedWindowRenderObject.Parent = this;
                 }
 
-                cursorRenderObject = new ImageRenderer(gameMain, catalog, Guid.Empty, null, -1, menuItem.drawable, renderProperty.Position, renderProperty.Offset, renderProperty.Size, renderProperty.Scale, Color.White, 1, null, isPreview);
+                cursorRenderObject = new ImageRenderer(gameMain, catalog, Guid.Empty, null, -1, menuItem.drawable, renderProperty.Position, renderProperty.Offset, renderProperty.Size, renderProperty.Scale, Color.White, 1, null, isPreview, isThumbnail);
                 // Same two-step parent assignment as the windows above.
                 cursorRenderObject.Parent = parent;
 
@@ -648,7 +648,7 @@ namespace Mellero.Engine
             // Slots with no action input return NONE at once and do not search their children.
             if (MenuItem.actionInput == Rom.MenuSettings.MenuItem.ActionInputs.NONE)
             {
-                return new Tuple<Rom.MenuSettings.MenuItem.ActionType, AbstractRenderObject>(Rom.MenuSettings.MenuItem.ActionType.NONE, null);
+                return new Tuple<Rom.MenuSettings.MenuItem.ActionType, AbstractRenderObject>(Rom.MenuSettings.MenuItem.ActionType.None, null);
             }
             else
             {
@@ -657,7 +657,7 @@ namespace Mellero.Engine
                 switch (MenuItem.actionInput)
                 {
                     case Rom.MenuSettings.MenuItem.ActionInputs.NONE:
-                        return new Tuple<Rom.MenuSettings.MenuItem.ActionType, AbstractRenderObject>(Rom.MenuSettings.MenuItem.ActionType.NONE, null);
+                        return new Tuple<Rom.MenuSettings.MenuItem.ActionType, AbstractRenderObject>(Rom.MenuSettings.MenuItem.ActionType.None, null);
                     case Rom.MenuSettings.MenuItem.ActionInputs.ACTION1:
                         keyStates = Input.KeyStates.ACTION1;
                         break;
@@ -818,19 +818,19 @@ namespace Mellero.Engine
             {
                 var renderProperty = new AbstractRenderObject.RenderProperty(false, Vector2.Zero, Vector2.Zero, Vector2.Zero, Vector2.One, MenuItem.GetWindowColor(), 1);
 
-                windowRenderObject = new WindowRenderer(gameMain, catalog, null, -1, renderProperty, MenuItem.useAddWindowColor, isPreview);
+                windowRenderObject = new WindowRenderer(gameMain, catalog, null, -1, renderProperty, MenuItem.useAddWindowColor, isPreview, isThumbnail);
                 windowRenderObject.Parent = Parent;
 
                 windowRenderObject.Parent = this;
 
                 {
-                    selectedWindowRenderObject = new WindowRenderer(gameMain, catalog, null, -1, renderProperty, MenuItem.useAddWindowColor, isPreview);
+                    selectedWindowRenderObject = new WindowRenderer(gameMain, catalog, null, -1, renderProperty, MenuItem.useAddWindowColor, isPreview, isThumbnail);
                     selectedWindowRenderObject.Parent = Parent;
 
                     selectedWindowRenderObject.Parent = this;
                 }
 
-                cursorRenderObject = new ImageRenderer(gameMain, catalog, Guid.Empty, null, -1, MenuItem.drawable, renderProperty.Position, renderProperty.Offset, renderProperty.Size, renderProperty.Scale, Color.White, 1, null, isPreview);
+                cursorRenderObject = new ImageRenderer(gameMain, catalog, Guid.Empty, null, -1, MenuItem.drawable, renderProperty.Position, renderProperty.Offset, renderProperty.Size, renderProperty.Scale, Color.White, 1, null, isPreview, isThumbnail);
                 cursorRenderObject.Parent = Parent;
 
                 cursorRenderObject.Parent = this;
@@ -1021,7 +1021,7 @@ namespace Mellero.Engine
 
             // In a horizontal layout the two step vectors swap, so rows advance along X and
             // columns advance along Y.
-            if (menuSubPanelProperty.LayoutType == Rom.MenuSettings.MenuItem.SubItemsLayoutType.HORIZONTAL)
+            if (menuSubPanelProperty.LayoutType == Rom.MenuSettings.MenuItem.SubItemsLayoutType.Horizontal)
             {
                 VERTICAL = new Vector2(menuSubPanelProperty.Size.X, 0);
                 HORIZONTAL = new Vector2(0, menuSubPanelProperty.Size.Y);
@@ -1037,12 +1037,12 @@ namespace Mellero.Engine
             var SubLayoutOffset = (VERTICAL * rowIndex) + (HORIZONTAL * columnIndex);
 
             // MenuSubPanelのレイアウトでPanel間のOffsetを追加
-            if (menuSubPanelProperty.LayoutType == Rom.MenuSettings.MenuItem.SubItemsLayoutType.VERTICAL)
+            if (menuSubPanelProperty.LayoutType == Rom.MenuSettings.MenuItem.SubItemsLayoutType.Vertical)
             {
                 SubLayoutOffset.X += menuSubPanelProperty.PanelOffset.X * columnIndex;
                 SubLayoutOffset.Y += menuSubPanelProperty.PanelOffset.Y * rowIndex;
             }
-            if (menuSubPanelProperty.LayoutType == Rom.MenuSettings.MenuItem.SubItemsLayoutType.HORIZONTAL)
+            if (menuSubPanelProperty.LayoutType == Rom.MenuSettings.MenuItem.SubItemsLayoutType.Horizontal)
             {
                 SubLayoutOffset.X += menuSubPanelProperty.PanelOffset.X * rowIndex;
                 SubLayoutOffset.Y += menuSubPanelProperty.PanelOffset.Y * columnIndex;
@@ -1096,7 +1096,7 @@ namespace Mellero.Engine
                                                    menuSubPanelProperty.CursorEasingType,
                                                    menuSubPanelProperty.CursorEasingTime,
                                                    origin,
-                                                   isPreview);
+                                                   isPreview, isThumbnail);
             cursorRenderObject.Parent = parent;
 
             cursorRenderObject.Parent = this;
@@ -1258,30 +1258,30 @@ namespace Mellero.Engine
 
             switch (origin)
             {
-                case Rom.MenuSettings.MenuItem.Origin.UPPERCENTER:
-                case Rom.MenuSettings.MenuItem.Origin.MIDDLECENTER:
-                case Rom.MenuSettings.MenuItem.Origin.LOWERCENTER:
+                case Rom.MenuSettings.MenuItem.Origin.TopCenter:
+                case Rom.MenuSettings.MenuItem.Origin.Center:
+                case Rom.MenuSettings.MenuItem.Origin.BottomCenter:
                     offset.X = (parentSize.X * 0.5f) - (selfSize.X * 0.5f);
                     break;
 
-                case Rom.MenuSettings.MenuItem.Origin.UPPERRIGHT:
-                case Rom.MenuSettings.MenuItem.Origin.MIDDLERIGHT:
-                case Rom.MenuSettings.MenuItem.Origin.LOWERRIGHT:
+                case Rom.MenuSettings.MenuItem.Origin.TopRight:
+                case Rom.MenuSettings.MenuItem.Origin.Right:
+                case Rom.MenuSettings.MenuItem.Origin.BottomRight:
                     offset.X = parentSize.X - selfSize.X;
                     break;
             }
 
             switch (origin)
             {
-                case Rom.MenuSettings.MenuItem.Origin.MIDDLELEFT:
-                case Rom.MenuSettings.MenuItem.Origin.MIDDLECENTER:
-                case Rom.MenuSettings.MenuItem.Origin.MIDDLERIGHT:
+                case Rom.MenuSettings.MenuItem.Origin.Left:
+                case Rom.MenuSettings.MenuItem.Origin.Center:
+                case Rom.MenuSettings.MenuItem.Origin.Right:
                     offset.Y = (parentSize.Y * 0.5f) - (selfSize.Y * 0.5f);
                     break;
 
-                case Rom.MenuSettings.MenuItem.Origin.LOWERLEFT:
-                case Rom.MenuSettings.MenuItem.Origin.LOWERCENTER:
-                case Rom.MenuSettings.MenuItem.Origin.LOWERRIGHT:
+                case Rom.MenuSettings.MenuItem.Origin.BottomLeft:
+                case Rom.MenuSettings.MenuItem.Origin.BottomCenter:
+                case Rom.MenuSettings.MenuItem.Origin.BottomRight:
                     offset.Y = parentSize.Y - selfSize.Y;
                     break;
             }

@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 using Mellero.Common;
 using Mellero.Common.Rom;
 using Mellero.Common.Resource;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
 
 namespace Mellero.Engine
 {

@@ -5,7 +5,8 @@ using Microsoft.Xna.Framework;
 using Mellero.Common;
 using static Mellero.Common.Misc;
 using Mellero.Common.Resource;
-using Mellero.Common.Resource.Icon;
+using static Mellero.Common.Resource.Icon;
+using RectangleF = System.Drawing.RectangleF;
 using Mellero.Common.Rom;
 
 namespace Mellero.Engine

@@ -9,7 +9,6 @@ using SharpZalvabexMath;
 using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
-using Mellero.Engine.common;
 
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 using Rectangle = Microsoft.Xna.Framework.Rectangle;
@@ -82,31 +81,31 @@ namespace Mellero.Engine
 
             switch ( MenuItem.origin )
             {
-                case MenuSettings.MenuItem.Origin.TOP:
+                case MenuSettings.MenuItem.Origin.TopCenter:
                     position.X += size.X * 0.5f;
                     break;
-                case MenuSettings.MenuItem.Origin.TOP_RIGHT:
+                case MenuSettings.MenuItem.Origin.TopRight:
                     position.X += size.X;
                     break;
-                case MenuSettings.MenuItem.Origin.LEFT:
+                case MenuSettings.MenuItem.Origin.Left:
                     position.Y += size.Y * 0.5f;
                     break;
-                case MenuSettings.MenuItem.Origin.CENTER:
+                case MenuSettings.MenuItem.Origin.Center:
                     position.X += size.X * 0.5f;
                     position.Y += size.Y * 0.5f;
                     break;
-                case MenuSettings.MenuItem.Origin.RIGHT:
+                case MenuSettings.MenuItem.Origin.Right:
                     position.X += size.X;
                     position.Y += size.Y * 0.5f;
                     break;
-                case MenuSettings.MenuItem.Origin.BOTTOM_LEFT:
+                case MenuSettings.MenuItem.Origin.BottomLeft:
                     position.Y += size.Y;
                     break;
-                case MenuSettings.MenuItem.Origin.BOTTOM:
+                case MenuSettings.MenuItem.Origin.BottomCenter:
                     position.X += size.X * 0.5f;
                     position.Y += size.Y;
                     break;
-                case MenuSettings.MenuItem.Origin.BOTTOM_RIGHT:
+                case MenuSettings.MenuItem.Origin.BottomRight:
                     position.X += size.X;
                     position.Y += size.Y;
                     break;
@@ -308,7 +307,7 @@ namespace Mellero.Engine
 
         public override bool ContainLayoutType( MenuSettings.MenuItem.LayoutType menuType )
         {
-            if ( menuType == MenuSettings.MenuItem.LayoutType.CONTAINER )
+            if ( menuType == MenuSettings.MenuItem.LayoutType.RenderContainer )
             {
                 return true;
             }

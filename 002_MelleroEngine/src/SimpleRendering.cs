@@ -1,5 +1,4 @@
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using SharpBrimeTix;
 using Mellero.Common;
 using Mellero.Common.Rom;

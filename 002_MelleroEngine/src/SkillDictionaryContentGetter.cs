@@ -8,8 +8,7 @@ using Mellero.Common.GameData;
 using Mellero.Common.Rom;
 using Mellero.Common;
 using Mellero.Common.Resource;
-using Mellero.Engine.GameMap;
-using SharpZalvabexInput;
+using Texture = Mellero.Common.Resource.Texture;
 using static Mellero.Common.Rom.GameContentParser.CachedResult;
 using static Mellero.Common.Rom.GameContentParser;
 

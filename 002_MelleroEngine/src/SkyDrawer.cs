@@ -6,6 +6,7 @@ using SharpZalvabexMath;
 using SharpZalvabexVr;
 using Mellero.Common;
 using Mellero.Common.Resource;
+using MapData = Mellero.Common.Rom.MapData;
 
 namespace Mellero.Engine
 {

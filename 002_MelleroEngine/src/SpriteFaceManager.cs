@@ -5,7 +5,7 @@ using System.Linq;
 using Mellero.Common;
 using Mellero.Common.Resource;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.Script;
+using static Mellero.Common.Rom.Script;
 
 namespace Mellero.Engine
 {

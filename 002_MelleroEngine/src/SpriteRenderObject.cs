@@ -3,7 +3,7 @@ using System;
 using System.Linq;
 using Mellero.Common;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.MenuSettings;
 using Mellero.Common.Resource;
 using static Mellero.Common.Rom.GameContentParser;
 using static Mellero.Engine.MapScene;

@@ -61,7 +61,7 @@ namespace Mellero.Engine
         {
             get
             {
-                return ElapsedTick * 1000.0 * 1000.0 / Stopwatch.Frequency;
+                return ElapsedTick * 1000.0 * 1000.0 * 1000.0 / Stopwatch.Frequency;
             }
             private set
             {
@@ -142,7 +142,7 @@ namespace Mellero.Engine
 
         public double Tick2NanoSecond( double tick )
         {
-            return tick * 1000.0 * 1000.0 / Stopwatch.Frequency;
+            return tick * 1000.0 * 1000.0 * 1000.0 / Stopwatch.Frequency;
         }
     }
 }

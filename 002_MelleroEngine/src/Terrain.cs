@@ -12,6 +12,7 @@ using Mellero.Common.Resource;
 using Mellero.Common.Rom;
 using Map = Mellero.Common.Rom.Map;
 using Rectangle = SharpZalvabexMath.Rectangle;
+using Texture = SharpBrimeTix.Texture;
 
 namespace Mellero.Engine
 {
@@ -136,7 +137,7 @@ namespace Mellero.Engine
 						masktexture.Release();
 					}
 					masktexture = new Texture();
-					masktexture.create(rom.Width, rom.Height, false, TEXTUREFFORMAT.TEXTUREFORMAT_A8R8G8B8);
+					masktexture.create(rom.Width, rom.Height, false, TEXTUREFFORMAT.TEXTUREFORMAT_A8R8G8B8_32);
 					masktexture.enableWrite();
 
 					maskColorMap = new uint[rom.Width, rom.Height];
@@ -858,7 +859,7 @@ namespace Mellero.Engine
 
 			if (masktexture != null)
 			{
-				masktexture.storeSubPixel2DDelay(0, 0, maskColorMap.GetLength(0), maskColorMap.GetLength(1), texArray, TEXTUREFFORMAT.TEXTUREFORMAT_A8R8G8B8, 0, 0, maskColorMap.GetLength(0), 0);
+				masktexture.storeSubPixel2DDelay(0, 0, maskColorMap.GetLength(0), maskColorMap.GetLength(1), texArray, TEXTUREFFORMAT.TEXTUREFORMAT_A8R8G8B8_32, 0, 0, maskColorMap.GetLength(0), 0);
 			}
 
 		}
@@ -922,7 +923,7 @@ namespace Mellero.Engine
 
 			if (masktexture != null)
 			{
-				masktexture.storeSubPixel2DDelay(0, 0, x, y, texArray, TEXTUREFFORMAT.TEXTUREFORMAT_A8R8G8B8, 0, 0, x, 0);
+				masktexture.storeSubPixel2DDelay(0, 0, x, y, texArray, TEXTUREFFORMAT.TEXTUREFORMAT_A8R8G8B8_32, 0, 0, x, 0);
 			}
 
 			if (terrainSelectionChange != null)
@@ -946,7 +947,7 @@ namespace Mellero.Engine
 
 			if (masktexture != null)
 			{
-				masktexture.storeSubPixel2DDelay(0, 0, w, h, texArray2, TEXTUREFFORMAT.TEXTUREFORMAT_A8R8G8B8, 0, 0, w, 0);
+				masktexture.storeSubPixel2DDelay(0, 0, w, h, texArray2, TEXTUREFFORMAT.TEXTUREFORMAT_A8R8G8B8_32, 0, 0, w, 0);
 			}
 
 			maskColorMap[x, z] = COLOR_CLEAR;
@@ -1002,7 +1003,7 @@ namespace Mellero.Engine
 
 			if (masktexture != null)
 			{
-				masktexture.storeSubPixel2DDelay(xstart, ystart, width, height, texArray2, TEXTUREFFORMAT.TEXTUREFORMAT_A8R8G8B8, 0, 0, width, 0);
+				masktexture.storeSubPixel2DDelay(xstart, ystart, width, height, texArray2, TEXTUREFFORMAT.TEXTUREFORMAT_A8R8G8B8_32, 0, 0, width, 0);
 			}
 
 			// The array mirrors the texture so later checks read the same colours.

@@ -1,4 +1,3 @@
-using SharpDX.DirectInput;
 using System;
 using System.Collections.Generic;
 using System.IO;

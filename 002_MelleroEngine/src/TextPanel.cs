@@ -146,7 +146,7 @@ namespace Mellero.Engine
                         break;
                     }
 
-                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.LeftCenter:
+                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.Left:
                     {
                         pos.Y += size.Y * 0.5f;
                         break;
@@ -159,7 +159,7 @@ namespace Mellero.Engine
                         break;
                     }
 
-                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.RightCenter:
+                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.Right:
                     {
                         pos.X += size.X;
                         pos.Y += size.Y * 0.5f;
@@ -179,7 +179,7 @@ namespace Mellero.Engine
                         break;
                     }
 
-                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.BottomRigth:
+                case Mellero.Common.Rom.MenuSettings.MenuItem.Origin.BottomRight:
                     {
                         pos.X += size.X;
                         pos.Y += size.Y;

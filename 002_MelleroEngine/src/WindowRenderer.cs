@@ -195,8 +195,8 @@ namespace Mellero.Engine
             {
                 // A single icon cell is drawn only for the two L12 slice types, and only after
                 // SetIconCellPosition has been called. Any other case draws the full frame.
-                if ( (Common.Resource.Texture.Slice.L12_1_vertically == (Common.Resource.Texture.Slice)this.windowTexture.SliceType ||
-                        Common.Resource.Texture.Slice.L12_2_horizontally == (Common.Resource.Texture.Slice)this.windowTexture.SliceType) &&
+                if ( (Common.Resource.Texture.Slice.L12_1_vertically == (Common.Resource.Texture.Slice)this.windowTexture.slice ||
+                        Common.Resource.Texture.Slice.L12_2_horizontally == (Common.Resource.Texture.Slice)this.windowTexture.slice) &&
                     isIconCellActive)
                 {
                     Graphics.DrawChipImageSpecifiedSize(this.windowTexture, (int)renderPosition.X, (int)renderPosition.Y, this.iconCellX, this.iconCellY, (int)size.X, (int)size.Y,

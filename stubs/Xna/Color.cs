@@ -19,6 +19,11 @@ namespace Microsoft.Xna.Framework
         {
         }
 
+        // Channels from 0 to 1.
+        public Color(float r, float g, float b, float a) : this((int)(r * 255), (int)(g * 255), (int)(b * 255), (int)(a * 255))
+        {
+        }
+
         public static Color White => new Color(255, 255, 255);
         public static Color Red => new Color(255, 0, 0);
         public static Color Green => new Color(0, 128, 0);

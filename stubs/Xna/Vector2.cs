@@ -38,6 +38,7 @@ namespace Microsoft.Xna.Framework
         public static Vector2 operator -(Vector2 v) => new Vector2(-v.X, -v.Y);
         public static Vector2 operator *(Vector2 a, Vector2 b) => new Vector2(a.X * b.X, a.Y * b.Y);
         public static Vector2 operator *(Vector2 v, float s) => new Vector2(v.X * s, v.Y * s);
+        public static Vector2 operator /(Vector2 v, float s) => new Vector2(v.X / s, v.Y / s);
         public static bool operator ==(Vector2 a, Vector2 b) => a.X == b.X && a.Y == b.Y;
         public static bool operator !=(Vector2 a, Vector2 b) => !(a == b);
     }

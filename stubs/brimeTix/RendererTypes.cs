@@ -1,16 +1,35 @@
 // Renderer stand-in: the SharpBrimeTix types no first-commit file holds, with only what is called.
 namespace SharpBrimeTix
 {
+    public enum WRAPTYPE
+    {
+        CLAMP,
+        REPEAT,
+        WRAP_MIRROR_REPEAT,
+    }
+
     public struct Color
     {
         public float r, g, b, a;
+
+        public Color(float r, float g, float b, float a)
+        {
+            this.r = r;
+            this.g = g;
+            this.b = b;
+            this.a = a;
+        }
+
+        public static Color Gray => new Color { r = 0.5f, g = 0.5f, b = 0.5f, a = 1 };
+        public static Color White => new Color(1, 1, 1, 1);
     }
 
-    public class Texture
+    public class Texture : System.IDisposable
     {
         public unsafe brimeTix.Texture* obj;
 
         int width, height, refCount;
+        WRAPTYPE wrap;
 
         public unsafe Texture(brimeTix.Texture* tex)
         {
@@ -28,8 +47,53 @@ namespace SharpBrimeTix
             this.height = height;
         }
 
+        public void create(int width, int height, TEXTUREFFORMAT format, int flags)
+        {
+            create(width, height);
+        }
+
+        public void create(int width, int height, bool mipmap, TEXTUREFFORMAT format)
+        {
+            create(width, height);
+        }
+
+        // Whether pixels may be stored into it, and the count of stores made since the last apply.
+        public bool writable;
+        public int pendingStores;
+
+        public void enableWrite() => writable = true;
+
+        public void storeSubPixel2DDelay(int x, int y, int width, int height, uint[] pixels, TEXTUREFFORMAT format, int srcX, int srcY, int srcStride, int flags)
+        {
+            pendingStores++;
+        }
+
+        public void apply() => pendingStores = 0;
+
+        // There is no image decoder: the file gives no pixels and no size.
+        public static void getColor(string path, ref uint[] pixels, ref int width, ref int height)
+        {
+        }
+
+        // Pixels are not kept.
+        public void storeSubPixel2D(int x, int y, int width, int height, uint[] pixels, TEXTUREFFORMAT format, int srcX, int srcY, int srcStride, int flags)
+        {
+        }
+
+        public void setWrap(WRAPTYPE type)
+        {
+            wrap = type;
+        }
+
         public int getWidth() => width;
         public int getHeight() => height;
+
+        public bool srgb;
+
+        public void setSrgb(bool srgb)
+        {
+            this.srgb = srgb;
+        }
 
         public void addRef()
         {
@@ -38,6 +102,30 @@ namespace SharpBrimeTix
 
         // Returns the references left.
         public int removeRef() => --refCount;
+
+        // Gives back a reference taken for the caller (as getCaptureColorTexture does).
+        public void Dispose()
+        {
+            removeRef();
+        }
+
+        public void Release()
+        {
+            removeRef();
+        }
+    }
+
+    public enum TEXTUREFFORMAT
+    {
+        TEXTUREFORMAT_A8R8G8B8_32,
+    }
+
+    // A vertex with position, texture coordinate and colour.
+    public struct VertexPositionTextureColor
+    {
+        public SharpZalvabexMath.Vector3 pos;
+        public SharpZalvabexMath.Vector2 tc;
+        public Color color;
     }
 
     public class Primitive
@@ -81,5 +169,6 @@ namespace SharpBrimeTix
 
     public enum CULLTYPE
     {
+        NONE,
     }
 }

@@ -8,7 +8,7 @@ namespace SharpBrimeTix
     /// <summary>
     /// Wraps a native geometry instance built from a cluster's mesh and a material instance.
     /// </summary>
-    public class GeometryInstance : IDisposable
+    public partial class GeometryInstance : IDisposable
     {
         public unsafe brimeTix.GeometryInstance* obj;
         bool ownptr;

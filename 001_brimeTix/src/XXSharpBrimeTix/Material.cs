@@ -9,7 +9,7 @@ namespace SharpBrimeTix
     /// Wraps a native material. Each accessor tolerates a null obj: setters do nothing, and getters
     /// return a fixed fallback without calling into native code.
     /// </summary>
-    public class Material : IDisposable
+    public partial class Material : IDisposable
     {
         public  unsafe brimeTix.Material* obj;
 

@@ -4,7 +4,7 @@ using SharpZalvabexPhysics;
 
 namespace SharpBrimeTix
 {
-    public class Shader
+    public partial class Shader
     {
         public unsafe brimeTix.Shader* obj;
         /// <summary>

@@ -9,7 +9,7 @@ namespace Mellero.Common.GameData
     {
         public class Entry
         {
-            public enum FollowerType { PARTY, GRAPHIC }
+            public enum FollowerType { PARTY, GRAPHIC, GRAPHIC_ALWAYS_FRONT }
 
             public FollowerType type;
             public int partyIndex;
@@ -25,6 +25,9 @@ namespace Mellero.Common.GameData
     public class StartSettings
     {
         public Guid map;
+        // The hero's place on map and the direction it faces.
+        public Microsoft.Xna.Framework.Vector3 pos;
+        public int dir;
         public Followers followers = new Followers();
         public GameSettings.ControlMode controlMode;
         public bool fixDirectionPlayer;

@@ -29,6 +29,8 @@ namespace Mellero.Common
             var gs = catalog.getGameSettings();
             party = new Party(catalog);
             start.map = gs.startMap;
+            start.pos = gs.startPos;
+            start.dir = gs.startDir;
             start.followers.visible = gs.showFollowers;
         }
 

@@ -26,6 +26,29 @@ namespace Mellero.Common.GameData
             values[statusId] = GetStatus(statusId) + value;
         }
 
+        public void SubStatus(Guid statusId, int value)
+        {
+            values[statusId] = GetStatus(statusId) - value;
+        }
+
+        // Raises the status to at least value, or lowers it to at most value.
+        public void Max(Guid statusId, int value)
+        {
+            values[statusId] = Math.Max(GetStatus(statusId), value);
+        }
+
+        public void Min(Guid statusId, int value)
+        {
+            values[statusId] = Math.Min(GetStatus(statusId), value);
+        }
+
+        // Adds to a status only when it is one of the game's statuses.
+        public void AddSystemStatus(GameSettings gs, Guid statusId, int value)
+        {
+            if (gs.GetCastStatusParamInfo(statusId) != null)
+                AddStatus(statusId, value);
+        }
+
         public void InitializeStatus(StatusValue source)
         {
             values = new Dictionary<Guid, int>(source.values);
@@ -47,6 +70,7 @@ namespace Mellero.Common.GameData
         public int magic => GetStatus("mgc");
         public int speed => GetStatus("spd");
         public int dexterity => rom?.Dexterity ?? 0;
+        public int recovery => rom?.Recovery ?? 0;
 
         internal int GetStatus(string key)
         {
@@ -69,17 +93,41 @@ namespace Mellero.Common.GameData
             public Guid condition;
             public int value;
             public Condition rom;
+            // How it ends on the map, what is left of it, and the counters of its map damage.
+            public Condition.RecoveryType recovery;
+            public float restMapTime;
+            public float restMapWalkSteps;
+            public float mapDamageTime;
+            public SlipDamageCounter SlipDamageCycle = new SlipDamageCounter();
         }
 
-        // Statuses added on top of the hero's own: by equipment or by items used.
+        public class SlipDamageCounter
+        {
+            public float WalkSteps;
+        }
+
+        // A skill the hero learnt by levelling up.
+        public class LearnSkillResult
+        {
+        }
+
+        // Statuses added on top of the hero's own: by equipment, by conditions or by items used.
+        // The attack extras (attribute, conditions given, effects shown) come with the weapon.
         public class StatusEffect
         {
             public StatusValue statusValue = new StatusValue();
             public int maxHitpoint;
+            public int maxMagicpoint;
             public int attack;
             public int defense;
+            public int power;
+            public int vitality;
             public int magic;
             public int speed;
+            public Guid AttackElement;
+            public List<ConditionInfo> AttackCondition = new List<ConditionInfo>();
+            public Guid attackEffect;
+            public Guid criticalEffect;
         }
 
         public Cast rom;
@@ -94,6 +142,13 @@ namespace Mellero.Common.GameData
         public StatusValue consumptionStatusValue = new StatusValue();
         public StatusEffect itemEffect = new StatusEffect();
         public StatusEffect equipmentEffect = new StatusEffect();
+        public StatusEffect conditionEffect = new StatusEffect();
+        public StatusEffect correctionEffect = new StatusEffect();
+        public Dictionary<Guid, int> ResistanceAilmentStatus = new Dictionary<Guid, int>();
+        public int criticalDamagePercent;
+        public int criticalEvasionPercent;
+        [JsonIgnore]
+        public Mellero.Engine.IMapCharacterBattleStatus mapBattleStatus;
 
         public int maxHitpoint;
         public int hitpoint;
@@ -142,6 +197,18 @@ namespace Mellero.Common.GameData
         public int poisonDamageReductionPercent => jobCast?.rom?.PoisonDamageReductionPercent ?? 0;
         // How much each attribute's attacks affect the hero, in percent.
         public Dictionary<Guid, int> ElementDefense => rom.AttrDefenceList.GroupBy(x => x.attribute).ToDictionary(x => x.Key, x => x.Last().value);
+        // The most damage one blow of the hero deals.
+        public int TotalMaxDamage => Catalog.sInstance.getGameSettings().defaultMaxDamage;
+        // Each weapon slot of the game with its index and what it holds (null when empty).
+        public List<Tuple<int, NItem>> DamageEquipmentList => Catalog.sInstance.getGameSettings().EquipParamInfoList
+            .Select((x, i) => Tuple.Create(x, i)).Where(x => x.Item1.Type == EquipParamInfo.EquipType.Weapon)
+            .Select(x => Tuple.Create(x.Item2, x.Item2 < equipments.Length ? equipments[x.Item2] : null)).ToList();
+
+        // The share of an attack of the attribute that reaches the hero: 1 when unaffected.
+        public float ResistanceAttackAttributePercent(Guid attribute)
+        {
+            return ElementDefense.TryGetValue(attribute, out var percent) ? percent / 100f : 1f;
+        }
 
         // Experience gained since reaching the current level.
         public int CurrentExp => Misc.GetExpInfo(this)?.currentLevelExp ?? 0;
@@ -159,6 +226,124 @@ namespace Mellero.Common.GameData
         public bool IsActionDisabledCondition()
         {
             return conditionInfoDic.Values.Any(x => x.rom?.actionDisabled ?? false);
+        }
+
+        public void SetCondition(Catalog catalog, Guid condition, bool updateStatus)
+        {
+            var rom = catalog.getItemFromGuid<Condition>(condition);
+            if (rom == null)
+                return;
+            conditionInfoDic[condition] = new ConditionInfo { condition = condition, value = 1, rom = rom };
+            refreshConditionEffect(updateStatus);
+        }
+
+        public void RecoveryCondition(Catalog catalog, Guid condition, Condition.RecoveryType type)
+        {
+            if (conditionInfoDic.Remove(condition))
+                refreshConditionEffect(true);
+        }
+
+        // Lifts the knocked-out conditions.
+        public void Resurrection(bool updateStatus)
+        {
+            foreach (var dead in conditionInfoDic.Values.Where(x => x.rom?.IsDeadCondition ?? false).ToList())
+                conditionInfoDic.Remove(dead.condition);
+            refreshConditionEffect(updateStatus);
+        }
+
+        // Sums the status changes of the hero's conditions; updateStatus also works the statuses out again.
+        public void refreshConditionEffect(bool updateStatus)
+        {
+            conditionEffect = new StatusEffect();
+            foreach (var info in conditionInfoDic.Values.Where(x => x.rom != null))
+            {
+                foreach (var param in info.rom.EffectParamSettings.EffectParamList.OfType<StatusChangeEffectParam>())
+                    conditionEffect.statusValue.AddStatus(param.StatusId, Util.CalcStatusChangeValue(statusValue.GetStatus(param.StatusId), param.ChangeParam, param.ChangeType));
+            }
+            if (updateStatus)
+            {
+                calcStatus();
+                consistency();
+            }
+        }
+
+        // Sets the conditions that come by themselves, knocked out at 0 hit points.
+        public void CheckAttachForceCondition()
+        {
+            consistency();
+        }
+
+        // The game's equipment slot at index.
+        public Guid GetEquipParamGuidByIndex(int index)
+        {
+            var slots = Catalog.sInstance.getGameSettings().EquipParamInfoList;
+            return Misc.IsValidIndex(slots, index) ? slots[index].guId : Guid.Empty;
+        }
+
+        // The cast fixes what the slot holds: it cannot be changed.
+        public bool IsFixEquipments(int index)
+        {
+            return rom.EquipParam.GetParam(GetEquipParamGuidByIndex(index)).fix;
+        }
+
+        // The cast's slot cannot be left empty.
+        public bool IsCannotRemoveEquipments(int index)
+        {
+            return rom.EquipParam.GetParam(GetEquipParamGuidByIndex(index)).cannotRemove;
+        }
+
+        // The battle commands the hero's conditions take away, as filter tag texts.
+        public List<string> GetBattleCommandDisabledTargetTagList()
+        {
+            return conditionInfoDic.Values.Where(x => !string.IsNullOrEmpty(x.rom?.disabledBattleCommandTags)).Select(x => x.rom.disabledBattleCommandTags).ToList();
+        }
+
+        // Learns the skills the hero lacks, found by the party when one is given; sort puts them in
+        // catalog order.
+        public void AddSkills(List<NSkill> add, Catalog catalog, Party party, bool sort)
+        {
+            foreach (var skill in add.Where(x => !skills.Contains(x)))
+            {
+                skills.Add(skill);
+                if (party != null && !party.FoundSkills.Contains(skill.guId))
+                    party.FoundSkills.Add(skill.guId);
+            }
+            if (sort)
+                SortSkill(catalog, default(MenuSettings.MenuItem.SortTypes));
+        }
+
+        public void RemoveSkills(List<NSkill> remove, Catalog catalog)
+        {
+            skills.RemoveAll(remove.Contains);
+        }
+
+        // Puts the skills in catalog order (sortType names no other order).
+        public void SortSkill(Catalog catalog, MenuSettings.MenuItem.SortTypes sortType)
+        {
+            var order = catalog.getIndexedItemList<NSkill>().ToDictionary(x => x.Item1, x => x.Item2);
+            skills = skills.OrderBy(x => x != null && order.TryGetValue(x, out var index) ? index : int.MaxValue).ToList();
+        }
+
+        // Carries the hero's statuses over to its battle status on the field map, if it has one.
+        public void MapBattleStatusConsistency()
+        {
+            mapBattleStatus?.consistency();
+        }
+
+        // Whether the hero can take the item: an equipment needs a slot of its own.
+        public bool isAvailableItem(NItem item)
+        {
+            return item != null && (!(item.IsWeapon || item.IsArmor) || item.GetEquipParamIndex() < equipments.Length);
+        }
+
+        // Becomes the cast the current one evolves into, keeping level, equipment and skills.
+        public void Evolution(Catalog catalog, GameDataManager data)
+        {
+            var evolved = catalog.getItemFromGuid<Cast>(rom.EvolutionVisual);
+            if (evolved == null)
+                return;
+            rom = evolved;
+            refreshEquipmentEffect(false, true);
         }
 
         // Gains experience and the levels it reaches, up to the hero's maximum level.
@@ -209,6 +394,8 @@ namespace Mellero.Common.GameData
                 equipmentEffect.defense += item.Defense;
                 equipmentEffect.magic += item.Magic;
                 equipmentEffect.speed += item.Speed;
+                if (item.IsWeapon)
+                    equipmentEffect.AttackElement = item.AttackAttribute;
             }
         }
 
@@ -219,7 +406,8 @@ namespace Mellero.Common.GameData
             {
                 int value = rom.StatusParam.GetParam(info.guId, level)
                     + (jobCast?.rom?.StatusParam.GetParam(info.guId, jobCast.level) ?? 0)
-                    + itemEffect.statusValue.GetStatus(info.guId);
+                    + itemEffect.statusValue.GetStatus(info.guId)
+                    + conditionEffect.statusValue.GetStatus(info.guId);
                 if (info.guId == gs.maxHPStatusID)
                     value += itemEffect.maxHitpoint + equipmentEffect.maxHitpoint;
                 statusValue.SetStatus(info.guId, value);

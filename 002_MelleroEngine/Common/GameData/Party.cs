@@ -98,6 +98,61 @@ namespace Mellero.Common.GameData
             return Misc.IsValidIndex(list, index) ? list[index] : null;
         }
 
+        // The heroes on the field who are not knocked out.
+        public int AliveMemberCount => members.Count(x => !x.IsDeadCondition());
+
+        public bool CanAddPlayer()
+        {
+            return members.Count < maxDisplayMemberCount;
+        }
+
+        // The reserve holds as many heroes as the game's care center.
+        public bool CanAddReserve()
+        {
+            return reserves.Count < (Catalog.sInstance?.getGameSettings().careCenterMaxCount ?? 0);
+        }
+
+        public void AddPlayer(Hero hero)
+        {
+            AddMember(hero);
+        }
+
+        public void AddReserve(Hero hero)
+        {
+            reserves.Add(hero);
+        }
+
+        public void RemovePlayer(Hero hero)
+        {
+            members.Remove(hero);
+        }
+
+        // releaseEquipments puts what the hero wears back into the bag.
+        public void RemoveReserve(Hero hero, bool releaseEquipments)
+        {
+            reserves.Remove(hero);
+            if (releaseEquipments)
+                foreach (var item in hero.equipments.Where(x => x != null))
+                    AddItem(item.guId, 1);
+        }
+
+        // Puts the hero at index of the players (at the end when index is past it).
+        public void SetPlayer(Hero hero, int index)
+        {
+            if (index < members.Count)
+                members[index] = hero;
+            else
+                members.Add(hero);
+        }
+
+        public void SetReserve(Hero hero, int index)
+        {
+            if (index < reserves.Count)
+                reserves[index] = hero;
+            else
+                reserves.Add(hero);
+        }
+
         public void RestorePartyType()
         {
             PartyType = LayoutProperties.LayoutNode.PartyTypes.PLAYERS_DONT_SELECT;
@@ -118,6 +173,40 @@ namespace Mellero.Common.GameData
         {
             return members.All(x => x.IsDeadCondition());
         }
+
+        public string getHeroName(int index)
+        {
+            return GetMember(index)?.rom.name ?? "";
+        }
+
+        // Walking speed and encounters in percent of the normal; no condition changes them.
+        public int CalcConditionWalkSpeedRate()
+        {
+            return 100;
+        }
+
+        public int CalcConditionEncountPercent()
+        {
+            return 100;
+        }
+
+        public int CalcConditionEncountRate()
+        {
+            return 100;
+        }
+
+        // Whether the leader's graphic changed since the last call (the hero is drawn anew then).
+        public bool verifyJoint(Catalog catalog)
+        {
+            var graphic = getMemberGraphic(0);
+            if (graphic == verifiedJoint)
+                return false;
+            verifiedJoint = graphic;
+            return true;
+        }
+
+        [JsonIgnore]
+        Guid verifiedJoint;
 
         public string getHeroName(Guid castGuid)
         {
@@ -163,6 +252,11 @@ namespace Mellero.Common.GameData
         public Texture getMemberFaceResource(int index)
         {
             return GetMember(index)?.rom.getFaceResource(Catalog.sInstance);
+        }
+
+        public Texture getPlayerFaceResource(int index)
+        {
+            return GetPlayer(index)?.rom.getFaceResource(Catalog.sInstance);
         }
 
         // Money
@@ -222,6 +316,21 @@ namespace Mellero.Common.GameData
             stack.num = num;
             if (markFound)
                 ItemDict[item] = Math.Max(num, ItemDict.TryGetValue(item, out var most) ? most : 0);
+        }
+
+        // The bag holds at most this many stacks.
+        public const int MaxItemStacks = 999;
+
+        public int checkInventoryEmptyNum()
+        {
+            return MaxItemStacks - Items.Count;
+        }
+
+        // Puts the bag in catalog order (sortType names no other order).
+        public void SortItem(MenuSettings.MenuItem.SortTypes sortType)
+        {
+            var order = Catalog.sInstance.getIndexedItemList<NItem>().ToDictionary(x => x.Item1, x => x.Item2);
+            Items = Items.OrderBy(x => order.TryGetValue(x.item, out var index) ? index : int.MaxValue).ToList();
         }
 
         public void RemoveItem(ItemStack stack)
@@ -293,6 +402,12 @@ namespace Mellero.Common.GameData
         public static Hero createHeroFromRom(Catalog catalog, Party party, Cast cast)
         {
             return new Hero(catalog, cast, cast.level);
+        }
+
+        // A hero that only lends a cast its statuses (an enemy on the map), worked out under gs.
+        public static Hero createAjustStatusHeroFromRom(Catalog catalog, Party party, Cast cast, GameSettings gs)
+        {
+            return createHeroFromRom(catalog, party, cast);
         }
     }
 }

@@ -12,6 +12,41 @@ namespace Mellero.Common.GameData
         public string text = "";
     }
 
+    // A variable holds a number or a text.
+    public class Variable
+    {
+        public double number;
+        public string text;
+
+        public string getString()
+        {
+            return text ?? number.ToString(CultureInfo.InvariantCulture);
+        }
+
+        public bool tryParseDouble(out double value)
+        {
+            if (text == null)
+            {
+                value = number;
+                return true;
+            }
+            return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
+        }
+    }
+
+    // Where an event that keeps its position was left; rotate is null until it is known.
+    public class EventState
+    {
+        public Microsoft.Xna.Framework.Vector3 pos;
+        public Microsoft.Xna.Framework.Vector3? rotate;
+
+        public EventState(Microsoft.Xna.Framework.Vector3 pos, Microsoft.Xna.Framework.Vector3? rotate)
+        {
+            this.pos = pos;
+            this.rotate = rotate;
+        }
+    }
+
     /// <summary>
     /// The game-wide state of a play: switches, variables and arrays (global, or local to an
     /// event), the player's options, what the player may do, and the play time.
@@ -22,33 +57,6 @@ namespace Mellero.Common.GameData
         // goes back to the last choice.
         public enum MessageSpeed { }
         public enum CursorPosition { Cancel = 1 }
-
-        // A variable holds a number or a text.
-        public class Variable
-        {
-            public double number;
-            public string text;
-
-            public string getString()
-            {
-                return text ?? number.ToString(CultureInfo.InvariantCulture);
-            }
-
-            public bool tryParseDouble(out double value)
-            {
-                if (text == null)
-                {
-                    value = number;
-                    return true;
-                }
-                return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
-            }
-        }
-
-        public class EventStatus
-        {
-            public Microsoft.Xna.Framework.Vector3 pos;
-        }
 
         // Keys are "name" for globals and "name@eventGuid" for locals.
         public Dictionary<string, bool> switches = new Dictionary<string, bool>();
@@ -62,7 +70,7 @@ namespace Mellero.Common.GameData
 
         // The layout an event has put in place of the one the game uses for a screen.
         public Dictionary<LayoutProperties.LayoutNode.UsageInGame, Guid> changedLayouts = new Dictionary<LayoutProperties.LayoutNode.UsageInGame, Guid>();
-        public Dictionary<Guid, EventStatus> eventStatus = new Dictionary<Guid, EventStatus>();
+        public Dictionary<Guid, EventState> eventStatus = new Dictionary<Guid, EventState>();
         public List<BackLog> backLogs = new List<BackLog>();
 
         public int bgmVolume = 100;
@@ -73,6 +81,7 @@ namespace Mellero.Common.GameData
         public bool reverseCameraHorizontal;
         public bool reverseCameraVertical;
         public bool useVibration = true;
+        public Mellero.Engine.InputBindings inputBindings = new Mellero.Engine.InputBindings();
 
         public bool walkAvailable = true;
         public bool dashAvailable = true;
@@ -84,7 +93,7 @@ namespace Mellero.Common.GameData
         public bool useCustomJumpPower;
         public float customJumpPower;
         public Guid walkMotion;
-        public bool? transitionDialogueAnimation;
+        public Guid? transitionDialogueAnimation;
 
         public double playTime;
         // Counts the changes to switches, variables and casts since the last look.
@@ -108,7 +117,7 @@ namespace Mellero.Common.GameData
             isDirty++;
         }
 
-        public Variable GetVariableReference(string name, Guid evGuid, bool isDynamic = false)
+        public Variable GetVariableReference(string name, Guid evGuid = default(Guid), bool isDynamic = false)
         {
             var dic = isDynamic ? dynamicVariables : variables;
             return dic.TryGetValue(key(name, evGuid), out var variable) ? variable : null;

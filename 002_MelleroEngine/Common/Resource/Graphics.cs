@@ -12,14 +12,33 @@ namespace Mellero.Common.Resource
     {
         public class InternalCollision
         {
-            public MapObject.CollisionInfo.Shape shape;
+            public CollisionInfo.Shape shape;
             public Vector3 size = new Vector3(1, 1, 1);
             public Vector3 position;
             public int axis;
             public ResourceRef<RomItem> mesh = new ResourceRef<RomItem>();
+            public Guid terrainRef;
+
+            public SharpZalvabexMath.Matrix4 getOffsetMatrix(SharpZalvabexMath.Vector3 scale)
+            {
+                return SharpZalvabexMath.Matrix4.translate(position.X * scale.x, position.Y * scale.y, position.Z * scale.z);
+            }
         }
 
-        public ResourceRef<RomItem> gfxResourceId = new ResourceRef<RomItem>();
+        // The distances at which a model drops to its next level of detail.
+        public class LODSettings
+        {
+            public List<float> thresholds = new List<float>();
+
+            // lod0Only keeps the model at full detail at any distance.
+            public void ApplyLODThreshold(SharpBrimeTix.ModelInstance model, SharpBrimeTix.ModelData data, bool lod0Only = false)
+            {
+                model.setLODThreshold(lod0Only ? new float[0] : thresholds.ToArray());
+            }
+        }
+
+        public ResourceRef<ResourceItem> gfxResourceId = new ResourceRef<ResourceItem>();
+        public LODSettings LODSet = new LODSettings();
         public ResourceRef<RomItem> physicsId = new ResourceRef<RomItem>();
         public bool useInternalCollision;
         public InternalCollision internalCollision = new InternalCollision();
@@ -56,7 +75,7 @@ namespace Mellero.Common.Resource
 
         public List<Item> items = new List<Item>();
         public int Scale = 100;
-        public int Resolution = 100;
+        public uint Resolution = 100;
         public bool UseAlpha = true;
         public bool UseLighting;
         public BillboardType billboardType;
@@ -105,30 +124,17 @@ namespace Mellero.Common.Resource
 
     public class MapObject : GfxResourceBase
     {
-        public class CollisionInfo
+        // One cell of the collision grid: how high the object stands there, in old height units.
+        public struct CollisionInfo
         {
-            public enum Type { ThingCollision, Rigidbody, StaticBody, Collider, TriggerVolume, INTERNAL_COLLISION, RAYCAST, KINEMATIC, DYNAMIC, STATIC }
-            // Unnamed 0 is a box.
-            public enum Shape { CAPSULE = 1 }
-
-            public Type type;
-            public Shape shape;
-            public string name = "";
-            public string attachnode = "";
-            public Vector3 size = new Vector3(1, 1, 1);
-            public float height;
-            public float mass = 1;
-            public float friction = 0.5f;
-            public float restitution;
-            public float linearDamping;
-            public float angularDamping;
-            public bool useSixDof;
+            public int height;
         }
 
         // Map objects loaded from the system collision file, by Guid.
         public static Dictionary<Guid, MapObject> sStackHeightSource = new Dictionary<Guid, MapObject>();
 
         public bool isFoothold;
-        public List<CollisionInfo> collisionMap;
+        // The grid of cells the object covers, centred on where it is placed.
+        public CollisionInfo[,] collisionMap;
     }
 }

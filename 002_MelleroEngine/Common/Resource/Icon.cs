@@ -20,6 +20,12 @@ namespace Mellero.Common.Resource
             {
                 this.guId = guId;
             }
+
+            public Ref(Guid guId, int x, int y) : this(guId)
+            {
+                this.x = x;
+                this.y = y;
+            }
         }
 
         static readonly Guid sSystemIconGuid = new Guid("ee379aa0-cc30-4d1f-897f-e6771cd9ef3d");

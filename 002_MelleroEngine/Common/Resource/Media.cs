@@ -69,6 +69,12 @@ namespace Mellero.Common.Resource
         public float prewarm;
         public bool useEnvEffect;
         public bool UseEmitterControl;
+
+        // An instance of the effect, drawn in the view displayID.
+        public SharpBrimeTix.ParticleInstance getParticleInstance(uint displayID)
+        {
+            return new SharpBrimeTix.ParticleInstance(path, displayID);
+        }
     }
 
     public class Model : GfxResourceBase

@@ -19,7 +19,7 @@ namespace Mellero.Common.Resource
 
         public class ScaleDef
         {
-            public int x = 100, y = 100;
+            public float x = 100, y = 100;
         }
 
         public class RotateDef
@@ -53,6 +53,13 @@ namespace Mellero.Common.Resource
             public ColorDef color;
         }
 
+        // What a node index draws: a picture or a sheet (a face) that others follow.
+        public class LayerSettings
+        {
+            public enum LayerType { Image, Sheet }
+            public LayerType type;
+        }
+
         public class KeyFrame
         {
             public int timing;
@@ -61,8 +68,27 @@ namespace Mellero.Common.Resource
 
         public Guid srcGuid;
         public string ShaderName = "";
+        // A map sprite whose motion repeats starts again when it ends.
+        public SliceAnimationSet.Item.AnimationType AnimationType;
         public OrigPos origPos;
         public List<KeyFrame> timeline = new List<KeyFrame>();
+
+        public List<LayerSettings> layers = new List<LayerSettings>();
+
+        public NSprite() { }
+
+        // The sprite made from an effect of an old ROM version.
+        public NSprite(Mellero.Engine.DataConverter.Effect effect)
+        {
+            srcGuid = effect.guId;
+            timeline = effect.timeline;
+        }
+
+        // A node index with no settings is an image.
+        public LayerSettings getLayerInfo(int index)
+        {
+            return index >= 0 && index < layers.Count ? layers[index] : new LayerSettings();
+        }
     }
 
     public class NSpriteSet : ResourceItem

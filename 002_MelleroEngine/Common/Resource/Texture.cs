@@ -73,6 +73,12 @@ namespace Mellero.Common.Resource
             return texture;
         }
 
+        // Hands this item's settings to the renderer's texture.
+        public void applyToEntity()
+        {
+            texture?.setSrgb(Srgb);
+        }
+
         // A common texture's Guid follows from its name, so every game refers to it the same way.
         public static Guid GetCommonTextureGuid(CommonTexture type)
         {

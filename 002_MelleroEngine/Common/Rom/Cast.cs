@@ -35,6 +35,8 @@ namespace Mellero.Common.Rom
             {
                 public Guid EquipParamId;
                 public Guid ItemId;
+                // fix: the slot's equipment cannot be changed; cannotRemove: the slot cannot be emptied.
+                public bool fix, cannotRemove;
             }
 
             public List<Entry> entries = new List<Entry>();
@@ -82,6 +84,28 @@ namespace Mellero.Common.Rom
         public bool UsePictBook = true;
         public Guid PictBookCast;
         public ExtraParams ext = new ExtraParams();
+
+        public Cast() { }
+
+        // A cast made from a hero or monster of an old ROM version: it takes the old item's Guid
+        // and shows on maps through the old item's event.
+        public Cast(Mellero.Engine.DataConverter.OldCast src, Catalog catalog)
+        {
+            guId = srcGuid = src.guId;
+            name = src.name;
+            graphic = src.graphic;
+            eventRef = src.getSourceEvent(catalog).guId;
+            if (src is Mellero.Engine.DataConverter.Monster monster)
+            {
+                casttype = CastType.Monster;
+                exp = monster.exp;
+                money = monster.money;
+            }
+            else
+            {
+                face = ((Mellero.Engine.DataConverter.Hero)src).face;
+            }
+        }
 
         public string Description => description;
         public Guid Graphic => graphic;

@@ -63,6 +63,8 @@ namespace Mellero.Common.Rom
         public StackType stack;
         public bool deadCondition;
         public bool actionDisabled;
+        // Filter tags (as "#CommandSkill") of the battle commands the condition takes away.
+        public string disabledBattleCommandTags = "";
         public bool attack;
         public TargetType attackTarget;
         public int damageValue;
@@ -92,6 +94,7 @@ namespace Mellero.Common.Rom
         public int MapSlipDamageCycle => mapSlipDamageCycle;
 
         public bool IsDeadCondition => deadCondition;
+        public Icon.Ref Icon => icon;
 
         public bool IsMapSlipDamage => EffectParamSettings.UseOldEffectParam
             ? slipDamage && mapSlipDamageCycle != 0

@@ -1,6 +1,10 @@
 namespace Mellero.Common.Rom
 {
+    // Test play switches: walk through heights, run no events, meet no enemies.
     public class DebugSettings
     {
+        public bool ignoreTerrainHeight;
+        public bool ignoreEvent;
+        public bool ignoreBattleEncount;
     }
 }

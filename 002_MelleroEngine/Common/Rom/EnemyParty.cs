@@ -32,6 +32,9 @@ namespace Mellero.Common.Rom
                 maxMonsters = setting?.maxMonsters ?? 0,
                 encounts = setting?.encounts ?? new List<Map.Encount>(),
                 layout = setting?.layout,
+                encountMinSteps = setting?.encountMinSteps ?? 0,
+                encountMaxSteps = setting?.encountMaxSteps ?? 0,
+                encountPercent = setting?.encountPercent ?? 0,
             };
         }
     }

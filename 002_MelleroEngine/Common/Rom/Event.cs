@@ -60,7 +60,9 @@ namespace Mellero.Common.Rom
 
         public class Sheet
         {
-            // Unnamed 0 is an ordinary page.
+            // A MAP_CHIP sheet is a page: the last one whose conditions hold shows the event and
+            // runs its script by its trigger. A PROCEDURE sheet runs in parallel while its
+            // conditions hold.
             public enum SheetType
             {
                 PROCEDURE = 1,
@@ -97,7 +99,7 @@ namespace Mellero.Common.Rom
             }
 
             public string name = "";
-            public SheetType type;
+            public SheetType type = SheetType.MAP_CHIP;
             public Guid script;
             public List<Condition> condList = new List<Condition>();
             public Guid graphic;

@@ -30,6 +30,7 @@ namespace Mellero.Common.Rom
             public string noSaveData = "";
             public string saveData = "";
             public string saved = "";
+            public string escaped = "";
             public string autoSave = "";
             public string expendableItem = "";
             public string valuableItem = "";
@@ -88,13 +89,15 @@ namespace Mellero.Common.Rom
                 public float accel = 1;
                 public float friction = 1;
                 public float maxSpeed = 6;
+                public float dashSpeed = 2;
                 public float decSpeed = 1;
                 public float decSpeedInAir = 1;
                 public bool unuseInertia = true;
                 public bool disableDive;
             }
 
-            public List<Guid> actionSourceTypeIds = new List<Guid>();
+            // The event each action key shoots, one per key (Input.actionCnt); Empty shoots none.
+            public List<Guid> actionSourceTypeIds = new List<Guid> { Guid.Empty, Guid.Empty, Guid.Empty };
             public Player player = new Player();
             public float battleAreaHalfWidth = 10;
             public float battleAreaHalfHeight = 10;
@@ -123,6 +126,12 @@ namespace Mellero.Common.Rom
             public int num;
         }
 
+        // The system sound effects: a SoundResource each, Guid.Empty for none.
+        public class SystemSoundEffects
+        {
+            public Guid decide, cancel, select, buy, item, skill, save, menuOpen, menuClose, jump;
+        }
+
         public class Formula
         {
             public string name = "";
@@ -133,6 +142,9 @@ namespace Mellero.Common.Rom
 
         public Meta meta = new Meta();
         public Guid startMap;
+        // The cell the hero starts on (X, Z; Y is the height) and the direction it faces (0 to 3).
+        public Vector3 startPos;
+        public int startDir = 1;
         public List<Guid> party = new List<Guid>();
         public List<StartItem> items = new List<StartItem>();
         public int money;
@@ -156,6 +168,7 @@ namespace Mellero.Common.Rom
         public int defaultMaxDamage = 99999;
         public int careCenterMaxCount;
         public Guid battleWinBgm;
+        public SystemSoundEffects systemSe = new SystemSoundEffects();
         public bool RoundWalkDirectionToCardinal, Radicon, smoothCameraControl, hideCursorOnMoving, EncountStepIncludeHeight;
         public float npcDefaultWalkSpeed = 1;
         public float FollowerDistance = 1;
@@ -192,7 +205,7 @@ namespace Mellero.Common.Rom
         public Guid GraphicVrpadLButtonSprite, GraphicVrpadRTSprite, GraphicVrpadLTSprite, GraphicVrpadRStickSprite, GraphicVrpadRStickBaseSprite;
         public Guid GraphicVrpadRThumbSprite, GraphicVrpadLStickSprite, GraphicVrpadLStickBaseSprite, GraphicVrpadLThumbSprite;
         public Guid GraphicVrpadStartSprite, GraphicVrpadBackSprite, GraphicVrpadHomeSprite;
-        public Icon.Ref GraphicEscapeSprite, GraphicReturnSprite, GraphicNewSprite, GraphicMapPlayerIconSprite;
+        public Icon.Ref GraphicEscapeSprite = new Icon.Ref(), GraphicReturnSprite = new Icon.Ref(), GraphicNewSprite = new Icon.Ref(), GraphicMapPlayerIconSprite = new Icon.Ref();
         public List<Icon.Ref> GraphicEventIconSprites = new List<Icon.Ref>();
 
         public List<StatusParamInfo> CastStatusParamInfoList = new List<StatusParamInfo>();

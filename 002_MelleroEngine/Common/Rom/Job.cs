@@ -17,6 +17,7 @@ namespace Mellero.Common.Rom
         public List<int> levelUpExpList = new List<int>();
         public StatusParamTable StatusParam = new StatusParamTable();
         public int Dexterity;
+        public int Recovery;
         public int PoisonDamageReductionPercent;
 
         public List<int> LevelUpExpList => levelUpExpList;

@@ -66,5 +66,12 @@ namespace Mellero.Common.Rom
         {
             return AllLayoutNodes.Where(x => x.Usage == usage).ToList();
         }
+
+        // The node for a use: the first one used in game, else the first one.
+        public LayoutNode GetLayoutWithUsage(LayoutNode.UsageInGame usage)
+        {
+            var nodes = FindAllLayoutsWithUsage(usage);
+            return nodes.FirstOrDefault(x => x.UseInGame) ?? nodes.FirstOrDefault();
+        }
     }
 }

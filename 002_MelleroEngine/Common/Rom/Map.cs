@@ -137,6 +137,15 @@ namespace Mellero.Common.Rom
             public int maxMonsters = 3;
             public List<Encount> encounts = new List<Encount>();
             public BattleLayout layout;
+            // Steps between encounters are drawn from min to max; percent is the chance then.
+            public int encountMinSteps = 10;
+            public int encountMaxSteps = 30;
+            public int encountPercent = 100;
+
+            public bool ContainsAvailableEncount(Catalog catalog)
+            {
+                return getAvailableEncounts(catalog).Count > 0;
+            }
 
             // The encounters whose enemy is still in the catalog.
             public List<Encount> getAvailableEncounts(Catalog catalog)
@@ -190,6 +199,9 @@ namespace Mellero.Common.Rom
         public bool LOD0Only;
 
         public BattleSetting mapBattleSetting = new BattleSetting();
+        // The music of battles on this map; Empty plays none.
+        public Guid battleBgm;
+        public Guid battleBgs;
         public List<AreaBattleSetting> areaBattleSettings = new List<AreaBattleSetting>();
 
         public Guid RenderSettings;
@@ -223,10 +235,11 @@ namespace Mellero.Common.Rom
             return x >= 0 && z >= 0 && x < Width && i < cells.Length ? i : -1;
         }
 
-        public int getTerrainHeight(int x, int z)
+        // outside is the height given for a cell outside the map.
+        public int getTerrainHeight(int x, int z, int outside = 0)
         {
             int i = cellIndex(x, z, heightMap);
-            return i < 0 ? 0 : heightMap[i];
+            return i < 0 ? outside : heightMap[i];
         }
 
         public void setTerrainHeight(int x, int z, int height)

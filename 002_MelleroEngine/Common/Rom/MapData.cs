@@ -46,8 +46,12 @@ namespace Mellero.Common.Rom
             renderSettings = Catalog.sInstance?.getItemFromGuid<RenderSettings>(map.RenderSettings);
         }
 
+        // The engine's half lets go of what it built.
+        partial void destroyEngine();
+
         public void Destroy()
         {
+            destroyEngine();
             mapRom = null;
             renderSettings = null;
         }

@@ -145,6 +145,23 @@ namespace Mellero.Common.Rom
             {
                 PropertyChanged = null;
             }
+
+            public MenuItem()
+            {
+            }
+
+            // A copy of src's settings (lists shared, no handlers), under a new guid unless keepGuid.
+            public MenuItem(MenuItem src, bool keepGuid)
+            {
+                foreach (var field in typeof(MenuItem).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance))
+                {
+                    field.SetValue(this, field.GetValue(src));
+                }
+                if (!keepGuid)
+                {
+                    guid = Guid.NewGuid();
+                }
+            }
         }
 
         public List<MenuItem> items = new List<MenuItem>();

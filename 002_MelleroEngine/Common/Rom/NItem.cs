@@ -11,7 +11,7 @@ namespace Mellero.Common.Rom
     /// equipment), expendable (used for its own effect), expendableWithSkill (used as a skill).
     /// An item with none of them is a valuable.
     /// </summary>
-    public class NItem : RomItem
+    public class NItem : RomItem, IDatabaseItem
     {
         // The slot an equipment goes in; weapons go in HAND1.
         public enum EquipPos
@@ -101,11 +101,25 @@ namespace Mellero.Common.Rom
         public Guid pictBookItem;
         public Guid srcGuid;
 
+        public NItem() { }
+
+        // An item of an old ROM version; the new item takes its Guid.
+        public NItem(Mellero.Engine.DataConverter.Item item)
+        {
+            guId = srcGuid = item.guId;
+            name = item.name;
+            description = item.description;
+            icon = item.icon;
+            price = item.price;
+        }
+
         public string Description => description;
         public Icon.Ref Icon => icon;
         public int Price => price;
         public bool UseEnhance => useEnhance;
         public Guid PictBookItem => pictBookItem;
+        // The event of the item (its reaction script).
+        public Guid EventRef => scriptOnNew;
         public bool IsSellable => price > 0;
 
         public bool IsWeapon => weapon != null;

@@ -78,6 +78,17 @@ namespace Mellero.Common.Rom
         public Guid pictBookSkill;
         public Guid srcGuid;
 
+        public NSkill() { }
+
+        // A skill of an old ROM version; the new skill takes its Guid.
+        public NSkill(Mellero.Engine.DataConverter.Skill skill)
+        {
+            guId = srcGuid = skill.guId;
+            name = skill.name;
+            description = skill.description;
+            icon = skill.icon;
+        }
+
         public string Description => description;
         public Icon.Ref Icon => icon;
         public SkillEffect FriendEffect => friendEffect;

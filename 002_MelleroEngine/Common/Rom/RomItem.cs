@@ -19,6 +19,8 @@ namespace Mellero.Common.Rom
         public string category = "";
         internal Catalog ownerCatalog;
 
+        public string Name => name;
+
         // The folder that lists this item, in the catalog the item was added to.
         public Folder Parent => ownerCatalog?.getFiltered<Folder>().FirstOrDefault(x => x.ChildIds.Contains(guId));
 

@@ -80,6 +80,18 @@ namespace Mellero.Common.Rom
                 MAP_CAMERA_CHANGE,
                 MAP_CAMERA_RESTORE,
                 SLPT,
+                // Run by ScriptRunner: the screens a sheet opens, party changes and flow.
+                BRANCH,
+                MESSAGE,
+                CHOICES,
+                TELOP,
+                TOAST,
+                SHOP,
+                INN,
+                BATTLE,
+                ITEM,
+                MONEY,
+                EXEC,
             }
 
             // 0 to 3 are the four walking directions.
@@ -105,8 +117,11 @@ namespace Mellero.Common.Rom
                 LESS,
             }
 
+            // Where CMD_VARIABLE_ASSIGN takes its value from.
             public enum VarSourceType
             {
+                CONSTANT,
+                VARIABLE = 2,
                 MAPID_SELF,
             }
 

@@ -1811,7 +1811,7 @@ namespace Mellero.Engine.Controls
 				Rectangle textRect = e.Node.Bounds;
 				int left = Math.Abs(textRect.Left - e.Bounds.Left);
 				textRect.Width = e.Bounds.Width - left - iconOffset;
-				TextRenderer.DrawText(e.Graphics, e.Node.Text, this.Font, textRect, foreColor,
+				System.Windows.Forms.TextRenderer.DrawText(e.Graphics, e.Node.Text, this.Font, textRect, foreColor,
 					TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter);
 			}
 			// ここまで
@@ -2241,7 +2241,7 @@ namespace Mellero.Engine.Controls
 			return findNode;
 		}
 
-		public void DrawPlusMinus(Graphics inGraphics, Color inBackColor, int inX, int inY, TreeNode inNode)
+		public void DrawPlusMinus(System.Drawing.Graphics inGraphics, Color inBackColor, int inX, int inY, TreeNode inNode)
 		{
 			if (inNode.Nodes.Count == 0)
 			{

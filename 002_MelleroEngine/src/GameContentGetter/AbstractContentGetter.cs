@@ -256,7 +256,7 @@ namespace Mellero.Engine.GameContentGetter
             // Turns the two character sequence backslash n into a real line break.
             return variableString.Replace("\\n", "\r\n");
         }
-        protected string GetPreviewChangeParamText(Cast cast, int statusIndex, ref GameContentParser.StatusUpDown refStatusUpDown, bool diff)
+        protected string GetPreviewChangeParamText(Cast cast, int statusIndex, ref GameContentParser.StatusUpDown refStatusUpDown, bool diff = false)
         {
             int statusParam;
 

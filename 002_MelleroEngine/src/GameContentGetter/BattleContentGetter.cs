@@ -5,7 +5,7 @@ using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Resource;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.GameContentParser;
+using static Mellero.Common.Rom.GameContentParser;
 using static Mellero.Engine.BattleEnum;
 using static Mellero.Engine.SpecialTextRenderer;
 
@@ -366,7 +366,7 @@ namespace Mellero.Engine.GameContentGetter
                         }
                         // The after and updated values preview as a rise so the up style can be
                         // seen. The before value leaves the flag untouched.
-                        refStatusUpDown = GameContentParser.StatusUpDown.UP;
+                        refStatusUpDown = GameContentParser.StatusUpDown.up;
                         return status;
                     }
                     return "";
@@ -405,7 +405,7 @@ namespace Mellero.Engine.GameContentGetter
                         {
                             return "LevelUpUpdateStatusX";
                         }
-                        refStatusUpDown = GameContentParser.StatusUpDown.UP;
+                        refStatusUpDown = GameContentParser.StatusUpDown.up;
                         return status;
                     }
                     return "";

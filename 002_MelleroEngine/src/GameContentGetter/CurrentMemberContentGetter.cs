@@ -10,6 +10,15 @@ namespace Mellero.Engine.GameContentGetter
 {
     class CurrentMemberContentGetter : AbstractContentGetter
     {
+        // Tag arguments: [reserve flag (1 = reserve member), list index, flavor text or SP index].
+        const int attrReserveIndex = 0;
+        const int attrIndexIndex = 1;
+        const int attrSkillIndex = 1;
+        const int attrFlavorIndex = 2;
+        const int attrSPIndex = 2;
+
+        string persistentContent;
+
         /// <summary>
         /// The preview and thumbnail flags are passed to the base class. Every case below branches
         /// on isPreview to choose between catalog sample data and live party data.

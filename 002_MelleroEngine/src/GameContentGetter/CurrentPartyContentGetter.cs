@@ -2,8 +2,8 @@ using System.Collections.Generic;
 using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.GameContentParser;
-using Mellero.Engine.SpecialTextRenderer;
+using static Mellero.Common.Rom.GameContentParser;
+using static Mellero.Engine.SpecialTextRenderer;
 
 namespace Mellero.Engine.GameContentGetter
 {
@@ -646,7 +646,7 @@ namespace Mellero.Engine.GameContentGetter
                                 Graphics.LoadImage(result.PartySkillIconImageId);
                                 // Clamp wrapping keeps the skill icon's edges from sampling the
                                 // opposite side of the texture when it is drawn scaled.
-                                result.PartySkillIconImageId.getTexture().setWrap(SharpBrimeTix.WRAPTYPE.WRAPTYPE_CLAMP);
+                                result.PartySkillIconImageId.getTexture().setWrap(SharpBrimeTix.WRAPTYPE.CLAMP);
                                 // The preview returns "" only when the texture resolves. A skill
                                 // with no icon texture falls through to the placeholder text.
                                 return "";
@@ -674,7 +674,7 @@ namespace Mellero.Engine.GameContentGetter
                                 // In game mode there is no early return. Control reaches the
                                 // IsContentIncluded check below, which clears DrawText when an
                                 // icon was set.
-                                result.PartySkillIconImageId.getTexture().setWrap(SharpBrimeTix.WRAPTYPE.WRAPTYPE_CLAMP);
+                                result.PartySkillIconImageId.getTexture().setWrap(SharpBrimeTix.WRAPTYPE.CLAMP);
                             }
                         }
                     }

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Mellero.Common;
 using Mellero.Common.Resource;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.GameContentParser;
+using static Mellero.Common.Rom.GameContentParser;
 
 namespace Mellero.Engine.GameContentGetter
 {

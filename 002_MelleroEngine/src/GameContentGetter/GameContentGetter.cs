@@ -74,7 +74,7 @@ namespace Mellero.Engine.GameContentGetter
                         AbstractRenderObject.RenderProperty renderProperty = owner.Render.CreateRenderProperty();
                         // The renderer is stored on result and must take the current CanUse state
                         // at once, or it draws as usable regardless.
-                        result.MapRenderer = new MapRenderer(gameMain, catalog, owner.Render, -1, null, renderProperty, MenuSettings.MenuItem.Origin.LeftTop, isPreview, false);
+                        result.MapRenderer = new MapRenderer(gameMain, catalog, owner.Render, -1, null, renderProperty, MenuSettings.MenuItem.Origin.TopLeft, isPreview, false);
                         result.MapRenderer.EnableCanUse(result.CanUse);
                     }
                     return "";
@@ -82,7 +82,7 @@ namespace Mellero.Engine.GameContentGetter
                 case GameContentParser.ContentType.MINIMAP_RENDERER:
                     {
                         AbstractRenderObject.RenderProperty renderProperty = owner.Render.CreateRenderProperty();
-                        result.MapRenderer = new MiniMapRenderer(gameMain, catalog, owner.Render, -1, null, renderProperty, MenuSettings.MenuItem.Origin.LeftTop, isPreview, false);
+                        result.MapRenderer = new MiniMapRenderer(gameMain, catalog, owner.Render, -1, null, renderProperty, MenuSettings.MenuItem.Origin.TopLeft, isPreview, false);
                         result.MapRenderer.EnableCanUse(result.CanUse);
                     }
                     return "";

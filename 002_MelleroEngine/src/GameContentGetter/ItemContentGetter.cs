@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Mellero.Common;
-using Mellero.Common.GameData.Party;
+using static Mellero.Common.GameData.Party;
 using Mellero.Common.Rom;
 using Mellero.Engine;
 using Common = Mellero.Common;

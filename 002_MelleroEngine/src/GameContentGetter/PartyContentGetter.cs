@@ -5,8 +5,9 @@ using System.Windows.Forms;
 using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Resource;
+using Texture = Mellero.Common.Resource.Texture;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.GameContentParser;
+using static Mellero.Common.Rom.GameContentParser;
 using static Mellero.Common.Resource.Texture;
 
 namespace Mellero.Engine.GameContentGetter
@@ -1323,7 +1324,7 @@ namespace Mellero.Engine.GameContentGetter
                                         Graphics.LoadImage(result.PartySkillIconImageId);
                                         // Clamp wrapping keeps the edge texels of the icon from
                                         // wrapping around when it is sampled at its borders.
-                                        result.PartySkillIconImageId.getTexture().setWrap((SharpBrimeTix.WRAPTYPE)TextureWrapType.WRAP_CLAMP);
+                                        result.PartySkillIconImageId.getTexture().setWrap(SharpBrimeTix.WRAPTYPE.CLAMP);
                                         // In preview, an empty return on success lets the icon
                                         // fields draw instead of text.
                                         return "";
@@ -1349,7 +1350,7 @@ namespace Mellero.Engine.GameContentGetter
                                     if (result.PartySkillIconImageId != null)
                                     {
                                         Graphics.LoadImage(result.PartySkillIconImageId);
-                                        result.PartySkillIconImageId.getTexture().setWrap((SharpBrimeTix.WRAPTYPE)TextureWrapType.WRAP_CLAMP);
+                                        result.PartySkillIconImageId.getTexture().setWrap(SharpBrimeTix.WRAPTYPE.CLAMP);
                                     }
                                 }
                             }
@@ -1384,7 +1385,7 @@ namespace Mellero.Engine.GameContentGetter
                                     if (result.PartySkillIconImageId != null)
                                     {
                                         Graphics.LoadImage(result.PartySkillIconImageId);
-                                        result.PartySkillIconImageId.getTexture().setWrap((SharpBrimeTix.WRAPTYPE)TextureWrapType.WRAP_CLAMP);
+                                        result.PartySkillIconImageId.getTexture().setWrap(SharpBrimeTix.WRAPTYPE.CLAMP);
                                         return "";
                                     }
                                 }
@@ -1406,7 +1407,7 @@ namespace Mellero.Engine.GameContentGetter
                                     if (result.PartySkillIconImageId != null)
                                     {
                                         Graphics.LoadImage(result.PartySkillIconImageId);
-                                        result.PartySkillIconImageId.getTexture().setWrap((SharpBrimeTix.WRAPTYPE)TextureWrapType.WRAP_CLAMP);
+                                        result.PartySkillIconImageId.getTexture().setWrap(SharpBrimeTix.WRAPTYPE.CLAMP);
                                     }
                                 }
                             }

@@ -4,7 +4,6 @@ using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Resource;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.master;
 using Mellero.Engine;
 
 namespace Mellero.Engine.GameContentGetter

@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.AMO;
-using static AbstractRenderObject;
+using static Mellero.Engine.AbstractRenderObject;
 using static Mellero.Common.Rom.GameContentParser;
 
 namespace Mellero.Engine.GameContentGetter

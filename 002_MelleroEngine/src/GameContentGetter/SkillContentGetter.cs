@@ -1,13 +1,11 @@
-using SpecialTextRenderer;
+using static Mellero.Engine.SpecialTextRenderer;
 using System;
 using System.Collections.Generic;
 using Mellero.Common;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.GameContentParser;
+using static Mellero.Common.Rom.GameContentParser;
 using Mellero.Common.Resource;
 using Mellero.Engine.GameContentGetter;
-using static Mellero.Engine.GameDrawUtil;
-using static Mellero.Engine.InterfaceData;
 
 namespace Mellero.Engine.GameContentGetter
 {

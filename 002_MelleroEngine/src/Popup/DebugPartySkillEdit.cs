@@ -7,7 +7,7 @@ using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
 using Mellero.Engine.Controls;
-using Mellero.Engine.Controls.SBTreeView;
+using static Mellero.Engine.Controls.SBTreeView;
 
 namespace Mellero.Engine.Popup
 {

@@ -135,7 +135,7 @@ EndProject
         /// </summary>
         public static string GetNetFrameworkTarget()
         {
-            var attributes = typeof(SharpScriptProvider).Assembly.CustomAttributes;
+            var attributes = typeof(SolutionUtil).Assembly.CustomAttributes;
             foreach(var attr in attributes)
             {
                 if(attr.AttributeType.Name== "TargetFrameworkAttribute")

@@ -1,0 +1,648 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using SharpZalvabexMath;
+using SharpZalvabexPhysics;
+using Mellero.Common;
+using Mellero.Common.Resource;
+using Mellero.Common.Rom;
+using Vector2 = Microsoft.Xna.Framework.Vector2;
+using Vector3 = Microsoft.Xna.Framework.Vector3;
+
+namespace Mellero.Engine
+{
+    /// <summary>
+    /// The map being played: the map data, the hero and the map's events as map characters, the
+    /// script runners, the camera angles, the menu windows and the battle sequence. A new game
+    /// starts on the start map, a loaded one where it was saved. Each frame it runs the menu, the
+    /// MapEngine (hero, followers, encounters, talk and touch events) and the runners.
+    /// </summary>
+    public class MapScene : SceneBase
+    {
+        public enum EffectPosType
+        {
+            Ground,
+            Body,
+            Head,
+        }
+
+        /// <summary>
+        /// The runners by key, in the order they were added.
+        /// </summary>
+        public class RunnerDictionary : Dictionary<Guid, ScriptRunner>
+        {
+            public List<ScriptRunner> getList()
+            {
+                return Values.ToList();
+            }
+
+            public Dictionary<Guid, ScriptRunner> cloneDictionary()
+            {
+                return new Dictionary<Guid, ScriptRunner>(this);
+            }
+        }
+
+        /// <summary>
+        /// Movies play without sound while set.
+        /// </summary>
+        public class AutoSkip
+        {
+            public bool muteSound;
+        }
+
+        /// <summary>
+        /// The VR camera's offsets; without VR they are zero.
+        /// </summary>
+        public class VrCameraData
+        {
+            public float offsetRotateY;
+
+            public float GetCombinedOffsetRotateY()
+            {
+                return offsetRotateY;
+            }
+        }
+
+        /// <summary>
+        /// The speakers' faces beside a dialogue: which are shown and how they are placed.
+        /// </summary>
+        public class FaceView
+        {
+            public class Face
+            {
+                public Guid graphic;
+                public string motion;
+                public bool flip, active, visible;
+                public int x, y, offsetX, offsetY;
+                public Color color = Color.White;
+            }
+
+            public MapScene mapScene;
+            public Face a = new Face(), b = new Face();
+
+            public void HideFace(bool isA)
+            {
+                (isA ? a : b).visible = false;
+            }
+
+            public void SetModify(bool isA, int x, int y, Color color, int offsetX, int offsetY)
+            {
+                var face = isA ? a : b;
+                face.x = x;
+                face.y = y;
+                face.color = color;
+                face.offsetX = offsetX;
+                face.offsetY = offsetY;
+            }
+
+            // The faces are models; the renderer stand-in shows nothing of them.
+            public void DrawFace(bool isA)
+            {
+            }
+        }
+
+        static MapScene sLoadingScene;
+
+        public MapEngine mapEngine;
+        public MapCharacter hero;
+        public List<MapCharacter> mapCharList = new List<MapCharacter>();
+        public RunnerDictionary runnerDic = new RunnerDictionary();
+        public Map map;
+        public MapData mapDrawer;
+        public Map.BattleSetting battleSetting = new Map.BattleSetting();
+        public LayoutMenuController menuWindow;
+        public BattleSequenceManagerBase battleSequenceManager;
+        public FieldBattleViewer fieldBattleViewer;
+        public FaceView faceView = new FaceView();
+        public Random rnd = new Random();
+        public AutoSkip autoSkip = new AutoSkip();
+        public FlagController CameraLockByLayout = new FlagController();
+        public ScriptRunner excludedScript;
+        VrCameraData vrCameraData = new VrCameraData();
+        PhysicsBase physics;
+
+        public float xAngle = 30;
+        public float yAngle;
+        public int playerLocked;
+        public bool isBattle;
+        public bool isBattleLoading;
+        public bool isGameOver;
+        public bool isMapChangeReserved;
+        public bool checkReleaseEquipments;
+        public int hitCheckEventCount;
+        public bool ignoreTerrainHeight;
+        public bool mapFixCamera;
+        public bool useScreenScope;
+        public bool IsCameraScroll;
+        public bool IsLookAtPlayer = true;
+        public bool IsMapChangedFrame;
+        public Map.CameraControlMode CurrentCameraMode;
+        public Matrix4 CurrentPP = Matrix4.identity();
+        public Matrix4 CurrentVV = Matrix4.identity();
+
+        Color screenColor = new Color(0, 0, 0, 0);
+        bool excludedAll;
+        int excludedForLayout;
+        int lastDirty = -1;
+        // The map change a script asked for: map, place and direction.
+        Guid reservedMap;
+        Vector3 reservedPos;
+        int reservedDir;
+        GameMain.Scenes? reservedScene;
+        bool reservedLoad;
+
+        public override void initialize()
+        {
+            physics = owner.gameView.getPhysics();
+            menuWindow = new LayoutMenuController(owner) { Parent = this };
+            menuWindow.Initialize();
+            battleSequenceManager = new BattleSequenceDummy();
+            fieldBattleViewer = new FieldBattleViewer(this, owner.catalog);
+            mapEngine = new MapEngine(physics);
+            mapEngine.owner = this;
+
+            var start = owner.data.start;
+            loadMap(start.map, start.pos, start.dir);
+            mapEngine.eventEngine.LoadCommonEvents();
+        }
+
+        public override void finalize()
+        {
+            mapEngine.eventEngine.finalizeAllScript();
+            foreach (var chr in mapCharList)
+                chr.Reset(MapCharacter.ResetReason.Destroy);
+            mapCharList.Clear();
+            mapDrawer?.Destroy();
+            battleSequenceManager.Release();
+            menuWindow.finalize();
+        }
+
+        /// <summary>
+        /// Puts the hero on map guid at pos (X, Z the cell; Y the height, 0 for the ground there)
+        /// facing dir, with the map's events. Characters of common events stay.
+        /// </summary>
+        void loadMap(Guid guid, Vector3 pos, int dir)
+        {
+            var catalog = owner.catalog;
+            var next = catalog.getItemFromGuid(guid) as Map;
+            if (next == null)
+                return;
+            sLoadingScene = this;
+
+            foreach (var runner in runnerDic.ToList())
+            {
+                if (!(runner.Value.mapChr?.isCommonEvent ?? false))
+                {
+                    runner.Value.finalize();
+                    runnerDic.Remove(runner.Key);
+                }
+            }
+            foreach (var chr in mapCharList.Where(x => !x.isCommonEvent && !mapEngine.followers.Exists(f => f.mapChr == x)).ToList())
+            {
+                chr.Reset(MapCharacter.ResetReason.Destroy);
+                mapCharList.Remove(chr);
+            }
+            hero = null;
+            hitCheckEventCount = 0;
+            mapDrawer?.Destroy();
+
+            map = next;
+            mapDrawer = new MapData(null);
+            mapDrawer.setRom(map, physics, GameMain.sDefaultDisplayID);
+            CurrentCameraMode = map.cameraModeForConvert;
+
+            if (pos.Y == 0)
+                pos.Y = mapDrawer.getAdjustedHeight(pos.X, pos.Z);
+            mapEngine.CreateHeroChr(pos.X, pos.Z, mapDrawer, pos.Y);
+            hero.setDirection(dir, true, true);
+            battleSetting = mapEngine.getBattleSettingFromPlayerPos();
+            mapEngine.LoadMapEvents();
+            mapEngine.ChangeMap = true;
+            mapEngine.clearCurrentChip();
+
+            owner.data.start.map = guid;
+            IsMapChangedFrame = true;
+            isMapChangeReserved = false;
+            sLoadingScene = null;
+            GameMain.PushLog(DebugDialog.LogEntry.LogType.EVENT, "System", "Load Map : " + map.name);
+            if (map.displayMapName)
+                ShowToast(map.name);
+        }
+
+        /// <summary>
+        /// Moves the hero at the start of the next frame: to another map (its events are loaded),
+        /// or within this one. A negative dir keeps the facing.
+        /// </summary>
+        public void ReserveMapChange(Guid mapGuid, Vector3 pos, int dir)
+        {
+            reservedMap = mapGuid;
+            reservedPos = pos;
+            reservedDir = dir;
+            isMapChangeReserved = true;
+        }
+
+        void doMapChange()
+        {
+            if (reservedMap == map.guId)
+            {
+                isMapChangeReserved = false;
+                hero.setPosition(reservedPos.X, reservedPos.Y == 0 ? mapDrawer.getAdjustedHeight(reservedPos.X, reservedPos.Z) : reservedPos.Y, reservedPos.Z);
+                hero.setDirection(reservedDir, true, true);
+                mapEngine.ChangeMap = true;
+                IsMapChangedFrame = true;
+                return;
+            }
+            // Sheets that run when their character leaves the field start, and step once, while
+            // the change is pending.
+            mapEngine.eventEngine.checkAllEvent();
+            foreach (var runner in runnerDic.getList().Where(x => x.Trigger == Script.Trigger.FIELD_OUT))
+                runner.Update();
+            loadMap(reservedMap, reservedPos, reservedDir >= 0 ? reservedDir : directionOf(hero));
+        }
+
+        static int directionOf(MapCharacter chr)
+        {
+            var d = chr.getTgtDir();
+            if (Math.Abs(d.X) > Math.Abs(d.Z))
+                return d.X < 0 ? 2 : 3;
+            return d.Z < 0 ? 0 : 1;
+        }
+
+        public override void Update()
+        {
+            ScriptRunner.NextFrame();
+            if (reservedScene != null)
+            {
+                var next = reservedScene.Value;
+                reservedScene = null;
+                owner.ChangeScene(next);
+                return;
+            }
+            if (reservedLoad)
+            {
+                reservedLoad = false;
+                if (owner.LoadGame(owner.titleScene.GetLoadIndex()))
+                    return;
+            }
+            if (isMapChangeReserved)
+                doMapChange();
+
+            if (isBattle)
+            {
+                battleSequenceManager.Update();
+                menuWindow.UpdateBattle();
+            }
+            else
+            {
+                menuWindow.Update();
+            }
+
+            updateCollisionStatus();
+            mapEngine.UpdatePlayer();
+            mapEngine.FixedUpdate(mapDrawer, yAngle);
+            var gs = owner.catalog.getGameSettings(true);
+            if (gs.UseFieldBattle && !isBattle)
+                mapEngine.updateFieldBattle(gs);
+
+            foreach (var runner in runnerDic.getList())
+            {
+                if (!IsExcludedAllEvents() || runner == excludedScript)
+                    runner.Update();
+            }
+            if (owner.data.system.isDirty != lastDirty)
+            {
+                lastDirty = owner.data.system.isDirty;
+                mapEngine.eventEngine.checkAllEvent();
+            }
+            removeDestroyed();
+
+            if (playerLocked <= 0 && !isBattle && !isWindowVisible() && Input.KeyTest(Input.StateType.TRIGGER, Input.KeyStates.MENU, Input.GameState.WALK))
+                menuWindow.Show();
+
+            owner.data.start.pos = hero.pos;
+            owner.data.start.dir = directionOf(hero);
+            owner.data.system.playTime += GameMain.getElapsedTime();
+            IsMapChangedFrame = false;
+        }
+
+        /// <summary>
+        /// Clears what each character touched last frame, then fills the hero's overlap and talk
+        /// lists from where the events stand: those on its cell, and those on the cell it faces
+        /// (within one unit of height, or at any height). Hidden events take no part.
+        /// </summary>
+        void updateCollisionStatus()
+        {
+            foreach (var chr in mapCharList)
+            {
+                var cs = chr.collisionStatus;
+                cs.hitChrList.Clear();
+                cs.overrappedChrList.Clear();
+                cs.talkableChrList.Clear();
+                cs.ignoreHeightTalkableChrList.Clear();
+            }
+            var heroStatus = hero.collisionStatus;
+            var front = hero.pos + hero.getTgtDir();
+            foreach (var other in mapCharList)
+            {
+                if (other.rom == null || other.DestroyReserved || (other.hide & MapCharacter.HideCauses.BY_EVENT) != 0)
+                    continue;
+                var height = Math.Abs(other.pos.Y - hero.pos.Y) < 1;
+                if (sameCell(other.pos, hero.pos) && height)
+                    heroStatus.overrappedChrList.Add(other);
+                if (sameCell(other.pos, front))
+                {
+                    if (height)
+                        heroStatus.talkableChrList.Add(other);
+                    heroStatus.ignoreHeightTalkableChrList.Add(other);
+                }
+            }
+        }
+
+        static bool sameCell(Vector3 a, Vector3 b)
+        {
+            return (int)Math.Floor(a.X) == (int)Math.Floor(b.X) && (int)Math.Floor(a.Z) == (int)Math.Floor(b.Z);
+        }
+
+        void removeDestroyed()
+        {
+            foreach (var chr in mapCharList.Where(x => x.DestroyReserved).ToList())
+            {
+                foreach (var runner in runnerDic.Where(x => x.Value.mapChr == chr).ToList())
+                {
+                    runner.Value.finalize();
+                    runnerDic.Remove(runner.Key);
+                }
+                chr.Reset(MapCharacter.ResetReason.Destroy);
+                mapCharList.Remove(chr);
+                if (chr.isHitCheck)
+                    hitCheckEventCount--;
+            }
+        }
+
+        public override void Draw()
+        {
+            if (isBattle)
+            {
+                battleSequenceManager.Draw();
+                menuWindow.DrawBattle();
+                return;
+            }
+            mapEngine.draw();
+            fieldBattleViewer.Draw();
+            menuWindow.Draw();
+        }
+
+        public Catalog getCatalog()
+        {
+            return owner.catalog;
+        }
+
+        public LayoutMenuController GetMenuController()
+        {
+            return menuWindow;
+        }
+
+        public MapCharacter GetHero()
+        {
+            return hero;
+        }
+
+        /// <summary>
+        /// A number from min up to, not including, max (upper bound first).
+        /// </summary>
+        public int GetRandom(int max, int min)
+        {
+            return max <= min ? min : rnd.Next(min, max);
+        }
+
+        public float GetRandom(float max, float min)
+        {
+            return min + (float)rnd.NextDouble() * (max - min);
+        }
+
+        public bool isWindowVisible()
+        {
+            return menuWindow.isVisible();
+        }
+
+        // --- player lock and event exclusion ---
+
+        public void LockControl()
+        {
+            playerLocked++;
+        }
+
+        public void UnlockControl()
+        {
+            if (playerLocked > 0)
+                playerLocked--;
+        }
+
+        /// <summary>
+        /// Stops every runner but runner (exclude), or lets them run again.
+        /// </summary>
+        public void ExclusionAllEvents(ScriptRunner runner = null, bool exclude = true)
+        {
+            excludedAll = exclude;
+            excludedScript = exclude ? runner : null;
+        }
+
+        /// <summary>
+        /// The same for a layout that suspends events while it is shown; counted per layout.
+        /// </summary>
+        public void ExclusionAllEventsForLayout(ScriptRunner runner = null, bool exclude = true)
+        {
+            excludedForLayout = Math.Max(0, excludedForLayout + (exclude ? 1 : -1));
+        }
+
+        public bool IsExcludedAllEvents()
+        {
+            return excludedAll || excludedForLayout > 0;
+        }
+
+        public static bool IsMapLoading()
+        {
+            return sLoadingScene != null;
+        }
+
+        /// <summary>
+        /// Runs common event guid's first sheet with a script, as the runner of its common
+        /// character (or a new one), and returns it; null when there is no such event.
+        /// </summary>
+        public ScriptRunner ExecCommon(Guid guid, bool fromLayout, string log)
+        {
+            var catalog = owner.catalog;
+            var ev = catalog.getItemFromGuid(guid) as Event;
+            var script = ev?.sheetList.Select(x => catalog.getItemFromGuid(x.script) as Script).FirstOrDefault(x => x != null);
+            if (script == null)
+                return null;
+            var chr = mapCharList.FirstOrDefault(x => x.isCommonEvent && x.rom == ev);
+            GameMain.PushLog(DebugDialog.LogEntry.LogType.EVENT, ev.name, log);
+            var runner = new ScriptRunner(this, chr, script, Guid.NewGuid()) { removeTrigger = ScriptRunner.RemoveTrigger.ON_EXIT };
+            runnerDic.Add(runner.key, runner);
+            runner.Run();
+            return runner;
+        }
+
+        public MapCharacter getDynamicMapCharacter(Event rom)
+        {
+            return new MapCharacter(rom, null, this, false, true);
+        }
+
+        public bool ChangeGraphic(MapCharacter mapChr, Guid graphic)
+        {
+            return mapChr.ChangeGraphic(owner.catalog.getItemFromGuid(graphic) as GfxResourceBase, mapDrawer);
+        }
+
+        /// <summary>
+        /// Shows the party's leader again, after the party or its equipment changed.
+        /// </summary>
+        public void RefreshHeroMapChr(bool immediate = false)
+        {
+            mapEngine.RefreshHeroGraphic(hero, owner.catalog, mapDrawer, owner.data.party);
+        }
+
+        public void ShowToast(string text)
+        {
+            menuWindow.ShowToast(text);
+        }
+
+        public void ReservationChangeScene(GameMain.Scenes scene)
+        {
+            reservedScene = scene;
+        }
+
+        /// <summary>
+        /// Loads the save slot the load screen chose, at the start of the next frame.
+        /// </summary>
+        public void StartLoadData()
+        {
+            reservedLoad = true;
+        }
+
+        public void DoGameOver()
+        {
+            if (isGameOver)
+                return;
+            isGameOver = true;
+            GameMain.PushLog(DebugDialog.LogEntry.LogType.EVENT, "System", "Game Over");
+            ReservationChangeScene(GameMain.Scenes.TITLE);
+        }
+
+        // --- battle ---
+
+        public void StartBattleMode(Guid battleBg, ScriptRunner scriptRunner)
+        {
+            isBattle = true;
+            battleSequenceManager.Prepare(battleBg);
+        }
+
+        public void EndBattleMode()
+        {
+            isBattle = false;
+            var result = battleSequenceManager.GetBattleResult();
+            if (result == BattleEnum.BattleResultState.Lose_GameOver || result == BattleEnum.BattleResultState.Lose_Advanced_GameOver)
+                DoGameOver();
+            else if (result == BattleEnum.BattleResultState.Escape_ToTitle)
+                ReservationChangeScene(GameMain.Scenes.TITLE);
+        }
+
+        public void ShowBattleEscapeMessage()
+        {
+            ShowToast(owner.catalog.getGameSettings().glossary.escaped);
+        }
+
+        public SoundResource getMapBattleBgm()
+        {
+            return owner.catalog.getItemFromGuid(map.battleBgm) as SoundResource;
+        }
+
+        public SoundResource getMapBattleBgs()
+        {
+            return owner.catalog.getItemFromGuid(map.battleBgs) as SoundResource;
+        }
+
+        // --- screen ---
+
+        public void SetScreenColor(Color color)
+        {
+            screenColor = color;
+        }
+
+        public Color GetNowScreenColor()
+        {
+            return screenColor;
+        }
+
+        public void ShowFace(Guid graphicA, string motionA, bool flipA, Guid graphicB, string motionB, bool flipB, bool activeA, bool activeB, bool useLighting, string blendShapeA, string blendShapeB)
+        {
+            faceView.a = new FaceView.Face { graphic = graphicA, motion = motionA, flip = flipA, active = activeA, visible = graphicA != Guid.Empty };
+            faceView.b = new FaceView.Face { graphic = graphicB, motion = motionB, flip = flipB, active = activeB, visible = graphicB != Guid.Empty };
+        }
+
+        public Vector2 GetDialougueFacePositions(bool isA)
+        {
+            var positions = menuWindow.GetDialougueFacePositions();
+            return isA ? positions.Item1 : positions.Item2;
+        }
+
+        public bool CanUseDialogueCharacter(bool isA)
+        {
+            var use = menuWindow.CanUseDialogueCharacter();
+            return isA ? use.left : use.right;
+        }
+
+        public void PushMovieDrawEntry(Mellero.Common.Resource.Texture tex, int x, int y, int w, int h, SharpBrimeTix.Shader shd, int priority)
+        {
+        }
+
+        // --- camera and positions ---
+
+        public static EffectPosType GetEffectPosType(NSprite.OrigPos origPos)
+        {
+            return EffectPosType.Body;
+        }
+
+        /// <summary>
+        /// A point of a character: its feet, the middle of its body or the top of it.
+        /// </summary>
+        public static SharpZalvabexMath.Vector3 GetCharacterPos(MapCharacter chr, EffectPosType posType)
+        {
+            var pos = chr.getZalvabexPosition();
+            var height = chr.collisionStatus.maxY * chr.getScaleY();
+            if (posType == EffectPosType.Body)
+                pos.y += height / 2;
+            else if (posType == EffectPosType.Head)
+                pos.y += height;
+            return pos;
+        }
+
+        public static void GetScreenPos(SharpZalvabexMath.Vector3 pos, out int x, out int y, Matrix4 pp, Matrix4 vv)
+        {
+            Util.getScreenPos(pp, vv, pos, out x, out y, Graphics.ScreenWidth, Graphics.ScreenHeight);
+        }
+
+        public void GetCharacterScreenPos(MapCharacter chr, out int x, out int y, EffectPosType posType)
+        {
+            GetScreenPos(GetCharacterPos(chr, posType), out x, out y, CurrentPP, CurrentVV);
+        }
+
+        public SharpZalvabexMath.Vector3 GetLookAtTarget()
+        {
+            return hero.getZalvabexPosition();
+        }
+
+        public VrCameraData GetVrCameraData()
+        {
+            return vrCameraData;
+        }
+
+        /// <summary>
+        /// The camera looks straight at the hero; there is no smoothing to follow.
+        /// </summary>
+        public void calcLpfTargetPos()
+        {
+        }
+    }
+}
