@@ -37,7 +37,7 @@ namespace Mellero.Engine
             ConfigureContentProperty();
         }
 
-        internal override bool Select()
+        public override bool Select()
         {
             if (base.Select() == false)
             {
@@ -148,7 +148,7 @@ namespace Mellero.Engine
             }
 
             // filterTag で絞り込み開始
-            casts = ItemFilter.FilterCasts(allPictureBookCasts, filterTagProperties, casts);
+            casts = ItemFilter.FilterCasts(GameMain, allPictureBookCasts, filterTagProperties, casts);
         }
     }
 }

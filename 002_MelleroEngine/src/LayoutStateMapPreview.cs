@@ -17,7 +17,7 @@ namespace Mellero.Engine
 			ConfigureContentProperty();
 		}
 
-		internal override bool Select()
+		public override bool Select()
 		{
 			if (!base.Select()) return false;
 			return true;

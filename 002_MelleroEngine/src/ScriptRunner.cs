@@ -388,7 +388,8 @@ namespace Mellero.Engine
                     }
                     break;
                 case FuncType.INN:
-                    menu.ShowInn(intAt(cmd, 0), -1);
+                    // INN [price, window position]: the window stands at one of nine positions in reading order, the centre unless named.
+                    menu.ShowInn(intAt(cmd, 0), intAt(cmd, 1, 4));
                     waiting = Waiting.INN;
                     break;
                 case FuncType.BATTLE:

@@ -1,39 +1,42 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using Mellero.Common;
-using Mellero.Common.Rom;
 using Mellero.Engine;
-using Microsoft.Xna.Framework;
 using SharpZalvabexIO;
 using Xunit;
-using Item = Mellero.Common.Rom.MenuSettings.MenuItem;
-using Node = Mellero.Common.Rom.LayoutProperties.LayoutNode;
+using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
 
 namespace Mellero.Tests
 {
     public class GameMainTests
     {
-        // A title with New Game and a one-cell map to start on.
-        static Catalog TitleCatalog()
+        // The repo's sample game, with an empty save folder of its own.
+        static Catalog SampleCatalog()
         {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "sample", "catalog.json")))
+                dir = dir.Parent;
             var catalog = new Catalog(true);
-            var gs = catalog.getGameSettings(true);
-            gs.InitializeCastStatusParamInfoList();
-            gs.InitializeEquipParamInfoList();
-            gs.InitializeEquipPositionInfoList();
-            var map = new Map { Width = 1, Height = 1, heightMap = new int[1], attribMap = new int[1] };
-            catalog.addItem(map);
-            gs.startMap = map.guId;
-            var title = new Node { Usage = Node.UsageInGame.Title, UseInGame = true };
-            title.MenuSettings.items.Add(new Item
-            {
-                layoutType = Item.LayoutType.MenuContainer,
-                size = new Vector2(300, 40),
-                subItems = { new Item { layoutType = Item.LayoutType.MenuSubContainer, actionTypes = Item.ActionType.NEWGAME, size = new Vector2(300, 40),
-                    subItems = { new Item { layoutType = Item.LayoutType.Text, text = "New Game", size = new Vector2(300, 40) } } } },
-            });
-            catalog.getLayoutProperties().UserLayoutNodes.Add(title);
+            using (var stream = File.OpenRead(Path.Combine(dir.FullName, "sample", "catalog.json")))
+                catalog.load(stream, Catalog.OVERWRITE_RULES.OVERWRITE);
+            GameDataManager.sSaveDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             return catalog;
+        }
+
+        static GameMain StartTitle()
+        {
+            var game = new GameMain(SampleCatalog());
+            game.Step();
+            return game;
+        }
+
+        // Presses key for one frame, then lets one more frame pass.
+        static void Press(GameMain game, KeyCode key)
+        {
+            Controller.pushKey((int)key);
+            game.Step();
+            game.Step();
         }
 
         static void StepWhileTitle(GameMain game)
@@ -45,19 +48,51 @@ namespace Mellero.Tests
         [Fact]
         public void NewGameOnTheTitleStartsTheMap()
         {
-            var game = new GameMain(TitleCatalog());
-            game.Step();
+            var game = StartTitle();
             Assert.Contains("New Game", Graphics.TakeDrawnText());
-            Controller.pushKey((int)BindPropertyGenerator.KeyCode.Z);
+            Controller.pushKey((int)KeyCode.Z);
             StepWhileTitle(game);
             Assert.Equal(GameMain.Scenes.MAP, game.nowScene);
+            Assert.Equal("Village", game.mapScene.map.name);
+        }
+
+        [Fact]
+        public void ContinueOnTheTitleListsTheSlotsAndCancelGoesBack()
+        {
+            var game = StartTitle();
+            Press(game, KeyCode.DownArrow);
+            Press(game, KeyCode.Z);
+            Assert.Contains("Slot 3 (empty)", Graphics.TakeDrawnText());
+            Press(game, KeyCode.X);
+            var text = Graphics.TakeDrawnText();
+            Assert.DoesNotContain("Load which slot?", text);
+            Assert.Contains("Continue", text);
+            Assert.Equal(GameMain.Scenes.TITLE, game.nowScene);
+        }
+
+        [Fact]
+        public void ExitOnTheTitleAsksThenEndsTheGame()
+        {
+            var game = StartTitle();
+            var keys = new Queue<KeyCode>(new[] { KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Z, KeyCode.Z });
+            var shown = new List<string>();
+            int frames = 0;
+            game.Run(() =>
+            {
+                shown.AddRange(Graphics.TakeDrawnText());
+                if (++frames % 2 == 0 && keys.Count > 0)
+                    Controller.pushKey((int)keys.Dequeue());
+                else if (frames > 120)
+                    game.Exit();
+            });
+            Assert.Contains("Quit the game?", shown);
+            Assert.InRange(frames, 1, 120);
         }
 
         [Fact]
         public void LoadOnTheTitleStartsTheSavedGame()
         {
-            GameDataManager.sSaveDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            var game = new GameMain(TitleCatalog());
+            var game = new GameMain(SampleCatalog());
             game.StartNewGame();
             game.data.system.SetVariable("steps", 7);
             game.DoSave(1);
@@ -74,7 +109,7 @@ namespace Mellero.Tests
         [Fact]
         public void FormatPutsVariableValuesInText()
         {
-            var game = new GameMain(TitleCatalog());
+            var game = new GameMain(SampleCatalog());
             game.data.system.SetVariable("gold", 12);
             Assert.Equal("You have 12 G", game.replaceForFormat(@"You have \v[gold] G"));
         }

@@ -54,6 +54,8 @@ namespace Mellero.Player
                 Console.Error.WriteLine(e.Message);
                 return 1;
             }
+            // A catalog saved by an older version is brought up to date before it is played.
+            DataConverter.doConvert(catalog);
             if (LocalizeData.ExistsInCatalog(catalog))
                 catalog = new LocalizedCatalog(catalog).ApplyLocalization(CultureInfo.CurrentUICulture.Name);
 
