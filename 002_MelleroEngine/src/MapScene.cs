@@ -437,6 +437,8 @@ namespace Mellero.Engine
         {
             if (playerLocked > 0)
                 playerLocked--;
+            // The press that closed what held the player does not also open the menu.
+            Input.SetTriggerConsumed(Input.KeyStates.MENU, Input.GameState.WALK);
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace Mellero.Tests
     public class GameMainTests
     {
         // The repo's sample game, with an empty save folder of its own.
-        static Catalog SampleCatalog()
+        internal static Catalog SampleCatalog()
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(dir.FullName, "sample", "catalog.json")))
