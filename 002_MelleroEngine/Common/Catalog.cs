@@ -25,9 +25,7 @@ namespace Mellero.Common
 
         static readonly Dictionary<short, Type> sSignatureTypes = new Dictionary<short, Type>
         {
-            { 3328, typeof(NSkill) },
             { 4392, typeof(GfxResourceBase) },
-            { 4399, typeof(NSpriteSet) },
         };
 
         public enum OVERWRITE_RULES

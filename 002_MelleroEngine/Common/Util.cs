@@ -18,18 +18,18 @@ namespace Mellero.Common
         {
             public static readonly EditorVersion Current = new EditorVersion(1, 16, 0, 0);
 
-            public int major, minor, build, revision;
+            public int Major, Middle, Minor, Branch;
 
-            public EditorVersion(int major, int minor, int build, int revision)
+            public EditorVersion(int major, int middle, int minor, int branch)
             {
-                this.major = major;
-                this.minor = minor;
-                this.build = build;
-                this.revision = revision;
+                Major = major;
+                Middle = middle;
+                Minor = minor;
+                Branch = branch;
             }
 
             // Data no editor has saved yet carries no version.
-            public bool IsNewData => major == 0 && minor == 0 && build == 0 && revision == 0;
+            public bool IsNewData => Major == 0 && Middle == 0 && Minor == 0 && Branch == 0;
         }
 
         public enum StatusChangeType
@@ -78,8 +78,8 @@ namespace Mellero.Common
 
         public static bool isLowerEditorVersion(EditorVersion version, EditorVersion than)
         {
-            var a = new[] { version.major, version.minor, version.build, version.revision };
-            var b = new[] { than.major, than.minor, than.build, than.revision };
+            var a = new[] { version.Major, version.Middle, version.Minor, version.Branch };
+            var b = new[] { than.Major, than.Middle, than.Minor, than.Branch };
             for (int i = 0; i < 4; i++)
                 if (a[i] != b[i])
                     return a[i] < b[i];

@@ -38,8 +38,6 @@ namespace Mellero.Engine
         public List<ChipInfoBase> chipVariations = new List<ChipInfoBase>();
         int unit = 64;
         int atlasRows;
-        // The pattern animation frame the textures show.
-        int animFrame;
         Dictionary<Guid, Microsoft.Xna.Framework.Color> representativeColors = new Dictionary<Guid, Microsoft.Xna.Framework.Color>();
 
         public void setUnit(int unit)
@@ -84,10 +82,9 @@ namespace Mellero.Engine
             return texture;
         }
 
-        // Steps the chips' pattern animation by one frame.
+        // The renderer's textures hold no pixels, so there is no chip pattern to step.
         public void animateOne(int height, Texture colTexture, Texture nrmTexture, Texture mskTexture)
         {
-            animFrame++;
         }
 
         /// <summary>
@@ -146,7 +143,6 @@ namespace Mellero.Engine
         {
             chipVariations.Clear();
             atlasRows = 0;
-            animFrame = 0;
         }
 
         public void Release()

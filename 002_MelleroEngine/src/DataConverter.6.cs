@@ -510,7 +510,7 @@ namespace Mellero.Engine
                     }
                 }
             }
-            else if (editorVersion.major == 1 && editorVersion.minor == 0 && editorVersion.build == 16 && editorVersion.revision <= 5)
+            else if (editorVersion.Major == 1 && editorVersion.Middle == 0 && editorVersion.Minor == 16 && editorVersion.Branch <= 5)
             {
                 foreach (MotionSet motionSetItem in catalog.getFilteredItemList<MotionSet>())
                 {

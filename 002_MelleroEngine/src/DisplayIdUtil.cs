@@ -1,7 +1,7 @@
 namespace Mellero.Engine
 {
     /// <summary>
-    /// Which scene the game view is showing; the map and the battle draw under their own display.
+    /// Switches the game view between the map's display and the battle's.
     /// </summary>
     public static class DisplayIdUtil
     {
@@ -11,11 +11,9 @@ namespace Mellero.Engine
             BATTLE = 1,
         }
 
-        public static SceneType sCurrentScene;
-
+        // The renderer has one display, so there is nothing to switch.
         public static void changeScene(SceneType scene, bool immediate)
         {
-            sCurrentScene = scene;
         }
     }
 }

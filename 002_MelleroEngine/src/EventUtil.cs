@@ -44,14 +44,6 @@ namespace Mellero.Engine
     }
 
     /// <summary>
-    /// What a conversion step works on.
-    /// </summary>
-    internal struct ch
-    {
-        public Catalog catalog;
-    }
-
-    /// <summary>
     /// The motions a model offers under the names the game plays them by.
     /// </summary>
     public class MotionSet : ResourceItem

@@ -248,11 +248,10 @@ namespace Mellero.Engine
         }
 
         /// <summary>
-        /// Writes a line for the debug log: the log file and DebugDialog's list.
+        /// Writes a line to the debug log file.
         /// </summary>
         public static void PushLog(LogType type, string sender, string message, bool isSystem = true)
         {
-            DebugDialog.PushLog(new DebugDialog.LogEntry { type = type, sender = sender, message = message, isSystem = isSystem });
             Logger.Put(string.Format("[{0}] {1} : {2}", type, sender, message));
         }
 

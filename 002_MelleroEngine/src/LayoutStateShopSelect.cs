@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Mellero.Common.Rom;
 using static Mellero.Common.Rom.MenuSettings;
-using static Mellero.Engine.AbstractRenderObject;
 
 namespace Mellero.Engine
 {

@@ -5,7 +5,6 @@ using Mellero.Common;
 using static Mellero.Common.GameData.Party;
 using Mellero.Common.Rom;
 using static Mellero.Common.Rom.MenuSettings;
-using static Mellero.Engine.AbstractRenderObject;
 
 namespace Mellero.Engine
 {

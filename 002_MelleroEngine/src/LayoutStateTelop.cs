@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
-using static Mellero.Common.Rom.MenuSettings;
-using static Mellero.Engine.AbstractRenderObject;
 
 namespace Mellero.Engine
 {

@@ -60,17 +60,14 @@ namespace Mellero.Engine
             // How long the message stays before it closes by itself.
             public float time;
             public List<MessageParts> parts = new List<MessageParts>();
-            // What the window draws the parts with; current is the part on screen, moved on by the
+            // The colour the parts are drawn in; current is the part on screen, moved on by the
             // window as the message proceeds.
-            internal SharpBrimeTix.Font font;
-            internal float scale = 1;
             internal Color color = Color.White;
             internal int lineOffset;
             internal int current;
 
             public MessageEntry(SharpBrimeTix.Font font = null)
             {
-                this.font = font;
             }
 
             /// <summary>
@@ -80,7 +77,6 @@ namespace Mellero.Engine
             /// </summary>
             public void separateByCommands(float scale, Color color)
             {
-                this.scale = scale;
                 this.color = color;
                 parts.Clear();
                 var namePlate = "";

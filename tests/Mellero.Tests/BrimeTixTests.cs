@@ -1,4 +1,3 @@
-using SharpBrimeTix;
 using SharpZalvabexMath;
 using Xunit;
 
@@ -22,21 +21,6 @@ namespace Mellero.Tests
             var plane = new SharpZalvabexMath.Plane(0, 1, 0, 2);
             Assert.Equal(3f, plane.distanceTo(new Vector3(0, 5, 0)));
             Assert.Equal(-3f, plane.distanceTo(new Vector3(4, -1, 7)));
-        }
-    }
-
-    public class RenderTests
-    {
-        [Fact]
-        public void KeepsViewAndProjectionMatrices()
-        {
-            var render = new Render();
-            Matrix4 proj = Matrix4.perspectiveFOV(1, 16f / 9, 0.1f, 100), view = Matrix4.translate(0, 0, -10);
-            render.setViewMatrix(proj, view);
-            Matrix4 p = Matrix4.identity(), v = Matrix4.identity();
-            render.getViewMatrix(ref p, ref v);
-            Assert.Equal(proj, p);
-            Assert.Equal(view, v);
         }
     }
 

@@ -117,10 +117,9 @@ namespace Mellero.Common.Rom
                 LESS,
             }
 
-            // Where CMD_VARIABLE_ASSIGN takes its value from.
+            // Where CMD_VARIABLE_ASSIGN takes its value from; unnamed 0 is a constant.
             public enum VarSourceType
             {
-                CONSTANT,
                 VARIABLE = 2,
                 MAPID_SELF,
             }
