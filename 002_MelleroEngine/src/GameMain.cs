@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Mellero.Common;
@@ -68,6 +72,9 @@ namespace Mellero.Engine
         }
 
         public const float FRAME_SECONDS = 1.0f / 60;
+        // The assembly that a game's script files build into: the AssemblyName of the project
+        // SolutionUtil writes for them.
+        const string PLUGIN_ASSEMBLY = "ScriptProject.dll";
 
         public static GameMain instance;
         public static uint sDefaultDisplayID = 0;
@@ -85,6 +92,8 @@ namespace Mellero.Engine
         public bool IsTestPlayMode;
         public bool MessageSkip;
         public DebugSettings debugSettings = new DebugSettings();
+        // The game's plugin script classes by full name.
+        public Dictionary<string, Type> pluginTypes = new Dictionary<string, Type>();
 
         /// <summary>
         /// A battle without a battle field of its own is shown in 2D, over the map.
@@ -112,6 +121,7 @@ namespace Mellero.Engine
             new Graphics(gs.screenWidth, gs.screenHeight);
             data = new GameDataManager(catalog);
             loadSystemSoundEffects(gs);
+            loadPlugins();
             titleScene = new TitleScene();
             ChangeScene(Scenes.TITLE);
         }
@@ -129,6 +139,26 @@ namespace Mellero.Engine
             se.menuOpen = load(gs.systemSe.menuOpen);
             se.menuClose = load(gs.systemSe.menuClose);
             se.jump = load(gs.systemSe.jump);
+        }
+
+        /// <summary>
+        /// A game with script files (script/*.cs in the game folder, the current directory) has
+        /// its plugin script classes in the assembly they build into, beside them.
+        /// </summary>
+        void loadPlugins()
+        {
+            var dir = Directory.GetCurrentDirectory();
+            var scriptDir = Path.Combine(dir, "script");
+            if (!Directory.Exists(scriptDir) || SharpScript.SolutionUtil.getScriptFileList(scriptDir).Count == 0)
+                return;
+            var path = Path.Combine(dir, PLUGIN_ASSEMBLY);
+            if (!File.Exists(path))
+            {
+                PushLog(LogType.INFO, "System", "Script files are not built : " + path);
+                return;
+            }
+            foreach (var type in Assembly.LoadFrom(path).GetTypes().Where(x => x.IsSubclassOf(typeof(BakinObject)) && !x.IsAbstract))
+                pluginTypes[type.FullName] = type;
         }
 
         /// <summary>

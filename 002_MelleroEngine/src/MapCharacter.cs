@@ -124,6 +124,8 @@ namespace Mellero.Engine
         public string currentMotion;
         public string nowMotion;
         public string walkMoton = "walk";
+        // The plugin script that the event names, made and started by the map scene.
+        public BakinObject plugin;
 
         bool isFace;
         bool isHeroSymbol;
@@ -761,11 +763,32 @@ namespace Mellero.Engine
             DestroyReserved = true;
         }
 
+        /// <summary>
+        /// Calls one hook of the plugin script. A script whose hook throws is logged and marked,
+        /// and is called no more.
+        /// </summary>
+        internal void callPlugin(Action<BakinObject> hook)
+        {
+            if (plugin == null || plugin.hasError)
+                return;
+            try
+            {
+                hook(plugin);
+            }
+            catch (Exception e)
+            {
+                plugin.hasError = true;
+                GameMain.PushLog(DebugDialog.LogEntry.LogType.INFO, plugin.sourceName, e.ToString());
+            }
+        }
+
         public void Reset(ResetReason reason)
         {
             ClearMoveMacros();
             if (reason == ResetReason.Destroy)
             {
+                callPlugin(x => x.Destroy());
+                plugin = null;
                 isDestroyed = true;
                 physicsObject?.clearPhysics();
                 physicsObject = null;

@@ -287,6 +287,8 @@ namespace Mellero.Engine
             }
             if (isMapChangeReserved)
                 doMapChange();
+            startPlugins();
+            callPlugins(x => x.BeforeUpdate());
 
             if (isBattle)
             {
@@ -300,7 +302,9 @@ namespace Mellero.Engine
 
             updateCollisionStatus();
             mapEngine.UpdatePlayer();
+            callPlugins(x => x.Update());
             mapEngine.FixedUpdate(mapDrawer, yAngle);
+            callPlugins(x => x.FixedUpdate());
             var gs = owner.catalog.getGameSettings(true);
             if (gs.UseFieldBattle && !isBattle)
                 mapEngine.updateFieldBattle(gs);
@@ -359,6 +363,27 @@ namespace Mellero.Engine
             }
         }
 
+        /// <summary>
+        /// Makes the plugin script that a new character's event names, binds it and starts it.
+        /// </summary>
+        void startPlugins()
+        {
+            foreach (var chr in mapCharList.Where(x => x.plugin == null && !x.isDestroyed && x.rom != null).ToList())
+            {
+                if (!owner.pluginTypes.TryGetValue(chr.rom.pluginClass ?? "", out var type))
+                    continue;
+                chr.plugin = (BakinObject)Activator.CreateInstance(type);
+                chr.plugin.setInfo(type.FullName, owner.catalog, chr, this);
+                chr.callPlugin(x => x.Start());
+            }
+        }
+
+        void callPlugins(Action<BakinObject> hook)
+        {
+            foreach (var chr in mapCharList.ToList())
+                chr.callPlugin(hook);
+        }
+
         static bool sameCell(Vector3 a, Vector3 b)
         {
             return (int)Math.Floor(a.X) == (int)Math.Floor(b.X) && (int)Math.Floor(a.Z) == (int)Math.Floor(b.Z);
@@ -386,11 +411,13 @@ namespace Mellero.Engine
             {
                 battleSequenceManager.Draw();
                 menuWindow.DrawBattle();
+                callPlugins(x => x.AfterDraw());
                 return;
             }
             mapEngine.draw();
             fieldBattleViewer.Draw();
             menuWindow.Draw();
+            callPlugins(x => x.AfterDraw());
         }
 
         public Catalog getCatalog()

@@ -454,6 +454,19 @@ namespace Mellero.Engine
                         }
                     }
                     break;
+                case FuncType.PLUGIN:
+                    // PLUGIN [method name]: calls the method marked BakinFunction of the
+                    // character's plugin script.
+                    {
+                        var plugin = mapChr?.plugin;
+                        var method = plugin?.GetType().GetMethods().FirstOrDefault(x => x.Name == textOf(cmd) && x.IsDefined(typeof(BakinFunction), false));
+                        if (method != null)
+                        {
+                            plugin.runner = this;
+                            mapChr.callPlugin(x => method.Invoke(x, null));
+                        }
+                    }
+                    break;
                 case FuncType.ADD_EVENT:
                     foreach (var ev in cmd.attrList.OfType<Script.GuidAttr>().Select(x => catalog.getItemFromGuid(x.value) as Event).Where(x => x != null))
                         owner.mapEngine.AddEvent(owner, ev, parentRom ?? mapChr?.rom);

@@ -20,31 +20,31 @@ namespace BririVan {
 		public void PushLog(string message, string sender = "DGTEST", LogType type = LogType.INFO) =>
 			GameMain.PushLog(type, sender, message, false);
 
-		public bool CancelButtonPressed(GameState gameState = GameState.MAP) {
-            return Input.KeyTest(StateType.REPEAT, KeyStates.BUTTON2, gameState);
+		public bool CancelButtonPressed(GameState gameState = GameState.WALK) {
+            return Input.KeyTest(StateType.REPEAT, KeyStates.CANCEL, gameState);
         }
 
 		/// <summary>
 		/// Uses TRG instead of REPEAT, so holding the button does not fire again the way the other
 		/// buttons do.
 		/// </summary>
-		public bool ActionButtonPressed(GameState gameState = GameState.MAP) {
-			return Input.KeyTest(StateType.TRG, KeyStates.BUTTON1, gameState);
+		public bool ActionButtonPressed(GameState gameState = GameState.WALK) {
+			return Input.KeyTest(StateType.TRIGGER, KeyStates.DECIDE, gameState);
 		}
 
-		public bool RightButtonPressed(GameState gameState = GameState.MAP) {
+		public bool RightButtonPressed(GameState gameState = GameState.WALK) {
 			return Input.KeyTest(StateType.REPEAT, KeyStates.RIGHT, gameState);
 		}
 
-		public bool LeftButtonPressed(GameState gameState = GameState.MAP) {
+		public bool LeftButtonPressed(GameState gameState = GameState.WALK) {
 			return Input.KeyTest(StateType.REPEAT, KeyStates.LEFT, gameState);
 		}
 
-		public bool UpButtonPressed(GameState gameState = GameState.MAP) {
+		public bool UpButtonPressed(GameState gameState = GameState.WALK) {
 			return Input.KeyTest(StateType.REPEAT, KeyStates.UP, gameState);
 		}
 
-		public bool DownButtonPressed(GameState gameState = GameState.MAP) {
+		public bool DownButtonPressed(GameState gameState = GameState.WALK) {
 			return Input.KeyTest(StateType.REPEAT, KeyStates.DOWN, gameState);
 		}
 
@@ -79,7 +79,7 @@ namespace BririVan {
 			// Volume and tempo are percentages scaled to 0-1 factors, e.g. volume 50 becomes 0.5
 			// and tempo 150 becomes 1.5.
 			Audio.PlaySound(Audio.LoadSound(chosenSound), 0, (float) volume / 100f, (float) tempo / 100f,
-			                Audio.SoundType.SE);
+			                Audio.SoundType.Normal);
 		}
 
 		/// <summary>
@@ -170,7 +170,7 @@ namespace BririVan {
     	/// <summary>
     	/// A method that allows you to create a new game variable that can be accessed through button adapters.
 		/// </summary>
-		public void CreateVariableDefinition(Catalog catalog, string entryName, VarType entryType = VarType.BOOL) {
+		public void CreateVariableDefinition(Catalog catalog, string entryName, VarType entryType = VarType.SW) {
 			var variableList = catalog.getGameSettings().varDefs;
 			var entryList = variableList.getVariableEntries().ToList();
 			var newVar = new Entry {

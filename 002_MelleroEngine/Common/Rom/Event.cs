@@ -129,6 +129,9 @@ namespace Mellero.Common.Rom
         public Guid CastGuid;
         public Guid ParentGuid;
         public string templateInfo = "";
+        // The full name of the plugin script class (a BakinObject) made for this event's
+        // character; empty for none.
+        public string pluginClass = "";
 
         public Guid BulletShotSE;
         public int BulletShotNum = 1;

@@ -92,6 +92,7 @@ namespace Mellero.Common.Rom
                 ITEM,
                 MONEY,
                 EXEC,
+                PLUGIN,
             }
 
             // 0 to 3 are the four walking directions.
