@@ -25,7 +25,7 @@ namespace BririVan {
         }
 
 		/// <summary>
-		/// Uses TRG instead of REPEAT, so holding the button does not fire again the way the other
+		/// Uses TRIGGER instead of REPEAT, so holding the button does not fire again the way the other
 		/// buttons do.
 		/// </summary>
 		public bool ActionButtonPressed(GameState gameState = GameState.WALK) {

@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using BririVan;
+using Mellero.Common;
+using Mellero.Common.Rom;
+using Mellero.Engine;
+using Mellero.Engine.SharpScript;
+using SharpZalvabexIO;
+using Xunit;
+using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
+
+namespace Mellero.Tests
+{
+    public class PluginTests
+    {
+        // Records its hooks; stands in for a game's plugin on the sample's lamp.
+        public class Recorder : BakinObject
+        {
+            internal static List<string> calls = new List<string>();
+            public override void Start() => calls.Add("Start " + mapChr.Name);
+            public override void BeforeUpdate() => calls.Add("BeforeUpdate");
+            public override void Update() => calls.Add("Update");
+            public override void FixedUpdate() => calls.Add("FixedUpdate");
+            public override void AfterDraw() => calls.Add("AfterDraw");
+            public override void Destroy() => calls.Add("Destroy");
+            [BakinFunction]
+            public void Mark() => calls.Add("Mark");
+            public void Unmarked() => calls.Add("Unmarked");
+        }
+
+        public class Failing : BakinObject
+        {
+            public override void Update()
+            {
+                Recorder.calls.Add("Update");
+                throw new InvalidOperationException();
+            }
+        }
+
+        // A new game of the sample; with plugin, the lamp's event names that class instead.
+        static GameMain sampleGame(Type plugin = null)
+        {
+            Recorder.calls.Clear();
+            var catalog = GameMainTests.SampleCatalog();
+            GameMain game;
+            var dir = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Path.GetDirectoryName(sampleCatalogPath()));
+            try
+            {
+                game = new GameMain(catalog);
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(dir);
+            }
+            if (plugin != null)
+            {
+                ((Event)catalog.getItemFromName("Lamp", typeof(Event))).pluginClass = plugin.FullName;
+                game.pluginTypes[plugin.FullName] = plugin;
+            }
+            game.StartNewGame();
+            return game;
+        }
+
+        static string sampleCatalogPath()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "sample", "catalog.json")))
+                dir = dir.Parent;
+            return Path.Combine(dir.FullName, "sample", "catalog.json");
+        }
+
+        static void press(GameMain game, KeyCode key, int times)
+        {
+            for (int i = 0; i < times; i++)
+            {
+                Controller.pushKey((int)key);
+                game.Step();
+                game.Step();
+            }
+        }
+
+        [Fact]
+        public void TheSampleLampFlickersOnDecideAndItsEventLightsIt()
+        {
+            var game = sampleGame();
+            press(game, KeyCode.UpArrow, 10);
+            press(game, KeyCode.RightArrow, 10);
+            press(game, KeyCode.UpArrow, 3);
+            Graphics.TakeDrawnText();
+            press(game, KeyCode.Z, 1);
+            var text = Graphics.TakeDrawnText();
+            Assert.Contains("The lamp flickers.", text);
+            Assert.Contains("The lamp burns brightly. It has been lit 1 times.", text);
+        }
+
+        [Fact]
+        public void HooksRunInFrameOrderAndDestroyOnMapChange()
+        {
+            var game = sampleGame(typeof(Recorder));
+            game.Step();
+            var house = game.catalog.getItemFromName("House", typeof(Map));
+            game.mapScene.ReserveMapChange(house.guId, new Microsoft.Xna.Framework.Vector3(1.5f, 0, 1.5f), 0);
+            game.Step();
+            Assert.Equal(new[] { "Start Lamp", "BeforeUpdate", "Update", "FixedUpdate", "AfterDraw", "Destroy" }, Recorder.calls);
+        }
+
+        [Fact]
+        public void ThePluginCommandCallsOnlyAttributedMethods()
+        {
+            var game = sampleGame(typeof(Recorder));
+            game.Step();
+            var lamp = game.mapScene.mapCharList.Single(x => x.rom?.name == "Lamp");
+            var script = new Script { trigger = Script.Trigger.TALK };
+            foreach (var name in new[] { "Unmarked", "Mark" })
+            {
+                var command = new Script.Command { type = Script.Command.FuncType.PLUGIN };
+                command.pushAttr(name);
+                script.commands.Add(command);
+            }
+            var runner = new ScriptRunner(game.mapScene, lamp, script);
+            runner.Run();
+            runner.Update();
+            Assert.Contains("Mark", Recorder.calls);
+            Assert.DoesNotContain("Unmarked", Recorder.calls);
+            Assert.Same(runner, lamp.plugin.runner);
+        }
+
+        [Fact]
+        public void AHookThatThrowsStopsItsScriptOnly()
+        {
+            var game = sampleGame(typeof(Failing));
+            game.Step();
+            game.Step();
+            Assert.Equal(new[] { "Update" }, Recorder.calls);
+        }
+
+        [Fact]
+        public void HelperTagsAreFoundInLowerCaseAndTheirContentsTaken()
+        {
+            var helper = new HelperClass();
+            var tags = string.Join(Environment.NewLine, "Size(3,4)", "Color(Red)");
+            Assert.Equal("color(red)", helper.GetTag(tags, "color"));
+            Assert.Null(helper.GetTag(tags, "Color"));
+            Assert.Equal("3,4", helper.GetTagContents(helper.GetTag(tags, "size")));
+            Assert.Equal("", helper.GetTagContents("size"));
+        }
+
+        [Fact]
+        public void TheScriptProjectListsTheScriptFilesAndLaterNewOnes()
+        {
+            var root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var scriptDir = Path.Combine(root, "script");
+            Directory.CreateDirectory(Path.Combine(scriptDir, "sub"));
+            File.WriteAllText(Path.Combine(scriptDir, "A.cs"), "");
+            File.WriteAllText(Path.Combine(scriptDir, "sub", "B.cs"), "");
+            void create()
+            {
+                // The editor is looked up in the shell's file associations, which Mono lacks.
+                Assert.Throws<DllNotFoundException>(() => SolutionUtil.createAndOpenVSProject(scriptDir, "/engine/", ""));
+            }
+            create();
+            File.WriteAllText(Path.Combine(scriptDir, "C.cs"), "");
+            create();
+            var project = File.ReadAllText(Directory.GetFiles(root, "*.csproj").Single());
+            Assert.Contains("<HintPath>/engine/Mellero.Engine.dll</HintPath>", project);
+            Assert.Contains("<TargetFrameworkVersion>v4.8</TargetFrameworkVersion>", project);
+            foreach (var file in new[] { "A.cs", "sub/B.cs", "C.cs" })
+                Assert.Single(project.Split('\n'), x => x.Contains("\"script/" + file + "\""));
+            Assert.Single(Directory.GetFiles(root, "*.sln"));
+        }
+    }
+}
