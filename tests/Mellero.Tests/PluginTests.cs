@@ -170,6 +170,7 @@ namespace Mellero.Tests
             foreach (var file in new[] { "A.cs", "sub/B.cs", "C.cs" })
                 Assert.Single(project.Split('\n'), x => x.Contains("\"script/" + file + "\""));
             Assert.Single(Directory.GetFiles(root, "*.sln"));
+            Directory.Delete(root, true);
         }
     }
 }
