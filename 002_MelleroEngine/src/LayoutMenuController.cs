@@ -373,7 +373,7 @@ namespace Mellero.Engine
         /// </summary>
         public override void HideTitleScreen()
         {
-            this.title.Hide(false);
+            this.title.HideAll(false);
         }
 
         /// <summary>
