@@ -42,6 +42,9 @@ namespace Mellero.Engine
             INN,
             BATTLE,
             RUNNER,
+            SAVE,
+            ITEM_MENU,
+            LAYOUT,
         }
 
         static int sFrame;
@@ -64,6 +67,7 @@ namespace Mellero.Engine
         Waiting waiting;
         float waitTime;
         int messageId;
+        Guid layoutGuid;
         // The last message was left open for what follows it.
         bool messageKept;
         ScriptRunner subRunner;
@@ -226,6 +230,15 @@ namespace Mellero.Engine
                 case Waiting.RUNNER:
                     subRunner.Update();
                     done = subRunner.state != ScriptState.Running;
+                    break;
+                case Waiting.SAVE:
+                    done = !menu.isVisibleSave();
+                    break;
+                case Waiting.ITEM_MENU:
+                    done = !menu.isVisibleItemMenu();
+                    break;
+                case Waiting.LAYOUT:
+                    done = !menu.isVisibleEvent(layoutGuid);
                     break;
                 default:
                     done = true;
@@ -452,6 +465,29 @@ namespace Mellero.Engine
                             subRunner.Run();
                             waiting = Waiting.RUNNER;
                         }
+                    }
+                    break;
+                case FuncType.SAVE:
+                    menu.ShowSaveScreen();
+                    waiting = Waiting.SAVE;
+                    break;
+                case FuncType.ITEM_MENU:
+                    // ITEM_MENU [layout]: the item menu, in the layout named if one is.
+                    menu.ShowItemMenuScreen(attr(cmd, 0)?.GetGuid());
+                    waiting = Waiting.ITEM_MENU;
+                    break;
+                case FuncType.LAYOUT:
+                    // LAYOUT [layout, usage]: the layout until it closes; a save layout with usage LoadSelect lists the saves to load.
+                    layoutGuid = attr(cmd, 0)?.GetGuid() ?? Guid.Empty;
+                    menu.ShowEventLayout(layoutGuid, (LayoutProperties.LayoutNode.UsageInGame)intAt(cmd, 1));
+                    waiting = Waiting.LAYOUT;
+                    break;
+                case FuncType.CHANGE_LAYOUT:
+                    // CHANGE_LAYOUT [usage, layout]: the screen of that usage shows the layout from now on; none puts the game's own back.
+                    {
+                        var usage = (LayoutProperties.LayoutNode.UsageInGame)intAt(cmd, 0);
+                        data.system.changedLayouts[usage] = attr(cmd, 1)?.GetGuid() ?? Guid.Empty;
+                        menu.ResetLayout(usage);
                     }
                     break;
                 case FuncType.ADD_EVENT:

@@ -92,6 +92,10 @@ namespace Mellero.Common.Rom
                 ITEM,
                 MONEY,
                 EXEC,
+                SAVE,
+                ITEM_MENU,
+                LAYOUT,
+                CHANGE_LAYOUT,
             }
 
             // 0 to 3 are the four walking directions.
