@@ -86,9 +86,14 @@ namespace Mellero.Tests
         public void TheSampleLampFlickersOnDecideAndItsEventLightsIt()
         {
             var game = sampleGame();
+            // Round the wall by the bottom row, then up beside the lamp at (5, 1).
+            press(game, KeyCode.LeftArrow, 10);
+            press(game, KeyCode.DownArrow, 20);
+            press(game, KeyCode.RightArrow, 30);
             press(game, KeyCode.UpArrow, 10);
             press(game, KeyCode.RightArrow, 10);
-            press(game, KeyCode.UpArrow, 3);
+            press(game, KeyCode.UpArrow, 20);
+            press(game, KeyCode.RightArrow, 3);
             Graphics.TakeDrawnText();
             press(game, KeyCode.Z, 1);
             var text = Graphics.TakeDrawnText();

@@ -93,6 +93,10 @@ namespace Mellero.Common.Rom
                 MONEY,
                 EXEC,
                 PLUGIN,
+                SAVE,
+                ITEM_MENU,
+                LAYOUT,
+                CHANGE_LAYOUT,
             }
 
             // 0 to 3 are the four walking directions.
