@@ -54,13 +54,14 @@ namespace Mellero.Player
                 Console.Error.WriteLine(e.Message);
                 return 1;
             }
+            // Resource paths in the catalog are relative to the game folder, also while it is
+            // converted (old character sheets are rewritten there); saves go beside them.
+            Directory.SetCurrentDirectory(folder);
             // A catalog saved by an older version is brought up to date before it is played.
             DataConverter.doConvert(catalog);
             if (LocalizeData.ExistsInCatalog(catalog))
                 catalog = new LocalizedCatalog(catalog).ApplyLocalization(CultureInfo.CurrentUICulture.Name);
 
-            // Resource paths in the catalog are relative to the game folder; saves go beside them.
-            Directory.SetCurrentDirectory(folder);
             GameDataManager.sSaveDir = Path.Combine(folder, "save");
 
             var game = new GameMain(catalog);
