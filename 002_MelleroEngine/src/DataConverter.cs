@@ -36,14 +36,19 @@ namespace Mellero.Engine
 			// entries behind.
 			sSgbBattleMapGuids.Clear();
 			sSgbBattleMapOriginalHeight.Clear();
-			// ROM versions up to 9 get the sample-game battle-map handling. The matching steps
-			// near the end of this method use the same condition.
+			// ROM versions up to 9 get the sample-game battle-map handling; their SGB1 sounds and
+			// particles are taken over by the packs, and SGB1 monster stamps get SGB1's scale. The
+			// matching steps near the end of this method use the same condition.
 			if (Catalog.sLoadRomVersion <= 9)
 			{
 				addSgbBattleMaps(catalog);
+				remapSGB1Sounds(catalog);
+				remapSGB1Particles(catalog);
+				rescaleSGB1MonsterStamps(catalog);
 			}
 			convertMapHeightFactor(catalog);
 			convertMapObjectsPosition(catalog);
+			applySgbObjectStackHeight(catalog);
 			EventUtil.newSheetName = "EventSheet";
 			// このロードで作成されたイベント達
 			List<Event> castSourceEventList = new();
@@ -876,12 +881,15 @@ namespace Mellero.Engine
 				if (Catalog.sLoadRomVersion <= 9)
 				{
 					applySgbBattleCameraPreset(catalog);
+					liftSgbBattleMapGroundObjects(catalog);
+					liftSgbFortressStoneBridges(catalog);
 				}
 
 				//　サンプルゲームGRANBOOMの軽量化に伴う対応 ( Ver1.9 Sample対応 )
 				if (Catalog.sLoadRomVersion <= 9)
 				{
 					ConvertForGranboom(catalog);
+					fixGranboomWoodenTableStamp(catalog);
 				}
 			}
 		}
