@@ -161,7 +161,9 @@ namespace Mellero.Engine
             gravity = Catalog.sInstance?.getGameSettings()?.controlSettings.gravity ?? 0;
             if (rom != null)
             {
-                var cast = Catalog.sInstance?.getItemFromGuid(evRef != null && evRef.guIdCast != Guid.Empty ? evRef.guIdCast : rom.CastGuid) as Cast;
+                // A placement's guIdCast may be an id of its own (DataConverter gives old ones a new
+                // Guid) rather than a cast: then the event's cast shows.
+                var cast = Catalog.sInstance?.getItemFromGuid(evRef?.guIdCast ?? Guid.Empty) as Cast ?? Catalog.sInstance?.getItemFromGuid(rom.CastGuid) as Cast;
                 if (cast != null)
                 {
                     battleStatus.Initialize(cast);
