@@ -5,15 +5,19 @@ namespace Mellero.Engine
     /// </summary>
     public static class DisplayIdUtil
     {
-        // Unnamed 0 is the map.
+        // The display id of each scene; the map's is the default display.
         public enum SceneType
         {
-            BATTLE = 1,
+            MAP,
+            BATTLE,
         }
 
-        // The renderer has one display, so there is nothing to switch.
+        // The game view shows the scene's display, and 3D effects made from now on go to it. The
+        // renderer has no transition, so immediate or not, the switch is at once.
         public static void changeScene(SceneType scene, bool immediate)
         {
+            GameMain.instance.gameView.setDisplayID((uint)scene);
+            EffectDrawer3D.sDisplayID = (uint)scene;
         }
     }
 }

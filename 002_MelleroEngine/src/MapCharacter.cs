@@ -162,9 +162,11 @@ namespace Mellero.Engine
             if (rom != null)
             {
                 var cast = Catalog.sInstance?.getItemFromGuid(evRef != null && evRef.guIdCast != Guid.Empty ? evRef.guIdCast : rom.CastGuid) as Cast;
+                // A character with a cast takes part in field battles.
                 if (cast != null)
                 {
                     battleStatus.Initialize(cast);
+                    isHitCheck = true;
                 }
             }
         }
@@ -731,7 +733,8 @@ namespace Mellero.Engine
 
         /// <summary>
         /// Creates the event guid as a character in front of this one (a shot), moving as
-        /// moveType and then stopType.
+        /// moveType and then stopType: ONCE walks it one unit straight ahead, and STOP leaves it
+        /// standing where that walk ends.
         /// </summary>
         public MapCharacter CreateEvent(Guid guid, Script.Command.MoveType moveType, Script.Command.MoveType stopType, bool fixDir, float height, string parentName, Action<MapCharacter> created)
         {
@@ -742,6 +745,8 @@ namespace Mellero.Engine
             var chr = owner.mapEngine.CreateMapCharacter(owner, owner.owner.catalog, ev, true, default(Guid), this);
             if (chr != null)
             {
+                if (moveType == Script.Command.MoveType.ONCE)
+                    MapCharacterMoveMacro.addXZTweener(chr, (int)Script.Command.MoveType.Forward, false, fixDir, owner.mapDrawer);
                 GameMain.PushLog(DebugDialog.LogEntry.LogType.EVENT, parentName, "Create Event : " + chr.Name);
                 created?.Invoke(chr);
             }

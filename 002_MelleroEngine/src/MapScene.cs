@@ -151,6 +151,7 @@ namespace Mellero.Engine
         int reservedDir;
         GameMain.Scenes? reservedScene;
         bool reservedLoad;
+        LayoutProperties.LayoutNode gameOverLayout;
 
         public override void initialize()
         {
@@ -297,12 +298,14 @@ namespace Mellero.Engine
             {
                 menuWindow.Update();
             }
+            if (gameOverLayout != null && !menuWindow.isVisibleEvent(gameOverLayout.Guid))
+                ReservationChangeScene(GameMain.Scenes.TITLE);
 
             updateCollisionStatus();
             mapEngine.UpdatePlayer();
             mapEngine.FixedUpdate(mapDrawer, yAngle);
             var gs = owner.catalog.getGameSettings(true);
-            if (gs.UseFieldBattle && !isBattle)
+            if (!isBattle)
                 mapEngine.updateFieldBattle(gs);
 
             foreach (var runner in runnerDic.getList())
@@ -340,6 +343,7 @@ namespace Mellero.Engine
                 cs.overrappedChrList.Clear();
                 cs.talkableChrList.Clear();
                 cs.ignoreHeightTalkableChrList.Clear();
+                cs.damageProcessedChrList.Clear();
             }
             var heroStatus = hero.collisionStatus;
             var front = hero.pos + hero.getTgtDir();
@@ -529,7 +533,12 @@ namespace Mellero.Engine
                 return;
             isGameOver = true;
             GameMain.PushLog(DebugDialog.LogEntry.LogType.EVENT, "System", "Game Over");
-            ReservationChangeScene(GameMain.Scenes.TITLE);
+            // The game over layout shows first; the title follows once it has closed.
+            gameOverLayout = owner.data.system.GetChangedLayout(owner.catalog.getLayoutProperties(), LayoutProperties.LayoutNode.UsageInGame.GameOver);
+            if (gameOverLayout != null)
+                menuWindow.ShowEventLayout(gameOverLayout.Guid, LayoutProperties.LayoutNode.UsageInGame.GameOver);
+            else
+                ReservationChangeScene(GameMain.Scenes.TITLE);
         }
 
         // --- battle ---
@@ -542,6 +551,7 @@ namespace Mellero.Engine
 
         public void EndBattleMode()
         {
+            DisplayIdUtil.changeScene(DisplayIdUtil.SceneType.MAP, true);
             isBattle = false;
             var result = battleSequenceManager.GetBattleResult();
             if (result == BattleEnum.BattleResultState.Lose_GameOver || result == BattleEnum.BattleResultState.Lose_Advanced_GameOver)
