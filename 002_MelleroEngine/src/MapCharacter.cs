@@ -759,11 +759,12 @@ namespace Mellero.Engine
         }
 
         /// <summary>
-        /// Removes the character from the map at the end of the frame.
+        /// Removes the character from the map at the end of the frame; until then it counts as
+        /// destroyed, so nothing in this frame fights or pays for it again.
         /// </summary>
         public void kill()
         {
-            DestroyReserved = true;
+            DestroyReserved = isDestroyed = true;
         }
 
         public void Reset(ResetReason reason)

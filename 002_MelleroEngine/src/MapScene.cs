@@ -533,7 +533,9 @@ namespace Mellero.Engine
                 return;
             isGameOver = true;
             GameMain.PushLog(DebugDialog.LogEntry.LogType.EVENT, "System", "Game Over");
-            // The game over layout shows first; the title follows once it has closed.
+            // The game over layout shows first, with the player held; the title follows once it
+            // has closed.
+            LockControl();
             gameOverLayout = owner.data.system.GetChangedLayout(owner.catalog.getLayoutProperties(), LayoutProperties.LayoutNode.UsageInGame.GameOver);
             if (gameOverLayout != null)
                 menuWindow.ShowEventLayout(gameOverLayout.Guid, LayoutProperties.LayoutNode.UsageInGame.GameOver);

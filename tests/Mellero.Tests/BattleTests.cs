@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using Mellero.Common;
 using Mellero.Common.Rom;
@@ -10,6 +12,26 @@ namespace Mellero.Tests
 {
     public class BattleTests
     {
+        // The field battle sample, converted as the player does, new, on its Meadow: the hero at
+        // (1.5, 2.5) facing the Bat two cells to the right; the bottom two rows are a poison swamp.
+        static GameMain fieldBattleGame(Action<Catalog> change = null)
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "sample_fieldbattle", "catalog.json")))
+                dir = dir.Parent;
+            var catalog = new Catalog(true);
+            using (var stream = File.OpenRead(Path.Combine(dir.FullName, "sample_fieldbattle", "catalog.json")))
+                catalog.load(stream, Catalog.OVERWRITE_RULES.OVERWRITE);
+            DataConverter.doConvert(catalog);
+            change?.Invoke(catalog);
+            GameDataManager.sSaveDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            var game = new GameMain(catalog);
+            game.StartNewGame();
+            game.Step();
+            Graphics.TakeDrawnText();
+            return game;
+        }
+
         static void press(GameMain game, KeyCode key, int times)
         {
             for (int i = 0; i < times; i++)
@@ -67,6 +89,60 @@ namespace Mellero.Tests
 
             setting.encountPercent = 0;
             Assert.Equal(0, battlesWhileWalking(game, KeyCode.RightArrow, 40));
+        }
+
+        [Fact]
+        public void AShotHitsTheBatAndBothAreRemovedWithItsMoneyPaidOnce()
+        {
+            var game = fieldBattleGame();
+            press(game, KeyCode.RightArrow, 10);
+            Assert.Contains("Bat", game.mapScene.mapCharList.Select(x => x.Name));
+            press(game, KeyCode.A, 1);
+            Assert.Equal(new[] { "Player" }, game.mapScene.mapCharList.Select(x => x.Name));
+            Assert.Equal(5, game.data.party.GetMoney());
+        }
+
+        [Fact]
+        public void WithFieldBattleOffTheHeroStillRemovesTheBatItTouches()
+        {
+            var game = fieldBattleGame(x => x.getGameSettings().UseFieldBattle = false);
+            press(game, KeyCode.RightArrow, 20);
+            Assert.DoesNotContain("Bat", game.mapScene.mapCharList.Select(x => x.Name));
+            Assert.Equal(5, game.data.party.GetMoney());
+        }
+
+        [Fact]
+        public void ThePartyFallingInTheSwampShowsGameOverThenTheTitle()
+        {
+            var game = fieldBattleGame();
+            press(game, KeyCode.DownArrow, 10);
+            Assert.Equal("Poison", game.data.party.members[0].conditionInfoDic.Values.Single().rom.name);
+            press(game, KeyCode.LeftArrow, 10);
+            Assert.Contains("10", Graphics.TakeDrawnText());
+            Assert.Equal(20, game.data.party.members[0].hitpoint);
+            press(game, KeyCode.RightArrow, 20);
+            var text = Graphics.TakeDrawnText();
+            Assert.Contains("Game Over", text);
+            Assert.DoesNotContain("New Game", text);
+            // The player is held under it.
+            var pos = game.mapScene.hero.pos;
+            press(game, KeyCode.LeftArrow, 3);
+            Assert.Equal(pos, game.mapScene.hero.pos);
+            Assert.Equal(GameMain.Scenes.MAP, game.nowScene);
+
+            press(game, KeyCode.Z, 2);
+            Assert.Equal(GameMain.Scenes.TITLE, game.nowScene);
+            Assert.Contains("New Game", Graphics.TakeDrawnText());
+        }
+
+        [Fact]
+        public void WithoutAGameOverLayoutThePartyFallingGoesStraightToTheTitle()
+        {
+            var game = fieldBattleGame(x => x.getLayoutProperties().UserLayoutNodes.RemoveAll(n => n.Usage == LayoutProperties.LayoutNode.UsageInGame.GameOver));
+            press(game, KeyCode.DownArrow, 10);
+            press(game, KeyCode.LeftArrow, 10);
+            press(game, KeyCode.RightArrow, 20);
+            Assert.Equal(GameMain.Scenes.TITLE, game.nowScene);
         }
     }
 }

@@ -231,7 +231,8 @@ namespace Mellero.Common.GameData
         public void SetCondition(Catalog catalog, Guid condition, bool updateStatus)
         {
             var rom = catalog.getItemFromGuid<Condition>(condition);
-            if (rom == null)
+            // A condition that stacks once is not inflicted again while it lasts.
+            if (rom == null || rom.stack == Condition.StackType.Once && conditionInfoDic.ContainsKey(condition))
                 return;
             conditionInfoDic[condition] = new ConditionInfo { condition = condition, value = 1, rom = rom };
             refreshConditionEffect(updateStatus);
