@@ -166,9 +166,11 @@ namespace Mellero.Engine
                 // A placement's guIdCast may be an id of its own (DataConverter gives old ones a new
                 // Guid) rather than a cast: then the event's cast shows.
                 var cast = Catalog.sInstance?.getItemFromGuid(evRef?.guIdCast ?? Guid.Empty) as Cast ?? Catalog.sInstance?.getItemFromGuid(rom.CastGuid) as Cast;
+                // A character with a cast takes part in field battles.
                 if (cast != null)
                 {
                     battleStatus.Initialize(cast);
+                    isHitCheck = true;
                 }
             }
         }
@@ -735,7 +737,8 @@ namespace Mellero.Engine
 
         /// <summary>
         /// Creates the event guid as a character in front of this one (a shot), moving as
-        /// moveType and then stopType.
+        /// moveType and then stopType: ONCE walks it one unit straight ahead, and STOP leaves it
+        /// standing where that walk ends.
         /// </summary>
         public MapCharacter CreateEvent(Guid guid, Script.Command.MoveType moveType, Script.Command.MoveType stopType, bool fixDir, float height, string parentName, Action<MapCharacter> created)
         {
@@ -746,6 +749,8 @@ namespace Mellero.Engine
             var chr = owner.mapEngine.CreateMapCharacter(owner, owner.owner.catalog, ev, true, default(Guid), this);
             if (chr != null)
             {
+                if (moveType == Script.Command.MoveType.ONCE)
+                    MapCharacterMoveMacro.addXZTweener(chr, (int)Script.Command.MoveType.Forward, false, fixDir, owner.mapDrawer);
                 GameMain.PushLog(DebugDialog.LogEntry.LogType.EVENT, parentName, "Create Event : " + chr.Name);
                 created?.Invoke(chr);
             }
@@ -758,11 +763,12 @@ namespace Mellero.Engine
         }
 
         /// <summary>
-        /// Removes the character from the map at the end of the frame.
+        /// Removes the character from the map at the end of the frame; until then it counts as
+        /// destroyed, so nothing in this frame fights or pays for it again.
         /// </summary>
         public void kill()
         {
-            DestroyReserved = true;
+            DestroyReserved = isDestroyed = true;
         }
 
         /// <summary>

@@ -151,6 +151,7 @@ namespace Mellero.Engine
         int reservedDir;
         GameMain.Scenes? reservedScene;
         bool reservedLoad;
+        LayoutProperties.LayoutNode gameOverLayout;
 
         public override void initialize()
         {
@@ -299,6 +300,8 @@ namespace Mellero.Engine
             {
                 menuWindow.Update();
             }
+            if (gameOverLayout != null && !menuWindow.isVisibleEvent(gameOverLayout.Guid))
+                ReservationChangeScene(GameMain.Scenes.TITLE);
 
             updateCollisionStatus();
             mapEngine.UpdatePlayer();
@@ -306,7 +309,7 @@ namespace Mellero.Engine
             mapEngine.FixedUpdate(mapDrawer, yAngle);
             callPlugins(x => x.FixedUpdate());
             var gs = owner.catalog.getGameSettings(true);
-            if (gs.UseFieldBattle && !isBattle)
+            if (!isBattle)
                 mapEngine.updateFieldBattle(gs);
 
             foreach (var runner in runnerDic.getList())
@@ -344,6 +347,7 @@ namespace Mellero.Engine
                 cs.overrappedChrList.Clear();
                 cs.talkableChrList.Clear();
                 cs.ignoreHeightTalkableChrList.Clear();
+                cs.damageProcessedChrList.Clear();
             }
             var heroStatus = hero.collisionStatus;
             var front = hero.pos + hero.getTgtDir();
@@ -556,7 +560,14 @@ namespace Mellero.Engine
                 return;
             isGameOver = true;
             GameMain.PushLog(DebugDialog.LogEntry.LogType.EVENT, "System", "Game Over");
-            ReservationChangeScene(GameMain.Scenes.TITLE);
+            // The game over layout shows first, with the player held; the title follows once it
+            // has closed.
+            LockControl();
+            gameOverLayout = owner.data.system.GetChangedLayout(owner.catalog.getLayoutProperties(), LayoutProperties.LayoutNode.UsageInGame.GameOver);
+            if (gameOverLayout != null)
+                menuWindow.ShowEventLayout(gameOverLayout.Guid, LayoutProperties.LayoutNode.UsageInGame.GameOver);
+            else
+                ReservationChangeScene(GameMain.Scenes.TITLE);
         }
 
         // --- battle ---
@@ -569,6 +580,7 @@ namespace Mellero.Engine
 
         public void EndBattleMode()
         {
+            DisplayIdUtil.changeScene(DisplayIdUtil.SceneType.MAP, true);
             isBattle = false;
             var result = battleSequenceManager.GetBattleResult();
             if (result == BattleEnum.BattleResultState.Lose_GameOver || result == BattleEnum.BattleResultState.Lose_Advanced_GameOver)
