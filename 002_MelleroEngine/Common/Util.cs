@@ -151,12 +151,25 @@ namespace Mellero.Common
         }
 
         /// <summary>
-        /// The script an event page's auto walk runs, in parallel, within area (max X, min X,
-        /// min Z, max Z). The runner has no walking command, so the character stays where it is.
+        /// The script an event page's auto walk runs, in parallel and over again: a step of its
+        /// move type within area (max X, min X, min Z, max Z, in cells) showing motion, then a
+        /// pause of moveTiming frames. RANDOM is the one move type that walks.
         /// </summary>
         public static Script createMoveScript(Event.MoveType moveType, int moveTiming, int[] area, string motion)
         {
-            return new Script { trigger = Script.Trigger.COMMON_AUTO };
+            var script = new Script { trigger = Script.Trigger.COMMON_AUTO };
+            var walk = new Script.Command { type = Script.Command.FuncType.WALK };
+            walk.pushAttr((int)Script.Command.MoveType.Random);
+            walk.pushAttr(false);
+            foreach (var limit in area)
+                walk.pushAttr(limit);
+            walk.pushAttr(motion);
+            script.commands.Add(walk);
+            var wait = new Script.Command { type = Script.Command.FuncType.WAIT };
+            wait.pushAttr(moveTiming);
+            wait.pushAttr(1);
+            script.commands.Add(wait);
+            return script;
         }
 
         public static SharpZalvabexMath.Vector3 ToZalvabexVector(Microsoft.Xna.Framework.Vector3 v)

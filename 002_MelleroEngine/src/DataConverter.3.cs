@@ -722,7 +722,7 @@ namespace Mellero.Engine
             }
         }
 
-        private static void convertCommand(Catalog catalog, Event evRom, Script script, int index)
+        internal static void convertCommand(Catalog catalog, Event evRom, Script script, int index)
         {
             int attrIndex = 0;
             Script.Command cmd = script.commands[index];

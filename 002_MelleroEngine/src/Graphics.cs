@@ -30,6 +30,8 @@ namespace Mellero.Engine
 
         public SharpBrimeTix.Font mLayoutFont;
         public Vector2 mSpriteOffset;
+        // The size every text is drawn at, set by CMD_SETTING_FONT_SCALE.
+        public float mFontScale = 1;
         // Fonts by the index callers give (DrawString(0, ...), TextDrawer(0)); 0 is the system font.
         internal List<SharpBrimeTix.Font> mFonts = new List<SharpBrimeTix.Font>();
         SharpBrimeTix.SpriteBatch mSpriteBatch = new SharpBrimeTix.SpriteBatch();
@@ -255,7 +257,7 @@ namespace Mellero.Engine
                 return;
             }
             var offset = sInstance.mSpriteOffset;
-            sInstance.mSpriteBatch.drawText(font, text, position.X + offset.X, position.Y + offset.Y, scale, ToColor(color), angle, bold, italic, outline, clip);
+            sInstance.mSpriteBatch.drawText(font, text, position.X + offset.X, position.Y + offset.Y, scale * sInstance.mFontScale, ToColor(color), angle, bold, italic, outline, clip);
             sInstance.mDrawnText.Add(text);
         }
 

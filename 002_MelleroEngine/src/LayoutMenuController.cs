@@ -28,6 +28,7 @@ namespace Mellero.Engine
         public LayoutManager inn;
         public LayoutManager title;
         public LayoutManager eventLayout;
+        public LayoutManager stringInput;
 
         private Catalog catalog;
         public List<LayoutManager> layouts;
@@ -237,6 +238,7 @@ namespace Mellero.Engine
         internal override void Update()
         {
             InsertAddedLayouts();
+            UpdateStringInput();
 
             foreach (var layout in layouts)
             {
@@ -691,6 +693,38 @@ namespace Mellero.Engine
         internal override void DrawToast()
         {
             this.toast?.Draw();
+        }
+
+        /// <summary>
+        /// Opens the string input layout on text. Its window takes the keys itself, so the layout
+        /// does not act on decide and cancel; the window tells when the input is over and what
+        /// was typed. Null when the game has no such layout.
+        /// </summary>
+        internal InputStringLayoutWindow ShowStringInput(string text)
+        {
+            var node = Parent.owner.data.system.GetChangedLayout(catalog.getLayoutProperties(), LayoutProperties.LayoutNode.UsageInGame.StringInput);
+            if (node == null) { return null; }
+
+            stringInput = new LayoutManager(GameMain, catalog, node) { IsActive = false };
+            stringInput.GameContent.InputStringLayoutWindow = new InputStringLayoutWindow(text);
+            addedLayouts.Add(stringInput);
+            stringInput.Show();
+            return stringInput.GameContent.InputStringLayoutWindow;
+        }
+
+        private void UpdateStringInput()
+        {
+            var window = stringInput?.GameContent.InputStringLayoutWindow;
+            if (window == null) { return; }
+
+            window.Update();
+            if (window.isFinished)
+            {
+                window.Release();
+                removedLayouts.Add(stringInput);
+                stringInput.Release();
+                stringInput = null;
+            }
         }
 
         internal override void ShowEventLayout(Guid layoutGuid, LayoutProperties.LayoutNode.UsageInGame usage)

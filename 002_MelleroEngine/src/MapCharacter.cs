@@ -124,6 +124,9 @@ namespace Mellero.Engine
         public string currentMotion;
         public string nowMotion;
         public string walkMoton = "walk";
+        // How far the character sees (ahead of it) and hears (all round), set by its script.
+        public float scanRange;
+        public float hearingRange;
 
         bool isFace;
         bool isHeroSymbol;

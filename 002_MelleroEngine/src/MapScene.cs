@@ -603,7 +603,15 @@ namespace Mellero.Engine
 
         public static EffectPosType GetEffectPosType(NSprite.OrigPos origPos)
         {
-            return EffectPosType.Body;
+            switch (origPos)
+            {
+                case NSprite.OrigPos.Foot:
+                    return EffectPosType.Ground;
+                case NSprite.OrigPos.Head:
+                    return EffectPosType.Head;
+                default:
+                    return EffectPosType.Body;
+            }
         }
 
         /// <summary>
@@ -641,10 +649,92 @@ namespace Mellero.Engine
         }
 
         /// <summary>
-        /// The camera looks straight at the hero; there is no smoothing to follow.
+        /// One step of the camera: its change by a camera command goes on, the point it looks at
+        /// follows its target (the hero, or the spot a command named) smoothly, and the view
+        /// matrix stands distance back from that point at the camera's angles.
         /// </summary>
         public void calcLpfTargetPos()
         {
+            if (cameraTo != null)
+            {
+                cameraElapsed += GameMain.getElapsedTime();
+                var rate = cameraTime > 0 ? Math.Min(1, cameraElapsed / cameraTime) : 1;
+                Func<float, float, float> lerp = (a, b) => a + (b - a) * rate;
+                xAngle = lerp(cameraFrom.angle.X, cameraTo.angle.X);
+                yAngle = lerp(cameraFrom.angle.Y, cameraTo.angle.Y);
+                camera.angle.Z = lerp(cameraFrom.angle.Z, cameraTo.angle.Z);
+                camera.offset = cameraFrom.offset + (cameraTo.offset - cameraFrom.offset) * rate;
+                camera.distance = lerp(cameraFrom.distance, cameraTo.distance);
+                camera.eyeHeight = lerp(cameraFrom.eyeHeight, cameraTo.eyeHeight);
+                camera.fov = lerp(cameraFrom.fov, cameraTo.fov);
+                camera.nearClip = lerp(cameraFrom.nearClip, cameraTo.nearClip);
+                if (rate >= 1)
+                    cameraTo = null;
+            }
+            var target = (cameraTargetPos ?? hero.pos) + camera.offset + new Vector3(0, camera.eyeHeight, 0);
+            lpfTargetPos = IsMapChangedFrame ? target : lpfTargetPos + (target - lpfTargetPos) * Util.Attenuation(LPF_RATE, GameMain.getElapsedTime());
+            const float toRad = (float)Math.PI / 180;
+            CurrentVV = Matrix4.inverse(Matrix4.translate(lpfTargetPos.X, lpfTargetPos.Y, lpfTargetPos.Z) * Matrix4.rotateY(yAngle * toRad)
+                * Matrix4.rotateX(-xAngle * toRad) * Matrix4.rotateZ(camera.angle.Z * toRad) * Matrix4.translate(0, 0, camera.distance));
+        }
+
+        // The share of the way to its target the camera's point covers each 1/60 second.
+        const float LPF_RATE = 0.2f;
+
+        // What the camera commands change; its angle X and Y are xAngle and yAngle.
+        ThirdPersonCameraSettings camera = new ThirdPersonCameraSettings(), cameraFrom, cameraTo, mapCamera;
+        float cameraTime, cameraElapsed;
+        // The point the camera looks at instead of the hero, and the point it looks at now.
+        public Vector3? cameraTargetPos;
+        public Vector3 lpfTargetPos;
+
+        public ThirdPersonCameraSettings GetCameraSettings()
+        {
+            return new ThirdPersonCameraSettings { angle = new Vector3(xAngle, yAngle, camera.angle.Z), offset = camera.offset, distance = camera.distance, eyeHeight = camera.eyeHeight, fov = camera.fov, nearClip = camera.nearClip };
+        }
+
+        /// <summary>
+        /// The camera goes to the settings in time seconds.
+        /// </summary>
+        public void ChangeCamera(ThirdPersonCameraSettings to, float time)
+        {
+            cameraFrom = GetCameraSettings();
+            cameraTo = to;
+            cameraTime = time;
+            cameraElapsed = 0;
+        }
+
+        /// <summary>
+        /// To a scene's key frame: it looks along its rotation from position's distance, with its
+        /// lens, by the key frame's time.
+        /// </summary>
+        public void ChangeCamera(Camera.KeyFrame keyFrame)
+        {
+            var back = new Vector3(keyFrame.rotation.M31, keyFrame.rotation.M32, keyFrame.rotation.M33);
+            var to = GetCameraSettings();
+            to.angle = new Vector3((float)(Math.Asin(MathHelper.Clamp(back.Y, -1, 1)) * 180 / Math.PI), (float)(Math.Atan2(back.X, back.Z) * 180 / Math.PI), 0);
+            to.distance = keyFrame.position.Length();
+            to.fov = keyFrame.lens.X;
+            to.nearClip = keyFrame.lens.Y;
+            cameraTargetPos = null;
+            ChangeCamera(to, keyFrame.frame / 60);
+        }
+
+        /// <summary>
+        /// MAP_CAMERA_CHANGE keeps the map's own camera (once) for MAP_CAMERA_RESTORE.
+        /// </summary>
+        public void KeepMapCamera()
+        {
+            if (mapCamera == null)
+                mapCamera = GetCameraSettings();
+        }
+
+        public void RestoreMapCamera()
+        {
+            if (mapCamera != null)
+                ChangeCamera(mapCamera, 0);
+            mapCamera = null;
+            cameraTargetPos = null;
         }
     }
 }

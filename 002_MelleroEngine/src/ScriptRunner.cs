@@ -42,6 +42,11 @@ namespace Mellero.Engine
             INN,
             BATTLE,
             RUNNER,
+            MOVE,
+            JUMP,
+            FADE,
+            NAME,
+            SLEEP,
         }
 
         static int sFrame;
@@ -67,6 +72,15 @@ namespace Mellero.Engine
         // The last message was left open for what follows it.
         bool messageKept;
         ScriptRunner subRunner;
+        // The walk, jump or scaling the current command waits for, and where a jump lands (it
+        // comes down in waitTime).
+        MapCharacterMoveMacro moveMacro;
+        float landHeight;
+        // FADE_BGM: the BGM's volume at the start and at the end of the fade, and its length.
+        float fadeFrom, fadeTo, fadeTime;
+        // PLAYER_NAME: the input window and the members it renames.
+        InputStringLayoutWindow nameInput;
+        List<Common.GameData.Hero> naming;
 
         public Script.Trigger Trigger => script.trigger;
 
@@ -226,6 +240,39 @@ namespace Mellero.Engine
                 case Waiting.RUNNER:
                     subRunner.Update();
                     done = subRunner.state != ScriptState.Running;
+                    break;
+                case Waiting.MOVE:
+                    done = moveMacro.isCompleted;
+                    break;
+                case Waiting.JUMP:
+                    // Up first, then down to where it took off.
+                    done = false;
+                    if (moveMacro.isCompleted)
+                    {
+                        moveMacro = MapCharacterMoveMacro.addYTweener(moveMacro.owner, waitTime, moveMacro.owner.pos.Y, landHeight, MapCharacterMoveMacro.UsingEasingFunction.EaseIn, true, false);
+                        waiting = Waiting.MOVE;
+                    }
+                    break;
+                case Waiting.FADE:
+                    waitTime += GameMain.getElapsedTime();
+                    done = waitTime >= fadeTime;
+                    var bgm = Audio.GetNowBgm(false);
+                    if (bgm != null)
+                        bgm.sound.volume = (done ? fadeTo : fadeFrom + (fadeTo - fadeFrom) * waitTime / fadeTime) * Audio.getMasterBgmVolume();
+                    break;
+                case Waiting.NAME:
+                    done = nameInput.isFinished;
+                    if (done && nameInput.isDecided)
+                    {
+                        foreach (var hero in naming)
+                            hero.name = nameInput.text;
+                    }
+                    break;
+                case Waiting.SLEEP:
+                    waitTime -= GameMain.getElapsedTime();
+                    done = waitTime <= 0;
+                    if (done)
+                        owner.ExclusionAllEvents(null, false);
                     break;
                 default:
                     done = true;
@@ -475,7 +522,286 @@ namespace Mellero.Engine
                     mapChr?.setDirection(intAt(cmd, 0), true, true);
                     break;
                 case FuncType.PLAY_MOTION:
+                case FuncType.PLAY_MOTION_OLD:
                     mapChr?.playMotion(cmd.attrList.OfType<Script.StringAttr>().FirstOrDefault()?.value, 0.2f);
+                    break;
+                default:
+                    execMore(cmd);
+                    break;
+            }
+        }
+
+        // --- party, sound, camera and character commands ---
+
+        /// <summary>
+        /// The party commands start with 0, the cast of the member they act on (Empty for the
+        /// whole party) and 0; what they do with the members follows.
+        /// </summary>
+        List<Common.GameData.Hero> membersOf(Script.Command cmd)
+        {
+            var cast = attr(cmd, 1)?.GetGuid() ?? Guid.Empty;
+            return owner.owner.data.party.members.Where(x => cast == Guid.Empty || x.rom.guId == cast).ToList();
+        }
+
+        // The character a walking command moves: the event's own, or the hero for a common event.
+        MapCharacter walker => mapChr ?? owner.hero;
+
+        void execMore(Script.Command cmd)
+        {
+            var data = owner.owner.data;
+            var catalog = owner.owner.catalog;
+            switch (cmd.type)
+            {
+                case FuncType.PLAYER_STATUS:
+                    // [.., 0 hit points or 1 magic points, the amount added]
+                    foreach (var hero in membersOf(cmd))
+                    {
+                        if (intAt(cmd, 3) == 0)
+                            hero.hitpoint += intAt(cmd, 4);
+                        else
+                            hero.magicpoint += intAt(cmd, 4);
+                        hero.consistency();
+                    }
+                    break;
+                case FuncType.PLAYER_EQUIP:
+                    // [.., the item, put on in its own slot]
+                    if (catalog.getItemFromGuid(attr(cmd, 3)?.GetGuid() ?? Guid.Empty) is NItem equip)
+                    {
+                        foreach (var hero in membersOf(cmd).Where(x => x.isAvailableItem(equip)))
+                        {
+                            hero.ChangeEquipment(equip.GetEquipParamIndex(), equip, data.party);
+                            hero.refreshEquipmentEffect(false, true);
+                        }
+                    }
+                    break;
+                case FuncType.PLAYER_SKILL:
+                    // [.., the skill, 1 to learn it or 0 to forget it]
+                    if (catalog.getItemFromGuid(attr(cmd, 3)?.GetGuid() ?? Guid.Empty) is NSkill skill)
+                    {
+                        foreach (var hero in membersOf(cmd))
+                        {
+                            if (intAt(cmd, 4, 1) != 0)
+                                hero.AddSkills(new List<NSkill> { skill }, catalog, data.party, true);
+                            else
+                                hero.RemoveSkills(new List<NSkill> { skill }, catalog);
+                        }
+                    }
+                    break;
+                case FuncType.PLAYER_NAME:
+                    // The name input opens on the first member's name; the name decided is theirs.
+                    naming = membersOf(cmd);
+                    if (naming.Count > 0)
+                    {
+                        nameInput = owner.menuWindow.ShowStringInput(data.party.getHeroName(naming[0].rom.guId));
+                        waiting = nameInput != null ? Waiting.NAME : Waiting.NONE;
+                    }
+                    break;
+                case FuncType.PLAYER_EXP:
+                    // [.., the experience gained]
+                    foreach (var hero in membersOf(cmd))
+                        hero.AddExp(intAt(cmd, 3), catalog, data.party);
+                    break;
+                case FuncType.PARTY_LOSS:
+                    foreach (var hero in membersOf(cmd))
+                        data.party.RemovePlayer(hero);
+                    owner.RefreshHeroMapChr();
+                    break;
+                case FuncType.ADD_CONDITION_BY_INDEX:
+                    // [.., the condition, 1 to add it or 0 to take it away]
+                    {
+                        var condition = attr(cmd, 3)?.GetGuid() ?? Guid.Empty;
+                        foreach (var hero in membersOf(cmd))
+                        {
+                            if (intAt(cmd, 4, 1) != 0)
+                                hero.SetCondition(catalog, condition, true);
+                            else
+                                hero.RecoveryCondition(catalog, condition, default(Condition.RecoveryType));
+                        }
+                    }
+                    break;
+                case FuncType.CHECK_ALL_PARTY_CONDITION:
+                case FuncType.CHECK_ANY_PARTY_CONDITION:
+                    // [.., the condition]: the lines below run when all (any) of the members
+                    // have it, BRANCH 1 when not.
+                    {
+                        var condition = attr(cmd, 3)?.GetGuid() ?? Guid.Empty;
+                        var members = membersOf(cmd);
+                        bool has = cmd.type == FuncType.CHECK_ALL_PARTY_CONDITION
+                            ? members.Count > 0 && members.All(x => x.conditionInfoDic.ContainsKey(condition))
+                            : members.Any(x => x.conditionInfoDic.ContainsKey(condition));
+                        skipToBranch(has ? 0 : 1);
+                    }
+                    break;
+                case FuncType.FADE_BGM:
+                    // [spot, volume in percent, seconds]: the BGM's volume goes there in that time.
+                    {
+                        var bgm = Audio.GetNowBgm(false);
+                        if (bgm == null)
+                            break;
+                        fadeFrom = bgm.sound.volume / Math.Max(Audio.getMasterBgmVolume(), 0.0001f);
+                        fadeTo = intAt(cmd, 1, 100) / 100f;
+                        fadeTime = attr(cmd, 2)?.GetFloat() ?? 0;
+                        waitTime = 0;
+                        waiting = Waiting.FADE;
+                    }
+                    break;
+                case FuncType.CMD_BGM_PLAY_SWITCH:
+                    // [the BGM's name, loop start, loop end, play]: plays it, or stops the BGM.
+                    {
+                        var bgm = catalog.getItemFromName(attr(cmd, 0)?.GetString(), typeof(Common.Resource.SoundResource)) as Common.Resource.SoundResource;
+                        if (bgm != null && intAt(cmd, 3, 1) != 0)
+                            Audio.PlayBgm(bgm);
+                        else
+                            Audio.StopBgm();
+                    }
+                    break;
+                case FuncType.CAMERA:
+                    // The old camera command, run as the two commands the converter makes of it.
+                    {
+                        var old = new Script();
+                        old.commands.Add(cmd);
+                        DataConverter.convertCommand(catalog, mapChr?.rom ?? new Event(), old, 0);
+                        foreach (var c in old.commands)
+                            execMore(c);
+                    }
+                    break;
+                case FuncType.CAMERA_SETCONFIG:
+                    // [distance, fov, eye height, near clip, seconds, keep the settings]
+                    if (intAt(cmd, 5) == 0)
+                    {
+                        var to = owner.GetCameraSettings();
+                        to.distance = attr(cmd, 0)?.GetFloat() ?? 0;
+                        to.fov = attr(cmd, 1)?.GetFloat() ?? 0;
+                        to.eyeHeight = attr(cmd, 2)?.GetFloat() ?? 0;
+                        to.nearClip = attr(cmd, 3)?.GetFloat() ?? 0;
+                        owner.ChangeCamera(to, attr(cmd, 4)?.GetFloat() ?? 0);
+                    }
+                    break;
+                case FuncType.CAMERA_LOAD:
+                    // [easing, 0, seconds, 0 around the hero or 2 at the spot, the spot, angle x,
+                    // y, z, ..]
+                    {
+                        var to = owner.GetCameraSettings();
+                        to.angle = new Microsoft.Xna.Framework.Vector3(attr(cmd, 5)?.GetFloat() ?? 0, attr(cmd, 6)?.GetFloat() ?? 0, attr(cmd, 7)?.GetFloat() ?? 0);
+                        owner.cameraTargetPos = intAt(cmd, 3) == 2 ? (attr(cmd, 4) as Script.SpotAttr)?.pos : null;
+                        owner.ChangeCamera(to, attr(cmd, 2)?.GetFloat() ?? 0);
+                    }
+                    break;
+                case FuncType.CAMERA_CHANGE:
+                    // [x, y, seconds, 1 at a character or 2 at a spot, the target, angle x, y, z]
+                    {
+                        var to = owner.GetCameraSettings();
+                        to.angle = new Microsoft.Xna.Framework.Vector3(attr(cmd, 5)?.GetFloat() ?? 0, attr(cmd, 6)?.GetFloat() ?? 0, attr(cmd, 7)?.GetFloat() ?? 0);
+                        var target = intAt(cmd, 3);
+                        owner.cameraTargetPos = target == 2 ? (attr(cmd, 4) as Script.SpotAttr)?.pos
+                            : target == 1 ? owner.mapCharList.FirstOrDefault(x => x.rom?.guId == attr(cmd, 4)?.GetGuid())?.pos : null;
+                        owner.ChangeCamera(to, attr(cmd, 2)?.GetFloat() ?? 0);
+                    }
+                    break;
+                case FuncType.CAMERA_SCIENE_CHANGE:
+                    // [the scene camera, ..]: the camera goes to the scene's last key frame.
+                    if (catalog.getItemFromGuid(attr(cmd, 0)?.GetGuid() ?? Guid.Empty) is Camera scene && scene.getLastKeyFrame() != null)
+                        owner.ChangeCamera(scene.getLastKeyFrame());
+                    break;
+                case FuncType.MAP_CAMERA_CHANGE:
+                    // [distance, fov, eye height, near clip, seconds]: the map's camera is kept for
+                    // MAP_CAMERA_RESTORE.
+                    {
+                        owner.KeepMapCamera();
+                        var to = owner.GetCameraSettings();
+                        to.distance = attr(cmd, 0)?.GetFloat() ?? 0;
+                        to.fov = attr(cmd, 1)?.GetFloat() ?? 0;
+                        to.eyeHeight = attr(cmd, 2)?.GetFloat() ?? 0;
+                        to.nearClip = attr(cmd, 3)?.GetFloat() ?? 0;
+                        owner.ChangeCamera(to, attr(cmd, 4)?.GetFloat() ?? 0);
+                    }
+                    break;
+                case FuncType.MAP_CAMERA_RESTORE:
+                    owner.RestoreMapCamera();
+                    break;
+                case FuncType.LOAD_CHARACTER:
+                    // [spot, direction]: the event's character stands at the spot.
+                    if (mapChr != null && attr(cmd, 0) is Script.SpotAttr spot)
+                    {
+                        var pos = owner.map.places.FirstOrDefault(x => x.id == spot.id)?.pos ?? spot.pos;
+                        mapChr.setPosition(pos.X, pos.Y == 0 ? owner.mapDrawer.getAdjustedHeight(pos.X, pos.Z) : pos.Y, pos.Z);
+                        mapChr.setDirection(intAt(cmd, 1, -1), true, true);
+                    }
+                    break;
+                case FuncType.START_SPRITE_ANIMATION:
+                    // The motion the character shows starts again from its first frame.
+                    mapChr?.playMotion(mapChr.currentMotion, 0, true);
+                    break;
+                case FuncType.SET_SCAN_RANGE:
+                    if (mapChr != null)
+                        mapChr.scanRange = attr(cmd, 0)?.GetFloat() ?? 0;
+                    break;
+                case FuncType.SET_HEARING_RANGE:
+                    if (mapChr != null)
+                        mapChr.hearingRange = attr(cmd, 0)?.GetFloat() ?? 0;
+                    break;
+                case FuncType.CMD_SETTING_FONT_SCALE:
+                    // [scale]: 0 is the normal size.
+                    {
+                        var scale = attr(cmd, 0)?.GetFloat() ?? 0;
+                        Graphics.sInstance.mFontScale = scale > 0 ? scale : 1;
+                    }
+                    break;
+                case FuncType.CMD_SET_CHARACTER_MODE:
+                    // [0 the event's character, 0 shown or 1 hidden]
+                    if (mapChr != null)
+                    {
+                        if (intAt(cmd, 1) == 0)
+                            mapChr.hide &= ~MapCharacter.HideCauses.BY_EVENT;
+                        else
+                            mapChr.hide |= MapCharacter.HideCauses.BY_EVENT;
+                    }
+                    break;
+                case FuncType.SLPT:
+                    // [seconds]: this sheet alone runs while it sleeps.
+                    owner.ExclusionAllEvents(this);
+                    waitTime = attr(cmd, 0)?.GetFloat() ?? 0;
+                    waiting = Waiting.SLEEP;
+                    break;
+                case FuncType.WALK:
+                    // [direction 0 to 3 or a MoveType, 1 to pass through, max x, min x, min z,
+                    // max z (cells), the motion kept while walking]: one step, stopped by what is
+                    // in the way and by the area.
+                    {
+                        var chr = walker;
+                        int dir = intAt(cmd, 0);
+                        if (intAt(cmd, 1) != 0)
+                        {
+                            if (dir == (int)MoveType.Random)
+                                dir = owner.GetRandom(4, 0);
+                            moveMacro = MapCharacterMoveMacro.addSimpleXZTweener(chr, dir, chr.mMoveStep);
+                        }
+                        else
+                        {
+                            var motion = attr(cmd, 6)?.GetString();
+                            if (!string.IsNullOrEmpty(motion))
+                                chr.playMotion(motion, 0.2f);
+                            moveMacro = MapCharacterMoveMacro.addXZTweener(owner.hero, chr, dir, false, true, false, false, !string.IsNullOrEmpty(motion), 0, 1, false, chr.getDirectionRadian(), true);
+                        }
+                        if (cmd.attrList.Count > 5)
+                            moveMacro.setLimit(intAt(cmd, 3), intAt(cmd, 2) + 1, intAt(cmd, 4), intAt(cmd, 5) + 1);
+                        waiting = Waiting.MOVE;
+                    }
+                    break;
+                case FuncType.JUMP:
+                    // [height, seconds]: up by height in half the time and down again.
+                    {
+                        var chr = walker;
+                        waitTime = (attr(cmd, 1)?.GetFloat() ?? 0) / 2;
+                        landHeight = chr.pos.Y;
+                        moveMacro = MapCharacterMoveMacro.addYTweener(chr, waitTime, landHeight, landHeight + (attr(cmd, 0)?.GetFloat() ?? 0), MapCharacterMoveMacro.UsingEasingFunction.EaseOut, false, true);
+                        waiting = Waiting.JUMP;
+                    }
+                    break;
+                case FuncType.SCALE:
+                    // [scale, seconds]
+                    moveMacro = MapCharacterMoveMacro.addScaleTweener(walker, attr(cmd, 1)?.GetFloat() ?? 0, attr(cmd, 0)?.GetFloat() ?? 1);
+                    waiting = Waiting.MOVE;
                     break;
             }
         }

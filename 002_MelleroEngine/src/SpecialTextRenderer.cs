@@ -565,6 +565,11 @@ namespace Mellero.Engine
             {
                 runs.Add(Tuple.Create(Text, MenuItem.GetTextColor()));
             }
+            // The text typed in the string input window.
+            if (renderContent?.outputStringRenderer != null)
+            {
+                runs.Add(Tuple.Create(renderContent.outputStringRenderer.text, MenuItem.GetTextColor()));
+            }
 
             var wrap = MenuItem.useMultiLineText || (renderContent?.NeedWordWrap ?? false) || entry != null;
             var width = (int)GetScaledSizeWithoutMyself().X;

@@ -131,6 +131,8 @@ namespace Mellero.Common.GameData
         }
 
         public Cast rom;
+        // The name given in the game; null keeps the cast's.
+        public string name;
         public int level = 1;
         public int exp;
         public CastJob jobCast;

@@ -176,7 +176,8 @@ namespace Mellero.Common.GameData
 
         public string getHeroName(int index)
         {
-            return GetMember(index)?.rom.name ?? "";
+            var hero = GetMember(index);
+            return hero?.name ?? hero?.rom.name ?? "";
         }
 
         // Walking speed and encounters in percent of the normal; no condition changes them.
@@ -210,8 +211,8 @@ namespace Mellero.Common.GameData
 
         public string getHeroName(Guid castGuid)
         {
-            return members.Concat(reserves).FirstOrDefault(x => x.rom.guId == castGuid)?.rom.name
-                ?? Catalog.sInstance?.getItemFromGuid(castGuid)?.name ?? "";
+            var hero = members.Concat(reserves).FirstOrDefault(x => x.rom.guId == castGuid);
+            return hero?.name ?? hero?.rom.name ?? Catalog.sInstance?.getItemFromGuid(castGuid)?.name ?? "";
         }
 
         public Guid getHeroGraphic(Hero hero)

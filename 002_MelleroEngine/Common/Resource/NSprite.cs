@@ -10,7 +10,7 @@ namespace Mellero.Common.Resource
     {
         // Unnamed 0 is no interpolation.
         public enum InterpolateType { Linear = 1 }
-        public enum OrigPos { Character }
+        public enum OrigPos { Character, Foot, Head }
 
         public class PosDef
         {

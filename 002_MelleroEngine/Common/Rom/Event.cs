@@ -13,6 +13,7 @@ namespace Mellero.Common.Rom
         public enum MoveType
         {
             NOT_MOVE,
+            RANDOM,
         }
 
         public class Condition

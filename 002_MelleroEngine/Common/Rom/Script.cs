@@ -92,6 +92,10 @@ namespace Mellero.Common.Rom
                 ITEM,
                 MONEY,
                 EXEC,
+                // The event's character walks a step, jumps or changes its size.
+                WALK,
+                JUMP,
+                SCALE,
             }
 
             // 0 to 3 are the four walking directions.
