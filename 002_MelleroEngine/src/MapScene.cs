@@ -688,9 +688,21 @@ namespace Mellero.Engine
         public Vector3? cameraTargetPos;
         public Vector3 lpfTargetPos;
 
+        /// <summary>
+        /// The settings the camera has, or goes to while a change is on, so that commands in a
+        /// row build on each other.
+        /// </summary>
         public ThirdPersonCameraSettings GetCameraSettings()
         {
-            return new ThirdPersonCameraSettings { angle = new Vector3(xAngle, yAngle, camera.angle.Z), offset = camera.offset, distance = camera.distance, eyeHeight = camera.eyeHeight, fov = camera.fov, nearClip = camera.nearClip };
+            return copyCamera(cameraTo) ?? copyCamera(camera);
+        }
+
+        ThirdPersonCameraSettings copyCamera(ThirdPersonCameraSettings c)
+        {
+            if (c == null)
+                return null;
+            var angle = c == camera ? new Vector3(xAngle, yAngle, camera.angle.Z) : c.angle;
+            return new ThirdPersonCameraSettings { angle = angle, offset = c.offset, distance = c.distance, eyeHeight = c.eyeHeight, fov = c.fov, nearClip = c.nearClip };
         }
 
         /// <summary>
@@ -698,7 +710,7 @@ namespace Mellero.Engine
         /// </summary>
         public void ChangeCamera(ThirdPersonCameraSettings to, float time)
         {
-            cameraFrom = GetCameraSettings();
+            cameraFrom = copyCamera(camera);
             cameraTo = to;
             cameraTime = time;
             cameraElapsed = 0;
@@ -726,7 +738,7 @@ namespace Mellero.Engine
         public void KeepMapCamera()
         {
             if (mapCamera == null)
-                mapCamera = GetCameraSettings();
+                mapCamera = copyCamera(camera);
         }
 
         public void RestoreMapCamera()

@@ -106,5 +106,133 @@ namespace Mellero.Tests
             Assert.Contains("A fine name.", Graphics.TakeDrawnText());
             Assert.Equal("REX", game.data.party.getHeroName(game.data.party.members[0].rom.guId));
         }
+        // A 5 by 5 map with a wall at x = 3 and an event at (2.5, 2.5) that the hero at (1.5, 2.5)
+        // faces; the party is the casts given.
+        static GameMain wallGame(Script.Command[] commands, params Cast[] casts)
+        {
+            var catalog = new Catalog(true);
+            var gs = catalog.getGameSettings(true);
+            gs.InitializeCastStatusParamInfoList();
+            gs.InitializeEquipParamInfoList();
+            var wall = new MapChip { walkable = false };
+            var map = new Map { Width = 5, Height = 5, heightMap = new int[25], attribMap = new int[25] };
+            for (int z = 0; z < 5; z++)
+                map.attribMap[z * 5 + 3] = 1;
+            map.chipList[1] = wall.guId;
+            var script = new Script { trigger = Script.Trigger.TALK };
+            script.commands.AddRange(commands);
+            var ev = new Event { name = "Walker" };
+            ev.sheetList.Add(new Event.Sheet { script = script.guId });
+            foreach (var item in new RomItem[] { wall, map, script, ev }.Concat(casts))
+                catalog.addItem(item);
+            map.events.Add(new Map.EventRef { guId = ev.guId, pos = new Vector3(2.5f, 0, 2.5f) });
+            gs.party.AddRange(casts.Select(x => x.guId));
+            gs.startMap = map.guId;
+            gs.startPos = new Vector3(1.5f, 0, 2.5f);
+            gs.startDir = 3;
+            var game = new GameMain(catalog);
+            game.StartNewGame();
+            game.Step();
+            return game;
+        }
+
+        static Script.Command command(Script.Command.FuncType type, int indent, params Script.Attr[] attrs)
+        {
+            var command = new Script.Command { type = type, indent = indent };
+            command.attrList.AddRange(attrs);
+            return command;
+        }
+
+        [Fact]
+        public void AStepIntoTheWallEndsWhereTheWallIsAndTheScriptGoesOn()
+        {
+            var game = wallGame(new[]
+            {
+                command(Script.Command.FuncType.WALK, 0, new Script.IntAttr(3), new Script.IntAttr(0)),
+                command(Script.Command.FuncType.MONEY, 0, new Script.IntAttr(5)),
+            }, new Cast { name = "Hero" });
+            var walker = character(game, "Walker");
+
+            press(game, KeyCode.Z);
+            for (int i = 0; i < 120; i++)
+                game.Step();
+
+            Assert.InRange(walker.pos.X, 2.5f, 3f);
+            Assert.InRange(walker.pos.Z, 2f, 3f);
+            Assert.Equal(5, game.data.party.GetMoney());
+        }
+
+        [Fact]
+        public void AConditionCheckAsksAllOrAnyMember()
+        {
+            var poison = new Condition { name = "Poison" };
+            var attrs = new Script.Attr[] { new Script.IntAttr(0), new Script.GuidAttr(Guid.Empty), new Script.IntAttr(0), new Script.GuidAttr(poison.guId) };
+            var first = new Cast { name = "First" };
+            var game = wallGame(new[]
+            {
+                command(Script.Command.FuncType.ADD_CONDITION_BY_INDEX, 0, new Script.IntAttr(0), new Script.GuidAttr(first.guId), new Script.IntAttr(0), new Script.GuidAttr(poison.guId)),
+                command(Script.Command.FuncType.CHECK_ALL_PARTY_CONDITION, 0, attrs),
+                command(Script.Command.FuncType.MONEY, 1, new Script.IntAttr(1)),
+                command(Script.Command.FuncType.BRANCH, 0, new Script.IntAttr(1)),
+                command(Script.Command.FuncType.MONEY, 1, new Script.IntAttr(10)),
+                command(Script.Command.FuncType.CHECK_ANY_PARTY_CONDITION, 0, attrs),
+                command(Script.Command.FuncType.MONEY, 1, new Script.IntAttr(100)),
+                command(Script.Command.FuncType.BRANCH, 0, new Script.IntAttr(1)),
+                command(Script.Command.FuncType.MONEY, 1, new Script.IntAttr(1000)),
+            }, first, new Cast { name = "Second" });
+            game.catalog.addItem(poison);
+
+            press(game, KeyCode.Z);
+
+            Assert.Equal(110, game.data.party.GetMoney());
+        }
+        [Fact]
+        public void TheWatchmanTurnsTheCameraToTheWellAndBack()
+        {
+            var game = onSquare(3.5f, 4.5f, 3);
+            var scene = game.mapScene;
+
+            press(game, KeyCode.Z);
+            for (int i = 0; i < 60; i++)
+                game.Step();
+            Assert.Contains("Look over there, at the well!", Graphics.TakeDrawnText());
+            Assert.Equal(45, scene.xAngle, 3);
+            Assert.Equal(90, scene.yAngle, 3);
+            // The camera stands 8 back from the well, looked at from eye height 1.
+            var eye = SharpZalvabexMath.Matrix4.inverse(scene.CurrentVV).translation();
+            Assert.Equal(8, (new Vector3(eye.x, eye.y, eye.z) - new Vector3(0.5f, 1, 4.5f)).Length(), 2);
+
+            press(game, KeyCode.Z);
+            for (int i = 0; i < 60; i++)
+                game.Step();
+            Assert.Equal(30, scene.xAngle, 3);
+            Assert.Equal(0, scene.yAngle, 3);
+            eye = SharpZalvabexMath.Matrix4.inverse(scene.CurrentVV).translation();
+            Assert.Equal(0, (new Vector3(eye.x, eye.y, eye.z) - scene.hero.pos).Length(), 2);
+        }
+
+        [Fact]
+        public void TheMusicianSwitchesTheBgmOnAndOff()
+        {
+            var game = onSquare(1.5f, 4.5f, 2);
+
+            press(game, KeyCode.Z);
+            Assert.Contains("The festival tune starts playing.", Graphics.TakeDrawnText());
+            Assert.Equal("Festival", Audio.GetNowBgm(false)?.rom.name);
+            press(game, KeyCode.Z, KeyCode.Z);
+            Assert.Contains("The music stops.", Graphics.TakeDrawnText());
+            Assert.Null(Audio.GetNowBgm(false));
+        }
+
+        [Fact]
+        public void EffectsStandAtTheFeetTheMiddleOrTheTopAsTheSpriteSays()
+        {
+            var game = onSquare(2.5f, 3.5f, 0);
+            Func<NSprite.OrigPos, float> height = origPos => MapScene.GetCharacterPos(game.mapScene.hero, MapScene.GetEffectPosType(origPos)).y - game.mapScene.hero.pos.Y;
+
+            Assert.Equal(0, height(NSprite.OrigPos.Foot));
+            Assert.Equal(game.mapScene.hero.collisionStatus.maxY / 2, height(NSprite.OrigPos.Character));
+            Assert.Equal(game.mapScene.hero.collisionStatus.maxY, height(NSprite.OrigPos.Head));
+        }
     }
 }
