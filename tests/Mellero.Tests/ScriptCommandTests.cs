@@ -89,7 +89,7 @@ namespace Mellero.Tests
             }
             Assert.True(cells.Count > 1);
             Assert.All(cells, c => Assert.InRange(c.Item1, 3, 4));
-            Assert.All(cells, c => Assert.InRange(c.Item2, 0, 2));
+            Assert.All(cells, c => Assert.InRange(c.Item2, 0, 1));
         }
 
         [Fact]
@@ -233,6 +233,30 @@ namespace Mellero.Tests
             Assert.Equal(0, height(NSprite.OrigPos.Foot));
             Assert.Equal(game.mapScene.hero.collisionStatus.maxY / 2, height(NSprite.OrigPos.Character));
             Assert.Equal(game.mapScene.hero.collisionStatus.maxY, height(NSprite.OrigPos.Head));
+        }
+        [Fact]
+        public void AJumpRisesAndLandsThenTheCharacterGrows()
+        {
+            var game = wallGame(new[]
+            {
+                command(Script.Command.FuncType.JUMP, 0, new Script.FloatAttr(1), new Script.FloatAttr(0.5f)),
+                command(Script.Command.FuncType.SCALE, 0, new Script.FloatAttr(2), new Script.FloatAttr(0.5f)),
+            }, new Cast { name = "Hero" });
+            var walker = character(game, "Walker");
+
+            press(game, KeyCode.Z);
+            float top = 0;
+            for (int i = 0; i < 90; i++)
+            {
+                game.Step();
+                top = Math.Max(top, walker.pos.Y);
+                // It grows only once it is down.
+                Assert.True(walker.getScaleY() == 1 || walker.pos.Y == 0);
+            }
+
+            Assert.Equal(1, top, 3);
+            Assert.Equal(0, walker.pos.Y);
+            Assert.Equal(2, walker.getScaleY());
         }
     }
 }
