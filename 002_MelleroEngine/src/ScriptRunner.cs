@@ -187,6 +187,9 @@ namespace Mellero.Engine
                 lockingPlayer = false;
                 owner.UnlockControl();
             }
+            // Ended while it slept (SLPT): the other events run again.
+            if (owner != null && owner.excludedScript == this)
+                owner.ExclusionAllEvents(null, false);
             if (removeTrigger != RemoveTrigger.NONE && owner != null && owner.runnerDic.TryGetValue(key, out var me) && me == this)
                 owner.runnerDic.Remove(key);
         }
