@@ -78,6 +78,9 @@ namespace Mellero.Common
         {
             if (itemDic.TryGetValue(guid, out var item))
                 return item;
+            // The game settings are a RomItem too, kept beside the item list.
+            if (gameSettings != null && gameSettings.guId == guid)
+                return gameSettings;
             if (mustExist)
                 throw new KeyNotFoundException(guid.ToString());
             return null;

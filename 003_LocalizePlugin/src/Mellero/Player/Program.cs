@@ -56,8 +56,9 @@ namespace Mellero.Player
             }
             // A catalog saved by an older version is brought up to date before it is played.
             DataConverter.doConvert(catalog);
+            // LocalizeData keeps its languages as neutral cultures: "fr-FR" plays the "fr" texts.
             if (LocalizeData.ExistsInCatalog(catalog))
-                catalog = new LocalizedCatalog(catalog).ApplyLocalization(CultureInfo.CurrentUICulture.Name);
+                catalog = new LocalizedCatalog(catalog).ApplyLocalization(CultureInfo.CurrentUICulture.Name.Split('-')[0]);
 
             // Resource paths in the catalog are relative to the game folder; saves go beside them.
             Directory.SetCurrentDirectory(folder);
