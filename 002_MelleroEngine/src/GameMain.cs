@@ -117,6 +117,8 @@ namespace Mellero.Engine
             instance = this;
             this.catalog = catalog;
             Catalog.sInstance = catalog;
+            // Menu contents cache lists read from Catalog.sInstance; a new catalog starts them over.
+            GameContentCreatorSub.GameContentGetter.ClearCache();
             var gs = catalog.getGameSettings(true);
             new Graphics(gs.screenWidth, gs.screenHeight);
             data = new GameDataManager(catalog);
