@@ -1,8 +1,11 @@
 // Input device stand-in: the native half of SharpZalvabexIO. No pad and no real keyboard: key codes
 // pushed through Controller.pushKey (the engine's BindPropertyGenerator.KeyCode values) are the
-// keyboard, and each is pressed for exactly one update of every controller reading keys.
+// keyboard, one keyboard for every controller. Each is pressed for exactly one frame: the keyboard
+// moves on to the next pushed key when a controller reading keys updates (the engine's Input does,
+// once a frame); a controller that never updates reads the keys as they stand.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace SharpZalvabexIO
 {
@@ -58,35 +61,26 @@ namespace SharpZalvabexIO
     partial class Controller
     {
         const int KEY_BASE = 0x0067;
-        static readonly List<Controller> sKeyReaders = new List<Controller>();
+        static readonly ConcurrentQueue<int> sPushedKeys = new ConcurrentQueue<int>();
+        static int sPressed = -1;
 
         readonly Dictionary<string, INPUTID> inputs = new Dictionary<string, INPUTID>();
-        readonly ConcurrentQueue<int> pushedKeys = new ConcurrentQueue<int>();
-        int pressed = -1;
 
         public static void pushKey(int keyCode)
         {
-            lock (sKeyReaders)
-            {
-                foreach (var c in sKeyReaders)
-                    c.pushedKeys.Enqueue(KEY_BASE + keyCode);
-            }
+            sPushedKeys.Enqueue(KEY_BASE + keyCode);
         }
 
         // Throws when the name is already registered.
         public void addInput(string name, int deviceId, INPUTID inputId, float threshold)
         {
             inputs.Add(name, inputId);
-            lock (sKeyReaders)
-            {
-                if ((int)inputId >= KEY_BASE && !sKeyReaders.Contains(this))
-                    sKeyReaders.Add(this);
-            }
         }
 
         public void update(float deltaTime)
         {
-            pressed = pushedKeys.TryDequeue(out var id) ? id : -1;
+            if (inputs.Values.Any(x => (int)x >= KEY_BASE))
+                sPressed = sPushedKeys.TryDequeue(out var id) ? id : -1;
         }
 
         public float getValue(string name)
@@ -96,7 +90,7 @@ namespace SharpZalvabexIO
 
         public bool isHold(string name)
         {
-            return inputs.TryGetValue(name, out var id) && (int)id == pressed;
+            return inputs.TryGetValue(name, out var id) && (int)id == sPressed;
         }
 
         // A key is down for a single update, so it goes down and is held at once.
@@ -107,10 +101,6 @@ namespace SharpZalvabexIO
 
         public void Release()
         {
-            lock (sKeyReaders)
-            {
-                sKeyReaders.Remove(this);
-            }
         }
     }
 }
