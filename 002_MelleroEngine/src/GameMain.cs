@@ -108,9 +108,12 @@ namespace Mellero.Engine
             instance = this;
             this.catalog = catalog;
             Catalog.sInstance = catalog;
+            GameContentCreatorSub.GameContentGetter.ClearCache();
             var gs = catalog.getGameSettings(true);
             new Graphics(gs.screenWidth, gs.screenHeight);
             data = new GameDataManager(catalog);
+            InputCore.LoadSystemInputBindings(this);
+            Input.Initialize(this, false);
             loadSystemSoundEffects(gs);
             titleScene = new TitleScene();
             ChangeScene(Scenes.TITLE);
@@ -148,6 +151,8 @@ namespace Mellero.Engine
         public void StartNewGame()
         {
             data = new GameDataManager(catalog);
+            InputCore.LoadSystemInputBindings(this);
+            Input.Initialize(this, false);
             ChangeScene(Scenes.MAP);
         }
 
@@ -160,6 +165,7 @@ namespace Mellero.Engine
             if (loaded == null)
                 return false;
             data = loaded;
+            Input.Initialize(this, false);
             ChangeScene(Scenes.MAP);
             return true;
         }

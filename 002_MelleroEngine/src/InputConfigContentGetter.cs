@@ -87,6 +87,15 @@ namespace Mellero.Engine
                         return GetVal(content, InputBindings.Category.DIRECTION, InputBindings.Device.Key);
                     case ContentType.DirectionPadBindName:      // 方向パッド操作情報変数
                         return GetVal(content, InputBindings.Category.DIRECTION, InputBindings.Device.Pad);
+                    // The captions of LayoutStateInputBinding's rows show what their own category binds.
+                    case ContentType.PARENT_ATTACK_CAPTION:
+                        return GetVal(content, InputBindings.Category.KEYBOARD, InputBindings.Device.Key);
+                    case ContentType.PARENT_ATTACK_PAD_CAPTION:
+                        return GetVal(content, InputBindings.Category.KEYBOARD, InputBindings.Device.Pad);
+                    case ContentType.SYSTEM_BINDINGS_CAPTION:
+                        return GetVal(content, InputBindings.Category.SYSTEM, InputBindings.Device.Key);
+                    case ContentType.SYSTEM_BINDINGS_PAD_CAPTION:
+                        return GetVal(content, InputBindings.Category.SYSTEM, InputBindings.Device.Pad);
                     default:
                         return "";
                 }

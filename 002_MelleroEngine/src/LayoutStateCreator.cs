@@ -119,6 +119,8 @@ namespace Mellero.Engine
             { Mellero.Common.Rom.MenuSettings.MenuItem.ActionType.Binding, (manager) => { return new LayoutStateInputBinding(manager); } },
             { Mellero.Common.Rom.MenuSettings.MenuItem.ActionType.Decision, (manager) => { return new LayoutStateDecisionCancel(manager); } },
             { Mellero.Common.Rom.MenuSettings.MenuItem.ActionType.Cancel, (manager) => { return new LayoutStateDecisionCancel(manager); } },
+            { Mellero.Common.Rom.MenuSettings.MenuItem.ActionType.DEFAULT_BINDINGS, (manager) => { return new LayoutStateDecisionCancel(manager); } },
+            { Mellero.Common.Rom.MenuSettings.MenuItem.ActionType.CANCEL_BINDINGS, (manager) => { return new LayoutStateDecisionCancel(manager); } },
         };
 
 

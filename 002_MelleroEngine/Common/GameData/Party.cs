@@ -75,6 +75,11 @@ namespace Mellero.Common.GameData
             members.Add(hero);
             if (!FoundCasts.Contains(hero.rom.guId))
                 FoundCasts.Add(hero.rom.guId);
+            // The party has what the hero brings: its skills and the equipment it wears.
+            foreach (var skill in hero.skills.Where(x => !FoundSkills.Contains(x.guId)))
+                FoundSkills.Add(skill.guId);
+            foreach (var item in hero.equipments.Where(x => x != null && !ItemDict.ContainsKey(x.guId)))
+                ItemDict[item.guId] = 1;
         }
 
         public Hero GetMember(int index)
