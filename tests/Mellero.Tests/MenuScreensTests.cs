@@ -1,0 +1,143 @@
+using System.Collections.Generic;
+using System.Linq;
+using Mellero.Common.Rom;
+using Mellero.Engine;
+using SharpZalvabexIO;
+using Xunit;
+using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
+
+namespace Mellero.Tests
+{
+    public class MenuScreensTests
+    {
+        // The sample game, new, on the Village map facing the villager.
+        static GameMain sampleGame()
+        {
+            var game = new GameMain(GameMainTests.SampleCatalog());
+            game.StartNewGame();
+            game.Step();
+            return game;
+        }
+
+        static List<string> press(GameMain game, params KeyCode[] keys)
+        {
+            Graphics.TakeDrawnText();
+            foreach (var key in keys)
+            {
+                Controller.pushKey((int)key);
+                game.Step();
+                game.Step();
+            }
+            return Graphics.TakeDrawnText();
+        }
+
+        // X, then down to the main menu entry at index and decide.
+        static List<string> openMenu(GameMain game, int index, KeyCode menuKey = KeyCode.X)
+        {
+            return press(game, new[] { menuKey }.Concat(Enumerable.Repeat(KeyCode.DownArrow, index)).Concat(new[] { KeyCode.Z }).ToArray());
+        }
+
+        const int STATUS = 4, MONSTERS = 5, SKILL_BOOK = 7, CONFIG = 8, CONTROLS = 9;
+
+        [Fact]
+        public void StatusShowsTheMembersValuesAsTheyAreNow()
+        {
+            var game = sampleGame();
+            var alan = game.data.party.GetMember(0);
+            alan.hitpoint = 40;
+            alan.AddSkills(new List<NSkill> { (NSkill)game.catalog.getItemFromName("Thunder", typeof(NSkill)) }, game.catalog, game.data.party, false);
+
+            var text = openMenu(game, STATUS);
+
+            Assert.Contains("Alan  Lv 1  HP 40/100  MP 20/20", text);
+            Assert.Contains("Weapon: Bronze Sword  Shield: Nothing", text);
+            Assert.Contains("Skills: Heal Thunder ", text);
+        }
+
+        [Fact]
+        public void TheMonsterBookNamesOnlyTheCastsFound()
+        {
+            var game = sampleGame();
+
+            var text = openMenu(game, MONSTERS);
+
+            Assert.Contains("Mira", text);
+            Assert.Contains("???", text);
+            Assert.DoesNotContain("Slime", text);
+            Assert.Contains("???  Lv ???  HP ???", press(game, KeyCode.DownArrow, KeyCode.DownArrow));
+        }
+
+        [Fact]
+        public void TheFoundRecordHoldsWhatHeroesBringAndLearnAndIsSaved()
+        {
+            var game = sampleGame();
+            Assert.DoesNotContain("Thunder", openMenu(game, SKILL_BOOK));
+            press(game, KeyCode.X, KeyCode.X);
+            var thunder = (NSkill)game.catalog.getItemFromName("Thunder", typeof(NSkill));
+            game.data.party.GetMember(1).AddSkills(new List<NSkill> { thunder }, game.catalog, game.data.party, false);
+            game.DoSave(1);
+            game.StartNewGame();
+            game.LoadGame(1);
+            game.Step();
+
+            var text = openMenu(game, SKILL_BOOK);
+
+            Assert.Contains("Heal", text);
+            Assert.Contains("Fire", text);
+            Assert.Contains("Thunder", text);
+        }
+
+        [Fact]
+        public void AVolumeSetInConfigReachesAudioAndIsSaved()
+        {
+            var game = sampleGame();
+            openMenu(game, CONFIG);
+            press(game, KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.LeftArrow);
+            Assert.Equal(0.7f, Audio.getMasterBgmVolume(), 3);
+            game.DoSave(1);
+            game.StartNewGame();
+            Assert.Equal(1f, Audio.getMasterBgmVolume(), 3);
+
+            game.LoadGame(1);
+            game.Step();
+
+            Assert.Equal(0.7f, Audio.getMasterBgmVolume(), 3);
+            var text = openMenu(game, CONFIG);
+            Assert.Equal("7", text[text.LastIndexOf("BGM") + 1]);
+        }
+
+        [Fact]
+        public void AReboundKeyDrivesTheMapUntilTheDefaultsAreRestored()
+        {
+            var game = sampleGame();
+            openMenu(game, CONTROLS);
+            // The walking menu key becomes M.
+            Assert.Contains("Walk: menu  M", press(game, KeyCode.DownArrow, KeyCode.Z, KeyCode.M));
+            press(game, Enumerable.Repeat(KeyCode.DownArrow, 5).Concat(new[] { KeyCode.Z, KeyCode.X }).ToArray());
+
+            Assert.DoesNotContain("Controls", press(game, KeyCode.X));
+            openMenu(game, CONTROLS, KeyCode.M);
+            // Defaults, yes, Close.
+            Assert.Contains("Are you sure?", press(game, Enumerable.Repeat(KeyCode.DownArrow, 4).Concat(new[] { KeyCode.Z }).ToArray()));
+            Assert.Contains("Walk: menu  X", press(game, KeyCode.Z, KeyCode.F1));
+            press(game, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Z, KeyCode.X);
+
+            Assert.DoesNotContain("Controls", press(game, KeyCode.M));
+            Assert.Contains("Controls", press(game, KeyCode.X));
+        }
+
+        [Fact]
+        public void ALoadedGameKeepsItsKeys()
+        {
+            var game = sampleGame();
+            game.data.system.inputBindings.SetInputNameWithSwap(InputBindings.Category.KEYBOARD, InputBindings.Device.Key, 4, 0, "C");
+            game.DoSave(1);
+            game.StartNewGame();
+            game.LoadGame(1);
+            game.Step();
+
+            Assert.DoesNotContain("Welcome to the village, traveler!", press(game, KeyCode.Z));
+            Assert.Contains("Welcome to the village, traveler!", press(game, KeyCode.C));
+        }
+    }
+}
