@@ -122,6 +122,8 @@ namespace Mellero.Engine
             var gs = catalog.getGameSettings(true);
             new Graphics(gs.screenWidth, gs.screenHeight);
             data = new GameDataManager(catalog);
+            InputCore.LoadSystemInputBindings(this);
+            Input.Initialize(this, false);
             loadSystemSoundEffects(gs);
             loadPlugins();
             titleScene = new TitleScene();
@@ -180,6 +182,8 @@ namespace Mellero.Engine
         public void StartNewGame()
         {
             data = new GameDataManager(catalog);
+            InputCore.LoadSystemInputBindings(this);
+            Input.Initialize(this, false);
             ChangeScene(Scenes.MAP);
         }
 
@@ -192,6 +196,7 @@ namespace Mellero.Engine
             if (loaded == null)
                 return false;
             data = loaded;
+            Input.Initialize(this, false);
             ChangeScene(Scenes.MAP);
             return true;
         }

@@ -42,7 +42,6 @@ namespace Mellero.Engine
         /// </summary>
         internal void Update()
         {
-            keyboard.update(0);
             if (isFinished)
                 return;
             if (keyboard.isDown(KeyCode.Enter.ToString()) && text.Length > 0)
