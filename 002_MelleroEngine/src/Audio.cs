@@ -28,12 +28,32 @@ namespace Mellero.Engine
             public SoundResource rom;
             public Sound sound;
             public int count;
+            public float volume = 1;
         }
         static readonly List<LoadedSound> sounds = new List<LoadedSound>();
         static SoundDef bgm, bgs;
         static float masterBgmVolume = 1, masterSeVolume = 1;
 
+        // Where the sounds are heard from; a 3D sound is heard at its volume over its distance
+        // from here (the inverse-distance law, full within one unit).
         public static int ListenerUpdateCount;
+        static SharpZalvabexMath.Vector3 listener;
+
+        public static void SetListenerPosition(SharpZalvabexMath.Vector3 pos)
+        {
+            listener = pos;
+            ListenerUpdateCount++;
+            foreach (var loaded in sounds)
+            {
+                if (loaded != null && loaded.sound.is3D)
+                    loaded.sound.volume = loaded.volume * attenuation(loaded.sound.position);
+            }
+        }
+
+        static float attenuation(SharpZalvabexMath.Vector3 pos)
+        {
+            return 1 / System.Math.Max(1, (pos - listener).length());
+        }
 
         public static int LoadSound(SoundResource rom, bool is3D = false)
         {
@@ -96,7 +116,11 @@ namespace Mellero.Engine
 
         public static void PlaySound(int id, float pan = 0, float volume = 1, float tempo = 1, SoundType type = SoundType.Normal)
         {
-            GetSound(id)?.play(volume * masterSeVolume, pan, tempo, false);
+            var sound = GetSound(id);
+            if (sound == null)
+                return;
+            sounds[id].volume = volume * masterSeVolume;
+            sound.play(sounds[id].volume * (sound.is3D ? attenuation(sound.position) : 1), pan, tempo, false);
         }
 
         public static void StopSound(int id)
@@ -118,14 +142,18 @@ namespace Mellero.Engine
         {
             var sound = GetSound(id);
             if (sound != null)
+            {
                 sound.position = new SharpZalvabexMath.Vector3(x, y, z);
+                if (sound.is3D)
+                    sound.volume = sounds[id].volume * attenuation(sound.position);
+            }
         }
 
         public static void SetSEVolume(int id, float volume)
         {
             var sound = GetSound(id);
             if (sound != null)
-                sound.volume = volume * masterSeVolume;
+                sound.volume = (sounds[id].volume = volume * masterSeVolume) * (sound.is3D ? attenuation(sound.position) : 1);
         }
 
         static SoundDef PlayLoop(SoundDef now, SoundResource rom)

@@ -17,6 +17,8 @@ namespace Mellero.Engine
         public MapChip info;
         public int index;
         public int unit;
+        // The frame shown of an animated chip (an image of frames stacked top to bottom).
+        public int frame;
 
         public ChipInfoBase(MapChip i, int idx, int unit)
         {
@@ -82,9 +84,37 @@ namespace Mellero.Engine
             return texture;
         }
 
-        // The renderer's textures hold no pixels, so there is no chip pattern to step.
+        /// <summary>
+        /// Steps every animated ground chip to its next frame and writes that frame into its slot
+        /// of the three textures (rows counted from the bottom, height being the textures' height).
+        /// </summary>
         public void animateOne(int height, Texture colTexture, Texture nrmTexture, Texture mskTexture)
         {
+            for (int slot = 0; slot < chipVariations.Count; slot++)
+            {
+                var chip = chipVariations[slot] as ChipInfo;
+                if (chip == null)
+                    continue;
+                var pixels = ChipUtil.getImage(chip.info.path, out int width, out int imageHeight);
+                int frames = width == 0 ? 0 : imageHeight / width;
+                if (frames < 2)
+                    continue;
+                chip.frame = (chip.frame + 1) % frames;
+                var images = new[] { chip.info.path, ChipUtil.getNormalImageName(chip.info), ChipUtil.getMaskImageName(chip.info) };
+                var textures = new[] { colTexture, nrmTexture, mskTexture };
+                for (int i = 0; i < textures.Length; i++)
+                {
+                    pixels = ChipUtil.getImage(images[i], out width, out imageHeight);
+                    if (pixels == null || imageHeight / width != frames)
+                        continue;
+                    // The frames scaled to the unit, each with its border, one under the other.
+                    var cells = ChipUtil.rescale(pixels, width, imageHeight, unit, width);
+                    int x = slot % ATLAS_COLUMNS * (unit + PAD);
+                    int y = height - (slot / ATLAS_COLUMNS + 1) * (unit + PAD);
+                    textures[i].storeSubPixel2DDelay(x, y, unit + PAD, unit + PAD, cells, SharpBrimeTix.TEXTUREFFORMAT.TEXTUREFORMAT_A8R8G8B8_32, 0, chip.frame % frames * (unit + PAD), unit + PAD, 0);
+                    textures[i].apply();
+                }
+            }
         }
 
         /// <summary>

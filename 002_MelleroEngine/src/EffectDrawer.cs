@@ -216,27 +216,52 @@ namespace Mellero.Engine
     }
 
     /// <summary>
-    /// An effect that is not a 2D sprite (a particle or model effect). The renderer has nothing
-    /// of it to show, so it ends at once. sDisplayID is the display it goes to.
+    /// An effect that is not a 2D sprite: a particle or a model, shown in the display sDisplayID at
+    /// its character (moved by the offset). One that shows nothing ends at once.
     /// </summary>
     public class EffectDrawer3D : EffectDrawerBase
     {
         public static uint sDisplayID = GameMain.sDefaultDisplayID;
 
+        object instance;
+
+        public override void load(RomItem rom, Catalog catalog)
+        {
+            finalize();
+            base.load(rom, catalog);
+            instance = EventEngine.loadGraphicImpl(rom as GfxResourceBase, GameMain.instance?.mapScene?.map);
+            (instance as SharpBrimeTix.ParticleInstance)?.setDisplayID(sDisplayID);
+            (instance as SharpBrimeTix.ModelInstance)?.setDisplayID(sDisplayID);
+        }
+
         public override void initialize()
         {
+            isEndPlaying = isOverDamageTime = instance == null;
+            (instance as SharpBrimeTix.ParticleInstance)?.start(worldMatrix(), 0);
         }
 
         public override void finalize()
         {
+            (instance as SharpBrimeTix.ParticleInstance)?.Release();
+            (instance as SharpBrimeTix.ModelInstance)?.Dispose();
+            instance = null;
         }
 
         public override void update(bool playSE = true, float elapsed = -1)
         {
+            (instance as SharpBrimeTix.ParticleInstance)?.setPosture(worldMatrix());
+            (instance as SharpBrimeTix.ModelInstance)?.getPhysicsObject().setLocalMatrix(worldMatrix());
         }
 
         public override void draw(SharpZalvabexMath.Matrix4 pp, SharpZalvabexMath.Matrix4 vv)
         {
+            update(false, 0);
+        }
+
+        SharpZalvabexMath.Matrix4 worldMatrix()
+        {
+            var pos = mapChr?.getZalvabexPosition() ?? new SharpZalvabexMath.Vector3(0, 0, 0);
+            return SharpZalvabexMath.Matrix4.translate(pos.x + offset.X, pos.y + offset.Y, pos.z + offset.Z);
         }
 
         public override void drawFlash()

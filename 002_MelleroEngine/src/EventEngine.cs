@@ -173,7 +173,7 @@ namespace Mellero.Engine {
         /// every other resource type. Model and particle instances get display ID 100 and
         /// billboards get 400.
         /// </summary>
-        private static object loadGraphicImpl(GfxResourceBase grp, Map map)
+        internal static object loadGraphicImpl(GfxResourceBase grp, Map map)
         {
             if (grp == null)
             {

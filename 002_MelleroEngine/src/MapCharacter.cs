@@ -136,6 +136,8 @@ namespace Mellero.Engine
         xna.Vector3 curDir = new xna.Vector3(0, 0, 1);
         xna.Vector3 tgtDir = new xna.Vector3(0, 0, 1);
         GfxResourceBase graphic;
+        // What shows the graphic: a billboard for a 2D character, a model or a particle.
+        public object drawable;
         PhysicsObject physicsObject;
         RigidBody rigidBody;
 
@@ -219,6 +221,9 @@ namespace Mellero.Engine
         public void updateColliderPositions()
         {
             physicsObject?.setLocalMatrix(Matrix4.translate(pos.X, pos.Y, pos.Z));
+            var m = Matrix4.translate(pos.X, pos.Y, pos.Z) * Matrix4.scale(scale.X, scale.Y, scale.Z);
+            (drawable as MapBillboard)?.setL2W(m);
+            (drawable as SharpBrimeTix.ModelInstance)?.getPhysicsObject().setLocalMatrix(m * Matrix4.rotateY(getDirectionRadian()));
         }
 
         public void setScale(float x, float y, float z)
@@ -460,6 +465,8 @@ namespace Mellero.Engine
             if (string.IsNullOrEmpty(name))
                 return;
             currentMotion = nowMotion = name;
+            (drawable as MapBillboard)?.play(name, force);
+            (drawable as SharpBrimeTix.ModelInstance)?.playMotion(name, blendTime, !once);
         }
 
         public void PlayWalkMotion(float blendTime, bool force, bool once = false)
@@ -489,8 +496,24 @@ namespace Mellero.Engine
             if (grp == graphic)
                 return false;
             graphic = grp;
+            releaseDrawable();
+            drawable = isFace ? null : EventEngine.loadGraphicImpl(grp, owner?.map);
+            var displayID = drawer?.displayID ?? GameMain.sDefaultDisplayID;
+            (drawable as MapBillboard)?.setDisplayID(displayID);
+            (drawable as SharpBrimeTix.ModelInstance)?.setDisplayID(displayID);
+            (drawable as SharpBrimeTix.ParticleInstance)?.setDisplayID(displayID);
+            playMotion(currentMotion, 0, true);
             refreshRigidBody();
+            updateColliderPositions();
             return true;
+        }
+
+        void releaseDrawable()
+        {
+            (drawable as MapBillboard)?.finalize();
+            (drawable as SharpBrimeTix.ModelInstance)?.Dispose();
+            (drawable as SharpBrimeTix.ParticleInstance)?.Release();
+            drawable = null;
         }
 
         public GfxResourceBase getGraphic()
@@ -767,6 +790,7 @@ namespace Mellero.Engine
             if (reason == ResetReason.Destroy)
             {
                 isDestroyed = true;
+                releaseDrawable();
                 physicsObject?.clearPhysics();
                 physicsObject = null;
                 rigidBody = null;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SharpBrimeTix;
 using SharpZalvabexMath;
 using SharpZalvabexPhysics;
@@ -20,6 +21,8 @@ namespace Mellero.Common.Rom
         public Terrain terrain;
         public List<MapObjectInstance> MapObjects = new List<MapObjectInstance>();
         public MapCollisionsDepotWithBit collisions;
+        public SkyDrawer skyDrawer;
+        internal EnvironmentEffect envEffect;
         Dictionary<Tuple<Guid, int>, List<int>> getPointsResultCache = new Dictionary<Tuple<Guid, int>, List<int>>();
 
         /// <summary>
@@ -34,13 +37,22 @@ namespace Mellero.Common.Rom
 
             foreach (var r in map.getMapObjects())
             {
+                var item = Catalog.sInstance?.getItemFromGuid(r.guId);
                 var inst = new MapObjectInstance
                 {
                     info = r,
-                    mo = Catalog.sInstance?.getItemFromGuid<GfxResourceBase>(r.guId),
+                    mo = item as GfxResourceBase,
                     scale = new Vector3(1, 1, 1),
                     calcParentNodeMatrix = angle => Matrix4.translate(r.pos.X, r.pos.Y, r.pos.Z) * Matrix4.rotateY(angle),
                 };
+                inst.minst = createMapObjectDrawable(inst, map);
+                // A sound placed on the map plays where it stands, heard by distance.
+                if (item is SoundResource)
+                {
+                    inst.soundObject = SoundObject.CreateInstance(Catalog.sInstance, r.guId, 0, true);
+                    inst.lastPosition = new Vector3(r.pos.X, r.pos.Y, r.pos.Z);
+                }
+                inst.setDisplayID(displayID);
                 inst.registerCollision();
                 MapObjects.Add(inst);
             }
@@ -52,6 +64,66 @@ namespace Mellero.Common.Rom
             terrain.init(false);
             terrain.update();
             terrain.registerCollisions();
+            skyDrawer = renderSettings != null ? new SkyDrawer(this) : null;
+            envEffect = new EnvironmentEffect(this);
+        }
+
+        // What a map object shows, placed as the map puts it: a model, particle or 2D character
+        // built as an event's graphic is, or a sprite set, Live2D model or movie on a plane.
+        static object createMapObjectDrawable(MapObjectInstance inst, Map map)
+        {
+            var r = inst.info;
+            var res = inst.mo?.gfxResourceId.getResource();
+            var world = inst.calcParentNodeMatrix((float)(r.rotate.Y / 180.0f * Math.PI)) * Matrix4.scale(r.scale.X, r.scale.Y, r.scale.Z);
+            switch (res is NSpriteSet || res is Live2D || res is Movie ? res : EventEngine.loadGraphicImpl(inst.mo, map))
+            {
+                case NSpriteSet set:
+                    var sprite = new MapSprite(inst.pickupID, set, true);
+                    foreach (var motion in set.motions)
+                        sprite.preloadMotion(motion.name);
+                    sprite.setL2W(world, r.rotate.Y);
+                    return sprite;
+                case Live2D live2D:
+                    var l2d = new MapLive2D(inst.pickupID, live2D, true);
+                    l2d.setL2W(world, r.rotate.Y);
+                    return l2d;
+                case Movie movie:
+                    var plane = new MapMovie(inst.pickupID, movie);
+                    plane.setL2W(world);
+                    return plane;
+                case ModelInstance model:
+                    model.getPhysicsObject().setLocalMatrix(world);
+                    CombineMotionResource(model, inst.mo);
+                    return model;
+                case ParticleInstance particle:
+                    particle.start(world, (res as Particle).prewarm);
+                    return particle;
+                case MapBillboard billboard:
+                    billboard.setL2W(world);
+                    billboard.play((res as SliceAnimationSet).items.FirstOrDefault()?.name ?? "");
+                    return billboard;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// One frame of the map's look, seen from viewPos: the objects' sounds where they stand and
+        /// their moving pictures, the chips' pattern animation, the sky and the weather.
+        /// </summary>
+        public void update(float elapsed, Render scn, Vector3 viewPos, Matrix4 proj)
+        {
+            foreach (var inst in MapObjects)
+            {
+                inst.update(elapsed);
+                (inst.minst as MapSprite)?.draw(scn, elapsed);
+                (inst.minst as MapLive2D)?.draw(scn);
+                (inst.minst as MapMovie)?.draw(scn);
+                (inst.minst as MapBillboard)?.Draw(scn);
+            }
+            terrain?.update(elapsed);
+            skyDrawer?.setProj(proj);
+            skyDrawer?.Draw(scn, viewPos);
+            envEffect?.Draw(scn, viewPos);
         }
 
         partial void destroyEngine()
@@ -66,6 +138,8 @@ namespace Mellero.Common.Rom
             terrain?.reset();
             terrain?.destroy();
             terrain = null;
+            skyDrawer?.Reset();
+            envEffect?.Reset();
             collisions = null;
             getPointsResultCache.Clear();
         }

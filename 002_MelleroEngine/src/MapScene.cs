@@ -76,6 +76,7 @@ namespace Mellero.Engine
                 public bool flip, active, visible;
                 public int x, y, offsetX, offsetY;
                 public Color color = Color.White;
+                public SharpBrimeTix.ModelInstance model;
             }
 
             public MapScene mapScene;
@@ -96,13 +97,26 @@ namespace Mellero.Engine
                 face.offsetY = offsetY;
             }
 
-            // The faces are models; the renderer stand-in shows nothing of them.
+            // A face that is a model stands beside the dialogue where the layout puts it, moved by
+            // its offset and scaled in percent (negative flips).
             public void DrawFace(bool isA)
             {
+                var face = isA ? a : b;
+                if (mapScene == null)
+                    return;
+                if (face.model == null && face.visible)
+                    face.model = EventEngine.loadGraphicImpl(mapScene.getCatalog().getItemFromGuid(face.graphic) as GfxResourceBase, mapScene.map) as SharpBrimeTix.ModelInstance;
+                if (face.model == null)
+                    return;
+                var pos = mapScene.GetDialougueFacePositions(isA);
+                face.model.setVisibility(face.visible);
+                face.model.getPhysicsObject().setLocalMatrix(Matrix4.translate(pos.X + face.offsetX, pos.Y + face.offsetY, 0) * Matrix4.scale(face.x / 100f, face.y / 100f, 1));
             }
         }
 
         static MapScene sLoadingScene;
+        // How far around the hero, in cells, the map counts as seen (for the mini map).
+        const float SIGHT_RADIUS = 4;
 
         public MapEngine mapEngine;
         public MapCharacter hero;
@@ -115,6 +129,10 @@ namespace Mellero.Engine
         public BattleSequenceManagerBase battleSequenceManager;
         public FieldBattleViewer fieldBattleViewer;
         public FaceView faceView = new FaceView();
+        public SpriteManager spriteManager;
+        public SpriteFaceManager spriteFaceManager;
+        public MapVisibilityChecker visibilityChecker = new MapVisibilityChecker();
+        bool faceShown;
         public Random rnd = new Random();
         public AutoSkip autoSkip = new AutoSkip();
         public FlagController CameraLockByLayout = new FlagController();
@@ -161,15 +179,20 @@ namespace Mellero.Engine
             fieldBattleViewer = new FieldBattleViewer(this, owner.catalog);
             mapEngine = new MapEngine(physics);
             mapEngine.owner = this;
+            spriteManager = new SpriteManager(this);
+            spriteFaceManager = new SpriteFaceManager(spriteManager, spriteManager.sprites);
 
             var start = owner.data.start;
             loadMap(start.map, start.pos, start.dir);
             mapEngine.eventEngine.LoadCommonEvents();
+            mapEngine.eventEngine.preLoadBullets();
         }
 
         public override void finalize()
         {
             mapEngine.eventEngine.finalizeAllScript();
+            mapEngine.eventEngine.ClearPreloaded();
+            mapEngine.ClearStepSounds();
             foreach (var chr in mapCharList)
                 chr.Reset(MapCharacter.ResetReason.Destroy);
             mapCharList.Clear();
@@ -210,6 +233,8 @@ namespace Mellero.Engine
             map = next;
             mapDrawer = new MapData(null);
             mapDrawer.setRom(map, physics, GameMain.sDefaultDisplayID);
+            mapEngine.ClearStepSounds();
+            mapEngine.PreloadStepSounds();
             CurrentCameraMode = map.cameraModeForConvert;
 
             if (pos.Y == 0)
@@ -218,6 +243,8 @@ namespace Mellero.Engine
             hero.setDirection(dir, true, true);
             battleSetting = mapEngine.getBattleSettingFromPlayerPos();
             mapEngine.LoadMapEvents();
+            mapEngine.eventEngine.clearRecentPreloaded();
+            mapEngine.eventEngine.preLoadMapEvents();
             mapEngine.ChangeMap = true;
             mapEngine.clearCurrentChip();
 
@@ -305,6 +332,12 @@ namespace Mellero.Engine
             if (gs.UseFieldBattle && !isBattle)
                 mapEngine.updateFieldBattle(gs);
 
+            Audio.SetListenerPosition(hero.getZalvabexPosition());
+            mapDrawer.update(GameMain.getElapsedTime(), SharpBrimeTix.Render.getDefaultRender(), GetLookAtTarget(), CurrentPP);
+            visibilityChecker.RayTest(this, SIGHT_RADIUS, hero.collisionStatus.maxY / 2);
+            if (faceShown)
+                spriteFaceManager.Update();
+
             foreach (var runner in runnerDic.getList())
             {
                 if (!IsExcludedAllEvents() || runner == excludedScript)
@@ -390,6 +423,11 @@ namespace Mellero.Engine
             }
             mapEngine.draw();
             fieldBattleViewer.Draw();
+            foreach (var entry in movieDrawEntries.OrderBy(x => x.Item1))
+                entry.Item2();
+            movieDrawEntries.Clear();
+            if (faceShown)
+                spriteFaceManager.DrawFace();
             menuWindow.Draw();
         }
 
@@ -579,8 +617,27 @@ namespace Mellero.Engine
 
         public void ShowFace(Guid graphicA, string motionA, bool flipA, Guid graphicB, string motionB, bool flipB, bool activeA, bool activeB, bool useLighting, string blendShapeA, string blendShapeB)
         {
-            faceView.a = new FaceView.Face { graphic = graphicA, motion = motionA, flip = flipA, active = activeA, visible = graphicA != Guid.Empty };
-            faceView.b = new FaceView.Face { graphic = graphicB, motion = motionB, flip = flipB, active = activeB, visible = graphicB != Guid.Empty };
+            faceView.a.model?.Dispose();
+            faceView.b.model?.Dispose();
+            faceView.a = new FaceView.Face { graphic = graphicA, motion = motionA, flip = flipA, active = activeA, visible = graphicA != Guid.Empty, x = flipA ? -100 : 100, y = 100 };
+            faceView.b = new FaceView.Face { graphic = graphicB, motion = motionB, flip = flipB, active = activeB, visible = graphicB != Guid.Empty, x = flipB ? -100 : 100, y = 100 };
+        }
+
+        /// <summary>
+        /// The speaker's face on the left of a dialogue (none for Empty), until HideDialogueFace.
+        /// </summary>
+        public void ShowDialogueFace(Guid face)
+        {
+            spriteFaceManager.ShowFace(true, true, face, "", false);
+            spriteFaceManager.ShowFace(false, false, Guid.Empty, "", false);
+            spriteFaceManager.ApplyToFaceView(true, null, null, null);
+            faceShown = true;
+        }
+
+        public void HideDialogueFace()
+        {
+            if (faceShown)
+                spriteFaceManager.HideAll();
         }
 
         public Vector2 GetDialougueFacePositions(bool isA)
@@ -595,8 +652,12 @@ namespace Mellero.Engine
             return isA ? use.left : use.right;
         }
 
+        // Movie frames to draw over the map this frame, lowest priority first.
+        List<Tuple<int, Action>> movieDrawEntries = new List<Tuple<int, Action>>();
+
         public void PushMovieDrawEntry(Mellero.Common.Resource.Texture tex, int x, int y, int w, int h, SharpBrimeTix.Shader shd, int priority)
         {
+            movieDrawEntries.Add(Tuple.Create(priority, (Action)(() => Graphics.DrawImage(tex, new Microsoft.Xna.Framework.Rectangle(x, y, w, h), new Microsoft.Xna.Framework.Rectangle(0, 0, tex.Width, tex.Height), Color.White, 0, priority, shd, false))));
         }
 
         // --- camera and positions ---

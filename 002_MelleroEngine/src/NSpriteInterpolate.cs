@@ -4,7 +4,8 @@ using Mellero.Engine.Easing;
 namespace Mellero.Engine
 {
     /// <summary>
-    /// The easing a sprite's interpolate type names. A zero duration lands on the end value.
+    /// The easing a sprite's interpolate type names: Linear moves evenly, no interpolation stays
+    /// on the start value until the time is up. A zero duration lands on the end value.
     /// </summary>
     public class NSpriteInterpolate : IEasing
     {
@@ -12,8 +13,7 @@ namespace Mellero.Engine
 
         public NSpriteInterpolate(NSprite.InterpolateType type)
         {
-            // Linear is the only interpolation sprites name.
-            easing = new Linear();
+            easing = type == NSprite.InterpolateType.Linear ? new Linear() : null;
         }
 
         public float GetResult(float time, float duration, float startValue, float endValue)
@@ -21,6 +21,10 @@ namespace Mellero.Engine
             if (duration <= 0)
             {
                 return endValue;
+            }
+            if (easing == null)
+            {
+                return time < duration ? startValue : endValue;
             }
             return easing.GetResult(time, duration, startValue, endValue);
         }

@@ -200,6 +200,8 @@ namespace Mellero.Engine
                     break;
                 case Waiting.MESSAGE:
                     done = !menu.isQueuedMessage(messageId) && !menu.isQueuedDialogue(messageId);
+                    if (done)
+                        owner.HideDialogueFace();
                     break;
                 case Waiting.CHOICES:
                     var result = menu.GetChoicesResult();
@@ -363,6 +365,8 @@ namespace Mellero.Engine
                     messageId = cmd.type == FuncType.MESSAGE
                         ? menu.ShowMessage(textOf(cmd), windowAlignOf(cmd), MenuControllerBase.WindowTypes.NONE, senderGuid)
                         : menu.ShowDialogue(textOf(cmd), windowAlignOf(cmd), MenuControllerBase.WindowTypes.NONE, senderGuid);
+                    if (cmd.type == FuncType.DIALOGUE)
+                        owner.ShowDialogueFace(cmd.attrList.OfType<Script.GuidAttr>().FirstOrDefault()?.GetGuid() ?? Guid.Empty);
                     GameMain.PushLog(DebugDialog.LogEntry.LogType.EVENT, mapChr?.Name, "Message : " + textOf(cmd));
                     waiting = Waiting.MESSAGE;
                     break;

@@ -691,6 +691,9 @@ namespace Mellero.Engine
                     Graphics.DrawImage(icon.Item2, dest, new Rectangle(icon.Item1.x * cellWidth, icon.Item1.y * cellHeight, cellWidth, cellHeight), MenuItem.useClipping, imageColor);
                 }
             }
+            // The speakers' faces, in the layout's order.
+            if (c.HasLeftDialogueCharacter || c.HasRightDialogueCharacter)
+                GameMain.instance.mapScene?.spriteFaceManager.DrawFace(c.HasLeftDialogueCharacter);
             foreach (var thumbnail in new[] { c.PartyThumbnail, c.PartyIconThumbnail, c.ItemIconThumbnail, c.EquipmentItemIconThumbnail,
                 c.ConditionIconThumbnail, c.AttributeIconThumbnail, c.ReserveThumbnail, c.ReserveIconThumbnail })
             {

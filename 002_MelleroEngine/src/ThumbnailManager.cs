@@ -1,17 +1,21 @@
 using System;
+using System.Linq;
 using SharpBrimeTix;
 
 namespace Mellero.Engine
 {
     /// <summary>
-    /// Pictures of a graphic rendered into a texture of a given size, for menus. The renderer
-    /// draws nothing, so a thumbnail is a texture of that size, ready as soon as it is asked for.
+    /// Pictures of a graphic rendered into a texture of a given size, for menus: the graphic is
+    /// shown in a view of its own whose capture is the thumbnail, ready as soon as it is asked for.
     /// </summary>
     public static class ThumbnailManager
     {
         public class ThumbnailInfo
         {
             internal Common.Resource.Texture texture;
+            // The view the graphic is rendered in, and what shows the graphic there.
+            internal GameView view;
+            internal object drawable;
 
             public bool IsCreated => texture != null;
 
@@ -23,15 +27,24 @@ namespace Mellero.Engine
 
         public static ThumbnailInfo CreateThumbnail(int width, int height, Guid graphic, bool isAnimation)
         {
-            var native = new SharpBrimeTix.Texture();
-            native.create(width, height);
-            var texture = new Common.Resource.Texture();
-            texture.attachTexture(native);
-            return new ThumbnailInfo { texture = texture };
+            var info = new ThumbnailInfo { view = new GameView(), texture = new Common.Resource.Texture() };
+            SetNormalBaseRenderingEnviroment(info.view);
+            info.view.setViewportSize(width, height);
+            info.view.addCaptureFrame(width, height);
+            GameMain.instance.gameView.addSubGameView(info.view, SubGameViewDrawTrigger.SYSTEM);
+            info.drawable = EventEngine.loadGraphicImpl(Common.Catalog.sInstance?.getItemFromGuid(graphic) as Common.Resource.GfxResourceBase, null);
+            (info.drawable as MapBillboard)?.play((Common.Catalog.sInstance.getItemFromGuid<Common.Resource.GfxResourceBase>(graphic).gfxResourceId.getResource() as Common.Resource.SliceAnimationSet)?.items.FirstOrDefault()?.name ?? "");
+            info.texture.attachTexture(info.view.getCaptureColorTexture());
+            return info;
         }
 
         public static void ReleaseThumbnail(ThumbnailInfo info)
         {
+            GameMain.instance.gameView.removeSubGameView(info.view);
+            (info.drawable as MapBillboard)?.finalize();
+            (info.drawable as ModelInstance)?.Dispose();
+            (info.drawable as ParticleInstance)?.Release();
+            info.texture?.getTexture()?.Release();
             info.texture?.attachTexture(null);
             info.texture = null;
         }

@@ -57,22 +57,36 @@ namespace SharpBrimeTix
             create(width, height);
         }
 
-        // Whether pixels may be stored into it, and the count of stores made since the last apply.
+        // Whether pixels may be stored into it, the count of stores made since the last apply, and
+        // where the last delayed store went: x, y, width, height and the source's x, y.
         public bool writable;
         public int pendingStores;
+        public int[] lastStore;
 
         public void enableWrite() => writable = true;
 
         public void storeSubPixel2DDelay(int x, int y, int width, int height, uint[] pixels, TEXTUREFFORMAT format, int srcX, int srcY, int srcStride, int flags)
         {
             pendingStores++;
+            lastStore = new[] { x, y, width, height, srcX, srcY };
         }
 
         public void apply() => pendingStores = 0;
 
-        // There is no image decoder: the file gives no pixels and no size.
+        // The image file's pixels (red in the low byte, alpha in the high one) and its size.
         public static void getColor(string path, ref uint[] pixels, ref int width, ref int height)
         {
+            using (var image = new System.Drawing.Bitmap(path))
+            {
+                width = image.Width;
+                height = image.Height;
+                pixels = new uint[width * height];
+                for (int i = 0; i < pixels.Length; i++)
+                {
+                    var c = image.GetPixel(i % width, i / width);
+                    pixels[i] = (uint)(c.A << 24 | c.B << 16 | c.G << 8 | c.R);
+                }
+            }
         }
 
         // Pixels are not kept.

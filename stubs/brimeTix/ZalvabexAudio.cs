@@ -1,5 +1,5 @@
 // Audio device stand-in: the SharpZalvabexAudio sound. Plays nothing; keeps whether it plays, is
-// paused or loops, and its volume, pan, tempo and position.
+// paused or loops, and its volume, pan, tempo and position, and the sounds now playing.
 namespace SharpZalvabexAudio
 {
     public class Sound
@@ -9,6 +9,7 @@ namespace SharpZalvabexAudio
         public bool isPlaying, isPaused, loop;
         public float volume = 1, pan, tempo = 1;
         public SharpZalvabexMath.Vector3 position;
+        public static readonly System.Collections.Generic.List<Sound> sPlaying = new System.Collections.Generic.List<Sound>();
 
         public Sound(string path, bool is3D)
         {
@@ -24,11 +25,14 @@ namespace SharpZalvabexAudio
             this.loop = loop;
             isPlaying = true;
             isPaused = false;
+            if (!sPlaying.Contains(this))
+                sPlaying.Add(this);
         }
 
         public void stop()
         {
             isPlaying = isPaused = false;
+            sPlaying.Remove(this);
         }
 
         public void pause()
