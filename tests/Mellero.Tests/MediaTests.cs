@@ -7,6 +7,7 @@ using System.Threading;
 using Mellero.Common.Resource;
 using Mellero.Engine;
 using SharpBrimeTix;
+using Texture = Mellero.Common.Resource.Texture;
 using SharpZalvabexIO;
 using Xunit;
 using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
@@ -134,8 +135,16 @@ namespace Mellero.Tests
             var snow = (ParticleInstance)field(field(scene.mapDrawer, "envEffect"), "env");
             Assert.True(snow.playing);
             assertAt(snow.posture, hero.X, hero.Y, hero.Z);
-            // What the hero sees is explored, so the mini map draws the Garden.
+            // What the hero sees is explored; the menu's two mini maps show the Garden.
             Assert.True(game.data.party.IsMapChipVisible(scene.map, 2, 0));
+            press(KeyCode.X, 1);
+            var nodes = scene.menuWindow.mainMenu.LayoutDrawer.ParseNodes().OfType<TextPanel>()
+                .SelectMany(x => ((AbstractRenderObject)field(x, "specialTextRenderer")).Children).ToList();
+            Assert.Contains("MiniMapRenderer", nodes.Select(x => x.GetType().Name));
+            var miniMap = nodes.First(x => x.GetType().Name == "MiniMapRenderer2");
+            var mapTexture = ((Texture)field(miniMap, "mapTexture")).getTexture();
+            Assert.Equal(new[] { 5, 4 }, new[] { mapTexture.getWidth(), mapTexture.getHeight() });
+            press(KeyCode.X, 1);
 
             // Water is the second chip: its frames (1 by 2 pixels) step every half second into slot 1.
             for (int i = 0; i < 40; i++)

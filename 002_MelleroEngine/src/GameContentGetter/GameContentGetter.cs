@@ -90,6 +90,11 @@ namespace Mellero.Engine.GameContentGetter
                 case GameContentParser.ContentType.MINIMAP:
                     {
                         result.UseMiniMap = true;
+                        // The mini map drawn from a texture of the whole map, clipped as the text is.
+                        var miniMap = new MiniMapRenderer2(gameMain, catalog, owner.Render, -1, null, owner.Render.CreateRenderProperty(), MenuSettings.MenuItem.Origin.TopLeft, isPreview, false);
+                        miniMap.SetClip(owner.Render.MenuItem?.useClipping ?? false);
+                        result.MapRenderer = miniMap;
+                        result.MapRenderer.EnableCanUse(result.CanUse);
                     }
                     return "";
 
