@@ -32,8 +32,10 @@ namespace Mellero.Engine
             info.view.setViewportSize(width, height);
             info.view.addCaptureFrame(width, height);
             GameMain.instance.gameView.addSubGameView(info.view, SubGameViewDrawTrigger.SYSTEM);
-            info.drawable = EventEngine.loadGraphicImpl(Common.Catalog.sInstance?.getItemFromGuid(graphic) as Common.Resource.GfxResourceBase, null);
-            (info.drawable as MapBillboard)?.play((Common.Catalog.sInstance.getItemFromGuid<Common.Resource.GfxResourceBase>(graphic).gfxResourceId.getResource() as Common.Resource.SliceAnimationSet)?.items.FirstOrDefault()?.name ?? "");
+            var grp = Common.Catalog.sInstance?.getItemFromGuid(graphic) as Common.Resource.GfxResourceBase;
+            info.drawable = EventEngine.loadGraphicImpl(grp, null);
+            // A 2D character shows its first motion.
+            (info.drawable as MapBillboard)?.play((grp.gfxResourceId.getResource() as Common.Resource.SliceAnimationSet).items.FirstOrDefault()?.name ?? "");
             info.texture.attachTexture(info.view.getCaptureColorTexture());
             return info;
         }

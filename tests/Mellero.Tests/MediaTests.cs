@@ -28,6 +28,8 @@ namespace Mellero.Tests
             while (!File.Exists(Path.Combine(dir.FullName, "sample", "catalog.json")))
                 dir = dir.Parent;
             Directory.SetCurrentDirectory(Path.Combine(dir.FullName, "sample"));
+            // The menus' content getters are kept for the process; they are made again for this game.
+            Mellero.Engine.GameContentCreatorSub.GameContentGetter.ClearCache();
             game = new GameMain(catalog);
             game.StartNewGame();
             game.Step();
@@ -105,6 +107,7 @@ namespace Mellero.Tests
             var gardener = scene.mapCharList.First(x => x.Name == "Gardener");
             var sheet = ((MapBillboard)gardener.drawable).getBillboardChar();
             Assert.Equal(game.catalog.getItemFromGuid(sheet.motions["wait"].texture).name, "Blank");
+            Assert.Equal("wait", sheet.playing);
             assertAt(sheet.getPhysicsObject().getNodeWorldMatrix(null), 2.5f, 0, 1.5f);
             // The water's splash is ready to be stepped on, in both variants.
             var splash = (SoundResource)game.catalog.getFilteredItemList(typeof(SoundResource), true).First(x => x.name == "Splash");
@@ -135,13 +138,20 @@ namespace Mellero.Tests
             var snow = (ParticleInstance)field(field(scene.mapDrawer, "envEffect"), "env");
             Assert.True(snow.playing);
             assertAt(snow.posture, hero.X, hero.Y, hero.Z);
+            // A condition whose effect is a particle shows it at the hero.
+            var condition = new Mellero.Common.Rom.Condition { effect = game.catalog.getFilteredItemList(typeof(MapObject), true).First(x => x.name == "Fountain spray").guId };
+            scene.hero.addEffectDrawer(condition);
+            scene.hero.drawConditionEffect(scene.CurrentPP, scene.CurrentVV);
+            var effect = (ParticleInstance)field(scene.hero.getConditionEffectDrawer(condition), "instance");
+            Assert.True(effect.playing);
+            assertAt(effect.posture, hero.X, hero.Y, hero.Z);
             // What the hero sees is explored; the menu's two mini maps show the Garden.
             Assert.True(game.data.party.IsMapChipVisible(scene.map, 2, 0));
             press(KeyCode.X, 1);
             var nodes = scene.menuWindow.mainMenu.LayoutDrawer.ParseNodes().OfType<TextPanel>()
                 .SelectMany(x => ((AbstractRenderObject)field(x, "specialTextRenderer")).Children).ToList();
             Assert.Contains("MiniMapRenderer", nodes.Select(x => x.GetType().Name));
-            var miniMap = nodes.First(x => x.GetType().Name == "MiniMapRenderer2");
+            var miniMap = nodes.Single(x => x.GetType().Name == "MiniMapRenderer2");
             var mapTexture = ((Texture)field(miniMap, "mapTexture")).getTexture();
             Assert.Equal(new[] { 5, 4 }, new[] { mapTexture.getWidth(), mapTexture.getHeight() });
             press(KeyCode.X, 1);
