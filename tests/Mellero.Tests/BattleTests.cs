@@ -112,6 +112,18 @@ namespace Mellero.Tests
         }
 
         [Fact]
+        public void TheBatWalksAtTheStillHeroAndIsRemovedOnContact()
+        {
+            var game = fieldBattleGame();
+            var pos = game.mapScene.hero.pos;
+            for (int i = 0; i < 200; i++)
+                game.Step();
+            Assert.DoesNotContain("Bat", game.mapScene.mapCharList.Select(x => x.Name));
+            Assert.Equal(5, game.data.party.GetMoney());
+            Assert.Equal(pos, game.mapScene.hero.pos);
+        }
+
+        [Fact]
         public void ThePartyFallingInTheSwampShowsGameOverThenTheTitle()
         {
             var game = fieldBattleGame();
