@@ -189,18 +189,14 @@ namespace Mellero.Common
             switch (type)
             {
                 case ItemType.SHIELD:
-                case ItemType.ARMOR2:
                     return NItem.EquipPos.Shield;
                 case ItemType.HELMET:
-                case ItemType.ARMOR1:
                     return NItem.EquipPos.Head;
                 case ItemType.ARMOR:
-                case ItemType.ARMOR3:
                     return NItem.EquipPos.Cloth;
                 case ItemType.ARMOR4:
                     return NItem.EquipPos.Ring;
                 case ItemType.ACCESSORY:
-                case ItemType.ARMOR_NECK:
                     return NItem.EquipPos.Accessorie;
                 case ItemType.ARMOR_ALL:
                     return NItem.EquipPos.BODY;

@@ -108,6 +108,8 @@ namespace Mellero.Engine
             instance = this;
             this.catalog = catalog;
             Catalog.sInstance = catalog;
+            // The menus' content getters hold the game and catalog they were made for.
+            GameContentCreatorSub.GameContentGetter.ClearCache();
             var gs = catalog.getGameSettings(true);
             new Graphics(gs.screenWidth, gs.screenHeight);
             data = new GameDataManager(catalog);

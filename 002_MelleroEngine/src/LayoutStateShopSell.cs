@@ -47,6 +47,7 @@ namespace Mellero.Engine
         protected override void InitializeCallback()
         {
             SelectProperty.SelectItemType = ItemType.SELL;
+            GameContent.ItemType = SelectProperty.SelectItemType;
 
             this.filterTagProperties = ItemFilter.CreateFilteringTagFromText(this.layoutManager.LayoutNode.FilteringTag);
 

@@ -498,11 +498,14 @@ namespace Mellero.Engine
         }
 
         /// <summary>
-        /// Shows the party's leader again, after the party or its equipment changed.
+        /// Shows the party's leader and its followers again, after the party or its equipment
+        /// changed: the followers are made anew for the members now at their places.
         /// </summary>
         public void RefreshHeroMapChr(bool immediate = false)
         {
             mapEngine.RefreshHeroGraphic(hero, owner.catalog, mapDrawer, owner.data.party);
+            foreach (var follower in mapEngine.followers)
+                follower.recreate(this, physics);
         }
 
         public void ShowToast(string text)

@@ -40,6 +40,7 @@ namespace Mellero.Engine
             TELOP,
             SHOP,
             INN,
+            TRASH,
             BATTLE,
             RUNNER,
         }
@@ -212,6 +213,9 @@ namespace Mellero.Engine
                     break;
                 case Waiting.SHOP:
                     done = !menu.isVisibleShop();
+                    break;
+                case Waiting.TRASH:
+                    done = !menu.isVisiblItemTrash();
                     break;
                 case Waiting.INN:
                     done = !menu.isVisibleInn();
@@ -406,8 +410,17 @@ namespace Mellero.Engine
                 case FuncType.ITEM:
                     {
                         var guid = attr(cmd, 0)?.GetGuid() ?? Guid.Empty;
-                        if (catalog.getItemFromGuid(guid) is NItem)
-                            data.party.SetItemNum(guid, Math.Max(0, data.party.GetItemNum(guid) + intAt(cmd, 1, 1)));
+                        var num = intAt(cmd, 1, 1);
+                        if (!(catalog.getItemFromGuid(guid) is NItem))
+                            break;
+                        // A new kind of item for a full bag waits on the screen that throws one away.
+                        if (num > 0 && data.party.GetItemNum(guid) == 0 && data.party.checkInventoryEmptyNum() <= 0)
+                        {
+                            menu.ShowItemTrash(LayoutStateItemTrash.TrashMode.ADD_NEW_ITEM, guid, num);
+                            waiting = Waiting.TRASH;
+                        }
+                        else
+                            data.party.SetItemNum(guid, Math.Max(0, data.party.GetItemNum(guid) + num));
                     }
                     break;
                 case FuncType.MONEY:

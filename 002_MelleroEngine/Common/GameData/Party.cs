@@ -53,6 +53,8 @@ namespace Mellero.Common.GameData
             var gs = catalog.getGameSettings();
             foreach (var cast in gs.party.Select(x => catalog.getItemFromGuid<Cast>(x)).Where(x => x != null))
                 AddMember(createHeroFromRom(catalog, this, cast));
+            foreach (var cast in gs.reserves.Select(x => catalog.getItemFromGuid<Cast>(x)).Where(x => x != null))
+                AddReserve(createHeroFromRom(catalog, this, cast));
             foreach (var stack in gs.items)
                 AddItem(stack.item, stack.num, false);
             money = gs.money;
@@ -318,12 +320,10 @@ namespace Mellero.Common.GameData
                 ItemDict[item] = Math.Max(num, ItemDict.TryGetValue(item, out var most) ? most : 0);
         }
 
-        // The bag holds at most this many stacks.
-        public const int MaxItemStacks = 999;
-
+        // The stacks the bag has room for, out of the game's inventoryMaxCount.
         public int checkInventoryEmptyNum()
         {
-            return MaxItemStacks - Items.Count;
+            return (Catalog.sInstance?.getGameSettings().inventoryMaxCount ?? 999) - Items.Count;
         }
 
         // Puts the bag in catalog order (sortType names no other order).

@@ -146,6 +146,8 @@ namespace Mellero.Common.Rom
         public Vector3 startPos;
         public int startDir = 1;
         public List<Guid> party = new List<Guid>();
+        // The casts waiting in reserve when the game starts.
+        public List<Guid> reserves = new List<Guid>();
         public List<StartItem> items = new List<StartItem>();
         public int money;
         public int screenWidth = 1280;
@@ -167,6 +169,8 @@ namespace Mellero.Common.Rom
         public bool UseFieldBattle, ShowFieldBattleDamage, UseReservesReleaseConditionProcessing;
         public int defaultMaxDamage = 99999;
         public int careCenterMaxCount;
+        // How many stacks of items the bag holds.
+        public int inventoryMaxCount = 999;
         public Guid battleWinBgm;
         public SystemSoundEffects systemSe = new SystemSoundEffects();
         public bool RoundWalkDirectionToCardinal, Radicon, smoothCameraControl, hideCursorOnMoving, EncountStepIncludeHeight;

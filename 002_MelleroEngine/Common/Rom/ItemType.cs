@@ -14,11 +14,7 @@ namespace Mellero.Common.Rom
         HELMET,
         ACCESSORY,
         ARROW,
-        ARMOR1,
-        ARMOR2,
-        ARMOR3,
         ARMOR4,
-        ARMOR_NECK,
         ARMOR_ALL,
     }
 }

@@ -45,11 +45,11 @@ namespace Mellero.Engine.GameContentGetter
                         removeText = gameMain.catalog.getGameSettings().glossary.noItem;
                     }
                     break;
-                case ItemType.ARMOR1:   // 頭
-                case ItemType.ARMOR2:   // 盾
-                case ItemType.ARMOR3:   // 体
+                case ItemType.HELMET:   // 頭
+                case ItemType.SHIELD:   // 盾
+                case ItemType.ARMOR:   // 体
                 case ItemType.ARMOR4:   // 手
-                case ItemType.ARMOR_NECK:   //アクセサリー
+                case ItemType.ACCESSORY:   //アクセサリー
                     var equipPos = Common.Util.ItemTypeToEquipPos(gameContent.ItemType);
                     items.Clear();
                     if (gameContent.AddEmpty)
