@@ -47,7 +47,7 @@ namespace Mellero.Tests
             return string.Join("\n", Graphics.TakeDrawnText());
         }
 
-        // The state of the innermost screen opened from the main menu.
+        // The state of the innermost screen open from the main menu (or from another window).
         static string openScreen(GameMain game) => openScreen(game.mapScene.menuWindow.mainMenu);
 
         static string openScreen(LayoutManager layout)
