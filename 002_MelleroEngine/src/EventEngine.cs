@@ -783,6 +783,7 @@ namespace Mellero.Engine {
                 else if ( runner != null )
                 {
                     GameMain.PushLog(DebugDialog.LogEntry.LogType.SHEET, mapChr.Name, string.Format("Disable parallel sheet [{0}]", s.name));
+                    pushEventStop(mapChr, s, null);
                     finalizeScript(scriptId);
                 }
                 // Cleared so the value returned from the method comes only from the page-change
@@ -846,6 +847,7 @@ namespace Mellero.Engine {
                             Guid scriptLayerKey = mapChr.GetScriptId(catalog, curPage);
                             if (mapScene.runnerDic.ContainsKey(scriptLayerKey))
                             {
+                                pushEventStop(mapChr, evt.sheetList[curPage], s);
                                 finalizeScript(scriptLayerKey);
                             }
                         }
@@ -967,6 +969,7 @@ namespace Mellero.Engine {
                         Guid scriptLayerKey = mapChr.GetScriptId(catalog, curPage);
                         if (mapScene.runnerDic.ContainsKey(scriptLayerKey))
                         {
+                            pushEventStop(mapChr, evt.sheetList[curPage], null);
                             finalizeScript(scriptLayerKey);
                         }
                     }
@@ -994,6 +997,26 @@ namespace Mellero.Engine {
 
             return runner;
         }
+        /// <summary>
+        /// The debug window lists a sheet that its start conditions stopped, with the switch that
+        /// stopped it: the first switch condition of the sheet that no longer holds, else the first
+        /// one that holds on the sheet that took its place.
+        /// </summary>
+        private void pushEventStop(MapCharacter mapChr, Event.Sheet stopped, Event.Sheet next)
+        {
+            if (!owner.owner.isDebugWindowVisible())
+            {
+                return;
+            }
+            bool holds(Event.Condition c) => CheckAllCondition(mapChr, new[] { c });
+            var cond = stopped.condList.FirstOrDefault(c => c.type == Event.Condition.Type.SWITCH && !holds(c))
+                ?? next?.condList.FirstOrDefault(c => c.type == Event.Condition.Type.SWITCH && holds(c));
+            if (cond != null)
+            {
+                owner.owner.debugDialog.PushEventStop(mapChr.Name, cond.name, holds(cond) == (cond.option == 0));
+            }
+        }
+
         /// <summary>
         /// A runner that is not running is removed at once. A running one is only marked:
         /// COMMON_AUTO waits for its current line to finish so the movement is not cut off, and the

@@ -92,6 +92,9 @@ namespace Mellero.Engine
         public bool IsTestPlayMode;
         public bool MessageSkip;
         public DebugSettings debugSettings = new DebugSettings();
+        // The test play's debug window, which the player opens; Step pumps its messages.
+        public DebugDialog debugDialog;
+        PerformanceDrawer performanceDrawer;
         // The game's plugin script classes by full name.
         public Dictionary<string, Type> pluginTypes = new Dictionary<string, Type>();
 
@@ -101,11 +104,11 @@ namespace Mellero.Engine
         public bool IsBattle2D => mapScene?.battleSequenceManager?.GetMapDrawer() == null;
 
         /// <summary>
-        /// The player opens no debug window.
+        /// Whether the test play's debug window is open.
         /// </summary>
         public bool isDebugWindowVisible()
         {
-            return false;
+            return debugDialog?.Visible == true;
         }
 
         SceneBase scene;
@@ -214,18 +217,34 @@ namespace Mellero.Engine
         }
 
         /// <summary>
-        /// One frame: input, the current scene's update and its drawing.
+        /// One frame: input, the current scene's update and its drawing, timed for the performance
+        /// overlay, which debugSettings draws; then the debug window's messages, on this thread.
         /// </summary>
         public void Step()
         {
+            ProcessingTimer.ClearAll();
+            ProcessingTimer.StartTotalTime("total");
+            ProcessingTimer.StartUpdateTime(ProcessingTimer.UpdateCategoly.System.ToString());
             setElapsedTime(FRAME_SECONDS);
             Input.Update();
             Touch.GetInstance().Update();
             focusTracker.Update();
             var now = scene;
+            ProcessingTimer.ReStartUpdateTime((mapScene == null ? ProcessingTimer.UpdateCategoly.Menu
+                : mapScene.isBattle ? ProcessingTimer.UpdateCategoly.Battle : ProcessingTimer.UpdateCategoly.Event).ToString());
             now.Update();
+            ProcessingTimer.ResetUpdateTime();
             if (scene == now)
                 now.Draw();
+            ProcessingTimer.ResetTotalTime();
+            if (debugSettings.drawPerformance)
+            {
+                performanceDrawer = performanceDrawer ?? new PerformanceDrawer(Microsoft.Xna.Framework.Vector2.Zero);
+                performanceDrawer.Update(FRAME_SECONDS);
+                performanceDrawer.Draw();
+            }
+            if (isDebugWindowVisible())
+                System.Windows.Forms.Application.DoEvents();
         }
 
         public void Exit()
@@ -278,11 +297,13 @@ namespace Mellero.Engine
         }
 
         /// <summary>
-        /// Writes a line to the debug log file.
+        /// Writes a line to the debug log file, and to the debug window's log when it is open.
         /// </summary>
         public static void PushLog(LogType type, string sender, string message, bool isSystem = true)
         {
             Logger.Put(string.Format("[{0}] {1} : {2}", type, sender, message));
+            if (instance?.isDebugWindowVisible() == true)
+                instance.debugDialog.PushLog(new DebugDialog.LogEntry { type = type, sender = sender, message = message });
         }
 
         static readonly Regex sVariableTag = new Regex(@"\\[vV]\[(.*?)\]");
