@@ -17,11 +17,13 @@ namespace Mellero.Player
     /// Plays the game in the folder given as the argument. Keys come from standard input, one
     /// KeyCode name a line; the text each frame draws goes to standard output whenever it changes.
     /// The player ends when the game exits or, once every key read has been pressed, at the end of
-    /// standard input.
+    /// standard input. With TEST_PLAY before the folder it plays in test play, beside the debug
+    /// window.
     /// </summary>
     static class Program
     {
         const string CATALOG_FILE = "catalog.json";
+        const string TEST_PLAY = "--testplay";
 
         static readonly ConcurrentQueue<KeyCode> keys = new ConcurrentQueue<KeyCode>();
         static volatile bool inputEnded;
@@ -29,12 +31,13 @@ namespace Mellero.Player
         [STAThread]
         static int Main(string[] args)
         {
-            if (args.Length != 1)
+            bool testPlay = args.Length == 2 && args[0] == TEST_PLAY;
+            if (args.Length != (testPlay ? 2 : 1))
             {
-                Console.Error.WriteLine("usage: MelleroPlayer <game folder>");
+                Console.Error.WriteLine("usage: MelleroPlayer [" + TEST_PLAY + "] <game folder>");
                 return 2;
             }
-            var folder = Path.GetFullPath(args[0]);
+            var folder = Path.GetFullPath(args[args.Length - 1]);
             var path = Path.Combine(folder, CATALOG_FILE);
             if (!File.Exists(path))
             {
@@ -64,6 +67,12 @@ namespace Mellero.Player
             GameDataManager.sSaveDir = Path.Combine(folder, "save");
 
             var game = new GameMain(catalog);
+            if (testPlay)
+            {
+                game.IsTestPlayMode = true;
+                game.debugDialog = new DebugDialog(Resources.str_Debug_EventSwitchOff, Resources.str_Debug_EventSwitchOn);
+                game.debugDialog.Show();
+            }
             new Thread(ReadKeys) { IsBackground = true }.Start();
 
             List<string> shown = null;
