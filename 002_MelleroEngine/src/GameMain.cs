@@ -120,6 +120,8 @@ namespace Mellero.Engine
             instance = this;
             this.catalog = catalog;
             Catalog.sInstance = catalog;
+            // The layouts' content getters keep the game and the catalog lists they were made with.
+            GameContentCreatorSub.GameContentGetter.ClearCache();
             var gs = catalog.getGameSettings(true);
             new Graphics(gs.screenWidth, gs.screenHeight);
             data = new GameDataManager(catalog);
