@@ -46,13 +46,14 @@ namespace Mellero.Engine
             foreach (var loaded in sounds)
             {
                 if (loaded != null && loaded.sound.is3D)
-                    loaded.sound.volume = loaded.volume * attenuation(loaded.sound.position);
+                    loaded.sound.volume = heard(loaded);
             }
         }
 
-        static float attenuation(SharpZalvabexMath.Vector3 pos)
+        // The volume a loaded sound is heard at: its own, over its distance when it is 3D.
+        static float heard(LoadedSound loaded)
         {
-            return 1 / System.Math.Max(1, (pos - listener).length());
+            return loaded.volume * (loaded.sound.is3D ? 1 / System.Math.Max(1, (loaded.sound.position - listener).length()) : 1);
         }
 
         public static int LoadSound(SoundResource rom, bool is3D = false)
@@ -120,7 +121,7 @@ namespace Mellero.Engine
             if (sound == null)
                 return;
             sounds[id].volume = volume * masterSeVolume;
-            sound.play(sounds[id].volume * (sound.is3D ? attenuation(sound.position) : 1), pan, tempo, false);
+            sound.play(heard(sounds[id]), pan, tempo, false);
         }
 
         public static void StopSound(int id)
@@ -145,7 +146,7 @@ namespace Mellero.Engine
             {
                 sound.position = new SharpZalvabexMath.Vector3(x, y, z);
                 if (sound.is3D)
-                    sound.volume = sounds[id].volume * attenuation(sound.position);
+                    sound.volume = heard(sounds[id]);
             }
         }
 
@@ -153,7 +154,10 @@ namespace Mellero.Engine
         {
             var sound = GetSound(id);
             if (sound != null)
-                sound.volume = (sounds[id].volume = volume * masterSeVolume) * (sound.is3D ? attenuation(sound.position) : 1);
+            {
+                sounds[id].volume = volume * masterSeVolume;
+                sound.volume = heard(sounds[id]);
+            }
         }
 
         static SoundDef PlayLoop(SoundDef now, SoundResource rom)

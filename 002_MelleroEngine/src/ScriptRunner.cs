@@ -615,6 +615,31 @@ namespace Mellero.Engine
         // The character a walking command moves: the event's own, or the hero for a common event.
         MapCharacter walker => mapChr ?? owner.hero;
 
+        /// <summary>
+        /// [distance, fov, eye height, near clip, seconds]: the camera goes to them in that time.
+        /// </summary>
+        void changeCameraLens(Script.Command cmd)
+        {
+            var to = owner.GetCameraSettings();
+            to.distance = attr(cmd, 0)?.GetFloat() ?? 0;
+            to.fov = attr(cmd, 1)?.GetFloat() ?? 0;
+            to.eyeHeight = attr(cmd, 2)?.GetFloat() ?? 0;
+            to.nearClip = attr(cmd, 3)?.GetFloat() ?? 0;
+            owner.ChangeCamera(to, attr(cmd, 4)?.GetFloat() ?? 0);
+        }
+
+        /// <summary>
+        /// [.., .., seconds, .., .., angle x, y, z]: the camera turns to the angles in that time,
+        /// looking at target (the hero for null).
+        /// </summary>
+        void turnCamera(Script.Command cmd, Microsoft.Xna.Framework.Vector3? target)
+        {
+            var to = owner.GetCameraSettings();
+            to.angle = new Microsoft.Xna.Framework.Vector3(attr(cmd, 5)?.GetFloat() ?? 0, attr(cmd, 6)?.GetFloat() ?? 0, attr(cmd, 7)?.GetFloat() ?? 0);
+            owner.cameraTargetPos = target;
+            owner.ChangeCamera(to, attr(cmd, 2)?.GetFloat() ?? 0);
+        }
+
         void execMore(Script.Command cmd)
         {
             var data = owner.owner.data;
@@ -737,34 +762,19 @@ namespace Mellero.Engine
                 case FuncType.CAMERA_SETCONFIG:
                     // [distance, fov, eye height, near clip, seconds, keep the settings]
                     if (intAt(cmd, 5) == 0)
-                    {
-                        var to = owner.GetCameraSettings();
-                        to.distance = attr(cmd, 0)?.GetFloat() ?? 0;
-                        to.fov = attr(cmd, 1)?.GetFloat() ?? 0;
-                        to.eyeHeight = attr(cmd, 2)?.GetFloat() ?? 0;
-                        to.nearClip = attr(cmd, 3)?.GetFloat() ?? 0;
-                        owner.ChangeCamera(to, attr(cmd, 4)?.GetFloat() ?? 0);
-                    }
+                        changeCameraLens(cmd);
                     break;
                 case FuncType.CAMERA_LOAD:
                     // [easing, 0, seconds, 0 around the hero or 2 at the spot, the spot, angle x,
                     // y, z, ..]
-                    {
-                        var to = owner.GetCameraSettings();
-                        to.angle = new Microsoft.Xna.Framework.Vector3(attr(cmd, 5)?.GetFloat() ?? 0, attr(cmd, 6)?.GetFloat() ?? 0, attr(cmd, 7)?.GetFloat() ?? 0);
-                        owner.cameraTargetPos = intAt(cmd, 3) == 2 ? (attr(cmd, 4) as Script.SpotAttr)?.pos : null;
-                        owner.ChangeCamera(to, attr(cmd, 2)?.GetFloat() ?? 0);
-                    }
+                    turnCamera(cmd, intAt(cmd, 3) == 2 ? (attr(cmd, 4) as Script.SpotAttr)?.pos : null);
                     break;
                 case FuncType.CAMERA_CHANGE:
                     // [x, y, seconds, 1 at a character or 2 at a spot, the target, angle x, y, z]
                     {
-                        var to = owner.GetCameraSettings();
-                        to.angle = new Microsoft.Xna.Framework.Vector3(attr(cmd, 5)?.GetFloat() ?? 0, attr(cmd, 6)?.GetFloat() ?? 0, attr(cmd, 7)?.GetFloat() ?? 0);
                         var target = intAt(cmd, 3);
-                        owner.cameraTargetPos = target == 2 ? (attr(cmd, 4) as Script.SpotAttr)?.pos
-                            : target == 1 ? owner.mapCharList.FirstOrDefault(x => x.rom?.guId == attr(cmd, 4)?.GetGuid())?.pos : null;
-                        owner.ChangeCamera(to, attr(cmd, 2)?.GetFloat() ?? 0);
+                        turnCamera(cmd, target == 2 ? (attr(cmd, 4) as Script.SpotAttr)?.pos
+                            : target == 1 ? owner.mapCharList.FirstOrDefault(x => x.rom?.guId == attr(cmd, 4)?.GetGuid())?.pos : null);
                     }
                     break;
                 case FuncType.CAMERA_SCIENE_CHANGE:
@@ -775,15 +785,8 @@ namespace Mellero.Engine
                 case FuncType.MAP_CAMERA_CHANGE:
                     // [distance, fov, eye height, near clip, seconds]: the map's camera is kept for
                     // MAP_CAMERA_RESTORE.
-                    {
-                        owner.KeepMapCamera();
-                        var to = owner.GetCameraSettings();
-                        to.distance = attr(cmd, 0)?.GetFloat() ?? 0;
-                        to.fov = attr(cmd, 1)?.GetFloat() ?? 0;
-                        to.eyeHeight = attr(cmd, 2)?.GetFloat() ?? 0;
-                        to.nearClip = attr(cmd, 3)?.GetFloat() ?? 0;
-                        owner.ChangeCamera(to, attr(cmd, 4)?.GetFloat() ?? 0);
-                    }
+                    owner.KeepMapCamera();
+                    changeCameraLens(cmd);
                     break;
                 case FuncType.MAP_CAMERA_RESTORE:
                     owner.RestoreMapCamera();
