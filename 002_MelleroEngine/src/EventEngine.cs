@@ -997,6 +997,7 @@ namespace Mellero.Engine {
 
             return runner;
         }
+
         /// <summary>
         /// The debug window lists a sheet that its start conditions stopped, with the switch that
         /// stopped it: the first switch condition of the sheet that no longer holds, else the first

@@ -9,10 +9,12 @@ namespace Mellero.Engine
 {
     /// <summary>
     /// Runs one event sheet's commands from the top, a few per frame: a command that opens a
-    /// screen (message, choices, telop, shop, inn, battle) or waits holds the runner until it is
-    /// done. Commands are nested by indent: after a branching command (CMD_IF_VARIABLE, CHOICES,
-    /// INN, BATTLE) the deeper lines right after it run when its result is 0, and each BRANCH k
-    /// at its indent starts the lines run when the result is k.
+    /// screen (message, choices, telop, shop, inn, battle, item trash, save, item menu, layout,
+    /// name input) or waits holds the runner until it is done. Commands are nested by indent:
+    /// after a branching command (CMD_IF_VARIABLE, CHOICES, INN, BATTLE,
+    /// CHECK_ALL_PARTY_CONDITION, CHECK_ANY_PARTY_CONDITION) the deeper lines right after it run
+    /// when its result is 0, and each BRANCH k at its indent starts the lines run when the result
+    /// is k.
     /// </summary>
     public class ScriptRunner
     {
