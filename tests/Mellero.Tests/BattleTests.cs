@@ -1,11 +1,11 @@
 using System;
-using System.IO;
 using System.Linq;
 using Mellero.Common;
 using Mellero.Common.Rom;
 using Mellero.Engine;
 using SharpZalvabexIO;
 using Xunit;
+using static Mellero.Tests.GameMainTests;
 using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
 
 namespace Mellero.Tests
@@ -16,30 +16,10 @@ namespace Mellero.Tests
         // (1.5, 2.5) facing the Bat two cells to the right; the bottom two rows are a poison swamp.
         static GameMain fieldBattleGame(Action<Catalog> change = null)
         {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "sample_fieldbattle", "catalog.json")))
-                dir = dir.Parent;
-            var catalog = new Catalog(true);
-            using (var stream = File.OpenRead(Path.Combine(dir.FullName, "sample_fieldbattle", "catalog.json")))
-                catalog.load(stream, Catalog.OVERWRITE_RULES.OVERWRITE);
+            var catalog = SampleCatalog("sample_fieldbattle");
             DataConverter.doConvert(catalog);
             change?.Invoke(catalog);
-            GameDataManager.sSaveDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            var game = new GameMain(catalog);
-            game.StartNewGame();
-            game.Step();
-            Graphics.TakeDrawnText();
-            return game;
-        }
-
-        static void press(GameMain game, KeyCode key, int times)
-        {
-            for (int i = 0; i < times; i++)
-            {
-                Controller.pushKey((int)key);
-                game.Step();
-                game.Step();
-            }
+            return NewGame(catalog);
         }
 
         // Presses key times and counts the frames a battle starts in; after each, the next frame
@@ -67,18 +47,13 @@ namespace Mellero.Tests
         [Fact]
         public void WalkingInTheFieldStartsABattleEveryStepsTheDataGives()
         {
-            var catalog = GameMainTests.SampleCatalog();
+            var catalog = SampleCatalog();
             var setting = ((Map)catalog.getItemFromName("Field", typeof(Map))).mapBattleSetting;
             setting.encountMinSteps = setting.encountMaxSteps = 2;
-            var game = new GameMain(catalog);
-            game.StartNewGame();
-            game.Step();
-            // Round the wall by the bottom row, then up the column x = 4 to the door at (4, 0).
-            press(game, KeyCode.LeftArrow, 10);
-            press(game, KeyCode.DownArrow, 20);
-            press(game, KeyCode.RightArrow, 30);
-            press(game, KeyCode.UpArrow, 10);
-            press(game, KeyCode.RightArrow, 10);
+            var game = NewGame(catalog);
+            // Round the wall, then up the column x = 4 to the door at (4, 0).
+            RoundTheWall(game);
+            Press(game, KeyCode.RightArrow, 10);
             Assert.Equal(0, battlesWhileWalking(game, KeyCode.UpArrow, 30));
             Assert.Equal("Field", game.mapScene.map.name);
 
@@ -95,9 +70,9 @@ namespace Mellero.Tests
         public void AShotHitsTheBatAndBothAreRemovedWithItsMoneyPaidOnce()
         {
             var game = fieldBattleGame();
-            press(game, KeyCode.RightArrow, 10);
+            Press(game, KeyCode.RightArrow, 10);
             Assert.Contains("Bat", game.mapScene.mapCharList.Select(x => x.Name));
-            press(game, KeyCode.A, 1);
+            Press(game, KeyCode.A);
             Assert.Equal(new[] { "Player" }, game.mapScene.mapCharList.Select(x => x.Name));
             Assert.Equal(5, game.data.party.GetMoney());
         }
@@ -106,7 +81,7 @@ namespace Mellero.Tests
         public void WithFieldBattleOffTheHeroStillRemovesTheBatItTouches()
         {
             var game = fieldBattleGame(x => x.getGameSettings().UseFieldBattle = false);
-            press(game, KeyCode.RightArrow, 20);
+            Press(game, KeyCode.RightArrow, 20);
             Assert.DoesNotContain("Bat", game.mapScene.mapCharList.Select(x => x.Name));
             Assert.Equal(5, game.data.party.GetMoney());
         }
@@ -127,22 +102,22 @@ namespace Mellero.Tests
         public void ThePartyFallingInTheSwampShowsGameOverThenTheTitle()
         {
             var game = fieldBattleGame();
-            press(game, KeyCode.DownArrow, 10);
+            Press(game, KeyCode.DownArrow, 10);
             Assert.Equal("Poison", game.data.party.members[0].conditionInfoDic.Values.Single().rom.name);
-            press(game, KeyCode.LeftArrow, 10);
+            Press(game, KeyCode.LeftArrow, 10);
             Assert.Contains("10", Graphics.TakeDrawnText());
             Assert.Equal(20, game.data.party.members[0].hitpoint);
-            press(game, KeyCode.RightArrow, 20);
+            Press(game, KeyCode.RightArrow, 20);
             var text = Graphics.TakeDrawnText();
             Assert.Contains("Game Over", text);
             Assert.DoesNotContain("New Game", text);
             // The player is held under it.
             var pos = game.mapScene.hero.pos;
-            press(game, KeyCode.LeftArrow, 3);
+            Press(game, KeyCode.LeftArrow, 3);
             Assert.Equal(pos, game.mapScene.hero.pos);
             Assert.Equal(GameMain.Scenes.MAP, game.nowScene);
 
-            press(game, KeyCode.Z, 2);
+            Press(game, KeyCode.Z, 2);
             Assert.Equal(GameMain.Scenes.TITLE, game.nowScene);
             Assert.Contains("New Game", Graphics.TakeDrawnText());
         }
@@ -151,9 +126,9 @@ namespace Mellero.Tests
         public void WithoutAGameOverLayoutThePartyFallingGoesStraightToTheTitle()
         {
             var game = fieldBattleGame(x => x.getLayoutProperties().UserLayoutNodes.RemoveAll(n => n.Usage == LayoutProperties.LayoutNode.UsageInGame.GameOver));
-            press(game, KeyCode.DownArrow, 10);
-            press(game, KeyCode.LeftArrow, 10);
-            press(game, KeyCode.RightArrow, 20);
+            Press(game, KeyCode.DownArrow, 10);
+            Press(game, KeyCode.LeftArrow, 10);
+            Press(game, KeyCode.RightArrow, 20);
             Assert.Equal(GameMain.Scenes.TITLE, game.nowScene);
         }
     }

@@ -10,6 +10,7 @@ using Mellero.Engine;
 using Newtonsoft.Json.Linq;
 using SharpZalvabexIO;
 using Xunit;
+using static Mellero.Tests.GameMainTests;
 using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
 using Character = Mellero.Common.Resource.Character;
 
@@ -30,7 +31,7 @@ namespace Mellero.Tests
         // player's own Main and no keys: the catalog the player converted and plays.
         static Catalog playOlder(int version, Action<Catalog> edit, string folder = null)
         {
-            var catalog = GameMainTests.SampleCatalog();
+            var catalog = SampleCatalog();
             edit(catalog);
             var file = new MemoryStream();
             catalog.save(file, false);
@@ -59,13 +60,6 @@ namespace Mellero.Tests
             return Catalog.sInstance;
         }
 
-        static Script.Command command(Script.Command.FuncType type, params Script.Attr[] attrs)
-        {
-            var command = new Script.Command { type = type };
-            command.attrList.AddRange(attrs);
-            return command;
-        }
-
         [Fact]
         public void OldCommandsAreRewrittenAndTheGamePlaysFromTheTitleIntoTheMap()
         {
@@ -73,8 +67,8 @@ namespace Mellero.Tests
             var catalog = playOlder(9, c =>
             {
                 var commands = c.getItemFromGuid<Script>(VILLAGER_SCRIPT).commands;
-                commands.Add(command(Script.Command.FuncType.ADD_FULL_RECOVERY, new Script.GuidAttr(hero), new Script.IntAttr(1)));
-                commands.Add(command(Script.Command.FuncType.PLAY_MOTION_OLD, new Script.StringAttr("wave")));
+                commands.Add(Command(Script.Command.FuncType.ADD_FULL_RECOVERY, 0, new Script.GuidAttr(hero), new Script.IntAttr(1)));
+                commands.Add(Command(Script.Command.FuncType.PLAY_MOTION_OLD, 0, new Script.StringAttr("wave")));
             });
             var converted = catalog.getItemFromGuid<Script>(VILLAGER_SCRIPT).commands.Skip(6).ToList();
             // Before 50 the hero came first: it moves between two new values, and a set flag adds one.
@@ -85,8 +79,7 @@ namespace Mellero.Tests
             var game = new GameMain(catalog);
             game.Step();
             Controller.pushKey((int)KeyCode.Z);
-            for (int i = 0; i < 60 && game.nowScene == GameMain.Scenes.TITLE; i++)
-                game.Step();
+            StepWhileTitle(game);
             Assert.Equal("Village", game.mapScene.map.name);
         }
 
@@ -121,9 +114,7 @@ namespace Mellero.Tests
             var placed = catalog.getFiltered<Map>()[0].events.Single(x => x.guId == SLIME_EVENT);
             Assert.NotEqual(Guid.Empty, placed.guIdCast);
 
-            var game = new GameMain(catalog);
-            game.StartNewGame();
-            game.Step();
+            var game = NewGame(catalog);
             var slime = game.mapScene.mapCharList.Single(x => x.rom?.guId == SLIME_EVENT);
             Assert.Equal(SLIME, slime.battleStatus.GetSource()?.guId);
         }

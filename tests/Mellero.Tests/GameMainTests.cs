@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Mellero.Common;
+using Mellero.Common.Rom;
 using Mellero.Engine;
 using SharpZalvabexIO;
 using Xunit;
@@ -9,19 +11,45 @@ using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
 
 namespace Mellero.Tests
 {
+    // Its static helpers are the other tests' too.
     public class GameMainTests
     {
-        // The repo's sample game, with an empty save folder of its own.
-        internal static Catalog SampleCatalog()
+        // The folder of one of the repo's games (sample, sample_fieldbattle).
+        internal static string GameFolder(string name = "sample")
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "sample", "catalog.json")))
+            while (!File.Exists(Path.Combine(dir.FullName, name, "catalog.json")))
                 dir = dir.Parent;
+            return Path.Combine(dir.FullName, name);
+        }
+
+        // The repo's sample game (or the game in folder name), with an empty save folder of its own.
+        internal static Catalog SampleCatalog(string name = "sample")
+        {
             var catalog = new Catalog(true);
-            using (var stream = File.OpenRead(Path.Combine(dir.FullName, "sample", "catalog.json")))
+            using (var stream = File.OpenRead(Path.Combine(GameFolder(name), "catalog.json")))
                 catalog.load(stream, Catalog.OVERWRITE_RULES.OVERWRITE);
             GameDataManager.sSaveDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             return catalog;
+        }
+
+        // A new game of the catalog, one frame in, with the text drawn so far taken.
+        internal static GameMain NewGame(Catalog catalog)
+        {
+            var game = new GameMain(catalog);
+            game.StartNewGame();
+            game.Step();
+            Graphics.TakeDrawnText();
+            return game;
+        }
+
+        // The sample, new, on the Village map: the hero at (1.5, 2.5) facing the villager (or
+        // where change makes the game start).
+        internal static GameMain SampleGame(Action<Catalog> change = null)
+        {
+            var catalog = SampleCatalog();
+            change?.Invoke(catalog);
+            return NewGame(catalog);
         }
 
         static GameMain StartTitle()
@@ -31,18 +59,67 @@ namespace Mellero.Tests
             return game;
         }
 
-        // Presses key for one frame, then lets one more frame pass.
-        static void Press(GameMain game, KeyCode key)
+        // Presses each key for one frame, then lets one more frame pass.
+        internal static void Press(GameMain game, params KeyCode[] keys)
         {
-            Controller.pushKey((int)key);
-            game.Step();
-            game.Step();
+            foreach (var key in keys)
+            {
+                Controller.pushKey((int)key);
+                game.Step();
+                game.Step();
+            }
         }
 
-        static void StepWhileTitle(GameMain game)
+        internal static void Press(GameMain game, KeyCode key, int times)
+        {
+            for (int i = 0; i < times; i++)
+                Press(game, key);
+        }
+
+        internal static void StepWhileTitle(GameMain game)
         {
             for (int i = 0; i < 60 && game.nowScene == GameMain.Scenes.TITLE; i++)
                 game.Step();
+        }
+
+        // Runs the game, pressing the keys every other frame, until it exits or 120 frames have
+        // passed: the text it drew and the frames it ran.
+        internal static (List<string>, int) RunKeys(GameMain game, params KeyCode[] keys)
+        {
+            var queue = new Queue<KeyCode>(keys);
+            var shown = new List<string>();
+            int frames = 0;
+            game.Run(() =>
+            {
+                shown.AddRange(Graphics.TakeDrawnText());
+                if (++frames % 2 == 0 && queue.Count > 0)
+                    Controller.pushKey((int)queue.Dequeue());
+                else if (frames > 120)
+                    game.Exit();
+            });
+            return (shown, frames);
+        }
+
+        // From the Village's start, round the wall by the bottom row, clear of the chest and the
+        // slime, and up to the wall's foot at (3, 3).
+        internal static void RoundTheWall(GameMain game)
+        {
+            Press(game, KeyCode.LeftArrow, 10);
+            Press(game, KeyCode.DownArrow, 20);
+            Press(game, KeyCode.RightArrow, 30);
+            Press(game, KeyCode.UpArrow, 10);
+        }
+
+        internal static MapCharacter Character(GameMain game, string name)
+        {
+            return game.mapScene.mapCharList.Single(x => x.rom?.name == name);
+        }
+
+        internal static Script.Command Command(Script.Command.FuncType type, int indent, params Script.Attr[] attrs)
+        {
+            var command = new Script.Command { type = type, indent = indent };
+            command.attrList.AddRange(attrs);
+            return command;
         }
 
         [Fact]
@@ -74,17 +151,7 @@ namespace Mellero.Tests
         public void ExitOnTheTitleAsksThenEndsTheGame()
         {
             var game = StartTitle();
-            var keys = new Queue<KeyCode>(new[] { KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Z, KeyCode.Z });
-            var shown = new List<string>();
-            int frames = 0;
-            game.Run(() =>
-            {
-                shown.AddRange(Graphics.TakeDrawnText());
-                if (++frames % 2 == 0 && keys.Count > 0)
-                    Controller.pushKey((int)keys.Dequeue());
-                else if (frames > 120)
-                    game.Exit();
-            });
+            var (shown, frames) = RunKeys(game, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Z, KeyCode.Z);
             Assert.Contains("Quit the game?", shown);
             Assert.InRange(frames, 1, 120);
         }

@@ -4,6 +4,7 @@ using Mellero.Common;
 using Mellero.Engine;
 using SharpZalvabexIO;
 using Xunit;
+using static Mellero.Tests.GameMainTests;
 using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
 
 namespace Mellero.Tests
@@ -24,25 +25,22 @@ namespace Mellero.Tests
         [Fact]
         public void FrenchShowsTheTranslatedTitleAndMessage()
         {
-            var game = StartTitle(GameMainTests.SampleCatalog(), "fr-FR");
+            var game = StartTitle(SampleCatalog(), "fr-FR");
             var text = Graphics.TakeDrawnText();
             Assert.Contains("Quête d'exemple", text);
             Assert.Contains("Nouvelle partie", text);
             Controller.pushKey((int)KeyCode.Z);
-            for (int i = 0; i < 60 && game.nowScene == GameMain.Scenes.TITLE; i++)
-                game.Step();
+            StepWhileTitle(game);
             Assert.Equal("Le village", game.mapScene.map.name);
             game.Step();
-            Controller.pushKey((int)KeyCode.Z);
-            game.Step();
-            game.Step();
+            Press(game, KeyCode.Z);
             Assert.Contains("Bienvenue au village, voyageur !", Graphics.TakeDrawnText());
         }
 
         [Fact]
         public void AnUnknownLanguageGetsTheFallbackLanguage()
         {
-            var catalog = GameMainTests.SampleCatalog();
+            var catalog = SampleCatalog();
             var data = LocalizeData.LoadFromCatalog(catalog);
             data.fallbackLang = "fr";
             data.SaveToCatalog(catalog);

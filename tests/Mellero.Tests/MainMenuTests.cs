@@ -1,10 +1,9 @@
 using System.Linq;
-using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
 using Mellero.Engine;
-using SharpZalvabexIO;
 using Xunit;
+using static Mellero.Tests.GameMainTests;
 using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
 using Vector3 = Microsoft.Xna.Framework.Vector3;
 
@@ -12,33 +11,6 @@ namespace Mellero.Tests
 {
     public class MainMenuTests
     {
-        // The sample game, new, on the Village map (or where the settings are changed to start).
-        static GameMain sampleGame(System.Action<Catalog> change = null)
-        {
-            var catalog = GameMainTests.SampleCatalog();
-            change?.Invoke(catalog);
-            var game = new GameMain(catalog);
-            game.StartNewGame();
-            game.Step();
-            return game;
-        }
-
-        static void press(GameMain game, params KeyCode[] keys)
-        {
-            foreach (var key in keys)
-            {
-                Controller.pushKey((int)key);
-                game.Step();
-                game.Step();
-            }
-        }
-
-        static void press(GameMain game, KeyCode key, int times)
-        {
-            for (int i = 0; i < times; i++)
-                press(game, key);
-        }
-
         // The text one frame draws, a line each.
         static string screen(GameMain game)
         {
@@ -71,11 +43,11 @@ namespace Mellero.Tests
         [Fact]
         public void APotionUsedOnAHurtMemberHealsItAndTheCountGoesDown()
         {
-            var game = sampleGame();
+            var game = SampleGame();
             hurt(member(game, "Mira"), 10);
 
             // Items, Use, the Potion, then Mira.
-            press(game, X, Z, Z, Z, Down, Z);
+            Press(game, X, Z, Z, Z, Down, Z);
 
             Assert.Equal(60, member(game, "Mira").hitpoint);
             Assert.Equal(1, game.data.party.GetItemNum(item(game, "Potion").guId));
@@ -87,28 +59,28 @@ namespace Mellero.Tests
         [Fact]
         public void AnItemWithNoUseThereIsRefused()
         {
-            var game = sampleGame();
+            var game = SampleGame();
             // The Potion on Alan, who is not hurt, is not spent.
-            press(game, X, Z, Z, Z, Z);
+            Press(game, X, Z, Z, Z, Z);
             Assert.Equal(2, game.data.party.GetItemNum(item(game, "Potion").guId));
             Assert.Equal("LayoutStateItemTarget", openScreen(game));
             // The Iron Shield can't be used on the map: no target list opens.
-            press(game, X, Down, Z);
+            Press(game, X, Down, Z);
             Assert.Equal("LayoutStateItemSelect", openScreen(game));
             // Nor can an item without enhancement be chosen to enhance; one with it goes on to its targets.
-            press(game, X, Down, Down, Z, Z);
+            Press(game, X, Down, Down, Z, Z);
             Assert.Equal("LayoutStateItemEnhanceSelect", openScreen(game));
             item(game, "Potion").useEnhance = true;
-            press(game, Z);
+            Press(game, Z);
             Assert.Equal("LayoutStateItemTarget", openScreen(game));
         }
 
         [Fact]
         public void ThrowingAwayAnItemTakesItsStackOutOfTheBag()
         {
-            var game = sampleGame();
+            var game = SampleGame();
             // Items, Throw away, the Iron Shield, Yes.
-            press(game, X, Z, Down, Z, Down, Z, Z);
+            Press(game, X, Z, Down, Z, Down, Z, Z);
             Assert.Equal(0, game.data.party.GetItemNum(item(game, "Iron Shield").guId));
             Assert.Equal("LayoutStateItemTrash", openScreen(game));
             Assert.DoesNotContain("Iron Shield x1", screen(game));
@@ -117,11 +89,11 @@ namespace Mellero.Tests
         [Fact]
         public void HealSpendsTheUsersMpAndRestoresTheTarget()
         {
-            var game = sampleGame();
+            var game = SampleGame();
             hurt(member(game, "Mira"), 10);
 
             // Skills, Alan, Heal, then Mira.
-            press(game, X, Down, Z, Z, Z, Down, Z);
+            Press(game, X, Down, Z, Z, Z, Down, Z);
 
             Assert.Equal(40, member(game, "Mira").hitpoint);
             Assert.Equal(16, member(game, "Alan").magicpoint);
@@ -131,18 +103,18 @@ namespace Mellero.Tests
         [Fact]
         public void ASkillIsRefusedWithTooLittleMpOrOffTheMap()
         {
-            var game = sampleGame();
+            var game = SampleGame();
             hurt(member(game, "Mira"), 10);
             member(game, "Alan").magicpoint = 3;
             member(game, "Alan").consistency();
 
             // Heal costs 4 MP: Alan's skill list opens no target list.
-            press(game, X, Down, Z, Z, Z);
+            Press(game, X, Down, Z, Z, Z);
             Assert.Equal("LayoutStateSkillSelect", openScreen(game));
             Assert.Equal(3, member(game, "Alan").magicpoint);
 
             // Fire is for battles: nor does Mira's.
-            press(game, X, Down, Z, Z);
+            Press(game, X, Down, Z, Z);
             Assert.Equal("LayoutStateSkillSelect", openScreen(game));
             Assert.Contains("Fire  MP 3", screen(game));
         }
@@ -150,16 +122,16 @@ namespace Mellero.Tests
         [Fact]
         public void EquippingSwapsTheBagItemWithTheWornOneAndTheStatusFollows()
         {
-            var game = sampleGame();
+            var game = SampleGame();
             var mira = member(game, "Mira");
             var party = game.data.party;
 
             // Equipment, Mira, Shield: the shields in the bag, after the entry that takes it off.
-            press(game, X, Down, Down, Z, Down, Z, Down, Z);
+            Press(game, X, Down, Down, Z, Down, Z, Down, Z);
             var list = screen(game);
             Assert.Contains("Remove\nIron Shield", list);
             Assert.DoesNotContain("Potion", list);
-            press(game, Down, Z);
+            Press(game, Down, Z);
 
             Assert.Same(item(game, "Iron Shield"), mira.equipments[1]);
             Assert.Equal(0, party.GetItemNum(item(game, "Iron Shield").guId));
@@ -167,7 +139,7 @@ namespace Mellero.Tests
             Assert.Contains("Mira  HP 70/100  Attack 6  Defense 12", screen(game));
 
             // Shield, Remove.
-            press(game, Z, Z);
+            Press(game, Z, Z);
             Assert.Null(mira.equipments[1]);
             Assert.Equal(1, party.GetItemNum(item(game, "Iron Shield").guId));
             Assert.Contains("Mira  HP 70/70  Attack 6  Defense 5", screen(game));
@@ -176,10 +148,10 @@ namespace Mellero.Tests
         [Fact]
         public void TakingOffIntoAFullBagIsRefused()
         {
-            var game = sampleGame(c => c.getGameSettings().inventoryMaxCount = 2);
+            var game = SampleGame(c => c.getGameSettings().inventoryMaxCount = 2);
             var mira = member(game, "Mira");
 
-            press(game, X, Down, Down, Z, Down, Z, Down, Z, Z);
+            Press(game, X, Down, Down, Z, Down, Z, Down, Z, Z);
 
             Assert.Same(item(game, "Wooden Shield"), mira.equipments[1]);
             Assert.Equal(0, game.data.party.GetItemNum(item(game, "Wooden Shield").guId));
@@ -189,18 +161,18 @@ namespace Mellero.Tests
         [Fact]
         public void SwappingWithTheReserveAndInThePartyChangesItsOrderAndItsFollowers()
         {
-            var game = sampleGame();
+            var game = SampleGame();
             var party = game.data.party;
             Assert.Equal(new[] { "Bram" }, party.Reserves.Select(x => x.rom.name));
 
             // Members, Mira, then over to the reserve and Bram.
-            press(game, X, Down, Down, Down, Z, Down, Z, KeyCode.LeftShift, Z);
+            Press(game, X, Down, Down, Down, Z, Down, Z, KeyCode.LeftShift, Z);
             Assert.Equal(new[] { "Alan", "Bram" }, party.Members.Select(x => x.rom.name));
             Assert.Equal(new[] { "Mira" }, party.Reserves.Select(x => x.rom.name));
             Assert.Equal("Bram", game.mapScene.mapEngine.followers.Single(x => x.entry.partyIndex == 1).mapChr.Name);
 
             // Alan, then Bram: the two change places.
-            press(game, KeyCode.UpArrow, Z, Z);
+            Press(game, KeyCode.UpArrow, Z, Z);
             Assert.Equal(new[] { "Bram", "Alan" }, party.Members.Select(x => x.rom.name));
             Assert.Equal("Alan", game.mapScene.mapEngine.followers.Single(x => x.entry.partyIndex == 1).mapChr.Name);
         }
@@ -208,10 +180,10 @@ namespace Mellero.Tests
         // The Village chest gives a Potion and 50 G; here the bag holds only the Iron Shield and has no room left.
         static GameMain fullBagAtTheChest()
         {
-            var game = sampleGame(c => c.getGameSettings().inventoryMaxCount = 1);
+            var game = SampleGame(c => c.getGameSettings().inventoryMaxCount = 1);
             game.data.party.SetItemNum(item(game, "Potion").guId, 0);
-            press(game, KeyCode.RightArrow, 10);
-            press(game, KeyCode.DownArrow, 10);
+            Press(game, KeyCode.RightArrow, 10);
+            Press(game, KeyCode.DownArrow, 10);
             return game;
         }
 
@@ -224,7 +196,7 @@ namespace Mellero.Tests
             Assert.Contains("Potion x1", text);
 
             // The Iron Shield, Yes: the Potion takes its place and the chest's event goes on.
-            press(game, Z, Z);
+            Press(game, Z, Z);
             var party = game.data.party;
             Assert.Equal(0, party.GetItemNum(item(game, "Iron Shield").guId));
             Assert.Equal(1, party.GetItemNum(item(game, "Potion").guId));
@@ -240,13 +212,13 @@ namespace Mellero.Tests
             var trash = game.mapScene.menuWindow.itemTrash;
 
             // Neither leaving nor choosing the Potion itself lets it go.
-            press(game, X);
+            Press(game, X);
             Assert.Contains("Your bag is full.", screen(game));
-            press(game, Down, Z);
+            Press(game, Down, Z);
             Assert.Equal("LayoutStateItemTrash", openScreen(trash));
 
             // The Iron Shield, Yes.
-            press(game, KeyCode.UpArrow, Z, Z);
+            Press(game, KeyCode.UpArrow, Z, Z);
             Assert.Equal(0, game.data.party.GetItemNum(item(game, "Iron Shield").guId));
             Assert.Equal(1, game.data.party.GetItemNum(item(game, "Potion").guId));
         }
@@ -254,14 +226,14 @@ namespace Mellero.Tests
         // The sample game with the hero in the House below the shopkeeper, spoken to: the shop opens.
         static GameMain atTheShop(int money)
         {
-            var game = sampleGame(c =>
+            var game = SampleGame(c =>
             {
                 var gs = c.getGameSettings();
                 gs.startMap = c.getItemFromName("House", typeof(Map)).guId;
                 gs.startPos = new Vector3(0.5f, 0, 1.5f);
                 gs.money = money;
             });
-            press(game, KeyCode.UpArrow, Z, Z);
+            Press(game, KeyCode.UpArrow, Z, Z);
             return game;
         }
 
@@ -270,9 +242,9 @@ namespace Mellero.Tests
         {
             var game = atTheShop(100);
             // Sell, the Potions, one more, sell.
-            press(game, Down, Z, Z, KeyCode.RightArrow);
+            Press(game, Down, Z, Z, KeyCode.RightArrow);
             Assert.Contains("Sell 2 for 20 G", screen(game));
-            press(game, Z);
+            Press(game, Z);
 
             Assert.Equal(120, game.data.party.GetMoney());
             Assert.Equal(0, game.data.party.GetItemNum(item(game, "Potion").guId));
@@ -286,21 +258,21 @@ namespace Mellero.Tests
         {
             var game = atTheShop(50);
             // Selling: right past the two Potions owned comes back to one, left from one goes to two.
-            press(game, Down, Z, Z, KeyCode.RightArrow, KeyCode.RightArrow);
+            Press(game, Down, Z, Z, KeyCode.RightArrow, KeyCode.RightArrow);
             Assert.Contains("Sell 1 for 10 G", screen(game));
-            press(game, KeyCode.LeftArrow);
+            Press(game, KeyCode.LeftArrow);
             Assert.Contains("Sell 2 for 20 G", screen(game));
 
             // Buying: 50 G pays for two Potions at 20 G.
-            press(game, X, X, KeyCode.UpArrow, Z, Z, KeyCode.RightArrow);
+            Press(game, X, X, KeyCode.UpArrow, Z, Z, KeyCode.RightArrow);
             Assert.Contains("Buy 2 for 40 G", screen(game));
-            press(game, KeyCode.RightArrow);
+            Press(game, KeyCode.RightArrow);
             Assert.Contains("Buy 1 for 20 G", screen(game));
 
             // With the bag full, a new kind of item can't be bought.
-            press(game, X);
+            Press(game, X);
             game.catalog.getGameSettings().inventoryMaxCount = 2;
-            press(game, Down, Z);
+            Press(game, Down, Z);
             Assert.Equal("LayoutStateShopBuy", openScreen(game.mapScene.menuWindow.shop));
         }
     }

@@ -8,8 +8,8 @@ using Mellero.Common.Resource;
 using Mellero.Engine;
 using SharpBrimeTix;
 using Texture = Mellero.Common.Resource.Texture;
-using SharpZalvabexIO;
 using Xunit;
+using static Mellero.Tests.GameMainTests;
 using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
 
 namespace Mellero.Tests
@@ -23,18 +23,10 @@ namespace Mellero.Tests
 
         public MediaTests()
         {
-            var catalog = GameMainTests.SampleCatalog();
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "sample", "catalog.json")))
-                dir = dir.Parent;
-            Directory.SetCurrentDirectory(Path.Combine(dir.FullName, "sample"));
-            // The menus' content getters are kept for the process; they are made again for this game.
-            Mellero.Engine.GameContentCreatorSub.GameContentGetter.ClearCache();
-            game = new GameMain(catalog);
-            game.StartNewGame();
-            game.Step();
+            Directory.SetCurrentDirectory(GameFolder());
+            game = SampleGame();
             // The hero walks up from (1.5, 2.5) onto the gate and comes out at (2.5, 2.5) below the gardener.
-            press(KeyCode.UpArrow, 40);
+            Press(game, KeyCode.UpArrow, 40);
             scene = game.mapScene;
         }
 
@@ -45,16 +37,6 @@ namespace Mellero.Tests
 
         readonly GameMain game;
         readonly MapScene scene;
-
-        void press(KeyCode key, int times)
-        {
-            for (int i = 0; i < times; i++)
-            {
-                Controller.pushKey((int)key);
-                game.Step();
-                game.Step();
-            }
-        }
 
         object mapObject(string name)
         {
@@ -96,7 +78,7 @@ namespace Mellero.Tests
             Func<double> heard = () => 1 / Math.Sqrt(Math.Pow(4.5 - scene.hero.pos.X, 2) + Math.Pow(3.5 - scene.hero.pos.Z, 2));
             Assert.Equal(heard(), brook.volume, 4);
             var before = brook.volume;
-            press(KeyCode.RightArrow, 20);
+            Press(game, KeyCode.RightArrow, 20);
             Assert.Equal(heard(), brook.volume, 4);
             Assert.True(brook.volume > before);
         }
@@ -113,14 +95,14 @@ namespace Mellero.Tests
             var splash = (SoundResource)game.catalog.getFilteredItemList(typeof(SoundResource), true).First(x => x.name == "Splash");
             Assert.True(Audio.GetSeId(splash, false) >= 0 && Audio.GetSeId(splash, true) >= 0);
 
-            press(KeyCode.Z, 1);
+            Press(game, KeyCode.Z);
             Assert.Contains("The flowers love the snow.", Graphics.TakeDrawnText());
             var face = scene.faceView.a;
             Assert.Equal("Gardener face", game.catalog.getItemFromGuid(face.graphic).name);
             Assert.True(face.model.visible);
             // The face stands on the dialogue layout's left character node, at (40, 300).
             assertAt(face.model.getPhysicsObject().getNodeWorldMatrix(null), 40, 300, 0);
-            press(KeyCode.Z, 1);
+            Press(game, KeyCode.Z);
             for (int i = 0; i < 5; i++)
                 game.Step();
             Assert.False(scene.faceView.a.visible);
@@ -129,7 +111,7 @@ namespace Mellero.Tests
         [Fact]
         public void TheSkyFollowsTheHeroTheSnowFallsThereAndTheWaterChipAnimates()
         {
-            press(KeyCode.LeftArrow, 1);
+            Press(game, KeyCode.LeftArrow);
             var hero = scene.hero.pos;
             var sky = ((List<ModelInstance>)field(scene.mapDrawer.skyDrawer, "skyModelList")).Single();
             var m = sky.getPhysicsObject().getNodeWorldMatrix(null);
@@ -147,14 +129,14 @@ namespace Mellero.Tests
             assertAt(effect.posture, hero.X, hero.Y, hero.Z);
             // What the hero sees is explored; the menu's two mini maps show the Garden.
             Assert.True(game.data.party.IsMapChipVisible(scene.map, 2, 0));
-            press(KeyCode.X, 1);
+            Press(game, KeyCode.X);
             var nodes = scene.menuWindow.mainMenu.LayoutDrawer.ParseNodes().OfType<TextPanel>()
                 .SelectMany(x => ((AbstractRenderObject)field(x, "specialTextRenderer")).Children).ToList();
             Assert.Contains("MiniMapRenderer", nodes.Select(x => x.GetType().Name));
             var miniMap = nodes.Single(x => x.GetType().Name == "MiniMapRenderer2");
             var mapTexture = ((Texture)field(miniMap, "mapTexture")).getTexture();
             Assert.Equal(new[] { 5, 4 }, new[] { mapTexture.getWidth(), mapTexture.getHeight() });
-            press(KeyCode.X, 1);
+            Press(game, KeyCode.X);
 
             // Water is the second chip: its frames (1 by 2 pixels) step every half second into slot 1.
             for (int i = 0; i < 40; i++)

@@ -2,39 +2,35 @@ using System.Collections.Generic;
 using System.Linq;
 using Mellero.Common.Rom;
 using Mellero.Engine;
-using SharpZalvabexIO;
 using Xunit;
+using static Mellero.Tests.GameMainTests;
 using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
 
 namespace Mellero.Tests
 {
     public class MenuScreensTests
     {
-        // The sample game, new, on the Village map facing the villager.
-        static GameMain sampleGame()
-        {
-            var game = new GameMain(GameMainTests.SampleCatalog());
-            game.StartNewGame();
-            game.Step();
-            return game;
-        }
-
-        static List<string> press(GameMain game, params KeyCode[] keys)
+        // The text drawn while the keys are pressed.
+        static List<string> textAfter(GameMain game, params KeyCode[] keys)
         {
             Graphics.TakeDrawnText();
-            foreach (var key in keys)
-            {
-                Controller.pushKey((int)key);
-                game.Step();
-                game.Step();
-            }
+            Press(game, keys);
             return Graphics.TakeDrawnText();
+        }
+
+        // Saves in slot 1, starts a new game and loads the save.
+        static void saveAndLoad(GameMain game)
+        {
+            game.DoSave(1);
+            game.StartNewGame();
+            game.LoadGame(1);
+            game.Step();
         }
 
         // X, then down to the main menu entry at index and decide.
         static List<string> openMenu(GameMain game, int index, KeyCode menuKey = KeyCode.X)
         {
-            return press(game, new[] { menuKey }.Concat(Enumerable.Repeat(KeyCode.DownArrow, index)).Concat(new[] { KeyCode.Z }).ToArray());
+            return textAfter(game, new[] { menuKey }.Concat(Enumerable.Repeat(KeyCode.DownArrow, index)).Concat(new[] { KeyCode.Z }).ToArray());
         }
 
         const int STATUS = 4, MONSTERS = 5, SKILL_BOOK = 7, CONFIG = 8, CONTROLS = 9;
@@ -42,7 +38,7 @@ namespace Mellero.Tests
         [Fact]
         public void StatusShowsTheMembersValuesAsTheyAreNow()
         {
-            var game = sampleGame();
+            var game = SampleGame();
             var alan = game.data.party.GetMember(0);
             alan.hitpoint = 40;
             alan.AddSkills(new List<NSkill> { (NSkill)game.catalog.getItemFromName("Thunder", typeof(NSkill)) }, game.catalog, game.data.party, false);
@@ -57,28 +53,25 @@ namespace Mellero.Tests
         [Fact]
         public void TheMonsterBookNamesOnlyTheCastsFound()
         {
-            var game = sampleGame();
+            var game = SampleGame();
 
             var text = openMenu(game, MONSTERS);
 
             Assert.Contains("Mira", text);
             Assert.Contains("???", text);
             Assert.DoesNotContain("Slime", text);
-            Assert.Contains("???  Lv ???  HP ???", press(game, KeyCode.DownArrow, KeyCode.DownArrow));
+            Assert.Contains("???  Lv ???  HP ???", textAfter(game, KeyCode.DownArrow, KeyCode.DownArrow));
         }
 
         [Fact]
         public void TheFoundRecordHoldsWhatHeroesBringAndLearnAndIsSaved()
         {
-            var game = sampleGame();
+            var game = SampleGame();
             Assert.DoesNotContain("Thunder", openMenu(game, SKILL_BOOK));
-            press(game, KeyCode.X, KeyCode.X);
+            Press(game, KeyCode.X, KeyCode.X);
             var thunder = (NSkill)game.catalog.getItemFromName("Thunder", typeof(NSkill));
             game.data.party.GetMember(1).AddSkills(new List<NSkill> { thunder }, game.catalog, game.data.party, false);
-            game.DoSave(1);
-            game.StartNewGame();
-            game.LoadGame(1);
-            game.Step();
+            saveAndLoad(game);
 
             var text = openMenu(game, SKILL_BOOK);
 
@@ -90,9 +83,9 @@ namespace Mellero.Tests
         [Fact]
         public void AVolumeSetInConfigReachesAudioAndIsSaved()
         {
-            var game = sampleGame();
+            var game = SampleGame();
             openMenu(game, CONFIG);
-            press(game, KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.LeftArrow);
+            Press(game, KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.LeftArrow);
             Assert.Equal(0.7f, Audio.getMasterBgmVolume(), 3);
             game.DoSave(1);
             game.StartNewGame();
@@ -109,35 +102,32 @@ namespace Mellero.Tests
         [Fact]
         public void AReboundKeyDrivesTheMapUntilTheDefaultsAreRestored()
         {
-            var game = sampleGame();
+            var game = SampleGame();
             openMenu(game, CONTROLS);
             // The walking menu key becomes M.
-            Assert.Contains("Walk: menu  M", press(game, KeyCode.DownArrow, KeyCode.Z, KeyCode.M));
-            press(game, Enumerable.Repeat(KeyCode.DownArrow, 5).Concat(new[] { KeyCode.Z, KeyCode.X }).ToArray());
+            Assert.Contains("Walk: menu  M", textAfter(game, KeyCode.DownArrow, KeyCode.Z, KeyCode.M));
+            Press(game, Enumerable.Repeat(KeyCode.DownArrow, 5).Concat(new[] { KeyCode.Z, KeyCode.X }).ToArray());
 
-            Assert.DoesNotContain("Controls", press(game, KeyCode.X));
+            Assert.DoesNotContain("Controls", textAfter(game, KeyCode.X));
             openMenu(game, CONTROLS, KeyCode.M);
             // Defaults, yes, Close.
-            Assert.Contains("Are you sure?", press(game, Enumerable.Repeat(KeyCode.DownArrow, 4).Concat(new[] { KeyCode.Z }).ToArray()));
-            Assert.Contains("Walk: menu  X", press(game, KeyCode.Z, KeyCode.F1));
-            press(game, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Z, KeyCode.X);
+            Assert.Contains("Are you sure?", textAfter(game, Enumerable.Repeat(KeyCode.DownArrow, 4).Concat(new[] { KeyCode.Z }).ToArray()));
+            Assert.Contains("Walk: menu  X", textAfter(game, KeyCode.Z, KeyCode.F1));
+            Press(game, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Z, KeyCode.X);
 
-            Assert.DoesNotContain("Controls", press(game, KeyCode.M));
-            Assert.Contains("Controls", press(game, KeyCode.X));
+            Assert.DoesNotContain("Controls", textAfter(game, KeyCode.M));
+            Assert.Contains("Controls", textAfter(game, KeyCode.X));
         }
 
         [Fact]
         public void ALoadedGameKeepsItsKeys()
         {
-            var game = sampleGame();
+            var game = SampleGame();
             game.data.system.inputBindings.SetInputNameWithSwap(InputBindings.Category.KEYBOARD, InputBindings.Device.Key, 4, 0, "C");
-            game.DoSave(1);
-            game.StartNewGame();
-            game.LoadGame(1);
-            game.Step();
+            saveAndLoad(game);
 
-            Assert.DoesNotContain("Welcome to the village, traveler!", press(game, KeyCode.Z));
-            Assert.Contains("Welcome to the village, traveler!", press(game, KeyCode.C));
+            Assert.DoesNotContain("Welcome to the village, traveler!", textAfter(game, KeyCode.Z));
+            Assert.Contains("Welcome to the village, traveler!", textAfter(game, KeyCode.C));
         }
     }
 }

@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BririVan;
-using Mellero.Common;
 using Mellero.Common.Rom;
 using Mellero.Engine;
 using Mellero.Engine.SharpScript;
-using SharpZalvabexIO;
 using Xunit;
+using static Mellero.Tests.GameMainTests;
 using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
 
 namespace Mellero.Tests
@@ -43,10 +42,10 @@ namespace Mellero.Tests
         static GameMain sampleGame(Type plugin = null)
         {
             Recorder.calls.Clear();
-            var catalog = GameMainTests.SampleCatalog();
+            var catalog = SampleCatalog();
             GameMain game;
             var dir = Directory.GetCurrentDirectory();
-            Directory.SetCurrentDirectory(Path.GetDirectoryName(sampleCatalogPath()));
+            Directory.SetCurrentDirectory(GameFolder());
             try
             {
                 game = new GameMain(catalog);
@@ -64,38 +63,17 @@ namespace Mellero.Tests
             return game;
         }
 
-        static string sampleCatalogPath()
-        {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "sample", "catalog.json")))
-                dir = dir.Parent;
-            return Path.Combine(dir.FullName, "sample", "catalog.json");
-        }
-
-        static void press(GameMain game, KeyCode key, int times)
-        {
-            for (int i = 0; i < times; i++)
-            {
-                Controller.pushKey((int)key);
-                game.Step();
-                game.Step();
-            }
-        }
-
         [Fact]
         public void TheSampleLampFlickersOnDecideAndItsEventLightsIt()
         {
             var game = sampleGame();
-            // Round the wall by the bottom row, then up beside the lamp at (5, 1).
-            press(game, KeyCode.LeftArrow, 10);
-            press(game, KeyCode.DownArrow, 20);
-            press(game, KeyCode.RightArrow, 30);
-            press(game, KeyCode.UpArrow, 10);
-            press(game, KeyCode.RightArrow, 10);
-            press(game, KeyCode.UpArrow, 20);
-            press(game, KeyCode.RightArrow, 3);
+            // Round the wall, then up beside the lamp at (5, 1).
+            RoundTheWall(game);
+            Press(game, KeyCode.RightArrow, 10);
+            Press(game, KeyCode.UpArrow, 20);
+            Press(game, KeyCode.RightArrow, 3);
             Graphics.TakeDrawnText();
-            press(game, KeyCode.Z, 1);
+            Press(game, KeyCode.Z);
             var text = Graphics.TakeDrawnText();
             Assert.Contains("The lamp flickers.", text);
             Assert.Contains("The lamp burns brightly. It has been lit 1 times.", text);
@@ -117,7 +95,7 @@ namespace Mellero.Tests
         {
             var game = sampleGame(typeof(Recorder));
             game.Step();
-            var lamp = game.mapScene.mapCharList.Single(x => x.rom?.name == "Lamp");
+            var lamp = Character(game, "Lamp");
             var script = new Script { trigger = Script.Trigger.TALK };
             foreach (var name in new[] { "Unmarked", "Mark" })
             {

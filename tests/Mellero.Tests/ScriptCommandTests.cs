@@ -4,8 +4,8 @@ using Mellero.Common;
 using Mellero.Common.Resource;
 using Mellero.Common.Rom;
 using Mellero.Engine;
-using SharpZalvabexIO;
 using Xunit;
+using static Mellero.Tests.GameMainTests;
 using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
 using Vector3 = Microsoft.Xna.Framework.Vector3;
 
@@ -13,32 +13,15 @@ namespace Mellero.Tests
 {
     public class ScriptCommandTests
     {
-        static void press(GameMain game, params KeyCode[] keys)
-        {
-            foreach (var key in keys)
-            {
-                Controller.pushKey((int)key);
-                game.Step();
-                game.Step();
-            }
-        }
-
         // The sample game, new, with the hero put on the Square at (x, z) facing dir.
         static GameMain onSquare(float x, float z, int dir)
         {
-            var game = new GameMain(GameMainTests.SampleCatalog());
-            game.StartNewGame();
-            game.Step();
+            var game = SampleGame();
             var square = game.catalog.getItemFromName("Square", typeof(Map));
             game.mapScene.ReserveMapChange(square.guId, new Vector3(x, 0, z), dir);
             game.Step();
             Graphics.TakeDrawnText();
             return game;
-        }
-
-        static MapCharacter character(GameMain game, string name)
-        {
-            return game.mapScene.mapCharList.Single(x => x.rom?.name == name);
         }
 
         [Fact]
@@ -48,13 +31,13 @@ namespace Mellero.Tests
             var party = game.data.party.members;
             var poison = game.catalog.getItemFromName("Poison", typeof(Condition)).guId;
 
-            press(game, KeyCode.Z);
+            Press(game, KeyCode.Z);
             Assert.Contains("Try my new herb! ...Oops, it stings.", Graphics.TakeDrawnText());
-            press(game, KeyCode.Z);
+            Press(game, KeyCode.Z);
             Assert.Contains("Someone is poisoned. Come back to me.", Graphics.TakeDrawnText());
             Assert.All(party, x => Assert.Equal(x.maxHitpoint - 20, x.hitpoint));
             Assert.All(party, x => Assert.True(x.conditionInfoDic.ContainsKey(poison)));
-            press(game, KeyCode.Z, KeyCode.Z);
+            Press(game, KeyCode.Z, KeyCode.Z);
             Assert.Contains("There, all healed.", Graphics.TakeDrawnText());
             Assert.All(party, x => Assert.Equal(x.maxHitpoint, x.hitpoint));
             Assert.All(party, x => Assert.Empty(x.conditionInfoDic));
@@ -67,7 +50,7 @@ namespace Mellero.Tests
             var alan = game.data.party.members[0];
             var mira = game.data.party.members[1];
 
-            press(game, KeyCode.Z, KeyCode.Z);
+            Press(game, KeyCode.Z, KeyCode.Z);
 
             Assert.Contains("Alan gained 100 experience.", Graphics.TakeDrawnText());
             Assert.Equal(100, alan.exp);
@@ -80,7 +63,7 @@ namespace Mellero.Tests
         public void TheWandererWalksAboutInsideItsArea()
         {
             var game = onSquare(2.5f, 3.5f, 0);
-            var wanderer = character(game, "Wanderer");
+            var wanderer = Character(game, "Wanderer");
             var cells = new System.Collections.Generic.HashSet<(int, int)>();
             for (int i = 0; i < 1200; i++)
             {
@@ -97,15 +80,16 @@ namespace Mellero.Tests
         {
             var game = onSquare(2.5f, 0.5f, 2);
 
-            press(game, KeyCode.Z, KeyCode.Z);
+            Press(game, KeyCode.Z, KeyCode.Z);
             Assert.Contains("Name: ", string.Join("", Graphics.TakeDrawnText()));
-            press(game, KeyCode.Backspace, KeyCode.Backspace, KeyCode.Backspace, KeyCode.Backspace, KeyCode.R, KeyCode.E, KeyCode.X);
+            Press(game, KeyCode.Backspace, KeyCode.Backspace, KeyCode.Backspace, KeyCode.Backspace, KeyCode.R, KeyCode.E, KeyCode.X);
             Assert.Contains("REX", string.Join("", Graphics.TakeDrawnText()));
-            press(game, KeyCode.Enter);
+            Press(game, KeyCode.Enter);
 
             Assert.Contains("A fine name.", Graphics.TakeDrawnText());
             Assert.Equal("REX", game.data.party.getHeroName(game.data.party.members[0].rom.guId));
         }
+
         // A 5 by 5 map with a wall at x = 3 and an event at (2.5, 2.5) that the hero at (1.5, 2.5)
         // faces; the party is the casts given.
         static GameMain wallGame(Script.Command[] commands, params Cast[] casts)
@@ -130,17 +114,7 @@ namespace Mellero.Tests
             gs.startMap = map.guId;
             gs.startPos = new Vector3(1.5f, 0, 2.5f);
             gs.startDir = 3;
-            var game = new GameMain(catalog);
-            game.StartNewGame();
-            game.Step();
-            return game;
-        }
-
-        static Script.Command command(Script.Command.FuncType type, int indent, params Script.Attr[] attrs)
-        {
-            var command = new Script.Command { type = type, indent = indent };
-            command.attrList.AddRange(attrs);
-            return command;
+            return NewGame(catalog);
         }
 
         [Fact]
@@ -148,12 +122,12 @@ namespace Mellero.Tests
         {
             var game = wallGame(new[]
             {
-                command(Script.Command.FuncType.WALK, 0, new Script.IntAttr(3), new Script.IntAttr(0)),
-                command(Script.Command.FuncType.MONEY, 0, new Script.IntAttr(5)),
+                Command(Script.Command.FuncType.WALK, 0, new Script.IntAttr(3), new Script.IntAttr(0)),
+                Command(Script.Command.FuncType.MONEY, 0, new Script.IntAttr(5)),
             }, new Cast { name = "Hero" });
-            var walker = character(game, "Walker");
+            var walker = Character(game, "Walker");
 
-            press(game, KeyCode.Z);
+            Press(game, KeyCode.Z);
             for (int i = 0; i < 120; i++)
                 game.Step();
 
@@ -170,29 +144,30 @@ namespace Mellero.Tests
             var first = new Cast { name = "First" };
             var game = wallGame(new[]
             {
-                command(Script.Command.FuncType.ADD_CONDITION_BY_INDEX, 0, new Script.IntAttr(0), new Script.GuidAttr(first.guId), new Script.IntAttr(0), new Script.GuidAttr(poison.guId)),
-                command(Script.Command.FuncType.CHECK_ALL_PARTY_CONDITION, 0, attrs),
-                command(Script.Command.FuncType.MONEY, 1, new Script.IntAttr(1)),
-                command(Script.Command.FuncType.BRANCH, 0, new Script.IntAttr(1)),
-                command(Script.Command.FuncType.MONEY, 1, new Script.IntAttr(10)),
-                command(Script.Command.FuncType.CHECK_ANY_PARTY_CONDITION, 0, attrs),
-                command(Script.Command.FuncType.MONEY, 1, new Script.IntAttr(100)),
-                command(Script.Command.FuncType.BRANCH, 0, new Script.IntAttr(1)),
-                command(Script.Command.FuncType.MONEY, 1, new Script.IntAttr(1000)),
+                Command(Script.Command.FuncType.ADD_CONDITION_BY_INDEX, 0, new Script.IntAttr(0), new Script.GuidAttr(first.guId), new Script.IntAttr(0), new Script.GuidAttr(poison.guId)),
+                Command(Script.Command.FuncType.CHECK_ALL_PARTY_CONDITION, 0, attrs),
+                Command(Script.Command.FuncType.MONEY, 1, new Script.IntAttr(1)),
+                Command(Script.Command.FuncType.BRANCH, 0, new Script.IntAttr(1)),
+                Command(Script.Command.FuncType.MONEY, 1, new Script.IntAttr(10)),
+                Command(Script.Command.FuncType.CHECK_ANY_PARTY_CONDITION, 0, attrs),
+                Command(Script.Command.FuncType.MONEY, 1, new Script.IntAttr(100)),
+                Command(Script.Command.FuncType.BRANCH, 0, new Script.IntAttr(1)),
+                Command(Script.Command.FuncType.MONEY, 1, new Script.IntAttr(1000)),
             }, first, new Cast { name = "Second" });
             game.catalog.addItem(poison);
 
-            press(game, KeyCode.Z);
+            Press(game, KeyCode.Z);
 
             Assert.Equal(110, game.data.party.GetMoney());
         }
+
         [Fact]
         public void TheWatchmanTurnsTheCameraToTheWellAndBack()
         {
             var game = onSquare(3.5f, 4.5f, 3);
             var scene = game.mapScene;
 
-            press(game, KeyCode.Z);
+            Press(game, KeyCode.Z);
             for (int i = 0; i < 60; i++)
                 game.Step();
             Assert.Contains("Look over there, at the well!", Graphics.TakeDrawnText());
@@ -202,7 +177,7 @@ namespace Mellero.Tests
             var eye = SharpZalvabexMath.Matrix4.inverse(scene.CurrentVV).translation();
             Assert.Equal(8, (new Vector3(eye.x, eye.y, eye.z) - new Vector3(0.5f, 1, 4.5f)).Length(), 2);
 
-            press(game, KeyCode.Z);
+            Press(game, KeyCode.Z);
             for (int i = 0; i < 60; i++)
                 game.Step();
             Assert.Equal(30, scene.xAngle, 3);
@@ -216,10 +191,10 @@ namespace Mellero.Tests
         {
             var game = onSquare(1.5f, 4.5f, 2);
 
-            press(game, KeyCode.Z);
+            Press(game, KeyCode.Z);
             Assert.Contains("The festival tune starts playing.", Graphics.TakeDrawnText());
             Assert.Equal("Festival", Audio.GetNowBgm(false)?.rom.name);
-            press(game, KeyCode.Z, KeyCode.Z);
+            Press(game, KeyCode.Z, KeyCode.Z);
             Assert.Contains("The music stops.", Graphics.TakeDrawnText());
             Assert.Null(Audio.GetNowBgm(false));
         }
@@ -234,17 +209,18 @@ namespace Mellero.Tests
             Assert.Equal(game.mapScene.hero.collisionStatus.maxY / 2, height(NSprite.OrigPos.Character));
             Assert.Equal(game.mapScene.hero.collisionStatus.maxY, height(NSprite.OrigPos.Head));
         }
+
         [Fact]
         public void AJumpRisesAndLandsThenTheCharacterGrows()
         {
             var game = wallGame(new[]
             {
-                command(Script.Command.FuncType.JUMP, 0, new Script.FloatAttr(1), new Script.FloatAttr(0.5f)),
-                command(Script.Command.FuncType.SCALE, 0, new Script.FloatAttr(2), new Script.FloatAttr(0.5f)),
+                Command(Script.Command.FuncType.JUMP, 0, new Script.FloatAttr(1), new Script.FloatAttr(0.5f)),
+                Command(Script.Command.FuncType.SCALE, 0, new Script.FloatAttr(2), new Script.FloatAttr(0.5f)),
             }, new Cast { name = "Hero" });
-            var walker = character(game, "Walker");
+            var walker = Character(game, "Walker");
 
-            press(game, KeyCode.Z);
+            Press(game, KeyCode.Z);
             float top = 0;
             for (int i = 0; i < 90; i++)
             {

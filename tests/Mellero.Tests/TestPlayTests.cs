@@ -1,31 +1,20 @@
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using Mellero.Common.Rom;
 using Mellero.Engine;
 using Mellero.Player.Properties;
-using SharpZalvabexIO;
 using Xunit;
+using static Mellero.Tests.GameMainTests;
 using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
 
 namespace Mellero.Tests
 {
     public class TestPlayTests
     {
-        static void press(GameMain game, KeyCode key, int times = 1)
-        {
-            for (int i = 0; i < times; i++)
-            {
-                Controller.pushKey((int)key);
-                game.Step();
-                game.Step();
-            }
-        }
-
         // The sample, new, on the Village map, in test play with the debug window open, as the player starts it.
         static GameMain testPlay()
         {
-            var game = new GameMain(GameMainTests.SampleCatalog()) { IsTestPlayMode = true };
+            var game = new GameMain(SampleCatalog()) { IsTestPlayMode = true };
             game.debugDialog = new DebugDialog(Resources.str_Debug_EventSwitchOff, Resources.str_Debug_EventSwitchOn);
             game.debugDialog.Show();
             game.StartNewGame();
@@ -45,12 +34,12 @@ namespace Mellero.Tests
             var game = testPlay();
             using (game.debugDialog)
             {
-                press(game, KeyCode.RightArrow, 10);
-                press(game, KeyCode.DownArrow, 10);
+                Press(game, KeyCode.RightArrow, 10);
+                Press(game, KeyCode.DownArrow, 10);
                 var log = find<ListView>(game.debugDialog, "listView_log").Items.Cast<ListViewItem>().Select(x => (DebugDialog.LogEntry)x.Tag);
                 Assert.Contains(log, x => x.type == DebugDialog.LogEntry.LogType.EVENT && x.sender == "Chest" && x.message == "Message : You found a Potion and 50 G!");
                 Assert.Contains("Chest: The event was stopped: chestOpened is set in its start conditions.", find<ListBox>(game.debugDialog, "listBox_stop").Items.Cast<string>());
-                Assert.True(game.mapScene.mapCharList.Single(x => x.rom?.name == "Chest").sheetCheckTime > 0);
+                Assert.True(Character(game, "Chest").sheetCheckTime > 0);
                 game.debugDialog.Close();
                 Assert.False(game.isDebugWindowVisible());
             }
@@ -82,7 +71,7 @@ namespace Mellero.Tests
             using (game.debugDialog)
             {
                 game.MessageSkip = true;
-                press(game, KeyCode.Z);
+                Press(game, KeyCode.Z);
                 for (int i = 0; i < 10; i++)
                     game.Step();
                 // The villager's choice follows its message, which no key ended.
