@@ -126,6 +126,9 @@ namespace Mellero.Engine
         public string walkMoton = "walk";
         // The plugin script that the event names, made and started by the map scene.
         public BakinObject plugin;
+        // How far the character sees (ahead of it) and hears (all round), set by its script.
+        public float scanRange;
+        public float hearingRange;
 
         bool isFace;
         bool isHeroSymbol;

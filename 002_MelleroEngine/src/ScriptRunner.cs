@@ -806,6 +806,14 @@ namespace Mellero.Engine
                     // The motion the character shows starts again from its first frame.
                     mapChr?.playMotion(mapChr.currentMotion, 0, true);
                     break;
+                case FuncType.SET_SCAN_RANGE:
+                    if (mapChr != null)
+                        mapChr.scanRange = attr(cmd, 0)?.GetFloat() ?? 0;
+                    break;
+                case FuncType.SET_HEARING_RANGE:
+                    if (mapChr != null)
+                        mapChr.hearingRange = attr(cmd, 0)?.GetFloat() ?? 0;
+                    break;
                 case FuncType.CMD_SETTING_FONT_SCALE:
                     // [scale]: 0 is the normal size.
                     {
