@@ -57,7 +57,8 @@ namespace Mellero.Engine
             // The skill editor follows the party while it is open.
             var timer = new Timer { Interval = 500, Enabled = true };
             timer.Tick += (s, e) => { if (skillEdit?.Visible == true) skillEdit.UpdateParams(); };
-            Disposed += (s, e) => timer.Dispose();
+            // Mono's Form.Dispose only lets go of the forms it owns, so the skill editor goes with it here.
+            Disposed += (s, e) => { timer.Dispose(); skillEdit?.Dispose(); };
 
             Controls.Add(listView_log);
             Controls.Add(listBox_stop);

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -88,6 +90,35 @@ namespace Mellero.Tests
                 // The villager's choice follows its message, which no key ended.
                 Assert.Contains("Thanks!", Graphics.TakeDrawnText());
             }
+        }
+
+        [Fact]
+        public void TheDebugWindowAndItsSkillEditorAreDisposedWhenThePlayerEnds()
+        {
+            // Left to the finalizers at exit, their tool strips measure text with freed fonts: the player crashed.
+            var sample = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(sample.FullName, "sample", "catalog.json")))
+                sample = sample.Parent;
+            var main = Type.GetType("Mellero.Player.Program, MelleroPlayer").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+            var (dir, output) = (Directory.GetCurrentDirectory(), Console.Out);
+            // No keys: the game ends after its first frame.
+            Console.SetIn(new StringReader(""));
+            try
+            {
+                Console.SetOut(TextWriter.Null);
+                Assert.Equal(0, main.Invoke(null, new object[] { new[] { "--testplay", Path.Combine(sample.FullName, "sample") } }));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(dir);
+                Console.SetOut(output);
+            }
+            Assert.True(GameMain.instance.debugDialog.IsDisposed);
+
+            var game = testPlay();
+            var edit = game.debugDialog.OpenSkillEdit();
+            game.debugDialog.Dispose();
+            Assert.True(edit.IsDisposed);
         }
 
         [Fact]

@@ -102,6 +102,9 @@ namespace Mellero.Player
                         game.Exit();
                 }
             });
+            // The debug window is closed here, on its own thread: left to the finalizers at exit, its
+            // tool strip lays itself out with fonts already freed, and the player crashes.
+            game.debugDialog?.Dispose();
             return 0;
         }
 
