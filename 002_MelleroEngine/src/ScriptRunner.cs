@@ -768,9 +768,15 @@ namespace Mellero.Engine
                     }
                     break;
                 case FuncType.CAMERA_SCIENE_CHANGE:
-                    // [the scene camera, ..]: the camera goes to the scene's last key frame.
+                    // [the scene camera, 1 when converted from MAP_CAMERA_CHANGE]: the camera goes
+                    // to the scene's last key frame; the converted one keeps the map's camera for
+                    // MAP_CAMERA_RESTORE, as MAP_CAMERA_CHANGE does.
                     if (catalog.getItemFromGuid(attr(cmd, 0)?.GetGuid() ?? Guid.Empty) is Camera scene && scene.getLastKeyFrame() != null)
+                    {
+                        if (intAt(cmd, 1) != 0)
+                            owner.KeepMapCamera();
                         owner.ChangeCamera(scene.getLastKeyFrame());
+                    }
                     break;
                 case FuncType.MAP_CAMERA_CHANGE:
                     // [distance, fov, eye height, near clip, seconds]: the map's camera is kept for

@@ -23,10 +23,10 @@ namespace Mellero.Tests
             }
         }
 
-        // The sample game, new, with the hero put on the Square at (x, z) facing dir.
-        static GameMain onSquare(float x, float z, int dir)
+        // The sample game (or catalog), new, with the hero put on the Square at (x, z) facing dir.
+        static GameMain onSquare(float x, float z, int dir, Catalog catalog = null)
         {
-            var game = new GameMain(GameMainTests.SampleCatalog());
+            var game = new GameMain(catalog ?? GameMainTests.SampleCatalog());
             game.StartNewGame();
             game.Step();
             var square = game.catalog.getItemFromName("Square", typeof(Map));
@@ -209,6 +209,26 @@ namespace Mellero.Tests
             Assert.Equal(0, scene.yAngle, 3);
             eye = SharpZalvabexMath.Matrix4.inverse(scene.CurrentVV).translation();
             Assert.Equal(0, (new Vector3(eye.x, eye.y, eye.z) - scene.hero.pos).Length(), 2);
+        }
+
+        [Fact]
+        public void TheWatchmansCameraComesBackAlsoAsThePlayerConvertsHisScript()
+        {
+            // The player converts the catalog as it loads it: MAP_CAMERA_CHANGE becomes a scene change.
+            var catalog = GameMainTests.SampleCatalog();
+            DataConverter.doConvert(catalog);
+            var game = onSquare(3.5f, 4.5f, 3, catalog);
+            Assert.Equal(Script.Command.FuncType.CAMERA_SCIENE_CHANGE, ((Script)catalog.getItemFromName("Watchman", typeof(Script))).commands[0].type);
+
+            press(game, KeyCode.Z);
+            for (int i = 0; i < 60; i++)
+                game.Step();
+            Assert.Equal(90, game.mapScene.yAngle, 3);
+            press(game, KeyCode.Z);
+            for (int i = 0; i < 60; i++)
+                game.Step();
+            Assert.Equal(30, game.mapScene.xAngle, 3);
+            Assert.Equal(0, game.mapScene.yAngle, 3);
         }
 
         [Fact]
