@@ -820,8 +820,8 @@ namespace Mellero.Engine
         }
 
         /// <summary>
-        /// To a scene's key frame: it looks along its rotation from position's distance, with its
-        /// lens, by the key frame's time.
+        /// To a scene's key frame: it looks along its rotation from position's distance at the hero
+        /// raised by the key frame's offset, with its lens, by the key frame's time.
         /// </summary>
         public void ChangeCamera(Camera.KeyFrame keyFrame)
         {
@@ -829,6 +829,8 @@ namespace Mellero.Engine
             var to = GetCameraSettings();
             to.angle = new Vector3((float)(Math.Asin(MathHelper.Clamp(back.Y, -1, 1)) * 180 / Math.PI), (float)(Math.Atan2(back.X, back.Z) * 180 / Math.PI), 0);
             to.distance = keyFrame.position.Length();
+            to.offset = keyFrame.offset;
+            to.eyeHeight = 0;
             to.fov = keyFrame.lens.X;
             to.nearClip = keyFrame.lens.Y;
             cameraTargetPos = null;

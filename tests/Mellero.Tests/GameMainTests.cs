@@ -23,12 +23,14 @@ namespace Mellero.Tests
             return Path.Combine(dir.FullName, name);
         }
 
-        // The repo's sample game (or the game in folder name), with an empty save folder of its own.
+        // The repo's sample game (or the game in folder name), converted on load as the player does,
+        // with an empty save folder of its own.
         internal static Catalog SampleCatalog(string name = "sample")
         {
             var catalog = new Catalog(true);
             using (var stream = File.OpenRead(Path.Combine(GameFolder(name), "catalog.json")))
                 catalog.load(stream, Catalog.OVERWRITE_RULES.OVERWRITE);
+            DataConverter.doConvert(catalog);
             GameDataManager.sSaveDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             return catalog;
         }

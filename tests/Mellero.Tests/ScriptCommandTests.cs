@@ -13,10 +13,10 @@ namespace Mellero.Tests
 {
     public class ScriptCommandTests
     {
-        // The sample game (changed first, if asked), new, with the hero put on the Square at (x, z) facing dir.
-        static GameMain onSquare(float x, float z, int dir, Action<Catalog> change = null)
+        // The sample game, new, with the hero put on the Square at (x, z) facing dir.
+        static GameMain onSquare(float x, float z, int dir)
         {
-            var game = SampleGame(change);
+            var game = SampleGame();
             var square = game.catalog.getItemFromName("Square", typeof(Map));
             game.mapScene.ReserveMapChange(square.guId, new Vector3(x, 0, z), dir);
             game.Step();
@@ -184,24 +184,6 @@ namespace Mellero.Tests
             Assert.Equal(0, scene.yAngle, 3);
             eye = SharpZalvabexMath.Matrix4.inverse(scene.CurrentVV).translation();
             Assert.Equal(0, (new Vector3(eye.x, eye.y, eye.z) - scene.hero.pos).Length(), 2);
-        }
-
-        [Fact]
-        public void TheWatchmansCameraComesBackAlsoAsThePlayerConvertsHisScript()
-        {
-            // The player converts the catalog as it loads it: MAP_CAMERA_CHANGE becomes a scene change.
-            var game = onSquare(3.5f, 4.5f, 3, DataConverter.doConvert);
-            Assert.Equal(Script.Command.FuncType.CAMERA_SCIENE_CHANGE, ((Script)game.catalog.getItemFromName("Watchman", typeof(Script))).commands[0].type);
-
-            Press(game, KeyCode.Z);
-            for (int i = 0; i < 60; i++)
-                game.Step();
-            Assert.Equal(90, game.mapScene.yAngle, 3);
-            Press(game, KeyCode.Z);
-            for (int i = 0; i < 60; i++)
-                game.Step();
-            Assert.Equal(30, game.mapScene.xAngle, 3);
-            Assert.Equal(0, game.mapScene.yAngle, 3);
         }
 
         [Fact]
