@@ -74,14 +74,7 @@ namespace Mellero.Common.GameData
 
         void AddMember(Hero hero)
         {
-            members.Add(hero);
-            if (!FoundCasts.Contains(hero.rom.guId))
-                FoundCasts.Add(hero.rom.guId);
-            // The party has what the hero brings: its skills and the equipment it wears.
-            foreach (var skill in hero.skills.Where(x => !FoundSkills.Contains(x.guId)))
-                FoundSkills.Add(skill.guId);
-            foreach (var item in hero.equipments.Where(x => x != null && !ItemDict.ContainsKey(x.guId)))
-                ItemDict[item.guId] = 1;
+            SetPlayer(hero, members.Count);
         }
 
         public Hero GetMember(int index)
@@ -150,6 +143,13 @@ namespace Mellero.Common.GameData
                 members[index] = hero;
             else
                 members.Add(hero);
+            if (!FoundCasts.Contains(hero.rom.guId))
+                FoundCasts.Add(hero.rom.guId);
+            // The party has what the hero brings: its skills and the equipment it wears.
+            foreach (var skill in hero.skills.Where(x => !FoundSkills.Contains(x.guId)))
+                FoundSkills.Add(skill.guId);
+            foreach (var item in hero.equipments.Where(x => x != null && !ItemDict.ContainsKey(x.guId)))
+                ItemDict[item.guId] = 1;
         }
 
         public void SetReserve(Hero hero, int index)
