@@ -83,12 +83,12 @@ namespace Mellero.Tests
         [Fact]
         public void AHeroWhoJoinsFromTheReserveIsFound()
         {
-            var game = sampleGame();
+            var game = SampleGame();
             Assert.DoesNotContain("Bram", openMenu(game, MONSTERS));
-            press(game, KeyCode.X, KeyCode.X);
+            Press(game, KeyCode.X, KeyCode.X);
             // Members, Mira, then over to the reserve and Bram.
             openMenu(game, MEMBERS);
-            press(game, KeyCode.DownArrow, KeyCode.Z, KeyCode.LeftShift, KeyCode.Z, KeyCode.X, KeyCode.X);
+            Press(game, KeyCode.DownArrow, KeyCode.Z, KeyCode.LeftShift, KeyCode.Z, KeyCode.X, KeyCode.X);
             Assert.Equal("Bram", game.data.party.GetMember(1).rom.name);
 
             Assert.Contains("Bram", openMenu(game, MONSTERS));
