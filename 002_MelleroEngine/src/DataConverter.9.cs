@@ -19,13 +19,7 @@ namespace Mellero.Engine
             // The event that shows it on maps; made and added to the catalog the first time.
             public Event getSourceEvent(Catalog catalog)
             {
-                if (catalog.getItemFromGuid(eventRef) is Event ev)
-                    return ev;
-                ev = new Event { name = name, CastGuid = guId };
-                ev.addNewSheet(catalog, name, Script.Trigger.TALK).graphic = graphic;
-                catalog.addItem(ev);
-                eventRef = ev.guId;
-                return ev;
+                return Cast.getSourceEvent(catalog, this, graphic, ref eventRef);
             }
         }
 

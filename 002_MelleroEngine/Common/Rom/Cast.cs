@@ -149,10 +149,16 @@ namespace Mellero.Common.Rom
         // The event that shows the cast on maps; made and added to the catalog the first time.
         public Event getSourceEvent(Catalog catalog)
         {
+            return getSourceEvent(catalog, this, graphic, ref eventRef);
+        }
+
+        // The same for a cast of an old ROM version, which keeps its graphic and event itself.
+        internal static Event getSourceEvent(Catalog catalog, RomItem cast, Guid graphic, ref Guid eventRef)
+        {
             if (catalog.getItemFromGuid(eventRef) is Event ev)
                 return ev;
-            ev = new Event { name = name, CastGuid = guId };
-            ev.addNewSheet(catalog, name, Script.Trigger.TALK).graphic = graphic;
+            ev = new Event { name = cast.name, CastGuid = cast.guId };
+            ev.addNewSheet(catalog, cast.name, Script.Trigger.TALK).graphic = graphic;
             catalog.addItem(ev);
             eventRef = ev.guId;
             return ev;

@@ -44,7 +44,6 @@ namespace Mellero.Common.Rom
             public string defense = "";
             public string evasion = "";
             public string moneyName = "";
-            public string itemRange = "";
             public string itemRange0 = "";
             public string Arrow = "";
             public string removeItem = "";
