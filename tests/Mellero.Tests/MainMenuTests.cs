@@ -67,12 +67,24 @@ namespace Mellero.Tests
             // The Iron Shield can't be used on the map: no target list opens.
             Press(game, X, Down, Z);
             Assert.Equal("LayoutStateItemSelect", openScreen(game));
-            // Nor can an item without enhancement be chosen to enhance; one with it goes on to its targets.
+            // Nor can an item without enhancement be chosen to enhance.
             Press(game, X, Down, Down, Z, Z);
             Assert.Equal("LayoutStateItemEnhanceSelect", openScreen(game));
-            item(game, "Potion").useEnhance = true;
-            Press(game, Z);
-            Assert.Equal("LayoutStateItemTarget", openScreen(game));
+        }
+
+        [Fact]
+        public void EnhanceUsesTheEtherBoughtAtTheShopOnAMember()
+        {
+            var game = atTheShop(100);
+            var alan = member(game, "Alan");
+            alan.magicpoint = 4;
+            alan.consistency();
+
+            // Buy the Ether, leave the shop; Items, Enhance, the Ether, then Alan.
+            Press(game, Z, Down, Z, Z, X, X, X, Z, Down, Down, Z, Down, Down, Z, Z);
+
+            Assert.Equal(20, alan.magicpoint);
+            Assert.Equal(0, game.data.party.GetItemNum(item(game, "Ether").guId));
         }
 
         [Fact]

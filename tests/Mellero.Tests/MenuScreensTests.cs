@@ -33,7 +33,7 @@ namespace Mellero.Tests
             return textAfter(game, new[] { menuKey }.Concat(Enumerable.Repeat(KeyCode.DownArrow, index)).Concat(new[] { KeyCode.Z }).ToArray());
         }
 
-        const int MEMBERS = 3, STATUS = 4, MONSTERS = 5, SKILL_BOOK = 7, CONFIG = 8, CONTROLS = 9;
+        const int MEMBERS = 3, STATUS = 4, MONSTERS = 5, ITEM_BOOK = 6, SKILL_BOOK = 7, CONFIG = 8, CONTROLS = 9;
 
         [Fact]
         public void StatusShowsTheMembersValuesAsTheyAreNow()
@@ -61,6 +61,19 @@ namespace Mellero.Tests
             Assert.Contains("???", text);
             Assert.DoesNotContain("Slime", text);
             Assert.Contains("???  Lv ???  HP ???", textAfter(game, KeyCode.DownArrow, KeyCode.DownArrow));
+        }
+
+        [Fact]
+        public void TheItemBookTurnsToItsSecondPageForTheFifthItem()
+        {
+            var game = SampleGame();
+
+            // The list shows four rows a page; Right turns the page.
+            Assert.DoesNotContain("Iron Shield", openMenu(game, ITEM_BOOK));
+            var text = textAfter(game, KeyCode.RightArrow);
+
+            Assert.Contains("Iron Shield", text);
+            Assert.Contains("A heavy shield that toughens its bearer.", text);
         }
 
         [Fact]
