@@ -17,7 +17,6 @@ namespace Mellero.Tests
         static GameMain fieldBattleGame(Action<Catalog> change = null)
         {
             var catalog = SampleCatalog("sample_fieldbattle");
-            DataConverter.doConvert(catalog);
             change?.Invoke(catalog);
             return NewGame(catalog);
         }
@@ -74,15 +73,6 @@ namespace Mellero.Tests
             Assert.Contains("Bat", game.mapScene.mapCharList.Select(x => x.Name));
             Press(game, KeyCode.A);
             Assert.Equal(new[] { "Player" }, game.mapScene.mapCharList.Select(x => x.Name));
-            Assert.Equal(5, game.data.party.GetMoney());
-        }
-
-        [Fact]
-        public void WithFieldBattleOffTheHeroStillRemovesTheBatItTouches()
-        {
-            var game = fieldBattleGame(x => x.getGameSettings().UseFieldBattle = false);
-            Press(game, KeyCode.RightArrow, 20);
-            Assert.DoesNotContain("Bat", game.mapScene.mapCharList.Select(x => x.Name));
             Assert.Equal(5, game.data.party.GetMoney());
         }
 

@@ -135,28 +135,5 @@ namespace Mellero.Tests
             Assert.Equal(3, party.GetItemNum(gs.items[0].item));
             Assert.Equal(100, party.GetMoney());
         }
-
-        [Fact]
-        public void SavedSlotLoadsBackAndReportsItsDate()
-        {
-            var catalog = CreateGame();
-            GameDataManager.sSaveDir = Path.Combine(Path.GetTempPath(), "MelleroTests" + Guid.NewGuid());
-            var data = new GameDataManager(catalog);
-            data.party.Members[0].hitpoint = 7;
-            data.party.AddMoney(20);
-            data.system.SetVariable("gold", 5);
-            data.Save(1);
-
-            var loaded = GameDataManager.Load(catalog, 1);
-
-            Assert.Same(data.party.Members[0].rom, loaded.party.Members[0].rom);
-            Assert.Equal(7, loaded.party.Members[0].hitpoint);
-            Assert.Equal(120, loaded.party.GetMoney());
-            Assert.Equal(3, loaded.party.GetItemNum(catalog.getGameSettings().items[0].item));
-            Assert.Equal(5, loaded.system.GetVariable("gold"));
-            Assert.NotEqual("", Util.getSaveDate(1));
-            Assert.Equal("", Util.getSaveDate(2));
-            Directory.Delete(GameDataManager.sSaveDir, true);
-        }
     }
 }

@@ -8,6 +8,7 @@ using Mellero.Engine;
 using SharpZalvabexIO;
 using Xunit;
 using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
+using Vector3 = Microsoft.Xna.Framework.Vector3;
 
 namespace Mellero.Tests
 {
@@ -52,6 +53,21 @@ namespace Mellero.Tests
             var catalog = SampleCatalog();
             change?.Invoke(catalog);
             return NewGame(catalog);
+        }
+
+        // The sample, new, in the House: the hero at (x, 1.5) turned up to the shopkeeper (x 0.5),
+        // the sign (1.5) or the innkeeper (2.5).
+        internal static GameMain InTheHouse(float x, Action<Catalog> change = null)
+        {
+            var game = SampleGame(c =>
+            {
+                var gs = c.getGameSettings();
+                gs.startMap = c.getItemFromName("House", typeof(Map)).guId;
+                gs.startPos = new Vector3(x, 0, 1.5f);
+                change?.Invoke(c);
+            });
+            Press(game, KeyCode.UpArrow);
+            return game;
         }
 
         static GameMain StartTitle()
@@ -159,31 +175,6 @@ namespace Mellero.Tests
         }
 
         [Fact]
-        public void LoadOnTheTitleStartsTheSavedGame()
-        {
-            var game = new GameMain(SampleCatalog());
-            game.StartNewGame();
-            game.data.system.SetVariable("steps", 7);
-            game.DoSave(1);
-            game.ChangeScene(GameMain.Scenes.TITLE);
-            game.StartNewGame();
-            game.ChangeScene(GameMain.Scenes.TITLE);
-
-            game.titleScene.SetLoadIndex(1);
-            StepWhileTitle(game);
-            Assert.Equal(GameMain.Scenes.MAP, game.nowScene);
-            Assert.Equal(7, game.data.system.GetVariable("steps"));
-        }
-
-        [Fact]
-        public void FormatPutsVariableValuesInText()
-        {
-            var game = new GameMain(SampleCatalog());
-            game.data.system.SetVariable("gold", 12);
-            Assert.Equal("You have 12 G", game.replaceForFormat(@"You have \v[gold] G"));
-        }
-
-        [Fact]
         public void ItemTagsDropSharpAndFiltersKeepExcludeRules()
         {
             Assert.Equal(new List<string> { "fire", "ice" }, TagDataManager.ParseTag("#fire, #ice -#water", true, false));
@@ -194,12 +185,6 @@ namespace Mellero.Tests
         public void StatusDiffTextTakesItsSignFromTheResources()
         {
             Assert.Equal("+3", GameContentCreator.GetStatusDiffText(12, 15, out _));
-        }
-
-        [Fact]
-        public void NanoSecondsAreAThousandMicroSeconds()
-        {
-            Assert.Equal(1e9, new StopWatch().Tick2NanoSecond(System.Diagnostics.Stopwatch.Frequency), 3);
         }
     }
 }

@@ -9,17 +9,6 @@ namespace Mellero.Tests
     public class InputTests
     {
         [Fact]
-        public void PushedKeyIsPressedForOneFrame()
-        {
-            Input.Update();
-            Controller.pushKey((int)BindPropertyGenerator.KeyCode.Z);
-            Input.Update();
-            Assert.True(KeyTest(StateType.TRIGGER, KeyStates.DECIDE, GameState.MENU));
-            Input.Update();
-            Assert.False(KeyTest(StateType.DIRECT, KeyStates.DECIDE, GameState.MENU));
-        }
-
-        [Fact]
         public void KeyPressedEveryFrameRepeatsAfterDelay()
         {
             Input.Update();

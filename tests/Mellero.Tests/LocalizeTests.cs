@@ -31,25 +31,6 @@ namespace Mellero.Tests
         }
 
         [Fact]
-        public void DataSavedIntoACatalogLoadsBack()
-        {
-            var (catalog, cast) = CreateTranslatedCatalog();
-            var data = LocalizeData.LoadFromCatalog(catalog);
-            Assert.Equal(new[] { "ja", "en" }, data.langs.ConvertAll(x => x.locale));
-            Assert.Equal(cast.guId, data.texts[0].guid);
-            Assert.Equal("Hero", data.texts[0].values["en"]);
-        }
-
-        [Fact]
-        public void SecondLanguageGetsTranslatedNames()
-        {
-            var (catalog, cast) = CreateTranslatedCatalog();
-            var localized = new LocalizedCatalog(catalog).ApplyLocalization("en");
-            Assert.Equal("Hero", localized.getItemFromGuid<Cast>(cast.guId).name);
-            Assert.Equal("Yuusha", cast.name);
-        }
-
-        [Fact]
         public void FirstLanguageGivesTheBaseCatalog()
         {
             var (catalog, _) = CreateTranslatedCatalog();

@@ -5,7 +5,6 @@ using Mellero.Engine;
 using Xunit;
 using static Mellero.Tests.GameMainTests;
 using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
-using Vector3 = Microsoft.Xna.Framework.Vector3;
 
 namespace Mellero.Tests
 {
@@ -73,15 +72,16 @@ namespace Mellero.Tests
         }
 
         [Fact]
-        public void EnhanceUsesTheEtherBoughtAtTheShopOnAMember()
+        public void EnhanceUsesTheEtherOnAMember()
         {
-            var game = atTheShop(100);
+            var game = SampleGame();
+            game.data.party.AddItem(item(game, "Ether").guId, 1);
             var alan = member(game, "Alan");
             alan.magicpoint = 4;
             alan.consistency();
 
-            // Buy the Ether, leave the shop; Items, Enhance, the Ether, then Alan.
-            Press(game, Z, Down, Z, Z, X, X, X, Z, Down, Down, Z, Down, Down, Z, Z);
+            // Items, Enhance, the Ether, then Alan.
+            Press(game, X, Z, Down, Down, Z, Down, Down, Z, Z);
 
             Assert.Equal(20, alan.magicpoint);
             Assert.Equal(0, game.data.party.GetItemNum(item(game, "Ether").guId));
@@ -178,8 +178,10 @@ namespace Mellero.Tests
             Assert.Equal(new[] { "Bram" }, party.Reserves.Select(x => x.rom.name));
 
             // Members, Mira, then over to the reserve and Bram.
+            Assert.DoesNotContain(member(game, "Bram").rom.guId, party.FoundCasts);
             Press(game, X, Down, Down, Down, Z, Down, Z, KeyCode.LeftShift, Z);
             Assert.Equal(new[] { "Alan", "Bram" }, party.Members.Select(x => x.rom.name));
+            Assert.Contains(member(game, "Bram").rom.guId, party.FoundCasts);
             Assert.Equal(new[] { "Mira" }, party.Reserves.Select(x => x.rom.name));
             Assert.Equal("Bram", game.mapScene.mapEngine.followers.Single(x => x.entry.partyIndex == 1).mapChr.Name);
 
@@ -238,15 +240,21 @@ namespace Mellero.Tests
         // The sample game with the hero in the House below the shopkeeper, spoken to: the shop opens.
         static GameMain atTheShop(int money)
         {
-            var game = SampleGame(c =>
-            {
-                var gs = c.getGameSettings();
-                gs.startMap = c.getItemFromName("House", typeof(Map)).guId;
-                gs.startPos = new Vector3(0.5f, 0, 1.5f);
-                gs.money = money;
-            });
-            Press(game, KeyCode.UpArrow, Z, Z);
+            var game = InTheHouse(0.5f, c => c.getGameSettings().money = money);
+            Press(game, Z, Z);
             return game;
+        }
+
+        [Fact]
+        public void BuyingAPotionPaysItsPriceAndPutsItInTheBag()
+        {
+            var game = atTheShop(100);
+            // Buy, the Potion, one.
+            Press(game, Z, Z, Z);
+
+            Assert.Contains("Thank you!", screen(game));
+            Assert.Equal(80, game.data.party.GetMoney());
+            Assert.Equal(3, game.data.party.GetItemNum(item(game, "Potion").guId));
         }
 
         [Fact]

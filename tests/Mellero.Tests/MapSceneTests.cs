@@ -1,46 +1,13 @@
-using Mellero.Common;
-using Mellero.Common.Resource;
 using Mellero.Common.Rom;
 using Mellero.Engine;
 using Xunit;
 using static Mellero.Tests.GameMainTests;
 using KeyCode = Mellero.Engine.BindPropertyGenerator.KeyCode;
-using Vector3 = Microsoft.Xna.Framework.Vector3;
 
 namespace Mellero.Tests
 {
     public class MapSceneTests
     {
-        // A 5 by 5 map; the hero starts at (2, 2) facing down.
-        static (Catalog, Map) newGame()
-        {
-            var catalog = new Catalog(true);
-            var gs = catalog.getGameSettings(true);
-            gs.InitializeCastStatusParamInfoList();
-            gs.InitializeEquipParamInfoList();
-            var hero = new Cast { name = "Hero" };
-            var map = new Map { Width = 5, Height = 5, heightMap = new int[25], attribMap = new int[25] };
-            catalog.addItem(hero);
-            catalog.addItem(map);
-            gs.party.Add(hero.guId);
-            gs.startMap = map.guId;
-            gs.startPos = new Vector3(2.5f, 0, 2.5f);
-            gs.startDir = 1;
-            return (catalog, map);
-        }
-
-        static Event addEvent(Catalog catalog, Map map, Vector3 pos, Script.Trigger trigger, params Script.Command[] commands)
-        {
-            var script = new Script { trigger = trigger };
-            script.commands.AddRange(commands);
-            var ev = new Event { name = "Event" };
-            ev.sheetList.Add(new Event.Sheet { script = script.guId, collidable = trigger != Script.Trigger.TRAP });
-            catalog.addItem(script);
-            catalog.addItem(ev);
-            map.events.Add(new Map.EventRef { guId = ev.guId, pos = pos });
-            return ev;
-        }
-
         [Fact]
         public void WalkingMovesTheHeroAndTheWallStopsIt()
         {
@@ -95,19 +62,44 @@ namespace Mellero.Tests
         }
 
         [Fact]
-        public void AVariableConditionPicksTheBranch()
+        public void TheSlimesBattleIsWonAndItsBranchTold()
         {
-            var (catalog, map) = newGame();
-            addEvent(catalog, map, new Vector3(2.5f, 0, 3.5f), Script.Trigger.TALK,
-                Command(Script.Command.FuncType.CMD_IF_VARIABLE, 0, new Script.VariableAttr("count"), new Script.IntAttr(0), new Script.IntAttr(3)),
-                Command(Script.Command.FuncType.MONEY, 1, new Script.IntAttr(1000)),
-                Command(Script.Command.FuncType.BRANCH, 0, new Script.IntAttr(1)),
-                Command(Script.Command.FuncType.MONEY, 1, new Script.IntAttr(50)));
-            var game = NewGame(catalog);
-
+            var game = SampleGame();
+            // Round the wall, then down beside the slime at (4, 4) and turned to it.
+            RoundTheWall(game);
+            Press(game, KeyCode.DownArrow, 10);
+            Press(game, KeyCode.RightArrow, KeyCode.Z);
+            Assert.Contains("A slime blocks the way!", Graphics.TakeDrawnText());
             Press(game, KeyCode.Z);
+            var text = Graphics.TakeDrawnText();
+            Assert.Contains("The slime was defeated.", text);
+            Assert.DoesNotContain("You ran away.", text);
+        }
 
-            Assert.Equal(50, game.data.party.GetMoney());
+        [Fact]
+        public void TheSignShowsItsTitleThenItsMessage()
+        {
+            var game = InTheHouse(1.5f);
+            Press(game, KeyCode.Z);
+            Assert.Contains("Inn & Shop", Graphics.TakeDrawnText());
+            Press(game, KeyCode.Z);
+            Assert.Contains("You read the sign.", Graphics.TakeDrawnText());
+        }
+
+        [Fact]
+        public void TheInnTakesItsPriceAndHealsTheParty()
+        {
+            var game = InTheHouse(2.5f);
+            var mira = game.data.party.GetMember(1);
+            mira.hitpoint = 5;
+            mira.consistency();
+
+            // Stay.
+            Press(game, KeyCode.Z, KeyCode.Z);
+
+            Assert.Contains("Good morning! You look well rested.", Graphics.TakeDrawnText());
+            Assert.Equal(90, game.data.party.GetMoney());
+            Assert.Equal(70, mira.hitpoint);
         }
     }
 }

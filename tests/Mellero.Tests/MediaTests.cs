@@ -88,7 +88,7 @@ namespace Mellero.Tests
         {
             var gardener = scene.mapCharList.First(x => x.Name == "Gardener");
             var sheet = ((MapBillboard)gardener.drawable).getBillboardChar();
-            Assert.Equal(game.catalog.getItemFromGuid(sheet.motions["wait"].texture).name, "Blank");
+            Assert.Equal("Blank", game.catalog.getItemFromGuid(sheet.motions["wait"].texture).name);
             Assert.Equal("wait", sheet.playing);
             assertAt(sheet.getPhysicsObject().getNodeWorldMatrix(null), 2.5f, 0, 1.5f);
             // The water's splash is ready to be stepped on, in both variants.

@@ -33,7 +33,7 @@ namespace Mellero.Tests
             return textAfter(game, new[] { menuKey }.Concat(Enumerable.Repeat(KeyCode.DownArrow, index)).Concat(new[] { KeyCode.Z }).ToArray());
         }
 
-        const int MEMBERS = 3, STATUS = 4, MONSTERS = 5, ITEM_BOOK = 6, SKILL_BOOK = 7, CONFIG = 8, CONTROLS = 9;
+        const int STATUS = 4, MONSTERS = 5, ITEM_BOOK = 6, SKILL_BOOK = 7, CONFIG = 8, CONTROLS = 9;
 
         [Fact]
         public void StatusShowsTheMembersValuesAsTheyAreNow()
@@ -91,20 +91,6 @@ namespace Mellero.Tests
             Assert.Contains("Heal", text);
             Assert.Contains("Fire", text);
             Assert.Contains("Thunder", text);
-        }
-
-        [Fact]
-        public void AHeroWhoJoinsFromTheReserveIsFound()
-        {
-            var game = SampleGame();
-            Assert.DoesNotContain("Bram", openMenu(game, MONSTERS));
-            Press(game, KeyCode.X, KeyCode.X);
-            // Members, Mira, then over to the reserve and Bram.
-            openMenu(game, MEMBERS);
-            Press(game, KeyCode.DownArrow, KeyCode.Z, KeyCode.LeftShift, KeyCode.Z, KeyCode.X, KeyCode.X);
-            Assert.Equal("Bram", game.data.party.GetMember(1).rom.name);
-
-            Assert.Contains("Bram", openMenu(game, MONSTERS));
         }
 
         [Fact]

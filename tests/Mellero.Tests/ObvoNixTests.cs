@@ -125,7 +125,8 @@ namespace Mellero.Tests
         [Fact]
         public void CompareBinaryTellsADifferenceAtTheFirstByte()
         {
-            Assert.NotEqual(0, SBEditorForm.CompareBinary(new MemoryStream(new byte[] { 1, 2 }), new MemoryStream(new byte[] { 0, 2 })));
+            Assert.Equal(1, SBEditorForm.CompareBinary(new MemoryStream(new byte[] { 1, 2 }), new MemoryStream(new byte[] { 0, 2 })));
+            Assert.Equal(0, SBEditorForm.CompareBinary(new MemoryStream(new byte[] { 1, 2 }), new MemoryStream(new byte[] { 1, 2 })));
         }
     }
 }

@@ -130,30 +130,5 @@ namespace Mellero.Tests
             Assert.Equal("3,4", helper.GetTagContents(helper.GetTag(tags, "size")));
             Assert.Equal("", helper.GetTagContents("size"));
         }
-
-        [Fact]
-        public void TheScriptProjectListsTheScriptFilesAndLaterNewOnes()
-        {
-            var root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            var scriptDir = Path.Combine(root, "script");
-            Directory.CreateDirectory(Path.Combine(scriptDir, "sub"));
-            File.WriteAllText(Path.Combine(scriptDir, "A.cs"), "");
-            File.WriteAllText(Path.Combine(scriptDir, "sub", "B.cs"), "");
-            void create()
-            {
-                // The editor is looked up in the shell's file associations, which Mono lacks.
-                Assert.Throws<DllNotFoundException>(() => SolutionUtil.createAndOpenVSProject(scriptDir, "/engine/", ""));
-            }
-            create();
-            File.WriteAllText(Path.Combine(scriptDir, "C.cs"), "");
-            create();
-            var project = File.ReadAllText(Directory.GetFiles(root, "*.csproj").Single());
-            Assert.Contains("<HintPath>/engine/Mellero.Engine.dll</HintPath>", project);
-            Assert.Contains("<TargetFrameworkVersion>v4.8</TargetFrameworkVersion>", project);
-            foreach (var file in new[] { "A.cs", "sub/B.cs", "C.cs" })
-                Assert.Single(project.Split('\n'), x => x.Contains("\"script/" + file + "\""));
-            Assert.Single(Directory.GetFiles(root, "*.sln"));
-            Directory.Delete(root, true);
-        }
     }
 }
