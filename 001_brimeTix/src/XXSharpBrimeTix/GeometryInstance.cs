@@ -36,9 +36,10 @@ namespace SharpBrimeTix
         }
         protected virtual unsafe void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && obj != null)
             {
                 Module1.brimeTix_GeometryInstance_dtor_v(obj);
+                obj = (brimeTix.GeometryInstance*)null;
             }
         }
         public void Dispose()
