@@ -267,6 +267,7 @@ namespace SharpBrimeTix
         /// </summary>
         public unsafe CULLTYPE getCullType()
         {
+            if (obj == null) return default(CULLTYPE);
             CULLTYPE r=*Module1.brimeTix_Material_getCullType_e_p_brimeTix_Material(obj);
             GC.KeepAlive(this);
             return r;
@@ -384,6 +385,7 @@ namespace SharpBrimeTix
         /// </summary>
         public unsafe bool isEnableSetCastShadow()
         {
+            if (obj == null) return false;
             bool r=Module1.brimeTix_Material_isEnableSetCastShadow_b_p_brimeTix_Material(obj);
             GC.KeepAlive(this);
             return r;
@@ -396,7 +398,9 @@ namespace SharpBrimeTix
         {
             if (disposing)
             {
-                Module1.brimeTix_Material_dtor_v(obj);
+                brimeTix.Material* a = obj;
+                obj = null;
+                if (a != null) Module1.brimeTix_Material_dtor_v(a);
             }
         }
         public void Dispose()
