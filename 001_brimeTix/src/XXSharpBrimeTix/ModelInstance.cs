@@ -31,9 +31,10 @@ namespace SharpBrimeTix
         /// </summary>
         protected virtual unsafe void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && NativeInstance != null)
             {
                 Module1.brimeTix_ModelInstance_dtor_v(NativeInstance);
+                NativeInstance = null;
             }
         }
         public void Dispose()
