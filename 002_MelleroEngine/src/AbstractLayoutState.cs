@@ -224,6 +224,7 @@ namespace Mellero.Engine
                     if (isTemporaryUnlockCommonEventProcess)
                     {
                         eventController.ExclusionAllEvents();
+                        isTemporaryUnlockCommonEventProcess = false;
                     }
 
                     if (this.LayoutDrawer.IsLocked())
