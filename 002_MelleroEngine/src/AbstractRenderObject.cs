@@ -1089,12 +1089,12 @@ namespace Mellero.Engine
         }
 
         /// <summary>
-        /// Each child takes itself out of Children during this loop, which changes the list while
-        /// foreach is enumerating it. The Clear after the loop empties whatever is left.
+        /// Each child takes itself out of Children during this loop, so the loop runs over a copy
+        /// of the list. The Clear after the loop empties whatever is left.
         /// </summary>
         public void ClearChildren()
         {
-            foreach (AbstractRenderObject child in Children)
+            foreach (AbstractRenderObject child in Children.ToList())
             {
                 child.RemoveFromParent();
             }
@@ -1571,22 +1571,21 @@ namespace Mellero.Engine
         }
 
         /// <summary>
-        /// The union is built with offsets included at every level; the offset of this object's
-        /// chain is taken off at the end only when useOffset is false.
+        /// With useOffset false, every rectangle in the tree has its own chain of offsets taken
+        /// off before the union, so each offset is removed exactly once.
         /// </summary>
         public virtual System.Drawing.RectangleF GetRendererRectangleWithChildrenF(bool useOffset = true)
         {
             var myRect = GetRendererRectangleF();
+            if (!useOffset)
+            {
+                myRect = RemoveParentOffsetF(myRect);
+            }
 
             foreach (AbstractRenderObject child in Children)
             {
                 var childRect = child.GetRendererRectangleWithChildrenF(useOffset);
                 myRect = System.Drawing.RectangleF.Union(myRect, childRect);
-            }
-
-            if (!useOffset)
-            {
-                myRect = RemoveParentOffsetF(myRect);
             }
 
             return myRect;
