@@ -275,6 +275,7 @@ namespace Mellero.Engine
                     return true;
                 }
 
+                var valueBeforeChange = target.consumptionStatusValue.GetStatus(kv.Key);
                 target.consumptionStatusValue.AddStatus(kv.Key, val);
                 if (isDamage)
                 {
@@ -283,8 +284,8 @@ namespace Mellero.Engine
                         if (drainPercentDic.ContainsKey(kv.Key))
                         {
                             // For a drained stat the recorded amount is capped at the target's
-                            // value after the hit, so the amount passed on as drain is limited.
-                            val = -Math.Min(-val, target.consumptionStatusValue.GetStatus(kv.Key));
+                            // value before the hit, so the amount passed on as drain is limited.
+                            val = -Math.Min(-val, valueBeforeChange);
                         }
                     }
                     if (!totalHealValueDic.ContainsKey(kv.Key))
@@ -1048,9 +1049,9 @@ namespace Mellero.Engine
                             try
                             {
                                 // Float division by zero does not throw DivideByZeroException; it
-                                // yields infinity or NaN, so this handler does not run for a zero
-                                // divisor.
-                                stack.Push(stack.Pop() / val);
+                                // would yield infinity or NaN, so a zero divisor gives 0 here.
+                                var dividend = stack.Pop();
+                                stack.Push(val == 0 ? 0 : dividend / val);
                             }
                             catch (DivideByZeroException e)
                             {
@@ -1064,9 +1065,10 @@ namespace Mellero.Engine
                             var val = stack.Pop();
                             try
                             {
-                                // As with division, a float remainder by zero gives NaN rather
-                                // than throwing, so the handler does not run here either.
-                                stack.Push(stack.Pop() % val);
+                                // As with division, a float remainder by zero would give NaN, so
+                                // a zero divisor gives 0 here too.
+                                var dividend = stack.Pop();
+                                stack.Push(val == 0 ? 0 : dividend % val);
                             }
                             catch (DivideByZeroException e)
                             {
