@@ -40,7 +40,7 @@ namespace Mellero.Engine
 
 		public void finalize()
 		{
-			layoutManager.Release();
+			layoutManager?.Release();
 		}
 
 		public void Update()
