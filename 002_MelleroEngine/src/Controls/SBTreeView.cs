@@ -375,7 +375,7 @@ namespace Mellero.Engine.Controls
 						if (pattern == "MasterToResult")
 						{
 							TreeNode result;
-							if (DictionarySourceToResult.TryGetValue(SelectedMasterDatum, out result))
+							if (DictionarySourceToResult != null && DictionarySourceToResult.TryGetValue(SelectedMasterDatum, out result))
 							{
 								SelectedNode = result;
 							}
@@ -387,7 +387,7 @@ namespace Mellero.Engine.Controls
 						else if (pattern == "ResultToResult")
 						{
 							TreeNode result;
-							if (DictionarySourceToResult.TryGetValue(SelectedMasterDatum, out result))
+							if (DictionarySourceToResult != null && DictionarySourceToResult.TryGetValue(SelectedMasterDatum, out result))
 							{
 								SelectedNode = result;
 							}
@@ -638,8 +638,25 @@ namespace Mellero.Engine.Controls
 					node.Remove();
 				}
 			}
+			else {
+				// A clone that already sits under a matching ancestor clone is shown through it.
+				var matched = result;
+				result = matched.Where(v => !HasAncestorIn(v, matched)).ToArray();
+			}
 			Nodes.AddRange(result);
 
+		}
+
+		private static bool HasAncestorIn(TreeNode inNode, TreeNode[] inNodes)
+		{
+			for (TreeNode p = inNode.Parent; p != null; p = p.Parent)
+			{
+				if (inNodes.Contains(p))
+				{
+					return true;
+				}
+			}
+			return false;
 		}
 
 		private static bool ItsTargetNode(TreeNode inNode, string inSearchText)
@@ -1081,17 +1098,17 @@ namespace Mellero.Engine.Controls
 				var tag = node.Tag as FolderTag;
 				if (tag != null || node.Nodes.Count > 0)
 				{
+					if (CheckNodeCheckBox(e))
+					{
+						return;
+					}
+
 					if (IsMouseDoubleClickLabelEdit)
 					{
 						// In double-click edit mode a single click on a folder toggles it only
 						// after a delay. A double click in that time sets isCancelToggleNode and
 						// stops the toggle.
 						ToggleNodeAsync(node);
-						return;
-					}
-
-					if (CheckNodeCheckBox(e))
-					{
 						return;
 					}
 
@@ -1102,7 +1119,8 @@ namespace Mellero.Engine.Controls
 						// and starts editing, so the counter text is never edited.
 						if (isAppendChildCounter && node == SelectedNode)
 						{
-							node.Text = node.Name;
+							if (!string.IsNullOrEmpty(node.Name))
+								node.Text = node.Name;
 							node.BeginEdit();
 							return;
 						}
@@ -1205,7 +1223,7 @@ namespace Mellero.Engine.Controls
 						LabelEdit = true;
 						if (node.Tag is FolderTag)
 						{
-							if (isAppendChildCounter)
+							if (isAppendChildCounter && !string.IsNullOrEmpty(node.Name))
 							{
 								node.Text = node.Name;
 							}
@@ -1458,7 +1476,8 @@ namespace Mellero.Engine.Controls
 			}
 
 			isFolderLabelEdit = true;
-			inNode.Text = inNode.Name;
+			if (!string.IsNullOrEmpty(inNode.Name))
+				inNode.Text = inNode.Name;
 			inNode.BeginEdit();
 		}
 
