@@ -587,7 +587,7 @@ namespace Mellero.Engine
 			var ev = new Event();
 			ev.guId = SGB_MAP_TRANSPARENCY_GUARD_EVENT_GUID;
 			ev.name = Properties.Resources.str_SgbMapTransparencyGuardEventName;
-			ev.addNewSheet(catalog, ev.name, Common.Rom.Script.Trigger.ENTER_AREA);
+			ev.addNewSheet(catalog, ev.name, Common.Rom.Script.Trigger.COMMON_AUTO);
 
 			var s = catalog.getItemFromGuid(ev.sheetList[0].script) as Common.Rom.Script;
 			var cmds = s.commands;
