@@ -1062,7 +1062,7 @@ namespace Mellero.Engine.GameContentGetter
                                 {
                                     idx = skillInfos.Count - 1;
                                 }
-                                return catalog.getItemFromGuid(skillInfos[idx].skill).Name;
+                                return catalog.getItemFromGuid(skillInfos[idx].skill)?.Name ?? catalog.getGameSettings().glossary.nothing;
                             }
                             else if (idx == 0)
                             {
@@ -1084,7 +1084,7 @@ namespace Mellero.Engine.GameContentGetter
                                 {
                                     if (skillInfos.Count > idx)
                                     {
-                                        return catalog.getItemFromGuid(skillInfos[idx].skill).Name;
+                                        return catalog.getItemFromGuid(skillInfos[idx].skill)?.Name ?? "";
                                     }
                                     return "";
                                 }
