@@ -351,9 +351,9 @@ namespace Mellero.Engine.GameContentGetter
                                 return "";
 
                             Mellero.Common.GameData.Hero cast = heroes[pcIndex];
-                            // gameContent is dereferenced without a null check here, unlike the
-                            // itemStack local above.
-                            if (gameContent.ItemStack == null)
+                            // gameContent may be null here, so it is checked like the itemStack
+                            // local above.
+                            if (gameContent?.ItemStack == null)
                                 return "";
 
                             if (gameContent.ItemStack.item == null)
@@ -393,7 +393,7 @@ namespace Mellero.Engine.GameContentGetter
                                 return "";
 
                             Mellero.Common.GameData.Hero cast = heroes[index];
-                            if (gameContent.ItemStack == null)
+                            if (gameContent?.ItemStack == null)
                                 return "";
 
                             if (gameContent.ItemStack.item == null)
@@ -433,7 +433,7 @@ namespace Mellero.Engine.GameContentGetter
                                 return "";
 
                             Mellero.Common.GameData.Hero cast = heroes[pcIndex];
-                            if (gameContent.ItemStack?.item == null)
+                            if (gameContent?.ItemStack?.item == null)
                                 return "";
 
                             int itemParamIndex = gameContent.ItemStack.item.GetEquipParamIndex();
@@ -470,7 +470,7 @@ namespace Mellero.Engine.GameContentGetter
                                 return "";
 
                             Mellero.Common.GameData.Hero cast = heroes[pcIndex];
-                            if (gameContent.ItemStack?.item == null)
+                            if (gameContent?.ItemStack?.item == null)
                                 return "";
 
                             int itemParamIndex = gameContent.ItemStack.item.GetEquipParamIndex();
