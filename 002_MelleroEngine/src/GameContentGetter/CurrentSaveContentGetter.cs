@@ -279,13 +279,13 @@ namespace Mellero.Engine.GameContentGetter
                     {
                         List<RomItem> castList = catalog.getFilteredItemList(typeof(Cast));
                         int previewIdx = this.index;
-                        // Only the upper bound is clamped. With an empty cast list previewIdx
-                        // becomes -1, and the Count <= previewIdx test is false, so castList[-1]
-                        // is read.
+                        // The index is clamped into 0..Count-1. With an empty cast list it
+                        // becomes 0, and the Count <= previewIdx test returns the placeholder.
                         if (previewIdx > (castList.Count - 1))
                         {
                             previewIdx = castList.Count - 1;
                         }
+                        previewIdx = Math.Max(0, previewIdx);
 
                         if (castList.Count <= previewIdx)
                         {
@@ -528,13 +528,13 @@ namespace Mellero.Engine.GameContentGetter
                     {
                         List<RomItem> castList = catalog.getFilteredItemList(typeof(Cast));
                         int previewIdx = this.index;
-                        // Only the upper bound is clamped here. With an empty cast list previewIdx
-                        // becomes -1, and the Count > previewIdx test then passes with 0 > -1, so
-                        // the list indexer is reached with -1.
+                        // The index is clamped into 0..Count-1. With an empty cast list it
+                        // becomes 0, and the Count > previewIdx test returns the placeholder.
                         if (previewIdx > (castList.Count - 1))
                         {
                             previewIdx = (castList.Count - 1);
                         }
+                        previewIdx = Math.Max(0, previewIdx);
 
                         if (castList.Count > previewIdx)
                         {
@@ -713,13 +713,13 @@ namespace Mellero.Engine.GameContentGetter
                     {
                         List<RomItem> castList = catalog.getFilteredItemList(typeof(Cast));
                         int previewIdx = index;
-                        // Only the upper bound is clamped. With an empty cast list, Count >
-                        // previewIdx holds for -1, and the indexer is reached with a negative
-                        // index.
+                        // The index is clamped into 0..Count-1. With an empty cast list it
+                        // becomes 0, and the Count > previewIdx test returns the placeholder.
                         if (previewIdx > (castList.Count - 1))
                         {
                             previewIdx = (castList.Count - 1);
                         }
+                        previewIdx = Math.Max(0, previewIdx);
 
                         if (castList.Count > previewIdx)
                         {
