@@ -259,7 +259,7 @@ namespace Mellero.Engine.GameContentGetter
                     var isPreview2 = false;
                     // Both flavour-text content types read their item position, flavour number and
                     // preview flavour through GetDescParams.
-                    GetDescParams(ContentType.ITEM_DIC_DESC_EX, out flavorTextIndex, out flavorIndex, out isPreview2);
+                    GetDescParams(ContentType.ITEM_DIC_DESC_EX_INDEX, out flavorTextIndex, out flavorIndex, out isPreview2);
 
                     if (isPreview)
                     {
