@@ -436,7 +436,7 @@ namespace Mellero.Engine.GameContentGetter
                             if (cache?.data != null)
                             {
                                 var member = cache.data.party.GetMember(0);
-                                return (isSideJob ? member.sideJobCast : member.jobCast)?.rom?.name ?? "";
+                                return member != null ? (isSideJob ? member.sideJobCast : member.jobCast)?.rom?.name ?? "" : "";
                             }
                         }
                     }
@@ -915,6 +915,10 @@ namespace Mellero.Engine.GameContentGetter
                             if (cache?.data != null)
                             {
                                 var hero = cache.data.party.GetMember(0);
+                                if (hero == null)
+                                {
+                                    break;
+                                }
                                 if (hero.conditionInfoDic.Count == 0)
                                 {
                                     return catalog.getGameSettings().glossary.normal;
@@ -1023,7 +1027,7 @@ namespace Mellero.Engine.GameContentGetter
                             if (cache?.data != null)
                             {
                                 var hero = cache.data.party.GetMember(0);
-                                if (hero.conditionInfoDic.Count > 0)
+                                if (hero != null && hero.conditionInfoDic.Count > 0)
                                 {
                                     // Conditions are scanned in catalog order, and the first one
                                     // the hero has supplies the icon. The catalog order, not the
