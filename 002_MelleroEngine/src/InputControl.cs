@@ -48,9 +48,9 @@ namespace Mellero.Engine
         ACTION10 = 67108864,
 
         /// <summary>
-        /// Shares the value 1048576 with ACTION4, so the two cannot be told apart in a bit mask.
+        /// Has its own bit, so it can be told apart from the action buttons in a bit mask.
         /// </summary>
-        TOUCH = 1048576,
+        TOUCH = 134217728,
     }
 
     /// <summary>
