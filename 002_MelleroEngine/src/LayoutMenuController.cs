@@ -305,6 +305,8 @@ namespace Mellero.Engine
             {
                 this.layouts.Remove(layout);
             }
+
+            this.UpdateToast();
             removedLayouts.Clear();
         }
 
