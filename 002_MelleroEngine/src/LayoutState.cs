@@ -99,7 +99,7 @@ namespace Mellero.Engine
             SelectProperty.SelectHero = null;
             // A null FilteredHeros makes the lifted comparison false, so the hero stays null
             // rather than throwing.
-            if(items.FilteredHeros?.Count > index)
+            if(index >= 0 && items.FilteredHeros?.Count > index)
             {
                 SelectProperty.SelectHero = items.FilteredHeros[index];
             }
