@@ -127,9 +127,8 @@ internal class LayoutStateEquipmentSelectItem : AbstractLayoutState
 
         var item = itemStack.item;
         int equipmentIndex = SelectProperty.SelectEquipmentCategoryIndex;
-        // Rejects a negative slot index; an index equal to the array length still gets past this
-        // test.
-        if (equipmentIndex < 0 || hero.equipments.Length < equipmentIndex)
+        // Rejects a negative slot index or one at or past the array length.
+        if (equipmentIndex < 0 || hero.equipments.Length <= equipmentIndex)
         {
             Audio.PlaySound(GameMain.se.cancel, 0, 1, 1, Audio.SoundType.Normal);
             return true;
