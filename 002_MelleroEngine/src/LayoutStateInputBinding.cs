@@ -75,7 +75,7 @@ namespace Mellero.Engine
 			}
 			internal void update(float deltaTime)
 			{
-				if( device == Device.Pad )
+				if( device == Device.Key || device == Device.Pad )
 				{
 					controller?.update(deltaTime);
 				}
@@ -428,7 +428,7 @@ namespace Mellero.Engine
 		{
 			// Only the first menu container is searched. If no CANCEL_BINDINGS item is found,
 			// cancelContainer stays null and Cancel leaves without asking for confirmation.
-			if( LayoutDrawer.MenuContainersCount >= 0 )
+			if( LayoutDrawer.MenuContainersCount > 0 )
 			{
 				foreach( AbstractRenderObject renderer in LayoutDrawer.menuContainers[0].Children )
 				{
@@ -777,9 +777,10 @@ namespace Mellero.Engine
 					break;
 				case State.AwaitingDecision:
 					// DecisionCancel stays -1 until the dialog answers, and 1 means yes. The state
-					// still returns to Select on every frame, even before an answer arrives.
+					// returns to Select once an answer arrives.
 					if( layoutManager.SelectProp.DecisionCancel != -1 )
 					{
+						state = State.Select;
 						bool affirmative = (layoutManager.SelectProp.DecisionCancel == 1);
 						switch( askingAction )
 						{
@@ -813,8 +814,6 @@ namespace Mellero.Engine
 								break;
 						}
 					}
-
-					state = State.Select;
 					break;
 			}
 

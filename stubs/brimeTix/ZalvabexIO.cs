@@ -1,8 +1,9 @@
 // Input device stand-in: the native half of SharpZalvabexIO. No pad and no real keyboard: key codes
 // pushed through Controller.pushKey (the engine's BindPropertyGenerator.KeyCode values) are the
 // keyboard, one keyboard for every controller. Each is pressed for exactly one frame: the keyboard
-// moves on to the next pushed key when a controller reading keys updates (the engine's Input does,
-// once a frame); a controller that never updates reads the keys as they stand.
+// moves on to the next pushed key when a controller reading keys updates after it has read the key
+// standing (each controller updates once a frame); a controller that never updates reads the keys as
+// they stand.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -63,6 +64,8 @@ namespace SharpZalvabexIO
         const int KEY_BASE = 0x0067;
         static readonly ConcurrentQueue<int> sPushedKeys = new ConcurrentQueue<int>();
         static int sPressed = -1;
+        static int sPresses;
+        int readPresses = -1;
 
         readonly Dictionary<string, INPUTID> inputs = new Dictionary<string, INPUTID>();
 
@@ -79,8 +82,14 @@ namespace SharpZalvabexIO
 
         public void update(float deltaTime)
         {
-            if (inputs.Values.Any(x => (int)x >= KEY_BASE))
+            if (!inputs.Values.Any(x => (int)x >= KEY_BASE))
+                return;
+            if (readPresses == sPresses)
+            {
                 sPressed = sPushedKeys.TryDequeue(out var id) ? id : -1;
+                sPresses++;
+            }
+            readPresses = sPresses;
         }
 
         public float getValue(string name)
