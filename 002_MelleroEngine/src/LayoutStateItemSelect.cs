@@ -77,9 +77,9 @@ namespace Mellero.Engine
                 var nitem = SelectProperty.SelectItem.item;
                 if (nitem != null)
                 {
-                    // The field-use check accepts either usable form; the render check below gives
-                    // the skill form priority when both exist.
-                    if (!(nitem.IsExpandable && nitem.expendable.availableInField
+                    // The field-use check matches the render check below, which gives the skill
+                    // form priority when both exist.
+                    if (!(nitem.IsExpandable && nitem.expendable.availableInField && !nitem.IsExpandableWithSkill
                         || nitem.IsExpandableWithSkill && nitem.expendableWithSkill.availableInField))
                     {
                         Audio.PlaySound(GameMain.se.cancel);

@@ -69,6 +69,10 @@ namespace Mellero.Tests
             // Nor can an item without enhancement be chosen to enhance.
             Press(game, X, Down, Down, Z, Z);
             Assert.Equal("LayoutStateItemEnhanceSelect", openScreen(game));
+            // Nor is one whose skill form, which goes first, is for battle only: no target list.
+            item(game, "Potion").expendableWithSkill = new NItem.ExpendableWithSkill { availableInField = false };
+            Press(game, X, KeyCode.UpArrow, KeyCode.UpArrow, Z, Z);
+            Assert.Equal("LayoutStateItemSelect", openScreen(game));
         }
 
         [Fact]
