@@ -118,10 +118,14 @@ namespace Mellero.Engine
 				{
 					// menuContent is taken from the last text renderer that has one. Select and
 					// the variable lookups use that value.
-					this.menuContent = this.LayoutDrawer.GetMostMajorContent(i);
+					var content = this.LayoutDrawer.GetMostMajorContent(i);
+					if (content != SpecialTextRenderer.SpecialTexts.None)
+					{
+						this.menuContent = content;
+					}
 					if (this.LayoutDrawer.setContainerNumber)
 					{
-						this.LayoutDrawer.ConfigureContentProperty(this.GetMaximumContentOfType(this.menuContent), i);
+						this.LayoutDrawer.ConfigureContentProperty(this.GetMaximumContentOfType(content), i);
 					}
 				}
 			}
