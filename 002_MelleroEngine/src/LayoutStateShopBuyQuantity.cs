@@ -35,6 +35,7 @@ namespace Mellero.Engine
             this.quantity = (SelectProperty.SelectShopItemProperty == null || SelectProperty.SelectShopItem == null) ? 0 : 1;
 
             CalcMaximumQuantity();
+            this.quantity = Math.Max(0, Math.Min(this.quantity, this.maximumQuantity));
 
             UpdateGameContent();
             ConfigureContentProperty();
@@ -106,7 +107,7 @@ namespace Mellero.Engine
 
             // A maximum of 1 means there is nothing to cycle; at a maximum of 0 the wrap logic
             // would set the quantity to 0.
-            if (quantity && this.maximumQuantity != 1)
+            if (quantity && this.maximumQuantity > 1)
             {
                 if (Input.KeyTest(Input.StateType.REPEAT, Input.KeyStates.RIGHT, Input.GameState.MENU))
                 {
@@ -176,7 +177,7 @@ namespace Mellero.Engine
 
         private void ItemBuyImpl()
         {
-            if (SelectProperty.SelectShopItem == null)
+            if (SelectProperty.SelectShopItem == null || this.quantity <= 0)
             {
                 return;
             }
