@@ -94,8 +94,8 @@ namespace Mellero.Engine
             int index = this.LayoutDrawer.GetSelectIndex();
             this.SelectProperty.SelectHero = null;
             // Reads the cursor before CreateItems rebuilds the list, so the hero comes from the
-            // previous build. A negative index lets this read throw.
-            if(this.items.FilteredHeros?.Count > index)
+            // previous build. A negative index leaves the hero null.
+            if(0 <= index && this.items.FilteredHeros?.Count > index)
             {
                 this.SelectProperty.SelectHero = this.items.FilteredHeros[index];
             }
