@@ -221,8 +221,8 @@ namespace Mellero.Engine
                 if (tmax.x - tmin.x < 1.0f)
                 {
                     float tDx = (1.0f - (tmax.x - tmin.x)) * 0.5f;
-                    tmax.x -= tDx;
-                    tmin.x += tDx;
+                    tmax.x += tDx;
+                    tmin.x -= tDx;
                 }
 
 
@@ -230,8 +230,8 @@ namespace Mellero.Engine
                 if (tmax.y - tmin.y < 1.0f)
                 {
                     float tDy = (1.0f - (tmax.y - tmin.y)) * 0.5f;
-                    tmax.y -= tDy;
-                    tmin.y += tDy;
+                    tmax.y += tDy;
+                    tmin.y -= tDy;
                 }
             }
 
