@@ -244,6 +244,10 @@ namespace Mellero.Engine
                             r = i.createRigidBody(self.physics, Matrix4.identity(),
                                 new Vector3(scl.X, scl.Y, scl.Z),
                                 i.mass, false, colType, colMask);
+                            if (r == null)
+                            {
+                                break;
+                            }
                             // The body is first placed in the world at the character position,
                             // raised by scale Y. After that, mx becomes the local offset passed to
                             // addRigidBody.
@@ -378,6 +382,10 @@ namespace Mellero.Engine
                             Collider c = i.createCollider(self.physics, Matrix4.identity(),
                                 new Vector3(scl.X, scl.Y, scl.Z),
                                 colType, colMask);
+                            if (c == null)
+                            {
+                                continue;
+                            }
                             var shape = i.shape;
                             var offset = i.getOffsetMatrix(new Vector3(scl.X, scl.Y, scl.Z));
                             // Without fullCreate only the single fixedPhysicsOffset is written,
