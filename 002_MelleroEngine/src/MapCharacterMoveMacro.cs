@@ -173,9 +173,9 @@ namespace Mellero.Engine
                 // about 60 updates.
                 totalElapasedTime += 0.0166666f;
                 // Clamping keeps timeRatio at or below 1, so the easing never overshoots. A
-                // completeTime of zero would make the ratio NaN.
+                // completeTime of zero or less gives a ratio of 1.
                 if (totalElapasedTime > completeTime) totalElapasedTime = completeTime;
-                float timeRatio = totalElapasedTime / completeTime;
+                float timeRatio = completeTime > 0 ? totalElapasedTime / completeTime : 1;
                 IEasing easing;
                 switch (usingEasingFunction)
                 {
@@ -223,7 +223,7 @@ namespace Mellero.Engine
                             }
                             else
                             {
-                                this.targetHeight = hit.position.y + chr.collisionStatus.minY;
+                                this.targetHeight = hit.position.y - chr.collisionStatus.minY;
                             }
                             finalize();
                         }
@@ -533,7 +533,11 @@ namespace Mellero.Engine
                     // steps are grouped into at least WALK_MIN_STEP. Speed factors above 1 are
                     // capped at 1.
                     accuMoveStep += me.mMoveStep * System.Math.Min(1, GameMain.sGameSpeed);
-                    if (accuMoveStep < WALK_MIN_STEP) return;
+                    if (accuMoveStep < WALK_MIN_STEP)
+                    {
+                        me.dirMethod = oldMethod;
+                        return;
+                    }
                     float moveStep = (float)accuMoveStep;
                     accuMoveStep = 0;
 
@@ -931,10 +935,11 @@ namespace Mellero.Engine
                             var res = convexTestImpl(hit);
 
                             // Extra sweeps at other heights. The nearest hit across all of them
-                            // wins. They assign the shared "to" that the closure reads.
+                            // wins. They assign the shared "frm" and "to" that the closure reads.
                             void checkAt(Vector3 from)
                             {
                                 from.y += chr.collisionStatus.minY + moveMargin;
+                                frm = from;
                                 to = from + rotatedVec + checkOffset;
                                 var testHit = new RayCastHit();
                                 var testRes = convexTestImpl(testHit);
