@@ -95,9 +95,10 @@ namespace Mellero.Engine
         public void ChangeMovableStatus(int height, MapCollisionBit.MovableStatus movableStatus)
         {
             var indexAndOrder = CalculateIndexAndOrderFromHeight(height);
-            // Setters grow the list until the target word exists. A negative height gives a
-            // negative index that adding never fixes, so the loop would not end.
-            while(indexAndOrder.Item1 < 0 || indexAndOrder.Item1 >= MapCollisions.Count)
+            // Setters grow the list until the target word exists. A negative height has no word:
+            // the write is ignored, as the getters read it as the default.
+            if (indexAndOrder.Item1 < 0) return;
+            while(indexAndOrder.Item1 >= MapCollisions.Count)
             {
                 MapCollisions.Add(new MapCollisionBit());
             }
@@ -117,7 +118,8 @@ namespace Mellero.Engine
         public void ChangeStairStatus(int height, MapCollisionBit.StairStatus stairSatus)
         {
             var indexAndOrder = CalculateIndexAndOrderFromHeight(height);
-            while (indexAndOrder.Item1 < 0 || indexAndOrder.Item1 >= MapCollisions.Count)
+            if (indexAndOrder.Item1 < 0) return;
+            while (indexAndOrder.Item1 >= MapCollisions.Count)
             {
                 MapCollisions.Add(new MapCollisionBit());
             }
@@ -137,7 +139,8 @@ namespace Mellero.Engine
         public void ChangeWalkableTerrain(int height, MapCollisionBit.WalkableTerrain wakableTerrain)
         {
             var indexAndOrder = CalculateIndexAndOrderFromHeight(height);
-            while (indexAndOrder.Item1 < 0 || indexAndOrder.Item1 >= MapCollisions.Count)
+            if (indexAndOrder.Item1 < 0) return;
+            while (indexAndOrder.Item1 >= MapCollisions.Count)
             {
                 MapCollisions.Add(new MapCollisionBit());
             }
@@ -152,6 +155,11 @@ namespace Mellero.Engine
         {
             var index = height / MapCollisionBit.CollisionAmount;
             var order = height % MapCollisionBit.CollisionAmount;
+            if (order < 0)
+            {
+                order += MapCollisionBit.CollisionAmount;
+                index--;
+            }
             return  new Tuple<int, int>(index , order);
         }
 
