@@ -159,10 +159,10 @@ namespace Mellero.Engine
 
                 Map map = gameMain.mapScene.map;
                 MapCharacter player = gameMain.mapScene.hero;
-                if (null != map && currentMap != map)
+                if (null != map && null != player && currentMap != map)
                 {
                     currentMap = map;
-                    // Unlike in the constructor, player is not checked for null before this call.
+                    // As in the constructor, player is checked for null before this call.
                     UpdateWorldMapData(map, player.pos);
                 }
 
