@@ -36,7 +36,9 @@ namespace Mellero.Engine
         public PhysicsObject getPhysicsObject()
         {
             if (this.motionDic.Count == 0) return null;
-            return this.motionDic.FirstOrDefault().Value.getPhysicsObject();
+            var firstMotion = this.motionDic.FirstOrDefault().Value;
+            firstMotion.initialize();
+            return firstMotion.getPhysicsObject();
         }
 
         internal int loopCount;
@@ -334,11 +336,11 @@ namespace Mellero.Engine
                     // forward, up to half the ring. Slots are filled in ascending order, so a gap
                     // usually copies the slot just before it, even if that slot was itself filled
                     // earlier in this pass.
-                    for (int i = 0; i < this.angleMotions.Length; i++)
+                    for (int i = 0; i < this.divideCnt; i++)
                     {
                         if (this.angleMotions[i] == null)
                         {
-                            int length = this.angleMotions.Length;
+                            int length = this.divideCnt;
                             for (int j=0; j<= length/2; j++)
                             {
                                 this.angleMotions[i] = this.angleMotions[(i - j + length) % length];
@@ -390,9 +392,9 @@ namespace Mellero.Engine
         {
             if (currentMotion != null)
             {
-                // Draws once with identity and scale 1 to refresh the stored bounds before they
+                // Draws once with zero elapsed to refresh the stored bounds before they
                 // are read.
-                currentMotion.draw(null, Matrix4.identity(), 1, 1);
+                currentMotion.draw(null, mL2w, scale, 0);
                 currentMotion.getBound(ref refMin, ref refMax);
             }
         }
