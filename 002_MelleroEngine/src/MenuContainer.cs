@@ -1524,8 +1524,8 @@ public class MenuContainer : SpriteRenderObject
 
 		foreach (AbstractRenderObject child in Children)
 		{
-			float ret = child.GetSliderMaximumValueWithChildern( index );
-			if ( ret >= 1.0f )
+			float ret = child.GetSliderValueWithChildern( index );
+			if ( ret >= 0.0f )
 			{
 				return ret;
 			}
@@ -1843,12 +1843,20 @@ public class MenuContainer : SpriteRenderObject
 
 		if (HeadSubContainer == menuSubContainer)
 		{
-			HeadSubContainer = HeadSubContainer.Next as MenuSubContainer;
+			headSubContainer = menuSubContainer.Next as MenuSubContainer;
+			if (headSubContainer != null)
+			{
+				headSubContainer.Previous = null;
+			}
 		}
 
 		if (TailSubContainer == menuSubContainer)
 		{
-			TailSubContainer = TailSubContainer.Previous as MenuSubContainer;
+			tailSubContainer = menuSubContainer.Previous as MenuSubContainer;
+			if (tailSubContainer != null)
+			{
+				tailSubContainer.Next = null;
+			}
 		}
 
 		for ( int i = 0; i < menuSubContainers.Count; i++ )
@@ -2698,7 +2706,7 @@ public class MenuContainer : SpriteRenderObject
 			return;
 		}
 
-		int previousCount = menuSubContainers.Count - 1 - MenuItem.sizeOfSubItemRowOrColumn;
+		int previousCount = menuSubContainer.MenuIndex - MenuItem.sizeOfSubItemRowOrColumn;
 		MenuSubContainer previouSubMenuContainer = menuSubContainers[previousCount];
 		if (MenuItem.subItemsLayoutType == MenuItem.SubItemsLayoutType.Vertical)
 		{
@@ -2754,7 +2762,7 @@ public class MenuContainer : SpriteRenderObject
 			return;
 		}
 
-		int previousCount = menuSubContainers.Count - 2;
+		int previousCount = menuSubContainer.MenuIndex - 1;
 		MenuSubContainer previouSubMenuContainer = menuSubContainers[previousCount];
 
 		if (MenuItem.subItemsLayoutType == MenuItem.SubItemsLayoutType.Vertical)
@@ -2778,7 +2786,7 @@ public class MenuContainer : SpriteRenderObject
 	private void LinkHeadSubContainerSameRowOrColumn(MenuSubContainer menuSubContainer)
 	{
 		int headCount = menuSubContainer.MenuIndex % MenuItem.sizeOfSubItemRowOrColumn;
-		int firstCount = menuSubContainers.Count - 1 - headCount;
+		int firstCount = menuSubContainer.MenuIndex - headCount;
 		MenuSubContainer firstMenuSubContainer = menuSubContainers[firstCount];
 
 		if (MenuItem.subItemsLayoutType == MenuItem.SubItemsLayoutType.Vertical)
