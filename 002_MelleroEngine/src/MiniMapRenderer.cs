@@ -63,19 +63,16 @@ namespace Mellero.Engine
 			}
 			else
 			{
-				if (gameMain.mapScene == null) {
-					return;
+				if (gameMain.mapScene != null) {
+					var map = gameMain.mapScene.map;
+					var hero = gameMain.mapScene.hero;
+					if (hero != null) {
+						if (map != null && currentMap != map) {
+							currentMap = map;
+						}
+						currentHero = hero;
+					}
 				}
-				var map = gameMain.mapScene.map;
-				var hero = gameMain.mapScene.hero;
-				if (hero == null) {
-					return;
-				}
-
-				if (map != null && currentMap != map) {
-					currentMap = map;
-				}
-				currentHero = hero;
 			}
 
 			if (playerIconTexture == null)
@@ -370,7 +367,7 @@ namespace Mellero.Engine
 				}
 			}
 
-			if (!isPreview)
+			if (!isPreview && gameMain.mapScene != null)
 			{
 				// Events are sorted by tile index (row-major) and then by height, so later entries
 				// draw over earlier ones on the same tile.
@@ -394,7 +391,7 @@ namespace Mellero.Engine
 					if (sheet != null)
 					{
 						Tuple<Texture, Icon.Ref> eventImageAndRect = GetEventImage(sheet.mapIconImageID);
-						if (eventImageAndRect != null)
+						if (eventImageAndRect != null && eventImageAndRect.Item1 != null)
 						{
 							int x = (int)mapCharacter.pos.X;
 							int y = (int)mapCharacter.pos.Z;
