@@ -289,11 +289,15 @@ namespace Mellero.Engine.Popup
             foreach (var pair in skillNodeDic)
             {
                 CheckedTag tag = pair.Value.Tag as CheckedTag;
-                // This indexes skillDic directly, so it expects at least one selected hero to have
-                // filled every key.
-                if (tag.SelectedImage != skillDic[pair.Key])
+                // A skill with no entry in skillDic (no hero selected) is shown as CheckOff.
+                SelectedImages image;
+                if (!skillDic.TryGetValue(pair.Key, out image))
                 {
-                    tag.SelectedImage = skillDic[pair.Key];
+                    image = SelectedImages.CheckOff;
+                }
+                if (tag.SelectedImage != image)
+                {
+                    tag.SelectedImage = image;
                     treeView_skill.InvalidateNodeLine(pair.Value);
                 }
             }
