@@ -153,6 +153,7 @@ namespace Mellero.Engine
         {
             menuRenderObject.Release();
             menuRenderObject = null;
+            Dispose3d();
 
             base.Release();
         }
