@@ -610,6 +610,9 @@ namespace Mellero.Engine {
 				Graphics.UnloadImage(thumbTexture);
 				thumbTexture = null;
 			}
+			backgroundWindow = null;
+			sliderWindow = null;
+			thumbWindow = null;
 
 			currentGameContent = null;
 
