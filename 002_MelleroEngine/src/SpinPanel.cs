@@ -76,7 +76,7 @@ namespace Mellero.Engine
         }
 
         /// <summary>
-        /// Re-parenting builds a new SpinRenderer without releasing the old one, so the value held
+        /// Re-parenting releases the old SpinRenderer and builds a new one, so the value held
         /// by the old one is not carried over.
         /// </summary>
         override public void SetParent(AbstractRenderObject parent)
@@ -93,6 +93,7 @@ namespace Mellero.Engine
                 }
             }
 
+            spinRender?.Release();
             spinRender = new SpinRenderer(gameMain, catalog, null, -1, MenuItem, isPreview, isThumbnail, property);
 
             if (parent != null)
