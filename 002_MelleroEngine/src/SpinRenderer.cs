@@ -212,8 +212,8 @@ namespace Mellero.Engine
             // image gives posY = 8.
             if (this.leftTexture != null)
             {
-                Vector2 tempSize = new Vector2(Graphics.GetImageWidth(this.leftTexture) * renderScale.X, Graphics.GetImageWidth(this.leftTexture) * renderScale.Y);
-                Vector2 tempImageSize = new Vector2(Graphics.GetImageWidth(this.leftTexture) * renderScale.X, Graphics.GetImageWidth(this.leftTexture) * renderScale.Y);
+                Vector2 tempSize = new Vector2(Graphics.GetImageWidth(this.leftTexture) * renderScale.X, Graphics.GetImageHeight(this.leftTexture) * renderScale.Y);
+                Vector2 tempImageSize = new Vector2(Graphics.GetImageWidth(this.leftTexture) * renderScale.X, Graphics.GetImageHeight(this.leftTexture) * renderScale.Y);
 
                 float posY = 0.0f;
                 if (scaledSize.Y > tempImageSize.Y)
@@ -226,13 +226,13 @@ namespace Mellero.Engine
 
             if (this.rightTexture != null)
             {
-                Vector2 tempSize = new Vector2(Graphics.GetImageWidth(this.rightTexture) * renderScale.X, Graphics.GetImageWidth(this.rightTexture) * renderScale.Y);
+                Vector2 tempSize = new Vector2(Graphics.GetImageWidth(this.rightTexture) * renderScale.X, Graphics.GetImageHeight(this.rightTexture) * renderScale.Y);
 
                 // This shifts the right arrow to the far edge. It modifies the local copy only, so
                 // the left collider computed above is unaffected.
                 renderPosition.X += scaledSize.X - tempSize.X;
 
-                Vector2 tempImageSize = new Vector2(Graphics.GetImageWidth(this.rightTexture) * renderScale.X, Graphics.GetImageWidth(this.rightTexture) * renderScale.Y);
+                Vector2 tempImageSize = new Vector2(Graphics.GetImageWidth(this.rightTexture) * renderScale.X, Graphics.GetImageHeight(this.rightTexture) * renderScale.Y);
 
                 float posY = 0.0f;
                 if (scaledSize.Y > tempImageSize.Y)
@@ -301,7 +301,7 @@ namespace Mellero.Engine
             if (this.backgroundTexture != null)
             {
                 Rectangle dstPos = new Rectangle((int)renderPosition.X, (int)renderPosition.Y, (int)scaledSize.X, (int)scaledSize.Y);
-                Rectangle srcPos = new Rectangle(0, 0, Graphics.GetImageWidth(this.backgroundTexture), Graphics.GetImageWidth(this.backgroundTexture));
+                Rectangle srcPos = new Rectangle(0, 0, Graphics.GetImageWidth(this.backgroundTexture), Graphics.GetImageHeight(this.backgroundTexture));
 
                 Graphics.DrawImage(backgroundTexture, dstPos, srcPos, useclipping, 0, Color.White);
             }
@@ -310,7 +310,7 @@ namespace Mellero.Engine
             // taps.
             if (this.leftTexture != null && this.Value > 0)
             {
-                Vector2 tempSize = new Vector2(Graphics.GetImageWidth(this.leftTexture) * renderScale.X, Graphics.GetImageWidth(this.leftTexture) * renderScale.Y);
+                Vector2 tempSize = new Vector2(Graphics.GetImageWidth(this.leftTexture) * renderScale.X, Graphics.GetImageHeight(this.leftTexture) * renderScale.Y);
 
                 float posY = 0.0f;
                 if (scaledSize.Y > tempSize.Y)
@@ -319,14 +319,14 @@ namespace Mellero.Engine
                 }
 
                 Rectangle dstPos = new Rectangle((int)renderPosition.X, (int)renderPosition.Y + (int)posY, (int)tempSize.X, (int)tempSize.Y);
-                Rectangle srcPos = new Rectangle(0, 0, (int)tempSize.X, (int)tempSize.Y);
+                Rectangle srcPos = new Rectangle(0, 0, Graphics.GetImageWidth(this.leftTexture), Graphics.GetImageHeight(this.leftTexture));
 
                 Graphics.DrawImage(leftTexture, dstPos, srcPos, useclipping, 0, Color.White);
             }
 
             if (this.rightTexture != null && this.Value < this.texts.Count - 1)
             {
-                Vector2 tempSize = new Vector2(Graphics.GetImageWidth(this.rightTexture) * renderScale.X, Graphics.GetImageWidth(this.rightTexture) * renderScale.Y);
+                Vector2 tempSize = new Vector2(Graphics.GetImageWidth(this.rightTexture) * renderScale.X, Graphics.GetImageHeight(this.rightTexture) * renderScale.Y);
 
                 float posY = 0.0f;
                 if (scaledSize.Y > tempSize.Y)
@@ -335,7 +335,7 @@ namespace Mellero.Engine
                 }
 
                 Rectangle dstPos = new Rectangle((int)(renderPosition.X + scaledSize.X - tempSize.X), (int)renderPosition.Y + (int)posY, (int)tempSize.X, (int)tempSize.Y);
-                Rectangle srcPos = new Rectangle(0, 0, (int)tempSize.X, (int)tempSize.Y);
+                Rectangle srcPos = new Rectangle(0, 0, Graphics.GetImageWidth(this.rightTexture), Graphics.GetImageHeight(this.rightTexture));
 
                 Graphics.DrawImage(rightTexture, dstPos, srcPos, useclipping, 0, Color.White);
             }
