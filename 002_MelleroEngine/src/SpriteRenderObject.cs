@@ -786,7 +786,10 @@ namespace Mellero.Engine
         public void ResetAnimationProgress()
         {
             // drawSpriteDrawer may be null when no idle motion was found.
-            drawSpriteDrawer.nowFrame = 0.0f;
+            if (drawSpriteDrawer != null)
+            {
+                drawSpriteDrawer.nowFrame = 0.0f;
+            }
         }
     }
 }
