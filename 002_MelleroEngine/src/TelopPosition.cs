@@ -96,6 +96,17 @@ namespace Mellero.Engine
                     Position = new Vector2(telopFrameSize.X / 2 - telopTextSize.X / 2, 0);
                     break;
             }
+            switch (verticalAlignment)
+            {
+                case TextDrawer.VerticalAlignment.Top:
+                    break;
+                case TextDrawer.VerticalAlignment.Bottom:
+                    position.Y = telopFrameSize.Y - telopTextSize.Y;
+                    break;
+                case TextDrawer.VerticalAlignment.Center:
+                    position.Y = telopFrameSize.Y / 2 - telopTextSize.Y / 2;
+                    break;
+            }
         }
 
 
