@@ -183,9 +183,9 @@ namespace Mellero.Engine
             if (num1 == 0)
                 return;
             this.floor = new TerrainCollisionBuilder.TerrainVertex(num1, this);
-            // The slope buffer is sized at eight faces for each stair on the whole map, not just
+            // The slope buffer is sized at nine faces for each stair on the whole map, not just
             // those in this block.
-            this.slope = new TerrainCollisionBuilder.TerrainVertex(this.map.getStairs().Count * 8, this);
+            this.slope = new TerrainCollisionBuilder.TerrainVertex(this.map.getStairs().Count * 9, this);
             this.water = new TerrainCollisionBuilder.TerrainVertex(num2, this);
             float mapHeightScaleFactor = mapData.mapRom.mapHeightScaleFactor;
             for (int index1 = originZ; index1 < originZ + size && index1 < this.map.Height; ++index1)
