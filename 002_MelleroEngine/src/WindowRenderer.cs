@@ -146,9 +146,9 @@ namespace Mellero.Engine
             }
 
             padding.X = this.window.paddingLeft;
-            padding.X = this.window.paddingRight;
+            padding.X += this.window.paddingRight;
             padding.Y = this.window.paddingTop;
-            padding.Y = this.window.paddingBottom;
+            padding.Y += this.window.paddingBottom;
 
             // Padding is given in texture units, so it is scaled to screen size.
             var renderScale = this.GetRenderScale();
