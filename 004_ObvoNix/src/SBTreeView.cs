@@ -329,7 +329,7 @@ namespace ObvoNix
 					else if (foundSelectStrategy == "MasterToResult")
 					{
 						TreeNode selectNew = null;
-						if (DictionarySourceToResult.TryGetValue(SelectedMasterDatum, out selectNew))
+						if (DictionarySourceToResult != null && DictionarySourceToResult.TryGetValue(SelectedMasterDatum, out selectNew))
 						{
 							selectNode = selectNew;
 						}
@@ -341,7 +341,7 @@ namespace ObvoNix
 					else if(foundSelectStrategy == "ResultToResult")
 					{
 						TreeNode selectNew = null;
-						if (DictionarySourceToResult.TryGetValue(SelectedMasterDatum, out selectNew))
+						if (DictionarySourceToResult != null && DictionarySourceToResult.TryGetValue(SelectedMasterDatum, out selectNew))
 						{
 							selectNode = selectNew;
 						}
@@ -703,9 +703,16 @@ namespace ObvoNix
 			else
 			{
 				// Without parent retention, matching clones are added as flat roots. Each one
-				// still carries its whole cloned subtree, matches or not, because of the earlier
-				// attach.
+				// still carries its cloned subtree because of the earlier attach, except matching
+				// descendants, which are detached to stand as roots themselves.
 				TreeNode[] array =  list.Where(v => NodeCheck(v, SearchText)).ToArray();
+				foreach (var item in array)
+				{
+					if (item.Parent != null)
+					{
+						item.Remove();
+					}
+				}
 				Nodes.AddRange(array);
 			}
 		}
@@ -1003,15 +1010,9 @@ namespace ObvoNix
 			if (node != null)
 			{
 				var tag = (node.Tag as FolderTag);
-				if (tag != null || node.Nodes.Count > 0)
+				bool isFolder = tag != null || node.Nodes.Count > 0;
+				if (isFolder || CheckBoxes || DrawLockIcon || DrawVisibleIcon)
 				{
-					if (IsMouseDoubleClickLabelEdit)
-					{
-						// In double-click edit mode a single click toggles after a 300 ms delay,
-						// so a following double-click can set isCancelToggleNode and stop it.
-						ToggleNodeAsync(node);
-						return;
-					}
 					// Icons are laid out from the right edge: check box, then lock, then eye. Each
 					// is moved left by the width of the ones already placed, and the hit tests
 					// must follow the same order as DrawNodeIcons.
@@ -1081,6 +1082,17 @@ namespace ObvoNix
 						}
 					}
 
+					if (IsMouseDoubleClickLabelEdit)
+					{
+						// In double-click edit mode a single click toggles after a 300 ms delay,
+						// so a following double-click can set isCancelToggleNode and stop it.
+						if (isFolder)
+						{
+							ToggleNodeAsync(node);
+						}
+						return;
+					}
+					if (!isFolder) return;
 					var hit = this.HitTest(e.Location);
 					// ラベル（文字）クリック
 					if ((hit.Location & TreeViewHitTestLocations.Label) == TreeViewHitTestLocations.Label)
@@ -1088,7 +1100,8 @@ namespace ObvoNix
 						if (isAppendChildCounter && (object)node == (object)SelectedNode)
 						{
 							// リネームを可能にするために、独自のtagでフォルダ判定するやり方。
-							node.Text = node.Name;
+							if (!string.IsNullOrEmpty(node.Name))
+								node.Text = node.Name;
 							node.BeginEdit();
 						}
 					}
@@ -1182,7 +1195,7 @@ namespace ObvoNix
 						LabelEdit = true;
 						if (node.Tag is FolderTag)
 						{
-							if (isAppendChildCounter)
+							if (isAppendChildCounter && !string.IsNullOrEmpty(node.Name))
 							{
 								node.Text = node.Name;
 							}
@@ -1344,7 +1357,7 @@ namespace ObvoNix
 					e.CancelEdit = true;
 				}
 			}
-			if (IsSearching && e.Node.Text != e.Label)
+			if (IsSearching && e.Label != null && e.Node.Text != e.Label)
 			{
 				// The master node is found by walking masterData along the clone's FullPath text
 				// segments. Duplicate sibling texts resolve to the first match.
@@ -1420,7 +1433,8 @@ namespace ObvoNix
 				return;
 			}
 			isFolderLabelEdit = true;
-			inNode.Text = inNode.Name;
+			if (!string.IsNullOrEmpty(inNode.Name))
+				inNode.Text = inNode.Name;
 			inNode.BeginEdit();
 		}
 		protected override void OnBeforeCollapse(TreeViewCancelEventArgs e)
