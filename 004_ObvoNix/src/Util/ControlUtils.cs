@@ -911,13 +911,13 @@ namespace ObvoNix.Util
 
             Image bg = GetImageImpl(state,btn.CustomDrawType);
 
-            // Padding shifts the origin by Left/Top, then Inflate moves it again by Right/Bottom
-            // and shrinks the size by twice those. Example: 100x30 with padding 2 on all sides
-            // gives (4,4) 96x26.
+            // Padding shifts the origin by Left/Top and shrinks the size by the padding on each
+            // side. Example: 100x30 with padding 2 on all sides gives (2,2) 96x26.
             Rectangle rect = new Rectangle(0, 0, target.Width, target.Height);
             rect.X += target.Padding.Left;
             rect.Y += target.Padding.Top;
-            rect.Inflate(-target.Padding.Right, -target.Padding.Bottom);
+            rect.Width -= target.Padding.Left + target.Padding.Right;
+            rect.Height -= target.Padding.Top + target.Padding.Bottom;
 
             Draw9Patch(g, rect, bg, ControlUtils.BORDER_SIZE);
             // 選択時の表示。partsがToggleButtonならチェック状態も描く
@@ -1296,9 +1296,9 @@ namespace ObvoNix.Util
                             inControl.Height = 0;
                             minimumSize.Height = inControl.Height;
                         }
-                        // Only the height is written back; a measured width stays in the local and
-                        // the existing minimum width is kept.
-                        inControl.MinimumSize = new Size(inControl.MinimumSize.Width, inControl.Height);
+                        // The measured or existing minimum width and the current height are written
+                        // back.
+                        inControl.MinimumSize = new Size(minimumSize.Width, inControl.Height);
                         inControl.AutoSize = false;
                     }
 
