@@ -416,8 +416,8 @@ namespace ObvoNix.Util
         /// <param name="inSrcBitmap">反転元ビットマップ</param>
         public static Bitmap ReverseColor(Bitmap inSrcBitmap)
         {
-            // Computes -c + 1 on byte values, so channel 200 becomes 200 x -1 + 1 = -199, which
-            // does not fit in a byte; the result is not the 255 - c inversion.
+            // Computes -c + 255 on byte values, so channel 200 becomes 200 x -1 + 255 = 55, which
+            // is the 255 - c inversion.
             var cm = new ColorMatrix(
                 new float[][]
                 {
@@ -425,7 +425,7 @@ namespace ObvoNix.Util
                     new float[] {  0   , -1F , 0   , 0, 0 },
                     new float[] {  0   , 0   , -1F , 0, 0 },
                     new float[] {  0   , 0   , 0   , 1F, 0 },
-                    new float[] { 1F   , 1F  , 1F  , 0, 0 }, // 移動行
+                    new float[] { 255F , 255F, 255F, 0, 0 }, // 移動行
                 });
 
             return MultiplyColor(inSrcBitmap, cm, false);
