@@ -101,9 +101,9 @@ namespace Mellero.Engine
                 var nitem = SelectProperty.SelectItem.item;
                 if (nitem != null)
                 {
-                    // An item passes only if one of its usable forms, plain consumable or
-                    // consumable with a skill, is allowed in the field.
-                    if (!(nitem.IsExpandable && nitem.expendable.availableInField
+                    // The field-use check matches the render check below, which gives the skill
+                    // form priority when both exist.
+                    if (!(nitem.IsExpandable && nitem.expendable.availableInField && !nitem.IsExpandableWithSkill
                         || nitem.IsExpandableWithSkill && nitem.expendableWithSkill.availableInField))
                     {
                         Audio.PlaySound(GameMain.se.cancel);
