@@ -75,17 +75,12 @@ namespace Mellero.Engine
             }
             else
             {
-                if (gameMain?.mapScene == null)
+                // Without a map scene or a hero, icons, colours and the texture are still set up;
+                // a later map change rebuilds the texture.
+                if (gameMain?.mapScene != null)
                 {
-                    return;
-                }
-                currentMap = gameMain.mapScene.map;
-                currentHero = gameMain.mapScene.hero;
-                // Without a hero the constructor stops before loading icons, colours and the
-                // texture; they stay unset until a later map change rebuilds the texture.
-                if(currentHero == null)
-                {
-                    return;
+                    currentMap = gameMain.mapScene.map;
+                    currentHero = gameMain.mapScene.hero;
                 }
             }
             if(currentMap != null)
@@ -341,7 +336,7 @@ namespace Mellero.Engine
             l2 += drawPosition.X;
             t2 += drawPosition.Y;
             Graphics.DrawImage(mapTexture, new RectangleF(l2, t2, w2, h2), new RectangleF(imgX, imgY, imgW, imgH), true);
-            if(!isPreview)
+            if(!isPreview && gameMain.mapScene != null)
             {
                 //OBJ描画
                 foreach (var mapChara in gameMain.mapScene.mapCharList.Where(x => x.IsEvent).OrderBy(x => { int tx = (int)x.pos.X; int ty = (int)x.pos.Z; return tx + currentMap.Width * ty; }).ThenBy(x => x.pos.Y))
