@@ -132,6 +132,8 @@ namespace Mellero.Engine
             Position = new Vector2(MenuItem.scrollBarPositionX, MenuItem.scrollBarPositionY);
             Size     = new Vector2(MenuItem.scrollBarWidth, MenuItem.scrollBarHeight);
             Value    = 0;
+            backgroundWindow = null;
+            thumbWindow = null;
 
             useBackgroundRect = false;
             // An empty image id means the bar is drawn as plain filled rectangles rather than from
