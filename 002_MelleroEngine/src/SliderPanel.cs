@@ -57,8 +57,9 @@ namespace Mellero.Engine
             base.SetParent(parent);
 
             // The renderer is rebuilt rather than re-parented because the container lookup depends
-            // on the new parent. The old renderer is replaced without Release being called on it.
+            // on the new parent. The old renderer is released before it is replaced.
             var property = CreateSliderProperty(parent);
+            sliderRender?.Release();
             sliderRender = new SliderRenderer(gameMain, catalog, null, -1, MenuItem, isPreview, isThumbnail, property);
             if (parent != null)
             {
