@@ -255,15 +255,16 @@ namespace ObvoNix.Util
 
         
         /// <summary>
-        /// Shifts the origin by the left and top padding, then shrinks each side by the right and
-        /// bottom padding; Inflate works on both sides, so left and top are reduced twice in total.
+        /// Shifts the origin by the left and top padding and shrinks the size by the padding on
+        /// each side.
         /// </summary>
         public Rectangle GetDrawBounds()
         {
             var bounds = new Rectangle(0, 0, self.Width, self.Height);
             bounds.X += self.Padding.Left;
             bounds.Y += self.Padding.Top;
-            bounds.Inflate(-self.Padding.Right, -self.Padding.Bottom);
+            bounds.Width -= self.Padding.Left + self.Padding.Right;
+            bounds.Height -= self.Padding.Top + self.Padding.Bottom;
             return bounds;
         }
         /// <summary>
@@ -320,12 +321,8 @@ namespace ObvoNix.Util
             // リサイズの領域は指定しない
             var rect = new Rectangle(0, 0, self.Width, self.Height);
 
-            // GetDrawBounds already applies the padding, and it is applied again here, so the
-            // background ends up inset by the padding twice.
+            // GetDrawBounds applies the padding.
             var backRect = GetDrawBounds();
-            backRect.X += self.Padding.Left;
-            backRect.Y += self.Padding.Top;
-            backRect.Inflate(-self.Padding.Right, -self.Padding.Bottom);
 
             // LEFT widens the background 6 pixels to the right and RIGHT extends it 6 pixels to
             // the left, so the rounded edge (6-pixel 9-patch corner) on the joined side lies
