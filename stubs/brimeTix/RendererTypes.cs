@@ -1,4 +1,4 @@
-// Renderer stand-in: the SharpBrimeTix types no first-commit file holds, with only what is called.
+// Renderer stand-in: the SharpBrimeTix types brimeTix itself does not define, with only what is called.
 namespace SharpBrimeTix
 {
     public enum WRAPTYPE

@@ -1,4 +1,4 @@
-// SharpZalvabexMath.Vector3: real math, members spelled as 001 and the engine call them.
+// SharpZalvabexMath.Vector3: real math, members spelled as brimeTix and the engine call them.
 using System;
 
 namespace SharpZalvabexMath

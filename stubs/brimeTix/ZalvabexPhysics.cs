@@ -1,6 +1,6 @@
-// Physics stand-in: the SharpZalvabexPhysics world 001 and the engine name. It simulates nothing:
-// it keeps the bodies and colliders it creates, with their groups, matrices, velocities and
-// notify targets, and answers ray casts against their shapes (triangle meshes, boxes; capsules
+// Physics stand-in: the SharpZalvabexPhysics world that brimeTix and the engine name. It simulates
+// nothing: it keeps the bodies and colliders it creates, with their groups, matrices, velocities
+// and notify targets, and answers ray casts against their shapes (triangle meshes, boxes; capsules
 // as their boxes). Sweep tests are answered as ray casts.
 using System;
 using System.Collections.Generic;
