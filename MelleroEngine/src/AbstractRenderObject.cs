@@ -784,7 +784,7 @@ namespace Mellero.Engine
        
         public bool IsTouching(SharpZalvabexMath.Vector2 position)
         {
-            if (touchRectCollider.IsTouching(position) != -2)
+            if (touchRectCollider.IsTouching(position) != TouchCollider.RESULT_OUT_OF_RANGE)
             {
                 return true;
             }
@@ -797,7 +797,7 @@ namespace Mellero.Engine
 
         public bool IsTouchingCenter(SharpZalvabexMath.Vector2 position, float centerLength)
         {
-            if (touchRectCollider.IsTouchingCenter(position, centerLength) != -2)
+            if (touchRectCollider.IsTouchingCenter(position, centerLength) != TouchCollider.RESULT_OUT_OF_RANGE)
             {
                 return true;
             }
@@ -810,7 +810,7 @@ namespace Mellero.Engine
         public Tuple<bool, TouchCollider.EdgePosition> IsTouchingEdge(SharpZalvabexMath.Vector2 position, float edgeLength)
         {
             Tuple<int, TouchCollider.EdgePosition> edge = touchRectCollider.IsTouchingEdge(position, edgeLength);
-            if (edge.Item1 != -2)
+            if (edge.Item1 != TouchCollider.RESULT_OUT_OF_RANGE)
             {
                 return new Tuple<bool, TouchCollider.EdgePosition>(true, edge.Item2);
             }
@@ -879,7 +879,7 @@ namespace Mellero.Engine
 
         public bool CollideRectangle(SharpZalvabexMath.Rectangle rectangle)
         {
-            if (touchRectCollider.CollideRectangele(rectangle) != -2)
+            if (touchRectCollider.CollideRectangele(rectangle) != TouchCollider.RESULT_OUT_OF_RANGE)
             {
                 return true;
             }
@@ -894,7 +894,7 @@ namespace Mellero.Engine
 
         public bool CoverRectangle(SharpZalvabexMath.Rectangle rectangle)
         {
-            if (touchRectCollider.CoverRectangle(rectangle) != -2)
+            if (touchRectCollider.CoverRectangle(rectangle) != TouchCollider.RESULT_OUT_OF_RANGE)
             {
                 return true;
             }

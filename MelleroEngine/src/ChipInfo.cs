@@ -219,7 +219,7 @@ namespace Mellero.Engine
                     copy(ret, imgWidth, sorigin + 1, dstUnit, chip, dstUnit);
                     copy(ret, imgWidth, sorigin + imgWidth, dstUnit, chip, dstUnit);
                     copy(ret, imgWidth, sorigin + imgWidth + pad, dstUnit, chip, dstUnit);
-                    copy(ret, imgWidth, sorigin + imgWidth * 2 + 1, dstUnit, chip, dstUnit);
+                    copy(ret, imgWidth, sorigin + pad * imgWidth + 1, dstUnit, chip, dstUnit);
                     copy(ret, imgWidth, sorigin + imgWidth + 1, dstUnit, chip, dstUnit);
                 }
             }

@@ -150,7 +150,7 @@ namespace Mellero.Engine
                 {
                     int collidedID = pageCollider.IsTouchingAny(Mellero.Engine.Touch.GetTouchPosition(0));
                     // A result of -2 means the touch hit no collider.
-                    if(collidedID != -2)
+                    if(collidedID != TouchCollider.RESULT_OUT_OF_RANGE)
                     {
                         if (collidedID == 0 )
                         {
@@ -172,7 +172,7 @@ namespace Mellero.Engine
             else if (Mellero.Engine.Touch.IsHold())
             {
                 int collidedID = pageCollider.IsTouchingAny(Mellero.Engine.Touch.GetTouchPosition(0));
-                if (collidedID != -2)
+                if (collidedID != TouchCollider.RESULT_OUT_OF_RANGE)
                 {
                     // The collider index is passed on as the page index. The sound plays only when
                     // the container reports a change.

@@ -252,7 +252,7 @@ namespace Mellero.Engine
 
             // A return of -2 means not touching. The Value guards match the drawing conditions, so
             // an arrow that is not drawn at the current end cannot be tapped.
-            if (this.leftCollider.IsTouching(touchPos) != -2 && this.Value > 0)
+            if (this.leftCollider.IsTouching(touchPos) != TouchCollider.RESULT_OUT_OF_RANGE && this.Value > 0)
             {
                 AddValue(-1);
 
@@ -264,7 +264,7 @@ namespace Mellero.Engine
 
             // This check runs independently of the left one, so the same touch is tested against
             // both colliders.
-            if (this.rightCollider.IsTouching(touchPos) != -2 && this.Value < this.texts.Count - 1)
+            if (this.rightCollider.IsTouching(touchPos) != TouchCollider.RESULT_OUT_OF_RANGE && this.Value < this.texts.Count - 1)
             {
                 AddValue(1);
 

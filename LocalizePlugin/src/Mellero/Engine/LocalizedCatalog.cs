@@ -97,7 +97,7 @@ namespace Mellero.Engine
                     var gs = getGameSettings(true).glossary;
                     ApplyByReflection(gs, text);
                     continue;
-                } else if (text.typeName == "Map" && text.propertyName == "AreaBattleSetting.name") {
+                } else if (text.typeName == "Map" && text.propertyName == AreaBattleSettingNameProperty) {
                     if (!areaBattleSettingNameDict.ContainsKey(text.guid)) {
                         areaBattleSettingNameDict.Add(text.guid, text);
                     }
