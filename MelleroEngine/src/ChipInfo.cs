@@ -135,8 +135,8 @@ namespace Mellero.Engine
 
             // The fractional part of the source position gives the bilinear weights, for example
             // x0 = 2.25 gives u = 0.25.
-            var u = (float)(x0 % 1.0f);
-            var v = (float)(y0 % 1.0f);
+            var u = x0 % 1.0f;
+            var v = y0 % 1.0f;
 
             var r = mixCore(col0 & 0xff, col1 & 0xff, col2 & 0xff, col3 & 0xff, u, v);
             var g = mixCore(col0 >> 8 & 0xff, col1 >> 8 & 0xff, col2 >> 8 & 0xff, col3 >> 8 & 0xff, u, v);

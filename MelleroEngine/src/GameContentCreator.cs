@@ -1238,7 +1238,7 @@ namespace Mellero.Engine
                     }
 
                     // Growth value at the cast's ROM level.
-                    return cast.StatusParam.GetParam((Guid)statusParamInfo.guId, cast.level).ToString();
+                    return cast.StatusParam.GetParam(statusParamInfo.guId, cast.level).ToString();
                 }
                 else {
                     // Current values are derived from the ROM figures for display. With HP 50 the
@@ -1609,10 +1609,10 @@ namespace Mellero.Engine
                 Attribute attribute = temp[resistanceIndex] as Attribute;
                 // An attribute the hero has no entry for shows "0"; an index past the list shows
                 // empty.
-                if (hero.ElementDefense.ContainsKey((Guid)attribute.guId) != true) {
+                if (hero.ElementDefense.ContainsKey(attribute.guId) != true) {
                     return "0";
                 }
-                return hero.ElementDefense[(Guid)attribute.guId].ToString();
+                return hero.ElementDefense[attribute.guId].ToString();
             }
             return "";
         }

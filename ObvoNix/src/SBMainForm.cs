@@ -130,7 +130,7 @@ namespace ObvoNix {
                 control.FlatAppearance.BorderSize = 0;
                 control.BackgroundImage = Properties.Resources.win_close;
                 control.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
-                control.Anchor = (AnchorStyles)AnchorStyles.Top | AnchorStyles.Right;
+                control.Anchor = AnchorStyles.Top | AnchorStyles.Right;
                 control.MouseClick += CloseButton_MouseClick;
                 control.BackColor = SystemColors.Window;
 
@@ -143,7 +143,7 @@ namespace ObvoNix {
                 control.FlatAppearance.BorderSize = 0;
                 control.BackgroundImage = Properties.Resources.win_max;
                 control.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
-                control.Anchor = (AnchorStyles)AnchorStyles.Top | AnchorStyles.Right;
+                control.Anchor = AnchorStyles.Top | AnchorStyles.Right;
                 control.MouseClick += MaximizeButton_MouseClick;
                 control.BackColor = SystemColors.Window;
                 control.Visible = isVisibleMaximize;
@@ -156,7 +156,7 @@ namespace ObvoNix {
                 control.FlatAppearance.BorderSize = 0;
                 control.BackgroundImage = Properties.Resources.win_min;
                 control.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
-                control.Anchor = (AnchorStyles)AnchorStyles.Top | AnchorStyles.Right;
+                control.Anchor = AnchorStyles.Top | AnchorStyles.Right;
                 control.MouseClick += MinimizeButton_MouseClick;
                 control.BackColor = SystemColors.Window;
 
