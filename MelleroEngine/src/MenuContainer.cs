@@ -906,7 +906,7 @@ public class MenuContainer : SpriteRenderObject
 		if( SelectingSubContainer != null ) {
 			// Absolute index is MenuIndex plus slots times Page. Slots excluded from auto
 			// numbering keep their own MenuIndex.
-			int index = (int)( SelectingSubContainer.MenuIndex + ( count * Page ) );
+			int index = SelectingSubContainer.MenuIndex + ( count * Page );
 
 			if( SelectingSubContainer.DisableAutoIndex ) {
 				index = SelectingSubContainer.MenuIndex;

@@ -379,7 +379,7 @@ namespace Mellero.Engine
 					{
 						int tx = (int)x.pos.X;
 						int ty = (int)x.pos.Z;
-						return (int)tx + currentMap.Width * ty;
+						return tx + currentMap.Width * ty;
 					})
 					.ThenBy(x => x.pos.Y);
 				// Icons can spill past the widget, so they are clipped to it. This push must be

@@ -117,7 +117,7 @@ namespace Mellero.Engine
             // Premultiplies RGB by alpha, so a colour with A 128 and R 255 is stored with R 127
             // and A 128.
             float a = col.A / 255.0f;
-            return new Microsoft.Xna.Framework.Color((byte)(col.R * a), (byte)(col.G * a), (byte)(col.B * a), (byte)(col.A));
+            return new Microsoft.Xna.Framework.Color((byte)(col.R * a), (byte)(col.G * a), (byte)(col.B * a), col.A);
         }
 
         private uint getColorRGBA(Microsoft.Xna.Framework.Color color)

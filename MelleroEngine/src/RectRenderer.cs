@@ -59,7 +59,7 @@ namespace Mellero.Engine
             var rate = this.color.A / 255.0f;
             // This premultiplies colour by alpha. For example, (200,100,50,128) gives rate ≈ 0.502
             // and draws as (100,50,25,128).
-            var d_color = new Color((byte)(this.color.R * rate), (byte)(this.color.G * rate), (byte)(this.color.B * rate), (byte)this.color.A);
+            var d_color = new Color((byte)(this.color.R * rate), (byte)(this.color.G * rate), (byte)(this.color.B * rate), this.color.A);
             // With additive colour the stored colour is used unscaled, so the RGB channels are not
             // dimmed by alpha.
             if (this.useAddColor)

@@ -66,8 +66,8 @@ namespace Mellero.Engine
                 else
                 {
                     this.telopTextSize = textDrawer.MeasureString(telopText) * this.telopTextScale;
-                    this.headCharacterSize = textDrawer.MeasureString(((char)telopText[0]).ToString()) * this.telopTextScale;
-                    this.tailCharacterSize = textDrawer.MeasureString(((char)telopText[telopText.Length - 1]).ToString()) * this.telopTextScale;
+                    this.headCharacterSize = textDrawer.MeasureString(telopText[0].ToString()) * this.telopTextScale;
+                    this.tailCharacterSize = textDrawer.MeasureString(telopText[telopText.Length - 1].ToString()) * this.telopTextScale;
                     this.horizontalAlignment = TextDrawer.HorizontalAlignment.Left;
                     this.verticalAlignment = TextDrawer.VerticalAlignment.Top;
                 }
@@ -165,8 +165,8 @@ namespace Mellero.Engine
                 else
                 {
                     this.telopTextSize = textDrawer.MeasureString(telopText) * this.telopTextScale;
-                    this.headCharacterSize = textDrawer.MeasureString(((char)telopText[0]).ToString()) * this.telopTextScale;
-                    this.tailCharacterSize = textDrawer.MeasureString(((char)telopText[telopText.Length - 1]).ToString()) * this.telopTextScale;
+                    this.headCharacterSize = textDrawer.MeasureString(telopText[0].ToString()) * this.telopTextScale;
+                    this.tailCharacterSize = textDrawer.MeasureString(telopText[telopText.Length - 1].ToString()) * this.telopTextScale;
                 }
             }
         }

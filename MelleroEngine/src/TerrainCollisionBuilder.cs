@@ -27,9 +27,9 @@ namespace Mellero.Engine
         /// </summary>
         internal void clear()
         {
-            this.floor = (TerrainCollisionBuilder.TerrainVertex)null;
-            this.slope = (TerrainCollisionBuilder.TerrainVertex)null;
-            this.water = (TerrainCollisionBuilder.TerrainVertex)null;
+            this.floor = null;
+            this.slope = null;
+            this.water = null;
         }
 
         public bool isReady
@@ -234,16 +234,16 @@ namespace Mellero.Engine
                         switch (stairStat)
                         {
                             case MapData.STAIR_STAT.POS_Z:
-                                this.slope.createTopFaceMini((int)index2, y1, index1, 0.0f, 1f, 1f, 0.0f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini((int)index2, y1 + y2, (float)index1 + y2, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini((int)index2, y1 + y2, (float)index1 + num5, 0.0f, 1f, 1f, 0.0f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini((int)index2, y1 + num5, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(index2, y1, index1, 0.0f, 1f, 1f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(index2, y1 + y2, (float)index1 + y2, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(index2, y1 + y2, (float)index1 + num5, 0.0f, 1f, 1f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(index2, y1 + num5, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
                                 break;
                             case MapData.STAIR_STAT.NEG_Z:
-                                this.slope.createTopFaceMini((int)index2, y1, (float)index1 + num6, 1f, 0.0f, 0.0f, 1f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini((int)index2, y1 + y2, (float)index1 + num5, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini((int)index2, y1 + y2, (float)index1 + y2, 1f, 0.0f, 0.0f, 1f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini((int)index2, y1 + num5, index1, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(index2, y1, (float)index1 + num6, 1f, 0.0f, 0.0f, 1f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(index2, y1 + y2, (float)index1 + num5, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(index2, y1 + y2, (float)index1 + y2, 1f, 0.0f, 0.0f, 1f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(index2, y1 + num5, index1, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
                                 break;
                             case MapData.STAIR_STAT.POS_X:
                                 this.slope.createTopFaceMini(index2, y1, index1, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 4f);
@@ -517,7 +517,7 @@ namespace Mellero.Engine
         public MapChip getAttr(int index)
         {
             if (!this.map.getChipList().ContainsKey(index))
-                return (MapChip)null;
+                return null;
             Guid guid = this.map.getChipList()[index];
             return Catalog.sInstance.getItemFromGuid<MapChip>(guid);
         }

@@ -177,7 +177,7 @@ namespace Mellero.Engine
             var renderPosition = this.GetRenderPosition();
             var size = this.GetScaledSize();
             var rate = this.color.A / 255.0f;
-            var d_color = new Color((byte)(this.color.R * rate), (byte)(this.color.G * rate), (byte)(this.color.B * rate), (byte)this.color.A);
+            var d_color = new Color((byte)(this.color.R * rate), (byte)(this.color.G * rate), (byte)(this.color.B * rate), this.color.A);
             if (this.useAddColor)
             {
                 d_color = this.color;
