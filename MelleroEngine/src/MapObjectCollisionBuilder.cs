@@ -46,7 +46,7 @@ namespace Mellero.Engine
             // objects.
             if (mask == 0)
             {
-                group = 4;
+                group = (ushort)CollisionType.MAP_OBJECT;
                 mask = CollisionUtil.getInverted(CollisionType.MAP_OBJECT);
             }
 

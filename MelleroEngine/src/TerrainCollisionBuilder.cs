@@ -121,7 +121,7 @@ namespace Mellero.Engine
                         while (true)
                         {
                             // Layer mask 4 restricts the cast to that collision group.
-                            hit = target.rayCast(from, to, (ushort)4, rayResult);
+                            hit = target.rayCast(from, to, (ushort)CollisionType.MAP_OBJECT, rayResult);
                             if (!hit)
                                 break;
                             MapObjectCollisionNotifyTargetBase notifyTarget = rayResult.node?.getNotifyTarget() as MapObjectCollisionNotifyTargetBase;
@@ -507,7 +507,7 @@ namespace Mellero.Engine
             return new Collider[] {
                 target.createTriMeshCollider(floor.vtx, floor.idx, Matrix4.identity(), new Vector3(1f, 1f, 1f), (ushort)1, inverted, (int)floor.numVert, (int)floor.numIndx),
                 target.createTriMeshCollider(slope.vtx, slope.idx, Matrix4.identity(), new Vector3(1f, 1f, 1f), (ushort)2, inverted, (int)slope.numVert, (int)slope.numIndx),
-                target.createTriMeshCollider(water.vtx, water.idx, Matrix4.identity(), new Vector3(1f, 1f, 1f), (ushort)8, inverted, (int)water.numVert, (int)water.numIndx)
+                target.createTriMeshCollider(water.vtx, water.idx, Matrix4.identity(), new Vector3(1f, 1f, 1f), (ushort)CollisionType.MAP_WATER, inverted, (int)water.numVert, (int)water.numIndx)
             };
         }
 
@@ -715,9 +715,9 @@ namespace Mellero.Engine
                 // the neighbour's height y2 and ending at this tile's height y. For example, y2 =
                 // 0 and y = 250 give quads 0-100, 100-200 and 200-250. When y is within 100 of y2,
                 // only the final quad is emitted.
-                float num1 = y2 + 100f; // 100: TerrainCollisionBuilder.MAX_COL_HEIGHT
+                float num1 = y2 + MAX_COL_HEIGHT;
                 float y1;
-                for (y1 = y2; (double)num1 < (double)y; num1 += 100f) // 100: TerrainCollisionBuilder.MAX_COL_HEIGHT
+                for (y1 = y2; (double)num1 < (double)y; num1 += MAX_COL_HEIGHT)
                 {
                     // addQuadIndex must run before the four addVert calls, because it reads
                     // numVert as the base index of the quad it describes.
