@@ -49,17 +49,17 @@ public partial class DataConverter
 
             // The old GUID is kept because the catalog's DLC dictionary and the parent's child
             // list are both keyed by it and must be updated to the new GUID.
-            var tmp = target.guId;
+            var oldGuid = target.guId;
             target.guId = sgb1Guid;
 
             var dictionary = new Dictionary<Guid, RomItem>();
-            dictionary[tmp] = target;
+            dictionary[oldGuid] = target;
             catalog.ChangeDLCItemDic(dictionary);
 
             var parent = target.Parent;
             if (parent != null)
             {
-                var index = parent.ChildIds.IndexOf(tmp);
+                var index = parent.ChildIds.IndexOf(oldGuid);
                 if (index >= 0)
                 {
                     parent.ChildIds[index] = sgb1Guid;
@@ -122,17 +122,17 @@ public partial class DataConverter
                 continue;
             }
 
-            var tmp = target.guId;
+            var oldGuid = target.guId;
             target.guId = sgb1Guid;
 
             var dictionary = new Dictionary<Guid, RomItem>();
-            dictionary[tmp] = target;
+            dictionary[oldGuid] = target;
             catalog.ChangeDLCItemDic(dictionary);
 
             var parent = target.Parent;
             if (parent != null)
             {
-                var index = parent.ChildIds.IndexOf(tmp);
+                var index = parent.ChildIds.IndexOf(oldGuid);
                 if (index >= 0)
                 {
                     parent.ChildIds[index] = sgb1Guid;

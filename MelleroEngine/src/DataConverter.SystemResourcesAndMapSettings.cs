@@ -302,24 +302,24 @@ namespace Mellero.Engine {
         /// same as a missing one.
         /// </summary>
         private static void convertMapSettings(global::Mellero.Common.Catalog catalog) {
-            List<global::Mellero.Common.Resource.Texture> list1 = new List<global::Mellero.Common.Resource.Texture>();
-            List<global::Mellero.Common.Resource.Texture> list2 = new List<global::Mellero.Common.Resource.Texture>();
-            List<global::Mellero.Common.Resource.Particle> list3 = new List<global::Mellero.Common.Resource.Particle>();
+            List<global::Mellero.Common.Resource.Texture> cubeTextures = new List<global::Mellero.Common.Resource.Texture>();
+            List<global::Mellero.Common.Resource.Texture> lutTextures = new List<global::Mellero.Common.Resource.Texture>();
+            List<global::Mellero.Common.Resource.Particle> envEffectParticles = new List<global::Mellero.Common.Resource.Particle>();
             // The valid targets are collected once up front, so each map's checks are list lookups
             // rather than catalog queries.
             foreach (var itemTemp in catalog.getFilteredItemList(typeof(global::Mellero.Common.Resource.Texture), true)) {
                 global::Mellero.Common.Resource.Texture resTexure = itemTemp as global::Mellero.Common.Resource.Texture;
                 if (resTexure != null) {
                     if (resTexure.shape == global::Mellero.Common.Resource.Texture.Shape.Cube)
-                        list1.Add(resTexure);
+                        cubeTextures.Add(resTexure);
                     if (resTexure.shape == global::Mellero.Common.Resource.Texture.Shape.LUT)
-                        list2.Add(resTexure);
+                        lutTextures.Add(resTexure);
                 }
             }
             foreach (var itemTemp in catalog.getFilteredItemList(typeof(global::Mellero.Common.Resource.Particle), true)) {
                 global::Mellero.Common.Resource.Particle item = itemTemp as global::Mellero.Common.Resource.Particle;
                 if (item != null && item.useEnvEffect)
-                    list3.Add(item);
+                    envEffectParticles.Add(item);
             }
             foreach (var itemTemp in catalog.getFilteredItemList(typeof(global::Mellero.Common.Rom.Map), true)) {
                 global::Mellero.Common.Rom.Map map = itemTemp as global::Mellero.Common.Rom.Map;
@@ -329,21 +329,21 @@ namespace Mellero.Engine {
                 // once, but clearing is idempotent.
                 var rs = catalog.getItemFromGuid(map.RenderSettings, false) as global::Mellero.Common.Rom.RenderSettings;
                 // An empty reflection also fails this lookup, and is simply set to empty again.
-                if (list1.Find(x => x.guId == map.renderParams.reflection) == null) {
+                if (cubeTextures.Find(x => x.guId == map.renderParams.reflection) == null) {
                     map.renderParams.reflection = System.Guid.Empty;
                 }
-                if (rs != null && list1.Find(x => x.guId == rs.Reflection) == null) {
+                if (rs != null && cubeTextures.Find(x => x.guId == rs.Reflection) == null) {
                     rs.Reflection = System.Guid.Empty;
                 }
-                if (list2.Find(x => x.guId == map.renderParams.lut) == null) {
+                if (lutTextures.Find(x => x.guId == map.renderParams.lut) == null) {
                     map.renderParams.lut = System.Guid.Empty;
                 }
-                if (rs != null && list2.Find(x => x.guId == rs.lut) == null) {
+                if (rs != null && lutTextures.Find(x => x.guId == rs.lut) == null) {
                     rs.lut = System.Guid.Empty;
                 }
                 // Unlike reflection and LUT, this compares against the empty GUID first, so an
                 // empty effect is never looked up.
-                if (map.EnvEffectGuid != System.Guid.Empty && list3.Find(x => x.guId == map.EnvEffectGuid) == null) {
+                if (map.EnvEffectGuid != System.Guid.Empty && envEffectParticles.Find(x => x.guId == map.EnvEffectGuid) == null) {
                     map.EnvEffectGuid = Guid.Empty;
                 }
                 // Maps loaded from ROM version 9 or older have the map name display switched off.
@@ -360,9 +360,9 @@ namespace Mellero.Engine {
         /// needs converting.
         /// </summary>
         public static void convertMapObjectsPosition(global::Mellero.Common.Catalog catalog) {
-            List<global::Mellero.Common.Rom.Map> list1 = catalog.getFilteredItemList(typeof(global::Mellero.Common.Rom.Map), true).Cast<global::Mellero.Common.Rom.Map>().ToList();
+            List<global::Mellero.Common.Rom.Map> cubeTextures = catalog.getFilteredItemList(typeof(global::Mellero.Common.Rom.Map), true).Cast<global::Mellero.Common.Rom.Map>().ToList();
             MapData mapData = null;
-            foreach (global::Mellero.Common.Rom.Map map in list1) {
+            foreach (global::Mellero.Common.Rom.Map map in cubeTextures) {
                 // Re-binding must happen before any sampling, or heights would be read from the
                 // previous map's terrain.
                 if (mapData != null)

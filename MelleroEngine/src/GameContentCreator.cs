@@ -1360,28 +1360,28 @@ namespace Mellero.Engine
                 return "";
             }
 
-            int IntGrowthWisolusFactor = 0;
+            int growthFactorValue = 0;
             // Battle consumption values are used only when the parameter is marked Consumption and
             // the lookup also reports it as consumption. Otherwise the value comes by key, with
             // attack or defense base added.
             if (CastStatusParamInfo.Consumption && isConsumption) {
-                IntGrowthWisolusFactor = inHero.battleStatusData.consumptionStatusValue.GetStatus(CastStatusParamInfo.guId);
+                growthFactorValue = inHero.battleStatusData.consumptionStatusValue.GetStatus(CastStatusParamInfo.guId);
             }
             else {
-                IntGrowthWisolusFactor = inHero.GetStatus(gameSettings, CastStatusParamInfo.Key);
+                growthFactorValue = inHero.GetStatus(gameSettings, CastStatusParamInfo.Key);
 
                 switch (CastStatusParamInfo.Key) {
                     case "atk":
-                        IntGrowthWisolusFactor += inHero.AttackBase;
+                        growthFactorValue += inHero.AttackBase;
                         break;
                     case "def":
-                        IntGrowthWisolusFactor += inHero.DefenseBase;
+                        growthFactorValue += inHero.DefenseBase;
                         break;
                     default:
                         break;
                 }
             }
-            return IntGrowthWisolusFactor.ToString();
+            return growthFactorValue.ToString();
         }
 
         internal string GetPlayerStatus(GameMain gameMain, int heroIndex, int statusIndex, bool growthFactor)
@@ -1460,7 +1460,7 @@ namespace Mellero.Engine
             }
 
             if (growthFactor) {
-                int growthWisolusFactor = 0;
+                int growthFactorValue = 0;
 
                 var statusParamInfo = catalog.getGameSettings(true).GetCastStatusParamInfo(statusIndex);
 
@@ -1472,26 +1472,26 @@ namespace Mellero.Engine
                 // defense base is shown. Otherwise the value is read from consumptionStatusValue
                 // with no base added.
                 if (statusParamInfo.Index == statusIndex) {
-                    growthWisolusFactor = hero.statusValue.GetStatus(statusParamInfo.guId);
+                    growthFactorValue = hero.statusValue.GetStatus(statusParamInfo.guId);
 
                     // bakin側で一致するアイテム名 が 固定値直書きなのでひとまず固定値で比較 ビヘイビア設定値ではない
                     // 将来的にビヘイビア設定項目でkeyに対するアイテム名登録とかあってもいいかもしれない
                     switch (statusParamInfo.Key) {
                         case "atk":
-                            growthWisolusFactor += hero.attackBase;
+                            growthFactorValue += hero.attackBase;
                             break;
                         case "def":
-                            growthWisolusFactor += hero.defenseBase;
+                            growthFactorValue += hero.defenseBase;
                             break;
                         default:
                             break;
                     }
                 }
                 else {
-                    growthWisolusFactor = hero.consumptionStatusValue.GetStatus(statusParamInfo.guId);
+                    growthFactorValue = hero.consumptionStatusValue.GetStatus(statusParamInfo.guId);
                 }
 
-                return growthWisolusFactor.ToString();
+                return growthFactorValue.ToString();
             }
             else {
                 int convertedLevel = Math.Min(hero.level, catalog.getGameSettings(true).MaxLevel);

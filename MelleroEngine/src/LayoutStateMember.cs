@@ -225,12 +225,12 @@ namespace Mellero.Engine
                 GameMain.mapScene.RefreshHeroMapChr(true);
                 // The first pick's container index is saved first, because
                 // ChangeFocusMenuContainer changes which container has focus.
-                var befirstContainerIndex = memberProperties[0].ContainerIndex;
+                var firstPickContainerIndex = memberProperties[0].ContainerIndex;
                 if (memberProperties[0].ContainerIndex != memberProperty.ContainerIndex)
                     ChangeFocusMenuContainer();
-                LayoutDrawer.ForceBlinkSubContainer(false, memberProperties[0].Index, befirstContainerIndex);
-                LayoutDrawer.EnableSubContainerPageIndex(true, memberProperties[0].Index, befirstContainerIndex);
-                LayoutDrawer.SetSelectIndex(memberProperties[0].Index, befirstContainerIndex);
+                LayoutDrawer.ForceBlinkSubContainer(false, memberProperties[0].Index, firstPickContainerIndex);
+                LayoutDrawer.EnableSubContainerPageIndex(true, memberProperties[0].Index, firstPickContainerIndex);
+                LayoutDrawer.SetSelectIndex(memberProperties[0].Index, firstPickContainerIndex);
                 LayoutDrawer.ResetSubMenuContainerRenderStatus();
                 UpdateGameContent();
                 // memberProperties is cleared before reconfiguring, so the temporary empty slots

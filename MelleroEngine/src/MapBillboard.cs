@@ -72,14 +72,14 @@ namespace Mellero.Engine
         /// </summary>
         public void getBound(ref Vector3 refMin, ref Vector3 refMax)
         {
-            Vector2 pseconSize = new Vector2();
-            plane.getSize(ref pseconSize);
+            Vector2 planeSize = new Vector2();
+            plane.getSize(ref planeSize);
 
-            refMin.x = -pseconSize.x / 2.0f;
+            refMin.x = -planeSize.x / 2.0f;
             refMin.y = 0;
             refMin.z = 0;
-            refMax.x = pseconSize.x / 2.0f;
-            refMax.y = pseconSize.y;
+            refMax.x = planeSize.x / 2.0f;
+            refMax.y = planeSize.y;
             refMax.z = 0;
         }
 
