@@ -27,10 +27,10 @@ namespace SharpBrimeTix
             // borrowed one is left untouched.
             if (ownsNative)
             {
-                brimeTix.ModelData* tmp_below18 = obj;
-                if (tmp_below18 != null)
+                brimeTix.ModelData* ptr = obj;
+                if (ptr != null)
                 {
-                    OnBeGCollectedEvent.GfxObjectReleaseForTool((brimeTix.GfxObject*)tmp_below18);
+                    OnBeGCollectedEvent.GfxObjectReleaseForTool((brimeTix.GfxObject*)ptr);
                 }
 
                 // Cleared so a later call cannot release the same object twice.
@@ -48,25 +48,25 @@ namespace SharpBrimeTix
         /// </summary>
         unsafe public bool evalMaterialCount()
         {
-            bool tmp_belowa;
-            brimeTix.ModelData* tmp_below2 = obj;
-            if (tmp_below2 != null)
+            bool result;
+            brimeTix.ModelData* ptr = obj;
+            if (ptr != null)
             {
-                tmp_belowa = OnBeGCollectedEvent.ModelDataEvalMaterialCount(tmp_below2);
+                result = OnBeGCollectedEvent.ModelDataEvalMaterialCount(ptr);
             }
             else
-                tmp_belowa = true;
+                result = true;
             GC.KeepAlive(this);
 
-            return tmp_belowa;
+            return result;
         }
 
         unsafe public void validateVertexDesc()
         {
-            brimeTix.ModelData* tmp_belowd = obj;
-            if (tmp_belowd != null)
+            brimeTix.ModelData* ptr = obj;
+            if (ptr != null)
             {
-                OnBeGCollectedEvent.ModelDataValidateVertexDesc(tmp_belowd);
+                OnBeGCollectedEvent.ModelDataValidateVertexDesc(ptr);
             }
             GC.KeepAlive(this);
 
@@ -75,10 +75,10 @@ namespace SharpBrimeTix
 
         unsafe public void clearMaterialGUID()
         {
-            brimeTix.ModelData* tmp_belowf = obj;
-            if (tmp_belowf != null)
+            brimeTix.ModelData* ptr = obj;
+            if (ptr != null)
             {
-                OnBeGCollectedEvent.ModelDataClearMaterialGUID(tmp_belowf);
+                OnBeGCollectedEvent.ModelDataClearMaterialGUID(ptr);
             }
             GC.KeepAlive(this);
 
@@ -87,10 +87,10 @@ namespace SharpBrimeTix
 
         unsafe public void setSkinnedBoundSphereRadiusScale(float v)
         {
-            brimeTix.ModelData* tmp_below11 = obj;
-            if (tmp_below11 != null)
+            brimeTix.ModelData* ptr = obj;
+            if (ptr != null)
             {
-                OnBeGCollectedEvent.ModelDataSetSkinnedBoundSphereRadiusScale(tmp_below11, v);
+                OnBeGCollectedEvent.ModelDataSetSkinnedBoundSphereRadiusScale(ptr, v);
             }
             GC.KeepAlive(this);
 
@@ -99,17 +99,17 @@ namespace SharpBrimeTix
 
         unsafe public float getSkinnedBoundSphereRadiusScale()
         {
-            float tmp_below13;
-            brimeTix.ModelData* tmp_below14 = obj;
-            if (tmp_below14 != null)
+            float result;
+            brimeTix.ModelData* ptr = obj;
+            if (ptr != null)
             {
-                tmp_below13 = OnBeGCollectedEvent.ModelDataGetSkinnedBoundSphereRadiusScale(tmp_below14);
+                result = OnBeGCollectedEvent.ModelDataGetSkinnedBoundSphereRadiusScale(ptr);
             }
             else
-                tmp_below13 = 1.0F;
+                result = 1.0F;
             GC.KeepAlive(this);
 
-            return tmp_below13;
+            return result;
         }
 
         unsafe public ModelExporter.ModelDataWrap GetModelData()
@@ -127,9 +127,9 @@ namespace SharpBrimeTix
             // Non-VRM models report zero textures without calling into native code.
             if (isVrm() == true)
             {
-                int tmp_below1a = OnBeGCollectedEvent.ModelDataVrmGetTextureNum(obj);
+                int result = OnBeGCollectedEvent.ModelDataVrmGetTextureNum(obj);
                 GC.KeepAlive(this);
-                return tmp_below1a;
+                return result;
             }
 
             GC.KeepAlive(this);

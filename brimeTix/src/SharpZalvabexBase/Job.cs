@@ -39,7 +39,7 @@ namespace SharpZalvabexBase
         {
             if (disposing)
             {
-                fty();
+                destruct();
             }
         }
 
@@ -49,6 +49,6 @@ namespace SharpZalvabexBase
             GC.SuppressFinalize(this);
         }
 
-        private void fty() { }
+        private void destruct() { }
     }
 }

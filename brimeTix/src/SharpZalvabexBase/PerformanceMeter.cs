@@ -32,7 +32,7 @@ namespace SharpZalvabexBase
                 ptr = begin(name, System.Drawing.Color.Red);
             }
 
-            private void ftz()
+            private void destruct()
             {
                 end(ptr);
             }

@@ -26,7 +26,7 @@ namespace SharpZalvabexBase
 			item.finalize();
 		}
 
-		public virtual void startFixedUpdate(float A_0) { }
+		public virtual void startFixedUpdate(float delta) { }
 		/// <summary>
 		/// Unlike Job.InvokeFromNative, these callbacks catch nothing, so an exception thrown by an
 		/// override leaves the callback uncaught.
@@ -37,14 +37,14 @@ namespace SharpZalvabexBase
 			var item = (Task)target.Target;
 			item.startFixedUpdate(delta);
 		}
-		public virtual void afterAnimate(float A_0) { }
+		public virtual void afterAnimate(float delta) { }
 		public static unsafe void onAfterAnimate(void* manged, float delta)
 		{
 			var target = GCHandle.FromIntPtr(new IntPtr(manged));
 			var item = ((Task)target.Target);
 			item.afterAnimate(delta);
 		}
-        public virtual void afterSimulate(float A_0) { }
+        public virtual void afterSimulate(float delta) { }
 		public static unsafe void onAfterSimulate(void* manged, float delta)
 		{
 			var target = GCHandle.FromIntPtr(new IntPtr(manged));

@@ -11,7 +11,7 @@ namespace vc.cppcli.attributes.ac
 		/// <summary>
 		/// The argument is accepted but not stored; only the attribute metadata carries it.
 		/// </summary>
-		public CppInlineNamespaceAttribute(string A_0)
+		public CppInlineNamespaceAttribute(string name)
 		{
 		}
 	}

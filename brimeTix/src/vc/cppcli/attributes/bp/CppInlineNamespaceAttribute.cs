@@ -11,7 +11,7 @@ namespace vc.cppcli.attributes.bp
 		/// <summary>
 		/// The argument is accepted but not stored, so it cannot be read back at runtime.
 		/// </summary>
-		public CppInlineNamespaceAttribute(string A_0)
+		public CppInlineNamespaceAttribute(string name)
 		{
 		}
 	}
