@@ -674,7 +674,7 @@ namespace ObvoNix
 				} while (foundParentNode);
 
 				//Nodeに追加する前のListを参照しようとしていたので、一時的にList化
-				List<TreeNode> removeTest = new List<TreeNode>();
+				List<TreeNode> removedNodes = new List<TreeNode>();
 				foreach (var item in list)
 				{
 					if (!AdditionalParameter.Get(item))
@@ -683,10 +683,10 @@ namespace ObvoNix
 						// unmarked node are never marked, because any marked child would have
 						// marked it.
 						item.Remove();
-						removeTest.Add(item);
+						removedNodes.Add(item);
 					}
 				}
-				foreach (var item in removeTest)
+				foreach (var item in removedNodes)
 				{
 					list.Remove(item);
 				}
@@ -2643,32 +2643,32 @@ namespace ObvoNix
 
 					foreach (TabPage page in SourceTabControl.TabPages)
 					{
-						// pagenを追加
+						// pagePanelを追加
 						// すでに存在しているものを使う
-						Control pagen = null;
+						Control pagePanel = null;
 						bool insertedControl = false;
 						// A page holding exactly one SplitContainer or Panel has that control
 						// reused as its panel. Otherwise a new fill panel is made and every child
 						// control is moved into it.
 						if (page.Controls.Count == 1)
 						{
-							pagen = page.Controls[0] as SplitContainer;
-							if (pagen == null)
+							pagePanel = page.Controls[0] as SplitContainer;
+							if (pagePanel == null)
 							{
-								pagen = page.Controls[0] as Panel;
+								pagePanel = page.Controls[0] as Panel;
 							}
 						}
-						if (pagen == null)
+						if (pagePanel == null)
 						{
-							pagen = new Panel();
-							pagen.Dock = DockStyle.Fill;
+							pagePanel = new Panel();
+							pagePanel.Dock = DockStyle.Fill;
 							insertedControl = true;
 						}
 						// Panels are added to the TabControl's parent, which must exist at this
 						// point. The TabControl is then hidden and selection shows the panels
 						// instead.
-						SourceTabControl.Parent.Controls.Add(pagen);
-						pagen.Visible = false;
+						SourceTabControl.Parent.Controls.Add(pagePanel);
+						pagePanel.Visible = false;
 
 						// pageから中身を移動
 						if (insertedControl)
@@ -2678,14 +2678,14 @@ namespace ObvoNix
 							page.Controls.CopyTo(controls, 0);
 							foreach (Control control in controls)
 							{
-								pagen.Controls.Add(control);
+								pagePanel.Controls.Add(control);
 							}
 						}
 
 						var tag = page.Tag as String;
 						if (tag != null)
 						{
-							pageDic.Add(tag, pagen);
+							pageDic.Add(tag, pagePanel);
 						}
 					}
 					SourceTabControl.Visible = false;

@@ -243,13 +243,13 @@ namespace Mellero.Engine
                 return;
             }
 
-            var robjt = rom.GetType();
-            var field = robjt.GetField(entry.propertyName);
+            var romType = rom.GetType();
+            var field = romType.GetField(entry.propertyName);
             if (field != null) {
                 field.SetValue(rom, localizedText);
             }
             else {
-                var pInfo = robjt.GetProperty(entry.propertyName);
+                var pInfo = romType.GetProperty(entry.propertyName);
                 if (pInfo != null && pInfo.CanWrite) {
                     pInfo.SetValue(rom, localizedText);
                 }
