@@ -2338,24 +2338,22 @@ namespace Mellero.Engine
 
         public virtual Guid GetSelectOpenLayoutGuid()
         {
-            Guid claifiedGuid = Guid.Empty;
             foreach (AbstractRenderObject child in Children)
             {
                 Guid templateGuid = child.GetSelectOpenLayoutGuid();
                 if (templateGuid != Guid.Empty) return templateGuid;
             }
-            return claifiedGuid;
+            return Guid.Empty;
         }
 
         public virtual Guid GetLayoutStateGuid()
         {
-            Guid claifiedGuid = Guid.Empty;
             foreach (AbstractRenderObject child in Children)
             {
                 Guid stateGuid = child.GetLayoutStateGuid();
                 if (stateGuid != Guid.Empty) return stateGuid;
             }
-            return claifiedGuid;
+            return Guid.Empty;
 
         }
 

@@ -127,8 +127,7 @@ namespace Mellero.Engine
 
         internal static bool CanUseSkillEffect(GameMain gameMain, Hero user, Hero hero, NSkill skill)
         {
-            var effected = SkillEffect(gameMain, user, hero, skill, true);
-            return effected;
+            return SkillEffect(gameMain, user, hero, skill, true);
         }
 
         private static bool Heal(

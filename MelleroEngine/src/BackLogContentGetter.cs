@@ -37,8 +37,7 @@ namespace Mellero.Engine
                     {
                         // The joined entry is handed over through result.MessageEntry, so this
                         // method returns an empty string and the renderer draws the entry instead.
-                        MessageReader.MessageEntry bl = JoinBackLog();
-                        result.MessageEntry = bl;
+                        result.MessageEntry = JoinBackLog();
                         result.NeedWordWrap = true;
                         // With no content in the joined entry, DrawText is cleared so no stale
                         // text stays on screen.

@@ -612,9 +612,7 @@ namespace Mellero.Engine
 
         public override AbstractRenderObject Copy(AbstractRenderObject parent)
         {
-            AbstractRenderObject menuSubContainer = base.Copy(parent);
-
-            return menuSubContainer;
+            return base.Copy(parent);
         }
 
         public override void SetSelectIndexWithChildern(int index)
@@ -1222,8 +1220,7 @@ namespace Mellero.Engine
             var renderObjPosition = CalcRenderPosition(item.Item1) - GetAllParentRenderPositionOffset();
 
             var renderScale = GetRenderScale();
-            var ret = renderObjPosition + item.Item3 * renderScale;
-            return ret;
+            return renderObjPosition + item.Item3 * renderScale;
         }
 
         /// <summary>

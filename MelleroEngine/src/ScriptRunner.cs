@@ -337,8 +337,7 @@ namespace Mellero.Engine
 
         string textOf(Script.Command cmd)
         {
-            var s = cmd.attrList.OfType<Script.StringAttr>().FirstOrDefault()?.value ?? "";
-            return s;
+            return cmd.attrList.OfType<Script.StringAttr>().FirstOrDefault()?.value ?? "";
         }
 
         int windowAlignOf(Script.Command cmd)

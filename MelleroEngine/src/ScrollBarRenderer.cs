@@ -246,8 +246,7 @@ namespace Mellero.Engine
                 if (Parent?.Parent != null) {
                     System.Drawing.RectangleF base_;
                     base_ = GetRectangleF(Parent.Parent.GetClipAreaRectangle());
-                    var result = System.Drawing.RectangleF.Intersect(rect, base_);
-                    return result;
+                    return System.Drawing.RectangleF.Intersect(rect, base_);
                 }
             }
             return rect;

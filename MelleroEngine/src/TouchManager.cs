@@ -60,11 +60,7 @@ namespace Mellero.Engine
         /// </summary>
         public void Draw()
         {
-            int a = 255;
-            int b = 0;
-            int c = 0;
-            int d = 255;
-            Color color = new Color(a, b, c, d);
+            Color color = new Color(255, 0, 0, 255);
             foreach (var col in colliders)
             {
                 col.Draw(color);

@@ -37,9 +37,7 @@ namespace Mellero.Engine
             var size = this.GetScaledSize();
 
             // Float position and size are truncated to whole pixels.
-            var clipRect = new Rectangle((int)position.X, (int)position.Y, (int)size.X, (int)size.Y);
-
-            return clipRect;
+            return new Rectangle((int)position.X, (int)position.Y, (int)size.X, (int)size.Y);
         }
 
         public override bool GetClipRectangleSolo(out Rectangle val)
@@ -58,9 +56,7 @@ namespace Mellero.Engine
             var position = this.GetRenderPosition();
             var size = this.GetScaledSize();
 
-            var clipRect = new Rectangle((int)position.X, (int)position.Y, (int)size.X, (int)size.Y);
-
-            return clipRect;
+            return new Rectangle((int)position.X, (int)position.Y, (int)size.X, (int)size.Y);
         }
 
         public override bool IsClipChildren()

@@ -452,8 +452,7 @@ namespace Mellero.Engine.GameContentGetter
 
                                         if (skill != null)
                                         {
-                                            var now = skill.name;
-                                            output += now;
+                                            output += skill.name;
                                             isNeedComma = true;
                                             ++displayIndex;
                                         }
@@ -518,8 +517,7 @@ namespace Mellero.Engine.GameContentGetter
 
                                             if (skill != null)
                                             {
-                                                var now = skill.name;
-                                                output += now;
+                                                output += skill.name;
                                                 isNeedComma = true;
                                                 ++displayIndex;
                                             }
@@ -589,8 +587,7 @@ namespace Mellero.Engine.GameContentGetter
 
                                         if (skill != null)
                                         {
-                                            var now = skill.name;
-                                            output += now;
+                                            output += skill.name;
                                             isNeedComma = true;
                                             ++displayIndex;
                                         }
@@ -649,8 +646,7 @@ namespace Mellero.Engine.GameContentGetter
 
                                             if (skill != null)
                                             {
-                                                var now = skill.name;
-                                                output += now;
+                                                output += skill.name;
                                                 isNeedComma = true;
                                                 ++displayIndex;
                                             }
@@ -726,8 +722,7 @@ namespace Mellero.Engine.GameContentGetter
 
                                         if (dropItem != null)
                                         {
-                                            var now = dropItem.name;
-                                            output += now;
+                                            output += dropItem.name;
                                             isNeedComma = true;
                                             ++count;
                                         }
@@ -793,8 +788,7 @@ namespace Mellero.Engine.GameContentGetter
 
                                             if (dropItem != null)
                                             {
-                                                var now = dropItem.name;
-                                                output += now;
+                                                output += dropItem.name;
                                                 isNeedComma = true;
                                                 ++count;
                                             }
@@ -863,8 +857,7 @@ namespace Mellero.Engine.GameContentGetter
 
                                         if (dropItem != null)
                                         {
-                                            var now = dropItem.name;
-                                            output += now;
+                                            output += dropItem.name;
                                             isNeedComma = true;
                                             ++count;
                                         }
@@ -926,8 +919,7 @@ namespace Mellero.Engine.GameContentGetter
 
                                             if (dropItem != null)
                                             {
-                                                var now = dropItem.name;
-                                                output += now;
+                                                output += dropItem.name;
                                                 isNeedComma = true;
                                                 ++count;
                                             }
