@@ -39,245 +39,245 @@ namespace Mellero.Engine {
         /// </summary>
         private static void convertSystemResources(global::Mellero.Common.Catalog catalog) {
             global::Mellero.Common.Rom.GameSettings gameSettings = catalog.getGameSettings(true);
-            System.Guid guid1 = gameSettings.GraphicMessageWindow;
-            global::Mellero.Common.Rom.RomItem itemFromGuid1 = catalog.getItemFromGuid(guid1, false);
-            if (guid1 == System.Guid.Empty || itemFromGuid1 == null)
+            System.Guid messageWindow = gameSettings.GraphicMessageWindow;
+            global::Mellero.Common.Rom.RomItem messageWindowItem = catalog.getItemFromGuid(messageWindow, false);
+            if (messageWindow == System.Guid.Empty || messageWindowItem == null)
                 gameSettings.GraphicMessageWindow = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.MESSAGE_WINDOW);
-            System.Guid guid2 = gameSettings.GraphicMenuWindow;
-            global::Mellero.Common.Rom.RomItem itemFromGuid2 = catalog.getItemFromGuid(guid2, false);
-            if (guid2 == System.Guid.Empty || itemFromGuid2 == null)
+            System.Guid menuWindow = gameSettings.GraphicMenuWindow;
+            global::Mellero.Common.Rom.RomItem menuWindowItem = catalog.getItemFromGuid(menuWindow, false);
+            if (menuWindow == System.Guid.Empty || menuWindowItem == null)
                 gameSettings.GraphicMenuWindow = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.MENU_WINDOW);
-            System.Guid guid3 = gameSettings.GraphicInformationPanel;
-            global::Mellero.Common.Rom.RomItem itemFromGuid3 = catalog.getItemFromGuid(guid3, false);
-            if (guid3 == System.Guid.Empty || itemFromGuid3 == null)
+            System.Guid informationPanel = gameSettings.GraphicInformationPanel;
+            global::Mellero.Common.Rom.RomItem informationPanelItem = catalog.getItemFromGuid(informationPanel, false);
+            if (informationPanel == System.Guid.Empty || informationPanelItem == null)
                 gameSettings.GraphicInformationPanel = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.REPORT_PANEL);
-            System.Guid guid4 = gameSettings.GraphicChoiceWindow;
-            global::Mellero.Common.Rom.RomItem itemFromGuid4 = catalog.getItemFromGuid(guid4, false);
-            if (guid4 == System.Guid.Empty || itemFromGuid4 == null)
+            System.Guid choiceWindow = gameSettings.GraphicChoiceWindow;
+            global::Mellero.Common.Rom.RomItem choiceWindowItem = catalog.getItemFromGuid(choiceWindow, false);
+            if (choiceWindow == System.Guid.Empty || choiceWindowItem == null)
                 gameSettings.GraphicChoiceWindow = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.CHOICE);
-            System.Guid guid5 = gameSettings.GraphicSelectableFrame;
-            global::Mellero.Common.Rom.RomItem itemFromGuid5 = catalog.getItemFromGuid(guid5, false);
-            if (guid5 == System.Guid.Empty || itemFromGuid5 == null)
+            System.Guid selectableFrame = gameSettings.GraphicSelectableFrame;
+            global::Mellero.Common.Rom.RomItem selectableFrameItem = catalog.getItemFromGuid(selectableFrame, false);
+            if (selectableFrame == System.Guid.Empty || selectableFrameItem == null)
                 gameSettings.GraphicSelectableFrame = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.BATTLE_SELECT_CHR);
-            System.Guid guid6 = gameSettings.GraphicSelectedFrame;
-            global::Mellero.Common.Rom.RomItem itemFromGuid6 = catalog.getItemFromGuid(guid6, false);
-            if (guid6 == System.Guid.Empty || itemFromGuid6 == null)
+            System.Guid selectedFrame = gameSettings.GraphicSelectedFrame;
+            global::Mellero.Common.Rom.RomItem selectedFrameItem = catalog.getItemFromGuid(selectedFrame, false);
+            if (selectedFrame == System.Guid.Empty || selectedFrameItem == null)
                 gameSettings.GraphicSelectedFrame = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.BATTLE_CMD_CHOICE);
-            System.Guid guid7 = gameSettings.GraphicBattleCommand3D;
-            global::Mellero.Common.Rom.RomItem itemFromGuid7 = catalog.getItemFromGuid(guid7, false);
-            if (guid7 == System.Guid.Empty || itemFromGuid7 == null)
+            System.Guid battleCommand3D = gameSettings.GraphicBattleCommand3D;
+            global::Mellero.Common.Rom.RomItem battleCommand3DItem = catalog.getItemFromGuid(battleCommand3D, false);
+            if (battleCommand3D == System.Guid.Empty || battleCommand3DItem == null)
                 gameSettings.GraphicBattleCommand3D = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.BATTLE_3D_COMMMAND);
-            System.Guid guid8 = gameSettings.GraphicBattleStatus3D;
-            global::Mellero.Common.Rom.RomItem itemFromGuid8 = catalog.getItemFromGuid(guid8, false);
-            if (guid8 == System.Guid.Empty || itemFromGuid8 == null)
+            System.Guid battleStatus3D = gameSettings.GraphicBattleStatus3D;
+            global::Mellero.Common.Rom.RomItem battleStatus3DItem = catalog.getItemFromGuid(battleStatus3D, false);
+            if (battleStatus3D == System.Guid.Empty || battleStatus3DItem == null)
                 gameSettings.GraphicBattleStatus3D = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.BATTLE_3D_STATUS);
             // Sprite slots hold an Icon.Ref rather than a bare GUID. The replacement points at the
             // common texture with both byte indices at 0.
-            System.Guid guId1 = gameSettings.GraphicEscapeSprite.guId;
-            global::Mellero.Common.Rom.RomItem itemFromGuid9 = catalog.getItemFromGuid(guId1, false);
-            if (guId1 == System.Guid.Empty || itemFromGuid9 == null)
+            System.Guid escapeSprite = gameSettings.GraphicEscapeSprite.guId;
+            global::Mellero.Common.Rom.RomItem escapeSpriteItem = catalog.getItemFromGuid(escapeSprite, false);
+            if (escapeSprite == System.Guid.Empty || escapeSpriteItem == null)
                 gameSettings.GraphicEscapeSprite = new global::Mellero.Common.Resource.Icon.Ref(global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.MAP_GIMMICK_ICON), (byte)0, (byte)0);
-            System.Guid guId2 = gameSettings.GraphicReturnSprite.guId;
-            global::Mellero.Common.Rom.RomItem itemFromGuid10 = catalog.getItemFromGuid(guId2, false);
-            if (guId2 == System.Guid.Empty || itemFromGuid10 == null)
+            System.Guid returnSprite = gameSettings.GraphicReturnSprite.guId;
+            global::Mellero.Common.Rom.RomItem returnSpriteItem = catalog.getItemFromGuid(returnSprite, false);
+            if (returnSprite == System.Guid.Empty || returnSpriteItem == null)
                 gameSettings.GraphicReturnSprite = new global::Mellero.Common.Resource.Icon.Ref(global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.BATTLE_CMD_RUNAWAY), (byte)0, (byte)0);
-            System.Guid guId3 = gameSettings.GraphicNewSprite.guId;
-            global::Mellero.Common.Rom.RomItem itemFromGuid11 = catalog.getItemFromGuid(guId3, false);
-            if (guId3 == System.Guid.Empty || itemFromGuid11 == null)
+            System.Guid newSprite = gameSettings.GraphicNewSprite.guId;
+            global::Mellero.Common.Rom.RomItem newSpriteItem = catalog.getItemFromGuid(newSprite, false);
+            if (newSprite == System.Guid.Empty || newSpriteItem == null)
                 gameSettings.GraphicNewSprite = new global::Mellero.Common.Resource.Icon.Ref(global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.MENU_NEW), (byte)0, (byte)0);
             System.Guid damageNumberSprite = gameSettings.GraphicDamageNumberSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid12 = catalog.getItemFromGuid(damageNumberSprite, false);
+            global::Mellero.Common.Rom.RomItem damageNumberSpriteItem = catalog.getItemFromGuid(damageNumberSprite, false);
             // Unlike the other slots, an empty damage number graphic is filled only for projects
             // last saved before editor 2.1.0.0. In newer projects an empty value is kept as it is.
             // A GUID that is set but no longer resolves is always replaced.
-            if (damageNumberSprite == System.Guid.Empty && global::Mellero.Common.Util.isLowerEditorVersion(global::Mellero.Common.Util.getLastEditorVersion(catalog), new global::Mellero.Common.Util.EditorVersion(2, 1, 0, 0)) || itemFromGuid12 == null && damageNumberSprite != System.Guid.Empty)
+            if (damageNumberSprite == System.Guid.Empty && global::Mellero.Common.Util.isLowerEditorVersion(global::Mellero.Common.Util.getLastEditorVersion(catalog), new global::Mellero.Common.Util.EditorVersion(2, 1, 0, 0)) || damageNumberSpriteItem == null && damageNumberSprite != System.Guid.Empty)
                 gameSettings.GraphicDamageNumberSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.BATTLE_NUMBER);
-            System.Guid guid9 = gameSettings.GraphicMenuCusorSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid13 = catalog.getItemFromGuid(guid9, false);
-            if (guid9 == System.Guid.Empty || itemFromGuid13 == null)
+            System.Guid menuCusorSprite = gameSettings.GraphicMenuCusorSprite;
+            global::Mellero.Common.Rom.RomItem menuCusorSpriteItem = catalog.getItemFromGuid(menuCusorSprite, false);
+            if (menuCusorSprite == System.Guid.Empty || menuCusorSpriteItem == null)
                 gameSettings.GraphicMenuCusorSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.MENU_CURSOR);
-            System.Guid guid10 = gameSettings.GraphicBattleMessageCursorSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid14 = catalog.getItemFromGuid(guid10, false);
-            if (guid10 == System.Guid.Empty || itemFromGuid14 == null)
+            System.Guid battleMessageCursorSprite = gameSettings.GraphicBattleMessageCursorSprite;
+            global::Mellero.Common.Rom.RomItem battleMessageCursorSpriteItem = catalog.getItemFromGuid(battleMessageCursorSprite, false);
+            if (battleMessageCursorSprite == System.Guid.Empty || battleMessageCursorSpriteItem == null)
                 gameSettings.GraphicBattleMessageCursorSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.MESSAGE_ICON);
-            System.Guid guid11 = gameSettings.GraphicBattleStatusBG;
-            global::Mellero.Common.Rom.RomItem itemFromGuid15 = catalog.getItemFromGuid(guid11, false);
-            if (guid11 == System.Guid.Empty || itemFromGuid15 == null)
+            System.Guid battleStatusBG = gameSettings.GraphicBattleStatusBG;
+            global::Mellero.Common.Rom.RomItem battleStatusBGItem = catalog.getItemFromGuid(battleStatusBG, false);
+            if (battleStatusBG == System.Guid.Empty || battleStatusBGItem == null)
                 gameSettings.GraphicBattleStatusBG = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.BATTLE_NAME);
-            System.Guid guid12 = gameSettings.GraphicBattleStatusBGEffect;
-            global::Mellero.Common.Rom.RomItem itemFromGuid16 = catalog.getItemFromGuid(guid12, false);
-            if (guid12 == System.Guid.Empty || itemFromGuid16 == null)
+            System.Guid battleStatusBGEffect = gameSettings.GraphicBattleStatusBGEffect;
+            global::Mellero.Common.Rom.RomItem battleStatusBGEffectItem = catalog.getItemFromGuid(battleStatusBGEffect, false);
+            if (battleStatusBGEffect == System.Guid.Empty || battleStatusBGEffectItem == null)
                 gameSettings.GraphicBattleStatusBGEffect = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.BATTLE_NAMEPANEL);
-            System.Guid guid13 = gameSettings.GraphicEquipIconsSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid17 = catalog.getItemFromGuid(guid13, false);
-            if (guid13 == System.Guid.Empty || itemFromGuid17 == null)
+            System.Guid equipIconsSprite = gameSettings.GraphicEquipIconsSprite;
+            global::Mellero.Common.Rom.RomItem equipIconsSpriteItem = catalog.getItemFromGuid(equipIconsSprite, false);
+            if (equipIconsSprite == System.Guid.Empty || equipIconsSpriteItem == null)
                 gameSettings.GraphicEquipIconsSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.EQUIP_ICON);
-            System.Guid guid14 = gameSettings.GraphicExpBar;
-            global::Mellero.Common.Rom.RomItem itemFromGuid18 = catalog.getItemFromGuid(guid14, false);
-            if (guid14 == System.Guid.Empty || itemFromGuid18 == null)
+            System.Guid expBar = gameSettings.GraphicExpBar;
+            global::Mellero.Common.Rom.RomItem expBarItem = catalog.getItemFromGuid(expBar, false);
+            if (expBar == System.Guid.Empty || expBarItem == null)
                 gameSettings.GraphicExpBar = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.GAUGE);
-            System.Guid guid15 = gameSettings.GraphicExpBarMax;
-            global::Mellero.Common.Rom.RomItem itemFromGuid19 = catalog.getItemFromGuid(guid15, false);
-            if (guid15 == System.Guid.Empty || itemFromGuid19 == null)
+            System.Guid expBarMax = gameSettings.GraphicExpBarMax;
+            global::Mellero.Common.Rom.RomItem expBarMaxItem = catalog.getItemFromGuid(expBarMax, false);
+            if (expBarMax == System.Guid.Empty || expBarMaxItem == null)
                 gameSettings.GraphicExpBarMax = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.GAUGE_BG);
-            System.Guid guid16 = gameSettings.GraphicExpPanel;
-            global::Mellero.Common.Rom.RomItem itemFromGuid20 = catalog.getItemFromGuid(guid16, false);
-            if (guid16 == System.Guid.Empty || itemFromGuid20 == null)
+            System.Guid expPanel = gameSettings.GraphicExpPanel;
+            global::Mellero.Common.Rom.RomItem expPanelItem = catalog.getItemFromGuid(expPanel, false);
+            if (expPanel == System.Guid.Empty || expPanelItem == null)
                 gameSettings.GraphicExpPanel = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.REPORT_PANEL_WHITE);
-            System.Guid guid17 = gameSettings.GraphicInputCancelSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid21 = catalog.getItemFromGuid(guid17, false);
-            if (guid17 == System.Guid.Empty || itemFromGuid21 == null)
+            System.Guid inputCancelSprite = gameSettings.GraphicInputCancelSprite;
+            global::Mellero.Common.Rom.RomItem inputCancelSpriteItem = catalog.getItemFromGuid(inputCancelSprite, false);
+            if (inputCancelSprite == System.Guid.Empty || inputCancelSpriteItem == null)
                 gameSettings.GraphicInputCancelSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.INPUT_CANCEL_BUTTON);
-            System.Guid guid18 = gameSettings.GraphicInputDeleteSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid22 = catalog.getItemFromGuid(guid18, false);
-            if (guid18 == System.Guid.Empty || itemFromGuid22 == null)
+            System.Guid inputDeleteSprite = gameSettings.GraphicInputDeleteSprite;
+            global::Mellero.Common.Rom.RomItem inputDeleteSpriteItem = catalog.getItemFromGuid(inputDeleteSprite, false);
+            if (inputDeleteSprite == System.Guid.Empty || inputDeleteSpriteItem == null)
                 gameSettings.GraphicInputDeleteSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.INPUT_DEL_BUTTON);
-            System.Guid guid19 = gameSettings.GraphicInputEndSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid23 = catalog.getItemFromGuid(guid19, false);
-            if (guid19 == System.Guid.Empty || itemFromGuid23 == null)
+            System.Guid inputEndSprite = gameSettings.GraphicInputEndSprite;
+            global::Mellero.Common.Rom.RomItem inputEndSpriteItem = catalog.getItemFromGuid(inputEndSprite, false);
+            if (inputEndSprite == System.Guid.Empty || inputEndSpriteItem == null)
                 gameSettings.GraphicInputEndSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.INPUT_EXIT_BUTTON);
-            System.Guid guid20 = gameSettings.GraphicInputType0Sprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid24 = catalog.getItemFromGuid(guid20, false);
-            if (guid20 == System.Guid.Empty || itemFromGuid24 == null)
+            System.Guid inputType0Sprite = gameSettings.GraphicInputType0Sprite;
+            global::Mellero.Common.Rom.RomItem inputType0SpriteItem = catalog.getItemFromGuid(inputType0Sprite, false);
+            if (inputType0Sprite == System.Guid.Empty || inputType0SpriteItem == null)
                 gameSettings.GraphicInputType0Sprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.INPUT_SNKAKU);
-            System.Guid guid21 = gameSettings.GraphicInputType1Sprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid25 = catalog.getItemFromGuid(guid21, false);
-            if (guid21 == System.Guid.Empty || itemFromGuid25 == null)
+            System.Guid inputType1Sprite = gameSettings.GraphicInputType1Sprite;
+            global::Mellero.Common.Rom.RomItem inputType1SpriteItem = catalog.getItemFromGuid(inputType1Sprite, false);
+            if (inputType1Sprite == System.Guid.Empty || inputType1SpriteItem == null)
                 gameSettings.GraphicInputType1Sprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.INPUT_TEREFON);
-            System.Guid guid22 = gameSettings.GraphicInputType2Sprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid26 = catalog.getItemFromGuid(guid22, false);
-            if (guid22 == System.Guid.Empty || itemFromGuid26 == null)
+            System.Guid inputType2Sprite = gameSettings.GraphicInputType2Sprite;
+            global::Mellero.Common.Rom.RomItem inputType2SpriteItem = catalog.getItemFromGuid(inputType2Sprite, false);
+            if (inputType2Sprite == System.Guid.Empty || inputType2SpriteItem == null)
                 gameSettings.GraphicInputType2Sprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.INPUT_CHOICE);
-            System.Guid guid23 = gameSettings.GraphicInputType3Sprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid27 = catalog.getItemFromGuid(guid23, false);
-            if (guid23 == System.Guid.Empty || itemFromGuid27 == null)
+            System.Guid inputType3Sprite = gameSettings.GraphicInputType3Sprite;
+            global::Mellero.Common.Rom.RomItem inputType3SpriteItem = catalog.getItemFromGuid(inputType3Sprite, false);
+            if (inputType3Sprite == System.Guid.Empty || inputType3SpriteItem == null)
                 gameSettings.GraphicInputType3Sprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.INPUT_BG);
-            System.Guid guid24 = gameSettings.GraphicLvPanel;
-            global::Mellero.Common.Rom.RomItem itemFromGuid28 = catalog.getItemFromGuid(guid24, false);
-            if (guid24 == System.Guid.Empty || itemFromGuid28 == null)
+            System.Guid lvPanel = gameSettings.GraphicLvPanel;
+            global::Mellero.Common.Rom.RomItem lvPanelItem = catalog.getItemFromGuid(lvPanel, false);
+            if (lvPanel == System.Guid.Empty || lvPanelItem == null)
                 gameSettings.GraphicLvPanel = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.REPORT_PANEL_GREEN);
-            System.Guid guid25 = gameSettings.GraphicMenuCloseSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid29 = catalog.getItemFromGuid(guid25, false);
-            if (guid25 == System.Guid.Empty || itemFromGuid29 == null)
+            System.Guid menuCloseSprite = gameSettings.GraphicMenuCloseSprite;
+            global::Mellero.Common.Rom.RomItem menuCloseSpriteItem = catalog.getItemFromGuid(menuCloseSprite, false);
+            if (menuCloseSprite == System.Guid.Empty || menuCloseSpriteItem == null)
                 gameSettings.GraphicMenuCloseSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.MENU_CLOSE);
-            System.Guid guid26 = gameSettings.GraphicMenuPageLeftSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid30 = catalog.getItemFromGuid(guid26, false);
-            if (guid26 == System.Guid.Empty || itemFromGuid30 == null)
+            System.Guid menuPageLeftSprite = gameSettings.GraphicMenuPageLeftSprite;
+            global::Mellero.Common.Rom.RomItem menuPageLeftSpriteItem = catalog.getItemFromGuid(menuPageLeftSprite, false);
+            if (menuPageLeftSprite == System.Guid.Empty || menuPageLeftSpriteItem == null)
                 gameSettings.GraphicMenuPageLeftSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.MENU_LEFT_ARROW);
-            System.Guid guid27 = gameSettings.GraphicMenuPageRightSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid31 = catalog.getItemFromGuid(guid27, false);
-            if (guid27 == System.Guid.Empty || itemFromGuid31 == null)
+            System.Guid menuPageRightSprite = gameSettings.GraphicMenuPageRightSprite;
+            global::Mellero.Common.Rom.RomItem menuPageRightSpriteItem = catalog.getItemFromGuid(menuPageRightSprite, false);
+            if (menuPageRightSprite == System.Guid.Empty || menuPageRightSpriteItem == null)
                 gameSettings.GraphicMenuPageRightSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.MENU_RIGHT_ARROW);
-            System.Guid guid28 = gameSettings.GraphicBattleResult;
-            global::Mellero.Common.Rom.RomItem itemFromGuid32 = catalog.getItemFromGuid(guid28, false);
-            if (guid28 == System.Guid.Empty || itemFromGuid32 == null)
+            System.Guid battleResult = gameSettings.GraphicBattleResult;
+            global::Mellero.Common.Rom.RomItem battleResultItem = catalog.getItemFromGuid(battleResult, false);
+            if (battleResult == System.Guid.Empty || battleResultItem == null)
                 gameSettings.GraphicBattleResult = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.CHARACTERSBOARDSURFACE);
-            System.Guid guid29 = gameSettings.GraphicStatusBar;
-            global::Mellero.Common.Rom.RomItem itemFromGuid33 = catalog.getItemFromGuid(guid29, false);
-            if (guid29 == System.Guid.Empty || itemFromGuid33 == null)
+            System.Guid statusBar = gameSettings.GraphicStatusBar;
+            global::Mellero.Common.Rom.RomItem statusBarItem = catalog.getItemFromGuid(statusBar, false);
+            if (statusBar == System.Guid.Empty || statusBarItem == null)
                 gameSettings.GraphicStatusBar = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.PROGRESS);
-            System.Guid guid30 = gameSettings.GraphicStatusBarPanel;
-            global::Mellero.Common.Rom.RomItem itemFromGuid34 = catalog.getItemFromGuid(guid30, false);
-            if (guid30 == System.Guid.Empty || itemFromGuid34 == null)
+            System.Guid statusBarPanel = gameSettings.GraphicStatusBarPanel;
+            global::Mellero.Common.Rom.RomItem statusBarPanelItem = catalog.getItemFromGuid(statusBarPanel, false);
+            if (statusBarPanel == System.Guid.Empty || statusBarPanelItem == null)
                 gameSettings.GraphicStatusBarPanel = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.DAMAGEAREA);
-            System.Guid guid31 = gameSettings.GraphicGameSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid35 = catalog.getItemFromGuid(guid31, false);
-            if (guid31 == System.Guid.Empty || itemFromGuid35 == null)
+            System.Guid gameSprite = gameSettings.GraphicGameSprite;
+            global::Mellero.Common.Rom.RomItem gameSpriteItem = catalog.getItemFromGuid(gameSprite, false);
+            if (gameSprite == System.Guid.Empty || gameSpriteItem == null)
                 gameSettings.GraphicGameSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.TITLE);
-            System.Guid guid32 = gameSettings.GraphicVRCtrlPartsSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid36 = catalog.getItemFromGuid(guid32, false);
-            if (guid32 == System.Guid.Empty || itemFromGuid36 == null)
+            System.Guid vrCtrlPartsSprite = gameSettings.GraphicVRCtrlPartsSprite;
+            global::Mellero.Common.Rom.RomItem vrCtrlPartsSpriteItem = catalog.getItemFromGuid(vrCtrlPartsSprite, false);
+            if (vrCtrlPartsSprite == System.Guid.Empty || vrCtrlPartsSpriteItem == null)
                 gameSettings.GraphicVRCtrlPartsSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VR_PART01);
-            System.Guid guid33 = gameSettings.GraphicVRCtrlPartsBSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid37 = catalog.getItemFromGuid(guid33, false);
-            if (guid33 == System.Guid.Empty || itemFromGuid37 == null)
+            System.Guid vrCtrlPartsBSprite = gameSettings.GraphicVRCtrlPartsBSprite;
+            global::Mellero.Common.Rom.RomItem vrCtrlPartsBSpriteItem = catalog.getItemFromGuid(vrCtrlPartsBSprite, false);
+            if (vrCtrlPartsBSprite == System.Guid.Empty || vrCtrlPartsBSpriteItem == null)
                 gameSettings.GraphicVRCtrlPartsBSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VR_PART02);
-            System.Guid guid34 = gameSettings.GraphicVrpadASprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid38 = catalog.getItemFromGuid(guid34, false);
-            if (guid34 == System.Guid.Empty || itemFromGuid38 == null)
+            System.Guid vrpadASprite = gameSettings.GraphicVrpadASprite;
+            global::Mellero.Common.Rom.RomItem vrpadASpriteItem = catalog.getItemFromGuid(vrpadASprite, false);
+            if (vrpadASprite == System.Guid.Empty || vrpadASpriteItem == null)
                 gameSettings.GraphicVrpadASprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_A);
-            System.Guid guid35 = gameSettings.GraphicVrpadBSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid39 = catalog.getItemFromGuid(guid35, false);
-            if (guid35 == System.Guid.Empty || itemFromGuid39 == null)
+            System.Guid vrpadBSprite = gameSettings.GraphicVrpadBSprite;
+            global::Mellero.Common.Rom.RomItem vrpadBSpriteItem = catalog.getItemFromGuid(vrpadBSprite, false);
+            if (vrpadBSprite == System.Guid.Empty || vrpadBSpriteItem == null)
                 gameSettings.GraphicVrpadBSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_B);
-            System.Guid guid36 = gameSettings.GraphicVrpadXSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid40 = catalog.getItemFromGuid(guid36, false);
-            if (guid36 == System.Guid.Empty || itemFromGuid40 == null)
+            System.Guid vrpadXSprite = gameSettings.GraphicVrpadXSprite;
+            global::Mellero.Common.Rom.RomItem vrpadXSpriteItem = catalog.getItemFromGuid(vrpadXSprite, false);
+            if (vrpadXSprite == System.Guid.Empty || vrpadXSpriteItem == null)
                 gameSettings.GraphicVrpadXSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_X);
-            System.Guid guid37 = gameSettings.GraphicVrpadYSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid41 = catalog.getItemFromGuid(guid37, false);
-            if (guid37 == System.Guid.Empty || itemFromGuid41 == null)
+            System.Guid vrpadYSprite = gameSettings.GraphicVrpadYSprite;
+            global::Mellero.Common.Rom.RomItem vrpadYSpriteItem = catalog.getItemFromGuid(vrpadYSprite, false);
+            if (vrpadYSprite == System.Guid.Empty || vrpadYSpriteItem == null)
                 gameSettings.GraphicVrpadYSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_Y);
-            System.Guid guid38 = gameSettings.GraphicVrpadUpSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid42 = catalog.getItemFromGuid(guid38, false);
-            if (guid38 == System.Guid.Empty || itemFromGuid42 == null)
+            System.Guid vrpadUpSprite = gameSettings.GraphicVrpadUpSprite;
+            global::Mellero.Common.Rom.RomItem vrpadUpSpriteItem = catalog.getItemFromGuid(vrpadUpSprite, false);
+            if (vrpadUpSprite == System.Guid.Empty || vrpadUpSpriteItem == null)
                 gameSettings.GraphicVrpadUpSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_UP);
-            System.Guid guid39 = gameSettings.GraphicVrpadDownSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid43 = catalog.getItemFromGuid(guid39, false);
-            if (guid39 == System.Guid.Empty || itemFromGuid43 == null)
+            System.Guid vrpadDownSprite = gameSettings.GraphicVrpadDownSprite;
+            global::Mellero.Common.Rom.RomItem vrpadDownSpriteItem = catalog.getItemFromGuid(vrpadDownSprite, false);
+            if (vrpadDownSprite == System.Guid.Empty || vrpadDownSpriteItem == null)
                 gameSettings.GraphicVrpadDownSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_DOWN);
-            System.Guid guid40 = gameSettings.GraphicVrpadLeftSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid44 = catalog.getItemFromGuid(guid40, false);
-            if (guid40 == System.Guid.Empty || itemFromGuid44 == null)
+            System.Guid vrpadLeftSprite = gameSettings.GraphicVrpadLeftSprite;
+            global::Mellero.Common.Rom.RomItem vrpadLeftSpriteItem = catalog.getItemFromGuid(vrpadLeftSprite, false);
+            if (vrpadLeftSprite == System.Guid.Empty || vrpadLeftSpriteItem == null)
                 gameSettings.GraphicVrpadLeftSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_LEFT);
-            System.Guid guid41 = gameSettings.GraphicVrpadRightSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid45 = catalog.getItemFromGuid(guid41, false);
-            if (guid41 == System.Guid.Empty || itemFromGuid45 == null)
+            System.Guid vrpadRightSprite = gameSettings.GraphicVrpadRightSprite;
+            global::Mellero.Common.Rom.RomItem vrpadRightSpriteItem = catalog.getItemFromGuid(vrpadRightSprite, false);
+            if (vrpadRightSprite == System.Guid.Empty || vrpadRightSpriteItem == null)
                 gameSettings.GraphicVrpadRightSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_RIGHT);
-            System.Guid guid42 = gameSettings.GraphicVrpadRButtonSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid46 = catalog.getItemFromGuid(guid42, false);
-            if (guid42 == System.Guid.Empty || itemFromGuid46 == null)
+            System.Guid vrpadRButtonSprite = gameSettings.GraphicVrpadRButtonSprite;
+            global::Mellero.Common.Rom.RomItem vrpadRButtonSpriteItem = catalog.getItemFromGuid(vrpadRButtonSprite, false);
+            if (vrpadRButtonSprite == System.Guid.Empty || vrpadRButtonSpriteItem == null)
                 gameSettings.GraphicVrpadRButtonSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_RB);
-            System.Guid guid43 = gameSettings.GraphicVrpadLButtonSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid47 = catalog.getItemFromGuid(guid43, false);
-            if (guid43 == System.Guid.Empty || itemFromGuid47 == null)
+            System.Guid vrpadLButtonSprite = gameSettings.GraphicVrpadLButtonSprite;
+            global::Mellero.Common.Rom.RomItem vrpadLButtonSpriteItem = catalog.getItemFromGuid(vrpadLButtonSprite, false);
+            if (vrpadLButtonSprite == System.Guid.Empty || vrpadLButtonSpriteItem == null)
                 gameSettings.GraphicVrpadLButtonSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_LB);
-            System.Guid guid44 = gameSettings.GraphicVrpadRTSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid48 = catalog.getItemFromGuid(guid44, false);
-            if (guid44 == System.Guid.Empty || itemFromGuid48 == null)
+            System.Guid vrpadRTSprite = gameSettings.GraphicVrpadRTSprite;
+            global::Mellero.Common.Rom.RomItem vrpadRTSpriteItem = catalog.getItemFromGuid(vrpadRTSprite, false);
+            if (vrpadRTSprite == System.Guid.Empty || vrpadRTSpriteItem == null)
                 gameSettings.GraphicVrpadRTSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_RT);
-            System.Guid guid45 = gameSettings.GraphicVrpadLTSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid49 = catalog.getItemFromGuid(guid45, false);
-            if (guid45 == System.Guid.Empty || itemFromGuid49 == null)
+            System.Guid vrpadLTSprite = gameSettings.GraphicVrpadLTSprite;
+            global::Mellero.Common.Rom.RomItem vrpadLTSpriteItem = catalog.getItemFromGuid(vrpadLTSprite, false);
+            if (vrpadLTSprite == System.Guid.Empty || vrpadLTSpriteItem == null)
                 gameSettings.GraphicVrpadLTSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_LT);
-            System.Guid guid46 = gameSettings.GraphicVrpadRStickSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid50 = catalog.getItemFromGuid(guid46, false);
-            if (guid46 == System.Guid.Empty || itemFromGuid50 == null)
+            System.Guid vrpadRStickSprite = gameSettings.GraphicVrpadRStickSprite;
+            global::Mellero.Common.Rom.RomItem vrpadRStickSpriteItem = catalog.getItemFromGuid(vrpadRStickSprite, false);
+            if (vrpadRStickSprite == System.Guid.Empty || vrpadRStickSpriteItem == null)
                 gameSettings.GraphicVrpadRStickSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_RSTICK);
-            System.Guid guid47 = gameSettings.GraphicVrpadRStickBaseSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid51 = catalog.getItemFromGuid(guid47, false);
-            if (guid47 == System.Guid.Empty || itemFromGuid51 == null)
+            System.Guid vrpadRStickBaseSprite = gameSettings.GraphicVrpadRStickBaseSprite;
+            global::Mellero.Common.Rom.RomItem vrpadRStickBaseSpriteItem = catalog.getItemFromGuid(vrpadRStickBaseSprite, false);
+            if (vrpadRStickBaseSprite == System.Guid.Empty || vrpadRStickBaseSpriteItem == null)
                 gameSettings.GraphicVrpadRStickBaseSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_RSTICK_BASE);
-            System.Guid guid48 = gameSettings.GraphicVrpadRThumbSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid52 = catalog.getItemFromGuid(guid48, false);
-            if (guid48 == System.Guid.Empty || itemFromGuid52 == null)
+            System.Guid vrpadRThumbSprite = gameSettings.GraphicVrpadRThumbSprite;
+            global::Mellero.Common.Rom.RomItem vrpadRThumbSpriteItem = catalog.getItemFromGuid(vrpadRThumbSprite, false);
+            if (vrpadRThumbSprite == System.Guid.Empty || vrpadRThumbSpriteItem == null)
                 gameSettings.GraphicVrpadRThumbSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_RTHUMB);
-            System.Guid guid49 = gameSettings.GraphicVrpadLStickSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid53 = catalog.getItemFromGuid(guid49, false);
-            if (guid49 == System.Guid.Empty || itemFromGuid53 == null)
+            System.Guid vrpadLStickSprite = gameSettings.GraphicVrpadLStickSprite;
+            global::Mellero.Common.Rom.RomItem vrpadLStickSpriteItem = catalog.getItemFromGuid(vrpadLStickSprite, false);
+            if (vrpadLStickSprite == System.Guid.Empty || vrpadLStickSpriteItem == null)
                 gameSettings.GraphicVrpadLStickSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_LSTICK);
-            System.Guid guid50 = gameSettings.GraphicVrpadLStickBaseSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid54 = catalog.getItemFromGuid(guid50, false);
-            if (guid50 == System.Guid.Empty || itemFromGuid54 == null)
+            System.Guid vrpadLStickBaseSprite = gameSettings.GraphicVrpadLStickBaseSprite;
+            global::Mellero.Common.Rom.RomItem vrpadLStickBaseSpriteItem = catalog.getItemFromGuid(vrpadLStickBaseSprite, false);
+            if (vrpadLStickBaseSprite == System.Guid.Empty || vrpadLStickBaseSpriteItem == null)
                 gameSettings.GraphicVrpadLStickBaseSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_LSTICK_BASE);
-            System.Guid guid51 = gameSettings.GraphicVrpadLThumbSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid55 = catalog.getItemFromGuid(guid51, false);
-            if (guid51 == System.Guid.Empty || itemFromGuid55 == null)
+            System.Guid vrpadLThumbSprite = gameSettings.GraphicVrpadLThumbSprite;
+            global::Mellero.Common.Rom.RomItem vrpadLThumbSpriteItem = catalog.getItemFromGuid(vrpadLThumbSprite, false);
+            if (vrpadLThumbSprite == System.Guid.Empty || vrpadLThumbSpriteItem == null)
                 gameSettings.GraphicVrpadLThumbSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_LTHUMB);
-            System.Guid guid52 = gameSettings.GraphicVrpadStartSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid56 = catalog.getItemFromGuid(guid52, false);
-            if (guid52 == System.Guid.Empty || itemFromGuid56 == null)
+            System.Guid vrpadStartSprite = gameSettings.GraphicVrpadStartSprite;
+            global::Mellero.Common.Rom.RomItem vrpadStartSpriteItem = catalog.getItemFromGuid(vrpadStartSprite, false);
+            if (vrpadStartSprite == System.Guid.Empty || vrpadStartSpriteItem == null)
                 gameSettings.GraphicVrpadStartSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_START);
-            System.Guid guid53 = gameSettings.GraphicVrpadBackSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid57 = catalog.getItemFromGuid(guid53, false);
-            if (guid53 == System.Guid.Empty || itemFromGuid57 == null)
+            System.Guid vrpadBackSprite = gameSettings.GraphicVrpadBackSprite;
+            global::Mellero.Common.Rom.RomItem vrpadBackSpriteItem = catalog.getItemFromGuid(vrpadBackSprite, false);
+            if (vrpadBackSprite == System.Guid.Empty || vrpadBackSpriteItem == null)
                 gameSettings.GraphicVrpadBackSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_BACK);
-            System.Guid guid54 = gameSettings.GraphicVrpadHomeSprite;
-            global::Mellero.Common.Rom.RomItem itemFromGuid58 = catalog.getItemFromGuid(guid54, false);
+            System.Guid vrpadHomeSprite = gameSettings.GraphicVrpadHomeSprite;
+            global::Mellero.Common.Rom.RomItem vrpadHomeSpriteItem = catalog.getItemFromGuid(vrpadHomeSprite, false);
             // This is the same empty-or-unresolved rule as the slots above, written as an early
             // return. It must stay the last slot, or any slot added after it is skipped whenever
             // the home sprite is valid.
-            if (!(guid54 == System.Guid.Empty) && itemFromGuid58 != null)
+            if (!(vrpadHomeSprite == System.Guid.Empty) && vrpadHomeSpriteItem != null)
                 return;
             gameSettings.GraphicVrpadHomeSprite = global::Mellero.Common.Resource.Texture.GetCommonTextureGuid(global::Mellero.Common.Resource.Texture.CommonTexture.VRPAD_HOME);
         }
