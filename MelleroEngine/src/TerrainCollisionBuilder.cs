@@ -77,44 +77,43 @@ namespace Mellero.Engine
             this.map = mapData.mapRom;
             // Counts one top face per tile plus one for each wall needWall will request. This
             // sizes the floor buffer.
-            int num1 = 0;
-            for (int index1 = originZ; index1 < originZ + size && index1 < this.map.Height; ++index1)
+            int floorFaceCount = 0;
+            for (int z = originZ; z < originZ + size && z < this.map.Height; ++z)
             {
-                for (int index2 = originX; index2 < originX + size && index2 < this.map.Width; ++index2)
+                for (int x = originX; x < originX + size && x < this.map.Width; ++x)
                 {
-                    int terrainHeight = this.map.getTerrainHeight(index2, index1);
-                    ++num1;
-                    if (this.needWall(index2, index1, -1, 0))
-                        ++num1;
-                    if (this.needWall(index2, index1, 1, 0))
-                        ++num1;
-                    if (this.needWall(index2, index1, 0, -1))
-                        ++num1;
-                    if (this.needWall(index2, index1, 0, 1))
-                        ++num1;
+                    ++floorFaceCount;
+                    if (this.needWall(x, z, -1, 0))
+                        ++floorFaceCount;
+                    if (this.needWall(x, z, 1, 0))
+                        ++floorFaceCount;
+                    if (this.needWall(x, z, 0, -1))
+                        ++floorFaceCount;
+                    if (this.needWall(x, z, 0, 1))
+                        ++floorFaceCount;
                 }
             }
-            int num2 = 0;
+            int waterFaceCount = 0;
             // The walkable pass covers one extra ring of tiles around the block, because the edge
             // walls below compare each tile with its neighbours.
             this.walkableMap = new TerrainCollisionBuilder.WalkableMap(size, originX, originZ);
-            for (int index1 = originZ - 1; index1 < originZ + size + 1 && index1 < this.map.Height + 1; ++index1)
+            for (int z = originZ - 1; z < originZ + size + 1 && z < this.map.Height + 1; ++z)
             {
-                for (int index2 = originX - 1; index2 < originX + size + 1 && index2 < this.map.Width + 1; ++index2)
+                for (int x = originX - 1; x < originX + size + 1 && x < this.map.Width + 1; ++x)
                 {
                     // Tiles whose chip is walkable, and tiles with no registered chip, are marked
                     // walkable without a ray cast.
-                    if (this.getAttr(this.map.getTerrainAttrib(index2, index1, Map.AttribDir.NONE))?.walkable ?? true)
+                    if (this.getAttr(this.map.getTerrainAttrib(x, z, Map.AttribDir.NONE))?.walkable ?? true)
                     {
-                        this.walkableMap.set(index2, index1, true);
+                        this.walkableMap.set(x, z, true);
                     }
                     else
                     {
                         // For a non-walkable tile, cast upward from half a unit below the tile
                         // top, through 400 units, to find what stands on it.
-                        float height = (float)this.map.getTerrainHeight(index2, index1) / (float)this.map.mapHeightScaleFactor;
+                        float height = (float)this.map.getTerrainHeight(x, z) / (float)this.map.mapHeightScaleFactor;
                         RayCastHit rayResult = new RayCastHit();
-                        Vector3 from = new Vector3((float)index2 + 0.5f, height - 0.5f, (float)index1 + 0.5f);
+                        Vector3 from = new Vector3(x + 0.5f, height - 0.5f, z + 0.5f);
                         Vector3 to = from;
                         to.y += 400f;
                         bool hit;
@@ -139,273 +138,273 @@ namespace Mellero.Engine
                         // On a hit, the hit height becomes the blocking height. With no hit, the
                         // tile is stored as MAX_Y.
                         if (hit)
-                            this.walkableMap.set(index2, index1, rayResult.position.y);
+                            this.walkableMap.set(x, z, rayResult.position.y);
                         else
-                            this.walkableMap.set(index2, index1, false);
+                            this.walkableMap.set(x, z, false);
                     }
                 }
             }
-            for (int index1 = originZ; index1 < originZ + size && index1 < this.map.Height; ++index1)
+            for (int z = originZ; z < originZ + size && z < this.map.Height; ++z)
             {
-                for (int index2 = originX; index2 < originX + size && index2 < this.map.Width; ++index2)
+                for (int x = originX; x < originX + size && x < this.map.Width; ++x)
                 {
                     // When walking outside the map is not allowed, each tile on a map edge will
                     // get an edge wall, budgeted here at 4 faces.
                     if (!this.map.allowWalkOuter)
                     {
-                        if (index2 <= 0)
-                            num2 += 4;
-                        if (index2 >= this.map.Width - 1)
-                            num2 += 4;
-                        if (index1 <= 0)
-                            num2 += 4;
-                        if (index1 >= this.map.Height - 1)
-                            num2 += 4;
+                        if (x <= 0)
+                            waterFaceCount += 4;
+                        if (x >= this.map.Width - 1)
+                            waterFaceCount += 4;
+                        if (z <= 0)
+                            waterFaceCount += 4;
+                        if (z >= this.map.Height - 1)
+                            waterFaceCount += 4;
                     }
                     // Any stored value above 0 is a blocked tile. Each side facing a lower cell,
                     // or facing the map edge, will get a wall in the water buffer, budgeted at 5
                     // faces.
-                    float num4 = this.walkableMap.get(index2, index1);
-                    if ((double)num4 > 0.0)
+                    float blockHeight = this.walkableMap.get(x, z);
+                    if (blockHeight > 0.0)
                     {
-                        if (index2 <= 0 || (double)this.walkableMap.get(index2 - 1, index1) < (double)num4)
-                            num2 += 5;
-                        if (index2 >= this.map.Width - 1 || (double)this.walkableMap.get(index2 + 1, index1) < (double)num4)
-                            num2 += 5;
-                        if (index1 <= 0 || (double)this.walkableMap.get(index2, index1 - 1) < (double)num4)
-                            num2 += 5;
-                        if (index1 >= this.map.Height - 1 || (double)this.walkableMap.get(index2, index1 + 1) < (double)num4)
-                            num2 += 5;
+                        if (x <= 0 || this.walkableMap.get(x - 1, z) < blockHeight)
+                            waterFaceCount += 5;
+                        if (x >= this.map.Width - 1 || this.walkableMap.get(x + 1, z) < blockHeight)
+                            waterFaceCount += 5;
+                        if (z <= 0 || this.walkableMap.get(x, z - 1) < blockHeight)
+                            waterFaceCount += 5;
+                        if (z >= this.map.Height - 1 || this.walkableMap.get(x, z + 1) < blockHeight)
+                            waterFaceCount += 5;
                     }
                 }
             }
             // If the block has no tiles, the builder stays not ready and the meshes stay null.
-            if (num1 == 0)
+            if (floorFaceCount == 0)
                 return;
-            this.floor = new TerrainCollisionBuilder.TerrainVertex(num1, this);
+            this.floor = new TerrainCollisionBuilder.TerrainVertex(floorFaceCount, this);
             // The slope buffer is sized at nine faces for each stair on the whole map, not just
             // those in this block.
             this.slope = new TerrainCollisionBuilder.TerrainVertex(this.map.getStairs().Count * 9, this);
-            this.water = new TerrainCollisionBuilder.TerrainVertex(num2, this);
+            this.water = new TerrainCollisionBuilder.TerrainVertex(waterFaceCount, this);
             float mapHeightScaleFactor = mapData.mapRom.mapHeightScaleFactor;
-            for (int index1 = originZ; index1 < originZ + size && index1 < this.map.Height; ++index1)
+            for (int z = originZ; z < originZ + size && z < this.map.Height; ++z)
             {
-                for (int index2 = originX; index2 < originX + size && index2 < this.map.Width; ++index2)
+                for (int x = originX; x < originX + size && x < this.map.Width; ++x)
                 {
                     MapData.STAIR_STAT stairStat = MapData.STAIR_STAT.NONE;
                     float scale = mapHeightScaleFactor;
                     int height = 4;
-                    bool flag = false;
-                    float y1 = (float)this.map.getTerrainHeight(index2, index1) / mapHeightScaleFactor;
+                    bool isStepped = false;
+                    float y = this.map.getTerrainHeight(x, z) / mapHeightScaleFactor;
                     // Liquid tiles sit 0.1 below their terrain height.
-                    if (this.isLiquid(index2, index1))
-                        y1 -= 0.1f;
+                    if (this.isLiquid(x, z))
+                        y -= 0.1f;
                     // Uses the first stair whose position falls on this tile.
-                    for (int index3 = 0; index3 < this.map.getStairs().Count; ++index3)
+                    for (int stairIndex = 0; stairIndex < this.map.getStairs().Count; ++stairIndex)
                     {
-                        if ((int)this.map.getStairs()[index3].pos.X == index2 && (int)this.map.getStairs()[index3].pos.Z == index1)
+                        if ((int)this.map.getStairs()[stairIndex].pos.X == x && (int)this.map.getStairs()[stairIndex].pos.Z == z)
                         {
-                            stairStat = (MapData.STAIR_STAT)this.map.getStairs()[index3].stat;
-                            height = this.map.getStairs()[index3].height;
+                            stairStat = (MapData.STAIR_STAT)this.map.getStairs()[stairIndex].stat;
+                            height = this.map.getStairs()[stairIndex].height;
                             // Dividing the scale by the stair height makes the slope rise 1/height
                             // of a full step. For example, with mapHeightScaleFactor 4 and stair
                             // height 2, scale is 2, so a corner value of 1 lifts the corner by
                             // 0.5.
-                            scale /= (float)this.map.getStairs()[index3].height;
-                            if (this.map.getStairs()[index3] is Map.SlopeStairsRef)
+                            scale /= this.map.getStairs()[stairIndex].height;
+                            if (this.map.getStairs()[stairIndex] is Map.SlopeStairsRef)
                             {
                                 // A slope counts for the stepped shapes below only when its type
                                 // is WALK. Other stairs count only when their graphic is a stair.
-                                flag = ((Map.SlopeStairsRef)this.map.getStairs()[index3]).type == Map.SlopeStairsRef.Type.WALK;
+                                isStepped = ((Map.SlopeStairsRef)this.map.getStairs()[stairIndex]).type == Map.SlopeStairsRef.Type.WALK;
                                 break;
                             }
-                            flag = mapData.isStair(this.map.getStairs()[index3].gfxId);
+                            isStepped = mapData.isStair(this.map.getStairs()[stairIndex].gfxId);
                             break;
                         }
                     }
-                    float x1 = 0.0f;
-                    float y2 = 0.25f;
-                    float num5 = 0.5f;
-                    float num6 = 0.75f;
+                    float zero = 0.0f;
+                    float quarter = 0.25f;
+                    float half = 0.5f;
+                    float threeQuarters = 0.75f;
                     // Height-2 stairs are built from quarter-tile pieces: 0.25-high ramps with
                     // flat treads between them, reaching 0.5 in total.
-                    if (height == 2 & flag)
+                    if (height == 2 & isStepped)
                     {
                         switch (stairStat)
                         {
                             case MapData.STAIR_STAT.POS_Z:
-                                this.slope.createTopFaceMini(index2, y1, index1, 0.0f, 1f, 1f, 0.0f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini(index2, y1 + y2, (float)index1 + y2, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini(index2, y1 + y2, (float)index1 + num5, 0.0f, 1f, 1f, 0.0f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini(index2, y1 + num5, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(x, y, z, 0.0f, 1f, 1f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(x, y + quarter, z + quarter, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(x, y + quarter, z + half, 0.0f, 1f, 1f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(x, y + half, z + threeQuarters, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
                                 break;
                             case MapData.STAIR_STAT.NEG_Z:
-                                this.slope.createTopFaceMini(index2, y1, (float)index1 + num6, 1f, 0.0f, 0.0f, 1f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini(index2, y1 + y2, (float)index1 + num5, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini(index2, y1 + y2, (float)index1 + y2, 1f, 0.0f, 0.0f, 1f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini(index2, y1 + num5, index1, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(x, y, z + threeQuarters, 1f, 0.0f, 0.0f, 1f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(x, y + quarter, z + half, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(x, y + quarter, z + quarter, 1f, 0.0f, 0.0f, 1f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(x, y + half, z, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
                                 break;
                             case MapData.STAIR_STAT.POS_X:
-                                this.slope.createTopFaceMini(index2, y1, index1, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 4f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, index1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 4f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, index1, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 4f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + num5, index1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 4f);
+                                this.slope.createTopFaceMini(x, y, z, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 4f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 4f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 4f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + half, z, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 4f);
                                 break;
                             case MapData.STAIR_STAT.NEG_X:
-                                this.slope.createTopFaceMini((float)index2 + num6, y1, index1, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 4f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, index1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 4f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, index1, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 4f);
-                                this.slope.createTopFaceMini(index2, y1 + num5, index1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 4f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y, z, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 4f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 4f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 4f);
+                                this.slope.createTopFaceMini(x, y + half, z, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 4f);
                                 break;
                             case MapData.STAIR_STAT.RIDGE_POSZ_POSX:
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + x1, (float)index1 + x1, 0.0f, 0.0f, 1f, 0.0f, false, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + x1, (float)index1 + x1, 0.0f, 1f, 1f, 0.0f, true, 3f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + x1, (float)index1 + y2, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, (float)index1 + y2, 0.0f, 0.0f, 0.0f, 0.0f, true, 3f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, (float)index1 + num5, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 2f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + num5, 0.0f, 0.0f, 1f, 0.0f, false, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + y2, (float)index1 + num5, 0.0f, 1f, 1f, 0.0f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + num6, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + num5, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + zero, z + zero, 0.0f, 0.0f, 1f, 0.0f, false, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + quarter, y + zero, z + zero, 0.0f, 1f, 1f, 0.0f, true, 3f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + zero, z + quarter, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 3f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z + quarter, 0.0f, 0.0f, 0.0f, 0.0f, true, 3f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z + half, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 2f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + half, 0.0f, 0.0f, 1f, 0.0f, false, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + quarter, z + half, 0.0f, 1f, 1f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + threeQuarters, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + half, z + threeQuarters, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
                                 break;
                             case MapData.STAIR_STAT.RIDGE_NEGZ_NEGX:
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + x1, (float)index1 + num6, 1f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + x1, (float)index1 + num6, 1f, 0.0f, 0.0f, 1f, true, 3f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + x1, (float)index1 + x1, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + y2, (float)index1 + num5, 0.0f, 0.0f, 0.0f, 0.0f, true, 3f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 2f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, (float)index1 + y2, 1f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + y2, (float)index1 + y2, 1f, 0.0f, 0.0f, 1f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, (float)index1 + x1, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num5, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + zero, z + threeQuarters, 1f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + zero, z + threeQuarters, 1f, 0.0f, 0.0f, 1f, true, 3f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + zero, z + zero, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 3f);
+                                this.slope.createTopFaceMini(x + zero, y + quarter, z + half, 0.0f, 0.0f, 0.0f, 0.0f, true, 3f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 2f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z + quarter, 1f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + quarter, z + quarter, 1f, 0.0f, 0.0f, 1f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z + zero, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + half, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
                                 break;
                             case MapData.STAIR_STAT.RIDGE_NEGZ_POSX:
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + x1, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 1f, false, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + x1, (float)index1 + num6, 0.0f, 1f, 1f, 0.0f, true, 3f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + x1, (float)index1 + x1, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, (float)index1 + num5, 0.0f, 0.0f, 0.0f, 0.0f, true, 3f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 2f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + y2, 0.0f, 0.0f, 0.0f, 1f, false, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + y2, (float)index1 + y2, 0.0f, 1f, 1f, 0.0f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + x1, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + num5, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + zero, z + threeQuarters, 0.0f, 0.0f, 0.0f, 1f, false, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + quarter, y + zero, z + threeQuarters, 0.0f, 1f, 1f, 0.0f, true, 3f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + zero, z + zero, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 3f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z + half, 0.0f, 0.0f, 0.0f, 0.0f, true, 3f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 2f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + quarter, 0.0f, 0.0f, 0.0f, 1f, false, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + quarter, z + quarter, 0.0f, 1f, 1f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + zero, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + half, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
                                 break;
                             case MapData.STAIR_STAT.RIDGE_POSZ_NEGX:
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + x1, (float)index1 + x1, 0.0f, 1f, 0.0f, 0.0f, false, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + x1, (float)index1 + x1, 0.0f, 1f, 1f, 0.0f, true, 3f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + x1, (float)index1 + y2, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + y2, (float)index1 + y2, 0.0f, 0.0f, 0.0f, 0.0f, true, 3f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + num5, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 2f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, (float)index1 + num5, 0.0f, 1f, 0.0f, 0.0f, false, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + y2, (float)index1 + num5, 0.0f, 1f, 1f, 0.0f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, (float)index1 + num6, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num5, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + zero, z + zero, 0.0f, 1f, 0.0f, 0.0f, false, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + zero, z + zero, 0.0f, 1f, 1f, 0.0f, true, 3f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + zero, z + quarter, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 3f);
+                                this.slope.createTopFaceMini(x + zero, y + quarter, z + quarter, 0.0f, 0.0f, 0.0f, 0.0f, true, 3f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + half, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 2f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z + half, 0.0f, 1f, 0.0f, 0.0f, false, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + quarter, z + half, 0.0f, 1f, 1f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z + threeQuarters, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + half, z + threeQuarters, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
                                 break;
                             case MapData.STAIR_STAT.VALLEY_POSZ_POSX:
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + x1, (float)index1 + x1, 0.0f, 1f, 1f, 1f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + y2, (float)index1 + y2, 0.0f, 0.0f, 0.0f, 0.0f, true, 2f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + num5, 0.0f, 1f, 1f, 1f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + y2, (float)index1 + num5, 0.0f, 1f, 1f, 0.0f, true, 2f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + x1, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 2f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num5, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + num5, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 3f);
+                                this.slope.createTopFaceMini(x + zero, y + zero, z + zero, 0.0f, 1f, 1f, 1f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + quarter, z + quarter, 0.0f, 0.0f, 0.0f, 0.0f, true, 2f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + half, 0.0f, 1f, 1f, 1f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + quarter, z + half, 0.0f, 1f, 1f, 0.0f, true, 2f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + zero, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 2f);
+                                this.slope.createTopFaceMini(x + zero, y + half, z + threeQuarters, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + half, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 3f);
                                 break;
                             case MapData.STAIR_STAT.VALLEY_NEGZ_NEGX:
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + x1, (float)index1 + num6, 1f, 1f, 0.0f, 1f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + num5, 0.0f, 0.0f, 0.0f, 0.0f, true, 2f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, (float)index1 + y2, 1f, 1f, 0.0f, 1f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + y2, 1f, 0.0f, 0.0f, 1f, true, 2f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, (float)index1 + num5, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 2f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num5, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num5, (float)index1 + y2, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 3f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + zero, z + threeQuarters, 1f, 1f, 0.0f, 1f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + half, 0.0f, 0.0f, 0.0f, 0.0f, true, 2f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + threeQuarters, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z + quarter, 1f, 1f, 0.0f, 1f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + quarter, 1f, 0.0f, 0.0f, 1f, true, 2f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z + half, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 2f);
+                                this.slope.createTopFaceMini(x + zero, y + half, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + half, z + quarter, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 3f);
                                 break;
                             case MapData.STAIR_STAT.VALLEY_NEGZ_POSX:
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + x1, (float)index1 + num6, 1f, 0.0f, 1f, 1f, false, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + y2, (float)index1 + num5, 0.0f, 0.0f, 0.0f, 0.0f, true, 2f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + y2, 1f, 0.0f, 1f, 1f, false, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + y2, (float)index1 + y2, 1f, 0.0f, 0.0f, 1f, true, 2f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + num5, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 2f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num5, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + num5, (float)index1 + y2, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 3f);
+                                this.slope.createTopFaceMini(x + zero, y + zero, z + threeQuarters, 1f, 0.0f, 1f, 1f, false, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + quarter, z + half, 0.0f, 0.0f, 0.0f, 0.0f, true, 2f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z + threeQuarters, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + quarter, 1f, 0.0f, 1f, 1f, false, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + quarter, z + quarter, 1f, 0.0f, 0.0f, 1f, true, 2f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + half, 0.0f, 0.0f, 1f, 1f, true, 1f, 1f, 2f);
+                                this.slope.createTopFaceMini(x + zero, y + half, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + half, z + quarter, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 3f);
                                 break;
                             case MapData.STAIR_STAT.VALLEY_POSZ_NEGX:
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + x1, (float)index1 + x1, 1f, 1f, 1f, 0.0f, false, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + y2, 0.0f, 0.0f, 0.0f, 0.0f, true, 2f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, (float)index1 + num5, 1f, 1f, 1f, 0.0f, false, 1f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num5, y1 + y2, (float)index1 + num5, 0.0f, 1f, 1f, 0.0f, true, 2f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + y2, (float)index1 + x1, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 2f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num5, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num5, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 3f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + zero, z + zero, 1f, 1f, 1f, 0.0f, false, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + quarter, 0.0f, 0.0f, 0.0f, 0.0f, true, 2f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z + half, 1f, 1f, 1f, 0.0f, false, 1f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + half, y + quarter, z + half, 0.0f, 1f, 1f, 0.0f, true, 2f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + quarter, y + quarter, z + zero, 1f, 1f, 0.0f, 0.0f, true, 1f, 1f, 2f);
+                                this.slope.createTopFaceMini(x + zero, y + half, z + threeQuarters, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 1f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + half, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 1f, 3f);
                                 break;
                         }
                     }
-                    else if (height == 3 & flag)
+                    else if (height == 3 & isStepped)
                     {
                         switch (stairStat)
                         {
                             case MapData.STAIR_STAT.POS_Z:
-                                this.slope.createTopFaceMini(index2, y1, index1, 0.0f, 1f, 1f, 0.0f, true, 4f, 3f, 3f);
-                                this.slope.createTopFaceMini(index2, y1 + num6, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 3f, 1f);
+                                this.slope.createTopFaceMini(x, y, z, 0.0f, 1f, 1f, 0.0f, true, 4f, 3f, 3f);
+                                this.slope.createTopFaceMini(x, y + threeQuarters, z + threeQuarters, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 3f, 1f);
                                 break;
                             case MapData.STAIR_STAT.NEG_Z:
-                                this.slope.createTopFaceMini(index2, y1, (float)index1 + y2, 1f, 0.0f, 0.0f, 1f, true, 4f, 3f, 3f);
-                                this.slope.createTopFaceMini(index2, y1 + num6, index1, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 3f, 1f);
+                                this.slope.createTopFaceMini(x, y, z + quarter, 1f, 0.0f, 0.0f, 1f, true, 4f, 3f, 3f);
+                                this.slope.createTopFaceMini(x, y + threeQuarters, z, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 3f, 1f);
                                 break;
                             case MapData.STAIR_STAT.POS_X:
-                                this.slope.createTopFaceMini(index2, y1, index1, 0.0f, 0.0f, 1f, 1f, true, 3f, 3f, 4f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + num6, index1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 4f);
+                                this.slope.createTopFaceMini(x, y, z, 0.0f, 0.0f, 1f, 1f, true, 3f, 3f, 4f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + threeQuarters, z, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 4f);
                                 break;
                             case MapData.STAIR_STAT.NEG_X:
-                                this.slope.createTopFaceMini((float)index2 + y2, y1, index1, 1f, 1f, 0.0f, 0.0f, true, 3f, 3f, 4f);
-                                this.slope.createTopFaceMini(index2, y1 + num6, index1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 4f);
+                                this.slope.createTopFaceMini(x + quarter, y, z, 1f, 1f, 0.0f, 0.0f, true, 3f, 3f, 4f);
+                                this.slope.createTopFaceMini(x, y + threeQuarters, z, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 4f);
                                 break;
                             case MapData.STAIR_STAT.RIDGE_POSZ_POSX:
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + x1, (float)index1 + x1, 0.0f, 0.0f, 1f, 0.0f, true, 3f, 3f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + x1, (float)index1 + x1, 0.0f, 1f, 1f, 0.0f, true, 1f, 3f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + x1, (float)index1 + num6, 0.0f, 0.0f, 1f, 1f, true, 3f, 3f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + num6, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + zero, z + zero, 0.0f, 0.0f, 1f, 0.0f, true, 3f, 3f, 3f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + zero, z + zero, 0.0f, 1f, 1f, 0.0f, true, 1f, 3f, 3f);
+                                this.slope.createTopFaceMini(x + zero, y + zero, z + threeQuarters, 0.0f, 0.0f, 1f, 1f, true, 3f, 3f, 1f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + threeQuarters, z + threeQuarters, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 1f);
                                 break;
                             case MapData.STAIR_STAT.RIDGE_NEGZ_NEGX:
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + x1, (float)index1 + y2, 1f, 0.0f, 0.0f, 0.0f, true, 3f, 3f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + x1, (float)index1 + y2, 1f, 0.0f, 0.0f, 1f, true, 1f, 3f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + x1, (float)index1 + x1, 1f, 1f, 0.0f, 0.0f, true, 3f, 3f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num6, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 1f);
+                                this.slope.createTopFaceMini(x + quarter, y + zero, z + quarter, 1f, 0.0f, 0.0f, 0.0f, true, 3f, 3f, 3f);
+                                this.slope.createTopFaceMini(x + zero, y + zero, z + quarter, 1f, 0.0f, 0.0f, 1f, true, 1f, 3f, 3f);
+                                this.slope.createTopFaceMini(x + quarter, y + zero, z + zero, 1f, 1f, 0.0f, 0.0f, true, 3f, 3f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + threeQuarters, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 1f);
                                 break;
                             case MapData.STAIR_STAT.RIDGE_NEGZ_POSX:
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + x1, (float)index1 + y2, 0.0f, 0.0f, 0.0f, 1f, false, 3f, 3f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + x1, (float)index1 + y2, 1f, 0.0f, 0.0f, 1f, true, 1f, 3f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + x1, (float)index1 + x1, 0.0f, 0.0f, 1f, 1f, true, 3f, 3f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + num6, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + zero, z + quarter, 0.0f, 0.0f, 0.0f, 1f, false, 3f, 3f, 3f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + zero, z + quarter, 1f, 0.0f, 0.0f, 1f, true, 1f, 3f, 3f);
+                                this.slope.createTopFaceMini(x + zero, y + zero, z + zero, 0.0f, 0.0f, 1f, 1f, true, 3f, 3f, 1f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + threeQuarters, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 1f);
                                 break;
                             case MapData.STAIR_STAT.RIDGE_POSZ_NEGX:
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + x1, (float)index1 + x1, 0.0f, 1f, 0.0f, 0.0f, false, 3f, 3f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + x1, (float)index1 + x1, 0.0f, 1f, 1f, 0.0f, true, 1f, 3f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + y2, y1 + x1, (float)index1 + num6, 1f, 1f, 0.0f, 0.0f, true, 3f, 3f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num6, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 1f);
+                                this.slope.createTopFaceMini(x + quarter, y + zero, z + zero, 0.0f, 1f, 0.0f, 0.0f, false, 3f, 3f, 3f);
+                                this.slope.createTopFaceMini(x + zero, y + zero, z + zero, 0.0f, 1f, 1f, 0.0f, true, 1f, 3f, 3f);
+                                this.slope.createTopFaceMini(x + quarter, y + zero, z + threeQuarters, 1f, 1f, 0.0f, 0.0f, true, 3f, 3f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + threeQuarters, z + threeQuarters, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 1f);
                                 break;
                             case MapData.STAIR_STAT.VALLEY_POSZ_POSX:
-                                this.slope.createTopFaceMini(index2, y1, index1, 0.0f, 1f, 1f, 1f, true, 3f, 3f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num6, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 3f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + num6, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 3f);
+                                this.slope.createTopFaceMini(x, y, z, 0.0f, 1f, 1f, 1f, true, 3f, 3f, 3f);
+                                this.slope.createTopFaceMini(x + zero, y + threeQuarters, z + threeQuarters, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 3f, 1f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + threeQuarters, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 3f);
                                 break;
                             case MapData.STAIR_STAT.VALLEY_NEGZ_NEGX:
-                                this.slope.createTopFaceMini((float)index2 + y2, y1, (float)index1 + y2, 1f, 1f, 0.0f, 1f, true, 3f, 3f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num6, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 3f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num6, (float)index1 + y2, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 3f);
+                                this.slope.createTopFaceMini(x + quarter, y, z + quarter, 1f, 1f, 0.0f, 1f, true, 3f, 3f, 3f);
+                                this.slope.createTopFaceMini(x + zero, y + threeQuarters, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 3f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + threeQuarters, z + quarter, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 3f);
                                 break;
                             case MapData.STAIR_STAT.VALLEY_NEGZ_POSX:
-                                this.slope.createTopFaceMini(index2, y1, (float)index1 + y2, 1f, 0.0f, 1f, 1f, false, 3f, 3f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num6, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 3f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + num6, y1 + num6, (float)index1 + y2, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 3f);
+                                this.slope.createTopFaceMini(x, y, z + quarter, 1f, 0.0f, 1f, 1f, false, 3f, 3f, 3f);
+                                this.slope.createTopFaceMini(x + zero, y + threeQuarters, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 3f, 1f);
+                                this.slope.createTopFaceMini(x + threeQuarters, y + threeQuarters, z + quarter, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 3f);
                                 break;
                             case MapData.STAIR_STAT.VALLEY_POSZ_NEGX:
-                                this.slope.createTopFaceMini((float)index2 + y2, y1, index1, 1f, 1f, 1f, 0.0f, false, 3f, 3f, 3f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num6, (float)index1 + num6, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 3f, 1f);
-                                this.slope.createTopFaceMini((float)index2 + x1, y1 + num6, (float)index1 + x1, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 3f);
+                                this.slope.createTopFaceMini(x + quarter, y, z, 1f, 1f, 1f, 0.0f, false, 3f, 3f, 3f);
+                                this.slope.createTopFaceMini(x + zero, y + threeQuarters, z + threeQuarters, 0.0f, 0.0f, 0.0f, 0.0f, true, 4f, 3f, 1f);
+                                this.slope.createTopFaceMini(x + zero, y + threeQuarters, z + zero, 0.0f, 0.0f, 0.0f, 0.0f, true, 1f, 3f, 3f);
                                 break;
                         }
                     }
@@ -417,79 +416,79 @@ namespace Mellero.Engine
                         switch (stairStat)
                         {
                             case MapData.STAIR_STAT.POS_Z:
-                                this.slope.createTopFace(index2, y1, index1, 0.0f, 1f, 1f, 0.0f, true, scale);
+                                this.slope.createTopFace(x, y, z, 0.0f, 1f, 1f, 0.0f, true, scale);
                                 break;
                             case MapData.STAIR_STAT.NEG_Z:
-                                this.slope.createTopFace(index2, y1, index1, 1f, 0.0f, 0.0f, 1f, true, scale);
+                                this.slope.createTopFace(x, y, z, 1f, 0.0f, 0.0f, 1f, true, scale);
                                 break;
                             case MapData.STAIR_STAT.POS_X:
-                                this.slope.createTopFace(index2, y1, index1, 0.0f, 0.0f, 1f, 1f, true, scale);
+                                this.slope.createTopFace(x, y, z, 0.0f, 0.0f, 1f, 1f, true, scale);
                                 break;
                             case MapData.STAIR_STAT.NEG_X:
-                                this.slope.createTopFace(index2, y1, index1, 1f, 1f, 0.0f, 0.0f, true, scale);
+                                this.slope.createTopFace(x, y, z, 1f, 1f, 0.0f, 0.0f, true, scale);
                                 break;
                             case MapData.STAIR_STAT.RIDGE_POSZ_POSX:
-                                this.slope.createTopFace(index2, y1, index1, 0.0f, 0.0f, 1f, 0.0f, true, scale);
+                                this.slope.createTopFace(x, y, z, 0.0f, 0.0f, 1f, 0.0f, true, scale);
                                 break;
                             case MapData.STAIR_STAT.RIDGE_NEGZ_NEGX:
-                                this.slope.createTopFace(index2, y1, index1, 1f, 0.0f, 0.0f, 0.0f, true, scale);
+                                this.slope.createTopFace(x, y, z, 1f, 0.0f, 0.0f, 0.0f, true, scale);
                                 break;
                             case MapData.STAIR_STAT.RIDGE_NEGZ_POSX:
-                                this.slope.createTopFace(index2, y1, index1, 0.0f, 0.0f, 0.0f, 1f, false, scale);
+                                this.slope.createTopFace(x, y, z, 0.0f, 0.0f, 0.0f, 1f, false, scale);
                                 break;
                             case MapData.STAIR_STAT.RIDGE_POSZ_NEGX:
-                                this.slope.createTopFace(index2, y1, index1, 0.0f, 1f, 0.0f, 0.0f, false, scale);
+                                this.slope.createTopFace(x, y, z, 0.0f, 1f, 0.0f, 0.0f, false, scale);
                                 break;
                             case MapData.STAIR_STAT.VALLEY_POSZ_POSX:
-                                this.slope.createTopFace(index2, y1, index1, 0.0f, 1f, 1f, 1f, true, scale);
+                                this.slope.createTopFace(x, y, z, 0.0f, 1f, 1f, 1f, true, scale);
                                 break;
                             case MapData.STAIR_STAT.VALLEY_NEGZ_NEGX:
-                                this.slope.createTopFace(index2, y1, index1, 1f, 1f, 0.0f, 1f, true, scale);
+                                this.slope.createTopFace(x, y, z, 1f, 1f, 0.0f, 1f, true, scale);
                                 break;
                             case MapData.STAIR_STAT.VALLEY_NEGZ_POSX:
-                                this.slope.createTopFace(index2, y1, index1, 1f, 0.0f, 1f, 1f, false, scale);
+                                this.slope.createTopFace(x, y, z, 1f, 0.0f, 1f, 1f, false, scale);
                                 break;
                             case MapData.STAIR_STAT.VALLEY_POSZ_NEGX:
-                                this.slope.createTopFace(index2, y1, index1, 1f, 1f, 1f, 0.0f, false, scale);
+                                this.slope.createTopFace(x, y, z, 1f, 1f, 1f, 0.0f, false, scale);
                                 break;
                             case MapData.STAIR_STAT.NONE:
-                                this.floor.createTopFace(index2, y1, index1, 0.0f, 0.0f, 0.0f, 0.0f, true, scale);
+                                this.floor.createTopFace(x, y, z, 0.0f, 0.0f, 0.0f, 0.0f, true, scale);
                                 break;
                         }
                     }
-                    if (this.needWall(index2, index1, -1, 0))
-                        this.floor.createSideFaceNegativeX(index2, y1, index1, this.map, mapHeightScaleFactor);
-                    if (this.needWall(index2, index1, 1, 0))
-                        this.floor.createSideFacePositiveX(index2, y1, index1, this.map, mapHeightScaleFactor);
-                    if (this.needWall(index2, index1, 0, -1))
-                        this.floor.createSideFaceNegativeZ(index2, y1, index1, this.map, mapHeightScaleFactor);
-                    if (this.needWall(index2, index1, 0, 1))
-                        this.floor.createSideFacePositiveZ(index2, y1, index1, this.map, mapHeightScaleFactor);
+                    if (this.needWall(x, z, -1, 0))
+                        this.floor.createSideFaceNegativeX(x, y, z, this.map, mapHeightScaleFactor);
+                    if (this.needWall(x, z, 1, 0))
+                        this.floor.createSideFacePositiveX(x, y, z, this.map, mapHeightScaleFactor);
+                    if (this.needWall(x, z, 0, -1))
+                        this.floor.createSideFaceNegativeZ(x, y, z, this.map, mapHeightScaleFactor);
+                    if (this.needWall(x, z, 0, 1))
+                        this.floor.createSideFacePositiveZ(x, y, z, this.map, mapHeightScaleFactor);
                     // Map-edge walls go into the water buffer.
                     if (!this.map.allowWalkOuter)
                     {
-                        if (index2 <= 0)
-                            this.water.createSideFaceNegativeX(index2, y1, index1, this.map, mapHeightScaleFactor);
-                        if (index2 >= this.map.Width - 1)
-                            this.water.createSideFacePositiveX(index2, y1, index1, this.map, mapHeightScaleFactor);
-                        if (index1 <= 0)
-                            this.water.createSideFaceNegativeZ(index2, y1, index1, this.map, mapHeightScaleFactor);
-                        if (index1 >= this.map.Height - 1)
-                            this.water.createSideFacePositiveZ(index2, y1, index1, this.map, mapHeightScaleFactor);
+                        if (x <= 0)
+                            this.water.createSideFaceNegativeX(x, y, z, this.map, mapHeightScaleFactor);
+                        if (x >= this.map.Width - 1)
+                            this.water.createSideFacePositiveX(x, y, z, this.map, mapHeightScaleFactor);
+                        if (z <= 0)
+                            this.water.createSideFaceNegativeZ(x, y, z, this.map, mapHeightScaleFactor);
+                        if (z >= this.map.Height - 1)
+                            this.water.createSideFacePositiveZ(x, y, z, this.map, mapHeightScaleFactor);
                     }
                     // The wall top is the blocking height. Its base is the neighbour's terrain
                     // height, which createSideFace* reads from the map.
-                    float num4 = this.walkableMap.get(index2, index1);
-                    if ((double)num4 > 0.0)
+                    float blockHeight = this.walkableMap.get(x, z);
+                    if (blockHeight > 0.0)
                     {
-                        if (index2 <= 0 || (double)this.walkableMap.get(index2 - 1, index1) < (double)num4)
-                            this.water.createSideFaceNegativeX(index2, Math.Max(num4, this.walkableMap.get(index2 - 1, index1)), index1, this.map, mapHeightScaleFactor);
-                        if (index2 >= this.map.Width - 1 || (double)this.walkableMap.get(index2 + 1, index1) < (double)num4)
-                            this.water.createSideFacePositiveX(index2, Math.Max(num4, this.walkableMap.get(index2 + 1, index1)), index1, this.map, mapHeightScaleFactor);
-                        if (index1 <= 0 || (double)this.walkableMap.get(index2, index1 - 1) < (double)num4)
-                            this.water.createSideFaceNegativeZ(index2, Math.Max(num4, this.walkableMap.get(index2, index1 - 1)), index1, this.map, mapHeightScaleFactor);
-                        if (index1 >= this.map.Height - 1 || (double)this.walkableMap.get(index2, index1 + 1) < (double)num4)
-                            this.water.createSideFacePositiveZ(index2, Math.Max(num4, this.walkableMap.get(index2, index1 + 1)), index1, this.map, mapHeightScaleFactor);
+                        if (x <= 0 || this.walkableMap.get(x - 1, z) < blockHeight)
+                            this.water.createSideFaceNegativeX(x, Math.Max(blockHeight, this.walkableMap.get(x - 1, z)), z, this.map, mapHeightScaleFactor);
+                        if (x >= this.map.Width - 1 || this.walkableMap.get(x + 1, z) < blockHeight)
+                            this.water.createSideFacePositiveX(x, Math.Max(blockHeight, this.walkableMap.get(x + 1, z)), z, this.map, mapHeightScaleFactor);
+                        if (z <= 0 || this.walkableMap.get(x, z - 1) < blockHeight)
+                            this.water.createSideFaceNegativeZ(x, Math.Max(blockHeight, this.walkableMap.get(x, z - 1)), z, this.map, mapHeightScaleFactor);
+                        if (z >= this.map.Height - 1 || this.walkableMap.get(x, z + 1) < blockHeight)
+                            this.water.createSideFacePositiveZ(x, Math.Max(blockHeight, this.walkableMap.get(x, z + 1)), z, this.map, mapHeightScaleFactor);
                     }
                 }
             }
@@ -669,10 +668,10 @@ namespace Mellero.Engine
                     this.addQuadIndex();
                 else
                     this.addQuadIndex2();
-                this.addVert((float)x, y + nxnz / scale, (float)z);
-                this.addVert((float)x, y + nxpz / scale, (float)(z + 1));
-                this.addVert((float)(x + 1), y + pxpz / scale, (float)(z + 1));
-                this.addVert((float)(x + 1), y + pxnz / scale, (float)z);
+                this.addVert(x, y + nxnz / scale, z);
+                this.addVert(x, y + nxpz / scale, z + 1);
+                this.addVert(x + 1, y + pxpz / scale, z + 1);
+                this.addVert(x + 1, y + pxnz / scale, z);
             }
 
             /// <summary>
@@ -715,27 +714,27 @@ namespace Mellero.Engine
                 // the neighbour's height y2 and ending at this tile's height y. For example, y2 =
                 // 0 and y = 250 give quads 0-100, 100-200 and 200-250. When y is within 100 of y2,
                 // only the final quad is emitted.
-                float num1 = y2 + MAX_COL_HEIGHT;
-                float y1;
-                for (y1 = y2; (double)num1 < (double)y; num1 += MAX_COL_HEIGHT)
+                float segmentTop = y2 + MAX_COL_HEIGHT;
+                float segmentBottom;
+                for (segmentBottom = y2; segmentTop < y; segmentTop += MAX_COL_HEIGHT)
                 {
                     // addQuadIndex must run before the four addVert calls, because it reads
                     // numVert as the base index of the quad it describes.
                     this.addQuadIndex();
-                    this.addVert((float)x, num1, (float)z);
-                    this.addVert((float)x, y1, (float)z);
-                    this.addVert((float)x2, y1, (float)z2);
-                    this.addVert((float)x2, num1, (float)z2);
-                    y1 = num1;
+                    this.addVert(x, segmentTop, z);
+                    this.addVert(x, segmentBottom, z);
+                    this.addVert(x2, segmentBottom, z2);
+                    this.addVert(x2, segmentTop, z2);
+                    segmentBottom = segmentTop;
                 }
                 // The last segment always closes at y, so at least one quad is emitted even when y
                 // is at or below y2.
-                num1 = y;
+                segmentTop = y;
                 this.addQuadIndex();
-                this.addVert((float)x, num1, (float)z);
-                this.addVert((float)x, y1, (float)z);
-                this.addVert((float)x2, y1, (float)z2);
-                this.addVert((float)x2, num1, (float)z2);
+                this.addVert(x, segmentTop, z);
+                this.addVert(x, segmentBottom, z);
+                this.addVert(x2, segmentBottom, z2);
+                this.addVert(x2, segmentTop, z2);
             }
 
             // x, zからx, z + 1の+Z面
