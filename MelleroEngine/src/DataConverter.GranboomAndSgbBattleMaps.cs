@@ -43,7 +43,7 @@ namespace Mellero.Engine
 					{
 						var cmd = new Common.Rom.Script.Command();
 						cmd.type = Common.Rom.Script.Command.FuncType.CMD_SETTING_FONT_SCALE;
-						cmd.pushAttr(0f); // font scale
+						cmd.pushAttr(0.8f); // font scale
 						cmd.pushAttr(1);
 						cmd.pushAttr(1);
 

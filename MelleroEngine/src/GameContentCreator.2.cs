@@ -1741,8 +1741,7 @@ namespace Mellero.Engine
                     = Math.Min(hero.level,
                                catalog.getGameSettings(true).MaxLevel);
 
-                // Unlike the hero tables, slots 14 and 15 here are evasion then dexterity, and
-                // none of 14 to 16 is capped at 100.
+                // Unlike the hero tables, none of 14 to 16 is capped at 100.
                 var status = new int[]{
                                         hero.level,
                                         hero.maxHitpoint,
@@ -1765,8 +1764,8 @@ namespace Mellero.Engine
                                         hero.power + effect.attack,
                                         hero.elementAttack,
                                         hero.vitality + effect.defense,
-                                        hero.evasionBase,
                                         hero.dexterityBase,
+                                        hero.evasionBase,
                                         hero.critical,
                                         cast.money * exLvl,
                                         hero.maxLevel,

@@ -209,9 +209,11 @@ namespace Mellero.Engine
         public void ToggleDrawCollider()
         {
             shouldDrawCollider = !shouldDrawCollider;
-            // This dereferences LayoutDrawer without a null check. The local flag is the source of
-            // truth, and the drawer copies it.
-            layoutManager.LayoutDrawer.ShouldDrawCollider = shouldDrawCollider;
+            // The local flag is the source of truth, and the drawer, when there is one, copies it.
+            if (layoutManager?.LayoutDrawer != null)
+            {
+                layoutManager.LayoutDrawer.ShouldDrawCollider = shouldDrawCollider;
+            }
         }
         /// <summary>
         /// Toastを表示させます
@@ -288,8 +290,8 @@ namespace Mellero.Engine
         /// <returns>スナップ後の座標</returns>
         public Microsoft.Xna.Framework.Vector2 GetSnapPosition(Microsoft.Xna.Framework.Vector2 position)
         {
-            // This dereferences LayoutDrawer without a null check.
-            return layoutManager.LayoutDrawer.GetSnapPosition(position);
+            // With no drawer there is no grid, so the position is returned as it is.
+            return layoutManager?.LayoutDrawer?.GetSnapPosition(position) ?? position;
         }
 
         /// <summary>

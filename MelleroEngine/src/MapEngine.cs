@@ -492,7 +492,7 @@ namespace Mellero.Engine
             Follower followerChr = null;
             foreach (Follower item in followersSortingBuffer)
             {
-                if (item.entry.type != Mellero.Common.GameData.Followers.Entry.FollowerType.GRAPHIC && item.entry.graphic == guid)
+                if (item.entry.type != Mellero.Common.GameData.Followers.Entry.FollowerType.PARTY && item.entry.graphic == guid)
                 {
                     followerChr = item;
                     break;

@@ -96,7 +96,7 @@ namespace Mellero.Engine
                 return;
             }
             // Motion names are matched as written, so case matters.
-            string lightOnMotion = "lightON";
+            string lightOnMotion = "lightOn";
             string lightOffMotion = "lightOff";
             if (on)
             {

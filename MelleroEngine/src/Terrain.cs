@@ -665,7 +665,8 @@ namespace Mellero.Engine
 				{
 					for (int z = 0; z < mDcount; ++z)
 					{
-						string fname = fileName + x.ToString() + z.ToString();
+						// Each index is padded to the digits of the largest one, so pairs such as (1,10) and (11,0) keep apart.
+						string fname = fileName + x.ToString("D" + (mHcount - 1).ToString().Length) + z.ToString("D" + (mDcount - 1).ToString().Length);
 
 						MapClusterBuilder cluster = getClusterByClusterIndex(x, z);
 						cluster.geomInvalidate();
@@ -947,10 +948,16 @@ namespace Mellero.Engine
 
 			if (masktexture != null)
 			{
-				masktexture.storeSubPixel2DDelay(0, 0, w, h, texArray2, TEXTUREFFORMAT.TEXTUREFORMAT_A8R8G8B8_32, 0, 0, w, 0);
+				masktexture.storeSubPixel2DDelay(x, z, w, h, texArray2, TEXTUREFFORMAT.TEXTUREFORMAT_A8R8G8B8_32, 0, 0, w, 0);
 			}
 
-			maskColorMap[x, z] = COLOR_CLEAR;
+			for (int i = x; i < x + w; i++)
+			{
+				for (int j = z; j < z + h; j++)
+				{
+					maskColorMap[i, j] = COLOR_CLEAR;
+				}
+			}
 		}
 
 		/// <summary>

@@ -137,6 +137,22 @@ namespace Mellero.Tests
             Assert.Equal(Script.Trigger.NOTHING, catalog.getItemFromGuid<Script>(script).trigger);
         }
 
+        [Fact]
+        public void TheKnownGameWithTheLargeFontGetsItsFontScaleLowered()
+        {
+            Guid script = Guid.Empty;
+            var catalog = playOlder(9, c =>
+            {
+                c.getGameSettings(true).guId = new Guid("fcd30960-d1d8-41a6-b7f9-9f7aec391342");
+                var ev = new Event { name = "Prison", guId = new Guid("e757da55-9063-400f-bc6a-08822ce09dce") };
+                script = ev.addNewSheet(c, "Prison", Script.Trigger.TALK).script;
+                c.addItem(ev);
+            });
+            var first = catalog.getItemFromGuid<Script>(script).commands[0];
+            Assert.Equal(Script.Command.FuncType.CMD_SETTING_FONT_SCALE, first.type);
+            Assert.InRange(first.attrList[0].GetFloat(), 0.1f, 0.99f);
+        }
+
         // A 4-direction sheet 1 px wide with rows 2 px high, each row its own shade.
         static void drawSheet(string path)
         {

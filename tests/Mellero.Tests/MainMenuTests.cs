@@ -195,6 +195,29 @@ namespace Mellero.Tests
             Assert.Equal("Alan", game.mapScene.mapEngine.followers.Single(x => x.entry.partyIndex == 1).mapChr.Name);
         }
 
+        [Fact]
+        public void AGraphicFollowerKeepsItsCharacterWhenTheFollowersAreSorted()
+        {
+            var game = SampleGame();
+            var engine = game.mapScene.mapEngine;
+            engine.pushFollower(member(game, "Bram").rom.guId);
+            var follower = engine.followers.Single(x => x.entry.type == Followers.Entry.FollowerType.GRAPHIC);
+
+            // The sort pushes the saved entries again, in order, as the map does when a condition reorders the train.
+            var entries = game.data.start.followers.list.ToList();
+            engine.startFollowerSort();
+            foreach (var entry in entries)
+            {
+                if (entry.type == Followers.Entry.FollowerType.PARTY)
+                    engine.pushFollower(entry.partyIndex, entry.order);
+                else
+                    engine.pushFollower(entry.graphic, entry.order);
+            }
+            engine.endFollowerSort(true);
+
+            Assert.Same(follower, engine.followers.Single(x => x.entry.type == Followers.Entry.FollowerType.GRAPHIC));
+        }
+
         // The Village chest gives a Potion and 50 G; here the bag holds only the Iron Shield and has no room left.
         static GameMain fullBagAtTheChest()
         {

@@ -43,5 +43,20 @@ namespace Mellero.Tests
             Assert.Equal(2f, hit.position.y, 4);
             Assert.IsType<Mellero.Engine.MapClusterBuilder.MapTerrainPhysicsNotifyTarget>(hit.node.getNotifyTarget());
         }
+
+        [Fact]
+        public void DeselectingARectangleClearsEveryCellOfIt()
+        {
+            new Catalog(true);
+            var map = new Map { Width = 3, Height = 2, heightMap = new int[6], attribMap = new int[6] };
+            var data = new MapData(null);
+            data.setRom(map, new SharpZalvabexPhysics.PhysicsBase(), 0);
+            data.terrain.setTerrainSelectionColor(1, 1, 0xffff0000);
+            data.terrain.setTerrainSelectionColor(2, 1, 0xffff0000);
+
+            data.terrain.deselectTerrain(1, 1, 2, 1);
+
+            Assert.Equal(Mellero.Engine.Terrain.COLOR_CLEAR, data.terrain.getTerrainSelectionColor(2, 1));
+        }
     }
 }

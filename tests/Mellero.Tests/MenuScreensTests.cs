@@ -142,5 +142,16 @@ namespace Mellero.Tests
             Assert.DoesNotContain("Welcome to the village, traveler!", textAfter(game, KeyCode.Z));
             Assert.Contains("Welcome to the village, traveler!", textAfter(game, KeyCode.C));
         }
+
+        [Fact]
+        public void APreviewWithNoLayoutTogglesCollidersAndLeavesPositionsAsTheyAre()
+        {
+            var game = SampleGame();
+            var preview = new LayoutDrawerPreview(game, game.catalog, null, false);
+
+            preview.ToggleDrawCollider();
+
+            Assert.Equal(new Microsoft.Xna.Framework.Vector2(13, 7), preview.GetSnapPosition(new Microsoft.Xna.Framework.Vector2(13, 7)));
+        }
     }
 }

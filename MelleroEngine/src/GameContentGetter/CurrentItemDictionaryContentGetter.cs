@@ -133,14 +133,14 @@ namespace Mellero.Engine.GameContentGetter
                             if (ShouldShowItem(nItem, catalog, foundItems))
                             {
                                 string  value = nItem.GetFlavorText(flavorIndex);
+                                // A shown item with no flavour text in that slot leaves it empty.
                                 if (value != null)
                                 {
                                     CreateMessageEntry(value);
-                                    return "";
                                 }
+                                return "";
                             }
-                                // Reached both for hidden items and for shown items that have no
-                                // flavour text in that slot.
+                                // Reached only for hidden items.
                                 return catalog.getGameSettings().glossary.notFoundItem;
                         }
                         break;

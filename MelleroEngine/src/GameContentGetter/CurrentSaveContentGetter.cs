@@ -381,10 +381,7 @@ namespace Mellero.Engine.GameContentGetter
                             if (gameContent.SaveData != null)
                             {
                                 GameDataManager gameData = gameContent.SaveData.SaveData;
-                                // The Num variants of class name, class level, status colour and
-                                // condition icon always read party member 0, not this.index. Only
-                                // the preview branch uses the index field.
-                                Hero hero = gameData.party.GetMember(0);
+                                Hero hero = gameData.party.GetMember(this.index);
                                 if (hero != null)
                                 {
                                     CastJob job = isSub ? hero.sideJobCast : hero.jobCast;
@@ -461,7 +458,7 @@ namespace Mellero.Engine.GameContentGetter
                             if (gameContent.SaveData != null)
                             {
                                 GameDataManager gameData = gameContent.SaveData.SaveData;
-                                Hero hero = gameData.party.GetMember(0);
+                                Hero hero = gameData.party.GetMember(this.index);
                                 if (hero != null)
                                 {
                                     CastJob job = isSub ? hero.sideJobCast : hero.jobCast;
@@ -888,7 +885,7 @@ namespace Mellero.Engine.GameContentGetter
                         {
                             GameDataManager gameData = gameContent.SaveData.SaveData;
 
-                            Hero hero = gameData.party.GetMember(0);
+                            Hero hero = gameData.party.GetMember(this.index);
                             if (hero != null)
                             {
                                 if (hero.conditionInfoDic.Count == 0 && content.attrs[0] == 0)
@@ -1006,7 +1003,7 @@ namespace Mellero.Engine.GameContentGetter
                         {
                             GameDataManager gameData = gameContent.SaveData.SaveData;
 
-                            Hero hero = gameData.party.GetMember(0);
+                            Hero hero = gameData.party.GetMember(this.index);
                             if (hero != null)
                             {
                                 owner.SetConditionIconThumbnail(result, hero.conditionInfoDic, content.attrs[0]);

@@ -68,12 +68,12 @@ namespace Mellero
 
 			private static void writeLine(string timedMsg, int screenLogMaxLine)
 			{
-				tw.WriteLine(timedMsg);
-				// ファイルへ
-				tw.Flush();
 				// 過去のログを保存しておく
 				lock (lastLog)
 				{
+					tw.WriteLine(timedMsg);
+					// ファイルへ
+					tw.Flush();
 					// 一杯であれば前のを消しておく
 					lastLog.Add(timedMsg);
 					// Only one line is dropped per add. The lower cap from Put therefore does not
