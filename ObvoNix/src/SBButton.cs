@@ -101,6 +101,8 @@ namespace ObvoNix {
             // Repeating starts only when a handler is attached; mouse up or leave stops and
             // disposes the timer.
             if (RepeatHandler != null) {
+                // A timer from an earlier button still held down is stopped first.
+                DisposeRepeatTimer();
                 repeatCounter = 0;
                 EvArgForRepeat = e;
                 repeatTimer = new System.Windows.Forms.Timer();
@@ -156,7 +158,7 @@ namespace ObvoNix {
         /// </summary>
         public void SetThemeImage(Image image) {
             if (!this.DesignMode) {
-                if (!themeImageCache.ContainsKey(Image)) {
+                if (Image != null && !themeImageCache.ContainsKey(Image)) {
                     themeImageCache.Add(Image, image);
                 }
                 ThemeImage = image;

@@ -504,7 +504,7 @@ namespace ObvoNix
     {
       if (initial_editButtonCount < panel_editorButtons.Controls.Count)
       {
-        for (int i = panel_editorButtons.Controls.Count - 1; i > initial_editButtonCount; i--)
+        for (int i = panel_editorButtons.Controls.Count - 1; i >= initial_editButtonCount; i--)
         {
           panel_editorButtons.Controls[i].Location = new Point(panel_editorButtons.Controls[i].Location.X + button.Width, sbButton_ok.Location.Y);
         }

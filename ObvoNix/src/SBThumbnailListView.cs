@@ -998,7 +998,7 @@ namespace ObvoNix
                 EndSelectedUpdate();
 
                 SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
-                ItemSelectionChanged?.Invoke(this, new ListViewItemSelectionChangedEventArgs(inItem, index, false));
+                ItemSelectionChanged?.Invoke(this, new ListViewItemSelectionChangedEventArgs(inItem, index, true));
             }
 
             FocusedItem = inItem;
@@ -1239,6 +1239,8 @@ namespace ObvoNix
             }
 
             dropPosition = DropTargetPosition.None;
+            // The selected items keep their selection at their new positions.
+            UpdateSelectedIndices();
 
             // Positions change from minIndex on, so only those items are laid out again.
             CalcItemBound(minIndex);
@@ -1719,8 +1721,8 @@ namespace ObvoNix
                 }
             }
 
-            // Past every item, the drop goes after the last item.
-            if (dropTargetItem == null)
+            // Past every item, the drop goes after the last item. An empty list has no item to mark.
+            if (dropTargetItem == null && Items.Count > 0)
             {
                 // ドロップ位置が無かったら最末尾に挿入位置を追加
                 dropPosition = DropTargetPosition.Next;
@@ -2033,16 +2035,21 @@ namespace ObvoNix
             public override bool Remove(SBThumbnailListViewItem inItem)
             {
                 // The index is taken before removal so the relayout starts where the item was. The
-                // same index is dropped from the selection.
+                // item is dropped from the selection, and the other selected indices follow their
+                // items' new positions.
                 var index = Items.IndexOf(inItem);
                 if (base.Remove(inItem))
                 {
                     Owner.CalcItemBound(index);
                     
                     // アイテムが選択リストに入っていたなら選択リストからも削除する
-                    if(Owner.SelectedIndices.Remove(index))
+                    if(Owner.SelectedItems.Remove(inItem))
                     {
                         Owner.RemoveSelectedItem();
+                    }
+                    else
+                    {
+                        Owner.UpdateSelectedIndices();
                     }
 
                     Owner.Invalidate();
@@ -2057,6 +2064,7 @@ namespace ObvoNix
 
             public override void RemoveAt(int inIndex)
             {
+                var item = Items[inIndex];
                 base.RemoveAt(inIndex);
 
                 // The relayout starts at the removed position. An index past the new end makes
@@ -2064,9 +2072,13 @@ namespace ObvoNix
                 Owner.CalcItemBound(inIndex);
 
                 // アイテムが選択リストに入っていたなら選択リストからも削除する
-                if (Owner.SelectedIndices.Remove(inIndex))
+                if (Owner.SelectedItems.Remove(item))
                 {
                     Owner.RemoveSelectedItem();
+                }
+                else
+                {
+                    Owner.UpdateSelectedIndices();
                 }
             }
 

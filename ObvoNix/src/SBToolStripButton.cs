@@ -230,7 +230,7 @@ namespace ObvoNix {
         public void SetThemeImage(Image image) {
             if (!this.DesignMode) {
 
-                if (!themeImageCache.ContainsKey(Image)) {
+                if (Image != null && !themeImageCache.ContainsKey(Image)) {
                     themeImageCache.Add(Image, image);
                 }
                 ThemeImage = image;

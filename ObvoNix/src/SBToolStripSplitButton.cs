@@ -188,9 +188,9 @@ namespace ObvoNix
             if (DesignMode)
                 return;
 
-            // A null Image would make the dictionary lookup throw. Only the first theme image for
-            // an image is cached; later calls still update ThemeImage.
-            if (!themeImageCache.ContainsKey(Image))
+            // A null Image is not cached. Only the first theme image for an image is cached; later
+            // calls still update ThemeImage.
+            if (Image != null && !themeImageCache.ContainsKey(Image))
             {
                 themeImageCache.Add(Image, image);
             }

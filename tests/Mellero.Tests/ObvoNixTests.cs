@@ -105,10 +105,37 @@ namespace Mellero.Tests
             button.Image = b;
             Assert.Same(themeB, button.GetThemeImage());
         }
+
+        [Fact]
+        public void AThemeImageCanBeSetBeforeAnyImage()
+        {
+            var label = new SBToolStripLabel();
+            var theme = new Bitmap(1, 1);
+
+            label.SetThemeImage(theme);
+
+            Assert.Same(theme, label.GetThemeImage());
+        }
     }
 
     public class SBThumbnailListViewTests
     {
+        // A list whose arrow keys a test can press and over which it can drag.
+        class UserList : SBThumbnailListView
+        {
+            public void Press(Keys key) => OnPreviewKeyDown(new PreviewKeyDownEventArgs(key));
+            public void DragOver(DragEventArgs e) => OnDragOver(e);
+        }
+
+        static SBThumbnailListViewItem[] fill(SBThumbnailListView list, int count)
+        {
+            var items = new SBThumbnailListViewItem[count];
+            for (int i = 0; i < count; i++)
+                items[i] = new SBThumbnailListViewItem("item" + i);
+            list.Items.AddRange(items);
+            return items;
+        }
+
         [Fact]
         public void AddRangeLaysOutItems()
         {
@@ -117,6 +144,47 @@ namespace Mellero.Tests
             list.Items.AddRange(items);
             Assert.Same(list, items[1].ListView);
             Assert.True(items[1].Bounds.X > items[0].Bounds.X);
+        }
+
+        [Fact]
+        public void RemovingASelectedItemKeepsTheLaterSelectedOne()
+        {
+            var list = new SBThumbnailListView { Width = 400, MultiSelect = true };
+            var items = fill(list, 3);
+            list.SelectedItems.Add(items[1]);
+            list.SelectedItems.Add(items[2]);
+
+            list.Items.Remove(items[1]);
+
+            Assert.Equal(new[] { items[2] }, list.SelectedItems);
+            Assert.Equal(new[] { 1 }, list.SelectedIndices);
+        }
+
+        [Fact]
+        public void AnItemSelectedByArrowKeyIsReportedSelected()
+        {
+            var list = new UserList { Width = 400 };
+            var items = fill(list, 2);
+            list.FocusedItem = items[0];
+            var reported = new System.Collections.Generic.List<bool>();
+            list.ItemSelectionChanged += (s, e) => { if (e.Item == items[1]) reported.Add(e.IsSelected); };
+
+            list.Press(Keys.Right);
+
+            Assert.Equal(new[] { true }, reported);
+        }
+
+        [Fact]
+        public void AnItemFromAnotherListCanBeDraggedOverAnEmptyList()
+        {
+            var list = new UserList { Width = 400, Height = 300 };
+            list.DropItem += (s, e) => { };
+            var at = list.PointToScreen(new Point(20, 40));
+            var drag = new DragEventArgs(new DataObject(new SBThumbnailListViewItem("other")), 0, at.X, at.Y, DragDropEffects.All, DragDropEffects.None);
+
+            list.DragOver(drag);
+
+            Assert.Equal(DragDropEffects.Move, drag.Effect);
         }
     }
 
@@ -127,6 +195,17 @@ namespace Mellero.Tests
         {
             Assert.Equal(1, SBEditorForm.CompareBinary(new MemoryStream(new byte[] { 1, 2 }), new MemoryStream(new byte[] { 0, 2 })));
             Assert.Equal(0, SBEditorForm.CompareBinary(new MemoryStream(new byte[] { 1, 2 }), new MemoryStream(new byte[] { 1, 2 })));
+        }
+
+        [Fact]
+        public void EachExtraButtonMovesTheEarlierOnesRight()
+        {
+            var form = new SBEditorForm();
+            Button first = new Button { Width = 50 }, second = new Button { Width = 60 };
+            form.AddExtraButton(first);
+            form.AddExtraButton(second);
+
+            Assert.Equal(second.Left + 60, first.Left);
         }
     }
 }
