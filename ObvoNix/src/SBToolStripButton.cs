@@ -155,6 +155,8 @@ namespace ObvoNix {
             // A new timer starts each press; it runs every 16 ms until mouse up or leave disposes
             // it.
             if (RepeatHandler != null) {
+                // A timer from an earlier button still held down is stopped first.
+                DisposeRepeatTimer();
                 repeatCounter = 0;
                 EvArgForRepeat = e;
                 repeatTimer = new System.Windows.Forms.Timer();
