@@ -210,7 +210,7 @@ namespace Mellero.Engine
         {
             shouldDrawCollider = !shouldDrawCollider;
             // The local flag is the source of truth, and the drawer, when there is one, copies it.
-            if (layoutManager?.LayoutDrawer != null)
+            if (layoutManager.LayoutDrawer != null)
             {
                 layoutManager.LayoutDrawer.ShouldDrawCollider = shouldDrawCollider;
             }
@@ -291,7 +291,7 @@ namespace Mellero.Engine
         public Microsoft.Xna.Framework.Vector2 GetSnapPosition(Microsoft.Xna.Framework.Vector2 position)
         {
             // With no drawer there is no grid, so the position is returned as it is.
-            return layoutManager?.LayoutDrawer?.GetSnapPosition(position) ?? position;
+            return layoutManager.LayoutDrawer?.GetSnapPosition(position) ?? position;
         }
 
         /// <summary>
