@@ -1215,9 +1215,12 @@ namespace ObvoNix
             int minIndex = int.MaxValue;
             foreach (SBThumbnailListViewItem item in SelectedItems)
             {
-                // The drop target itself is never moved onto its own position.
+                // The drop target itself is never moved; the items after it follow it.
                 if (prevDropTargetItem == item)
+                {
+                    destIndex = item.Index + 1;
                     continue;
+                }
 
                 if(item.Index < minIndex)
                 {
@@ -1256,7 +1259,7 @@ namespace ObvoNix
             {
                 if (CheckBoxes && !sbTextBox1.Visible)
                 {
-                    if(FocusedItem != null)
+                    if(FocusedItem != null && Items.Contains(FocusedItem))
                     {
                         // チェック状態を変更
                         ToggleItemChecked(FocusedItem);
@@ -1431,6 +1434,7 @@ namespace ObvoNix
                 return;
 
             inItem.Checked = !inItem.Checked;
+            Invalidate(inItem.Bounds);
 
             ItemChecked?.Invoke(this, new ItemCheckedEventArgs(inItem));
         }
@@ -1457,7 +1461,8 @@ namespace ObvoNix
                 SelectedItems.Remove(inItem);
             }
 
-            ItemSelectionChanged?.Invoke(this, new ListViewItemSelectionChangedEventArgs(SelectedItems.Count > 0 ? SelectedItems[0] : null, 0, false));
+            ItemSelectionChanged?.Invoke(this, new ListViewItemSelectionChangedEventArgs(inItem, Items.IndexOf(inItem), inIsSelected));
+            Invalidate();
 
             SelectedIndexChanged?.Invoke(this, EventArgs.Empty);
         }
@@ -1998,6 +2003,20 @@ namespace ObvoNix
                 Owner.CalcItemBound(Items.Count - 1);
             }
 
+            /// <summary>
+            /// The item joins the owner as an added one does. Items from its position on are laid
+            /// out again, and the selected indices follow their items.
+            /// </summary>
+            public override void Insert(int inIndex, SBThumbnailListViewItem inItem)
+            {
+                base.Insert(inIndex, inItem);
+
+                inItem.ListView = Owner;
+
+                Owner.CalcItemBound(inIndex);
+                Owner.UpdateSelectedIndices();
+            }
+
             public SBThumbnailListViewItem Add(string inKey, string inText, int inImageIndex)
             {
                 var item = new SBThumbnailListViewItem(inText, inImageIndex);
@@ -2041,6 +2060,8 @@ namespace ObvoNix
                 if (base.Remove(inItem))
                 {
                     Owner.CalcItemBound(index);
+                    var key = itemDic.FirstOrDefault(pair => pair.Value == inItem).Key;
+                    if (key != null) itemDic.Remove(key);
                     
                     // アイテムが選択リストに入っていたなら選択リストからも削除する
                     if(Owner.SelectedItems.Remove(inItem))
@@ -2066,6 +2087,8 @@ namespace ObvoNix
             {
                 var item = Items[inIndex];
                 base.RemoveAt(inIndex);
+                var key = itemDic.FirstOrDefault(pair => pair.Value == item).Key;
+                if (key != null) itemDic.Remove(key);
 
                 // The relayout starts at the removed position. An index past the new end makes
                 // CalcItemBound return without changes.

@@ -186,6 +186,66 @@ namespace Mellero.Tests
 
             Assert.Equal(DragDropEffects.Move, drag.Effect);
         }
+
+        [Fact]
+        public void AnInsertedItemBelongsToTheListAndTheSelectionFollowsItsItem()
+        {
+            var list = new SBThumbnailListView { Width = 400 };
+            var items = fill(list, 2);
+            list.SelectedItems.Add(items[0]);
+            var inserted = new SBThumbnailListViewItem("new");
+
+            list.Items.Insert(0, inserted);
+
+            Assert.Same(list, inserted.ListView);
+            Assert.Equal(new[] { 1 }, list.SelectedIndices);
+        }
+
+        [Fact]
+        public void AKeyFreedByARemovalFindsTheItemAddedUnderItLater()
+        {
+            var list = new SBThumbnailListView { Width = 400 };
+            list.Items.Remove(list.Items.Add("key", "first", 0));
+            var second = list.Items.Add("key", "second", 0);
+
+            Assert.Equal(new[] { second }, list.Items.Find("key", false));
+        }
+
+        [Fact]
+        public void SelectingAnItemReportsItAndRepaints()
+        {
+            var list = new SBThumbnailListView { Width = 400 };
+            var items = fill(list, 3);
+            list.CreateControl();
+            ListViewItemSelectionChangedEventArgs reported = null;
+            int repaints = 0;
+            list.ItemSelectionChanged += (s, e) => reported = e;
+            list.Invalidated += (s, e) => repaints++;
+
+            items[2].Selected = true;
+
+            Assert.Equal((items[2], 2, true), ((SBThumbnailListViewItem)reported.Item, reported.ItemIndex, reported.IsSelected));
+            Assert.True(repaints > 0);
+        }
+
+        [Fact]
+        public void SpaceTogglesTheFocusedCheckBoxOnScreenButNotOnceItsItemIsRemoved()
+        {
+            var list = new UserList { Width = 400, CheckBoxes = true };
+            var items = fill(list, 2);
+            list.CreateControl();
+            list.FocusedItem = items[0];
+            int repaints = 0;
+            list.Invalidated += (s, e) => repaints++;
+
+            list.Press(Keys.Space);
+            Assert.True(items[0].Checked);
+            Assert.True(repaints > 0);
+
+            list.Items.Remove(items[0]);
+            list.Press(Keys.Space);
+            Assert.True(items[0].Checked);
+        }
     }
 
     public class SBEditorFormTests
