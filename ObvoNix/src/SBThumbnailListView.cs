@@ -2023,8 +2023,8 @@ namespace ObvoNix
 
                 Add(item);
 
-                // A key is recorded only the first time it is used. A later item with the same key
-                // is still added to the list but cannot be found by key.
+                // A key is recorded only while no item in the list holds it. A later item with a
+                // key still held is added to the list but cannot be found by key.
                 if (!this.itemDic.ContainsKey(inKey))
                 {
                     this.itemDic.Add(inKey, item);
